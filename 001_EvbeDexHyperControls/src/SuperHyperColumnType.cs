@@ -1,0 +1,10 @@
+namespace EvbeDex.HyperControls
+{
+    /// <summary>
+    /// Types of grid columns
+    /// </summary>
+    public enum SuperHyperColumnType
+    {
+        Text
+    }
+}

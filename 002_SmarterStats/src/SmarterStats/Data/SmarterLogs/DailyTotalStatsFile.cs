@@ -1,0 +1,248 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Text;
+using SStatSvc.Utility;
+using EvbeDex.Compression.Zip;
+
+namespace SmarterStats.Data.SmarterLogs
+{
+	public class DailyTotalStatsFile
+	{
+		protected string FullSmarterLogPath;
+
+		public string Filename;
+		protected int CompressionLevel = 1;
+		/// <summary>
+		/// Indexed directly by dayOfMonth, so valid indexes are 0 to 30; day 31 is out of range.
+		/// </summary>
+		protected DailyTotalStatsFilePart[]  DayParts = new DailyTotalStatsFilePart[31];
+
+		public DailyTotalStatsFile(){}
+
+		/// <summary>
+		/// Case-insensitive, matching Windows paths, so names differing only in case share one
+		/// lock.
+		/// </summary>
+		static Hashtable LockedFiles = CollectionsUtil.CreateCaseInsensitiveHashtable();
+
+		public void Open(string smarterLogPath, string filename, int compressionLevel)
+		{
+			this.FullSmarterLogPath = smarterLogPath;
+			this.Filename = filename;
+			this.CompressionLevel = compressionLevel;
+
+			for (int cnt = 0; cnt < 31; cnt++)
+			{
+				this.DayParts[cnt] = null;
+			}
+		}
+
+		public DailyTotalStatsFilePart GetForDay(int dayOfMonth)
+		{
+			// Cached parts are returned without rereading; a day absent from the file stays null.
+			if (this.DayParts[dayOfMonth] != null)
+				return(this.DayParts[dayOfMonth]);
+
+			//Load that day
+			this.LoadDay(dayOfMonth);
+			return(this.DayParts[dayOfMonth]);
+		}
+
+		public void Close()
+		{
+			// Also if we close the file, we don't need the data any more.
+			this.Filename = null;
+			for (int cnt = 0; cnt < 31; cnt++)
+			{
+				this.DayParts[cnt] = null;
+			}
+		}
+		
+		public void CommitToDisk()
+		{
+			this.SaveDays();
+		}
+
+		private void LoadDay(int day)
+		{
+			int[] dlist = new int[1];
+			dlist[0] = day;
+			this.LoadDays(dlist);
+		}
+
+		private void LoadDays(int[] days)
+		{
+			System.IO.BinaryReader reader = null;
+			System.IO.Stream zipStream = null;
+			bool locked = false;
+			try
+			{
+				if (File.Exists(this.Filename))
+				{
+					LockFile(this.Filename);
+					locked = true;
+					ZipFile zipFile = new ZipFile(FileHelper.SafeOpenFile(this.Filename, FileMode.Open, FileAccess.Read));
+					foreach (ZipEntry ze in zipFile)
+					{
+						foreach (int day in days)
+						{
+							// Zip entries are named by the day number as text, such as "5".
+							if (ze.Name == day.ToString())
+							{
+								zipStream = zipFile.GetInputStream(ze);
+								reader = new System.IO.BinaryReader(zipStream, Encoding.ASCII);
+								DailyTotalStatsFilePart part = new DailyTotalStatsFilePart();
+								part.Header.Read(reader);
+								// Skips any header bytes past the fields read, using the stored
+								// offset.
+								reader.BaseStream.Seek(part.Header.DataOffset, SeekOrigin.Begin);
+
+								//Load in each item
+								bool eof = false;
+								while (!eof)
+								{
+									// Items are read until the stream ends; the end is signalled
+									// by an exception.
+									try
+									{
+										DailyTotalStatsFilePartItem item = new DailyTotalStatsFilePartItem();
+										item.Load(reader);
+										part.WrapperLookup[item.Key] = item;
+									}
+									catch (System.IO.EndOfStreamException)
+									{
+										eof = true;
+									}
+									catch (System.ObjectDisposedException)
+									{
+										eof = true;
+									}
+								}
+								//Add it to the file
+								this.DayParts[day] = part;
+							}
+						}
+					}
+				}
+			}
+			catch (System.IO.EndOfStreamException)
+			{}
+			catch (System.ObjectDisposedException)
+			{}
+			finally
+			{
+				if (locked)
+					UnlockFile(this.Filename);
+				if (reader == null && zipStream != null)
+				{
+					zipStream.Close();
+					zipStream = null;
+				}
+			}
+		}
+		
+		private static void LockFile(string filename)
+		{
+			bool fileLocked = false;
+			// Spins at 1 ms until no other thread holds this name; process-local only.
+			while (!fileLocked)
+			{
+				lock(LockedFiles.SyncRoot)
+				{
+					if (!LockedFiles.ContainsKey(filename))
+					{
+						LockedFiles[filename] = 1;
+						fileLocked = true;
+						break;
+					}
+				}
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		private static void UnlockFile(string filename)
+		{
+			lock (LockedFiles.SyncRoot)
+			{
+				if (LockedFiles.ContainsKey(filename))
+					LockedFiles.Remove(filename);
+			}
+		}
+
+		private bool HasChanged()
+		{
+			bool changed = false;
+			for (int cnt = 0; cnt < 31; cnt++)
+			{
+				if (this.DayParts[cnt] != null && this.DayParts[cnt].Changed == true)
+					changed = true;
+			}
+			return(changed);
+		}
+
+		public string GetTempFile()
+		{
+			string path = Path.Combine(this.FullSmarterLogPath, "Temp");
+			try
+			{
+				Directory.CreateDirectory(path);
+			}
+			catch (Exception)
+			{}
+			return Path.Combine(path, Guid.NewGuid().ToString("N") + ".tmp");
+		}
+
+		private void SaveDays()
+		{
+			System.IO.BinaryWriter writer = null;
+			EvbeDex.Compression.Zip.ZipOutputStream stream2 = null;
+			ZipInputStream inStream = null;
+
+			if (this.Filename == null || this.Filename.Length == 0)
+				throw(new ArgumentException("You must call Open before items can be saved"));
+			
+			// Unchanged parts skip all file work.
+			if (!this.HasChanged())
+				return;
+			
+			try
+			{
+				LockFile(this.Filename);
+
+				string destFilename = this.GetTempFile();
+				//Open the compression.  Okay to use the base because the zip file handles it
+				stream2 = new ZipOutputStream(FileHelper.SafeOpenFile(destFilename, FileMode.Create, FileAccess.Write));
+                
+				stream2.SetLevel(this.CompressionLevel);
+
+				if (File.Exists(this.Filename))
+				{
+					inStream = new ZipInputStream(FileHelper.SafeOpenFile(this.Filename, FileMode.Open, FileAccess.Read));
+					while(inStream.GetNextEntry() != null){}
+					inStream.Close();
+				}
+
+				stream2.Finish();
+				stream2.Close();
+			}
+			finally
+			{
+				UnlockFile(this.Filename);
+
+				if (writer != null)
+				{
+					writer.Close();
+					writer = null;
+				}
+				// Change flags are cleared even when saving throws.
+				for (int cnt = 0; cnt < 31; cnt++)
+				{
+					if (this.DayParts[cnt] != null)
+						this.DayParts[cnt].Changed = false;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,4 @@
+using EvbeDex.Common;
+
+public class SmarterStatsApplicationSettings {
+}
