@@ -746,7 +746,11 @@ namespace EvbeDex.Ftp
             lock (receiveLockObj)
             {
                 ResetTimeout();
-                ftpReplyReceiver.LinesReceived(receivedLines);
+                // Lines are fed one at a time, so two replies that arrive in one read (such as
+                // "125" and "226") are processed as two replies.
+                foreach (string receivedLine in receivedLines)
+                {
+                ftpReplyReceiver.LinesReceived(new string[] { receivedLine });
 
                 // Process FTP Reply
                 if (ftpReplyReceiver.IsCompleteReply)
@@ -762,6 +766,7 @@ namespace EvbeDex.Ftp
                     // The receiver is cleared only after a complete reply, so lines of a
                     // multi-line reply collected over several callbacks are kept together.
                     ftpReplyReceiver.Clear();
+                }
                 }
             }
         }
