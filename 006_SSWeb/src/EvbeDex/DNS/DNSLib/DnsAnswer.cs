@@ -94,7 +94,7 @@ namespace EvbeDex.DNS.DNSLib
 
       header = DnsHeader.Parse( data);
 
-      if ( header.responseCode != ResponseCode.No_Error)
+      if ( header.responseCode != DnsResponseCode.NoError)
       {
         throw new Exception( header.responseCode.ToString());
       }

@@ -6,6 +6,7 @@ namespace EvbeDex.DNS.DNSLib
 	public class DnsLookup
 	{
 		public static string[] dnsServers = new string[0];
+		public static int dnsPort = 53;
 		public static bool useDnsCache = false;
 
 		private static int id = 100;
@@ -46,7 +47,7 @@ namespace EvbeDex.DNS.DNSLib
 			byte[] data = new byte[512];
 			try
 			{
-				EndPoint dnsEp = new IPEndPoint(IPAddress.Parse(dnsServerIp), 53);
+				EndPoint dnsEp = new IPEndPoint(IPAddress.Parse(dnsServerIp), dnsPort);
 				Socket soc = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 				soc.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 2000);
 				try
