@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using EvbeDex.Extensions;
 
 namespace EvbeDex.HyperControls
 {

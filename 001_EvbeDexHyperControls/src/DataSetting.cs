@@ -1,4 +1,3 @@
-using EvbeDex.Common.Web;
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;

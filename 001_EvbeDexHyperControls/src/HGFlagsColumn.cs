@@ -1,4 +1,3 @@
-using EvbeDex.Globalization;
 using System.Web.UI;
 
 namespace EvbeDex.HyperControls

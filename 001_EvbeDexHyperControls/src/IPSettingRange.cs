@@ -1,11 +1,8 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using EvbeDex.ASPNET.Controls;
 using System.ComponentModel;
-using EvbeDex.Extensions;
 using System.Net;
-using EvbeDex.Globalization;
 
 namespace EvbeDex.HyperControls
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using EvbeDex.Utilities;
 using System.Data;
 
 namespace SmarterStats.Config

@@ -5,9 +5,6 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 
 
-using EvbeDex.Security;
-using EvbeDex.Configuration;
-using EvbeDex.Utilities;
 
 using SscConfig = SmarterStats.Config.Files.AppConfig;
 

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Web;
 using System.Web.Caching;
 using System.Collections;
-using EvbeDex.Utilities;
 using System.Globalization;
 
 namespace SmarterStats.Config.V3

@@ -224,7 +224,7 @@ vChart" + id + @".render('VChartCtrl" + id + "');";
         /// Resets the values of the Tags and their values
         /// </summary>
         /// <typeparam name="T">Each list you add series for must be of the same kind T</typeparam>
-        public void SetXAxisValues<T>(IEnumerable<T> dt, EvbeDexFunc<T, string> labelField)
+        public void SetXAxisValues<T>(IEnumerable<T> dt, Func<T, string> labelField)
         {
             // Labels are appended rather than replaced, so calling this twice leaves duplicate
             // labels.
@@ -234,14 +234,14 @@ vChart" + id + @".render('VChartCtrl" + id + "');";
             }
         }
 
-        public void AddStackedBar100PercentSeries<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        public void AddStackedBar100PercentSeries<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             Lines.Add("<vc:DataSeries Name=\"" + name.Replace("\"", @"\""") + "\" RenderAs=\"StackedBar100\" Href=\"http://www.charts.example\">");
             AddBarSeriesBase(dt, name, yField);
             Lines.Add("</vc:DataSeries>");
         }
 
-        public void AddBarSeriesStacked<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        public void AddBarSeriesStacked<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             Lines.Add("<vc:DataSeries Name=\"" + name.Replace("\"", @"\""") + "\" RenderAs=\"StackedColumn\" Href=\"http://www.charts.example\">");
             AddBarSeriesBase(dt, name, yField);
@@ -256,14 +256,14 @@ vChart" + id + @".render('VChartCtrl" + id + "');";
         /// <param name="dt">List of data that you want to display</param>
         /// <param name="name">What you want to call this series</param>
         /// <param name="yField">Lambda method that will return the double value that will be your height of each bar from the values in your data (i.e. T is a list of Employee class, this lambda would return the Age field from Employee)</param>
-        public void AddBarSeries<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        public void AddBarSeries<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             Lines.Add("<vc:DataSeries BorderThickness=\"0\" Name=\"" + name.Replace("\"", @"\""") + "\" RenderAs=\"Column\">");
             AddBarSeriesBase(dt, name, yField);
             Lines.Add("</vc:DataSeries>");
         }
 
-        public void AddPie<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        public void AddPie<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             Lines.Add("<vc:DataSeries BorderThickness=\"0\" ZIndex=\"0\" StartAngle=\"0\" LabelEnabled=\"False\" LabelText=\"#AxisLabel\" ShadowEnabled=\"True\" Opacity=\"0.9\" Bevel=\"True\" Name=\"" + name.Replace("\"", @"\""") + "\" RenderAs=\"Pie\">");
             AddBarSeriesBase(dt, name, yField);
@@ -272,7 +272,7 @@ vChart" + id + @".render('VChartCtrl" + id + "');";
             DockLegendInside = false;
         }
 
-        public void AddDoughnut<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        public void AddDoughnut<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             Lines.Add("<vc:DataSeries Name=\"" + name.Replace("\"", @"\""") + "\" LabelText=\"#AxisLabel\" RenderAs=\"Doughnut\">");
             AddBarSeriesBase(dt, name, yField);
@@ -280,21 +280,21 @@ vChart" + id + @".render('VChartCtrl" + id + "');";
             EnableLegend = false;
         }
 
-        public void AddLineSeries<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        public void AddLineSeries<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             Lines.Add("<vc:DataSeries Name=\"" + name.Replace("\"", @"\""") + "\" RenderAs=\"Line\">");
             AddBarSeriesBase(dt, name, yField);
             Lines.Add("</vc:DataSeries>");
         }
 
-        public void AddAreaSeries<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        public void AddAreaSeries<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             Lines.Add("<vc:DataSeries Name=\"" + name.Replace("\"", @"\""") + "\" RenderAs=\"Area\">");
             AddBarSeriesBase(dt, name, yField);
             Lines.Add("</vc:DataSeries>");
         }
 
-        private void AddBarSeriesBase<T>(IEnumerable<T> dt, string name, EvbeDexFunc<T, double> yField)
+        private void AddBarSeriesBase<T>(IEnumerable<T> dt, string name, Func<T, double> yField)
         {
             // Only the first series added gets axis labels; later series rely on the matching
             // point positions.

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
-using EvbeDex.Compression.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using System.Xml;
 using System.Management;
 

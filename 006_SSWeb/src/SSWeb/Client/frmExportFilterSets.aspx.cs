@@ -13,7 +13,6 @@ using Telerik.WebControls;
 
 using EvbeDex.Web.Controls;
 using EvbeDex.HyperControls;
-using EvbeDex.Common.Utilities.Caching;
 
 
 namespace SSWeb.Client

@@ -24,7 +24,6 @@ using SmarterStats.Config.V3;
 
 using EvbeDex.Web;
 using EvbeDex.Common;
-using EvbeDex.Security;
 using SSWeb.HelperClasses.Utility;
 using SSWeb.HelperClasses.TableRendering;
 using SSWeb.HelperClasses.ChartRendering;

@@ -6,7 +6,6 @@ using System.Web;
 
 using EvbeDex.Common;
 using EvbeDex.Common.Text;
-using EvbeDex.Compression;
 using EvbeDex.Ftp;
 using EvbeDex.Licensing;
 using EvbeDex.Web;

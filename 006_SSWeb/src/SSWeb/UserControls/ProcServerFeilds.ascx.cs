@@ -12,7 +12,6 @@ using SSWeb.BO;
 using System.Text;
 using SmarterStats.Config;
 using EvbeDex.Web.Controls;
-using EvbeDex.Common.WebService;
 
 namespace SSWeb.UserControls
 {

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Text;
 using SStatSvc.Utility;
-using EvbeDex.Compression.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace SmarterStats.Data.SmarterLogs
 {
@@ -97,7 +97,7 @@ namespace SmarterStats.Data.SmarterLogs
 								part.Header.Read(reader);
 								// Skips any header bytes past the fields read, using the stored
 								// offset.
-								reader.BaseStream.Seek(part.Header.DataOffset, SeekOrigin.Begin);
+								reader.ReadBytes(part.Header.DataOffset - part.Header.Length);
 
 								//Load in each item
 								bool eof = false;
@@ -197,7 +197,7 @@ namespace SmarterStats.Data.SmarterLogs
 		private void SaveDays()
 		{
 			System.IO.BinaryWriter writer = null;
-			EvbeDex.Compression.Zip.ZipOutputStream stream2 = null;
+			ZipOutputStream stream2 = null;
 			ZipInputStream inStream = null;
 
 			if (this.Filename == null || this.Filename.Length == 0)
@@ -216,16 +216,38 @@ namespace SmarterStats.Data.SmarterLogs
 				stream2 = new ZipOutputStream(FileHelper.SafeOpenFile(destFilename, FileMode.Create, FileAccess.Write));
                 
 				stream2.SetLevel(this.CompressionLevel);
+				writer = new System.IO.BinaryWriter(stream2, Encoding.ASCII);
+
+				// Each loaded day is written whole; days not loaded are copied from the old file.
+				for (int cnt = 0; cnt < 31; cnt++)
+				{
+					if (this.DayParts[cnt] == null)
+						continue;
+					stream2.PutNextEntry(new ZipEntry(cnt.ToString()));
+					this.DayParts[cnt].Header.Write(writer);
+					foreach (DailyTotalStatsFilePartItem item in this.DayParts[cnt].WrapperLookup.Values)
+						item.Save(writer);
+					writer.Flush();
+				}
 
 				if (File.Exists(this.Filename))
 				{
 					inStream = new ZipInputStream(FileHelper.SafeOpenFile(this.Filename, FileMode.Open, FileAccess.Read));
-					while(inStream.GetNextEntry() != null){}
+					ZipEntry entry;
+					while((entry = inStream.GetNextEntry()) != null)
+					{
+						int day;
+						if (int.TryParse(entry.Name, out day) && day >= 0 && day < 31 && this.DayParts[day] != null)
+							continue;
+						stream2.PutNextEntry(new ZipEntry(entry.Name));
+						inStream.CopyTo(stream2);
+					}
 					inStream.Close();
 				}
 
 				stream2.Finish();
 				stream2.Close();
+				FileHelper.CopyFileWithBackup(destFilename, this.Filename, FileHelper.CopyFileValidation.Zip, false);
 			}
 			finally
 			{

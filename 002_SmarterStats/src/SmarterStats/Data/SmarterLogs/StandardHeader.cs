@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using EvbeDex.Compression.Zip;
 using SStatSvc.Utility;
 
 namespace SmarterStats.Data.SmarterLogs

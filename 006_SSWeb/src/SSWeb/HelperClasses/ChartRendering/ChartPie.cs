@@ -4,7 +4,6 @@ using Nevron.GraphicsCore;
 using System.Drawing;
 using System.Data;
 using EvbeDex.Common;
-using EvbeDex.Compression;
 
 namespace SSWeb.HelperClasses.ChartRendering
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Data;
 using SmarterStats.Config;
-using EvbeDex.Config.DataStorage;
 using EvbeDex.Common;
 
 namespace SSWeb.HelperClasses.TableRendering

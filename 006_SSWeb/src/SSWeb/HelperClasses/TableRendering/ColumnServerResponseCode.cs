@@ -1,4 +1,3 @@
-using EvbeDex.Stats.Definitions;
 using System;
 using System.Data;
 using System.Text;
