@@ -84,7 +84,7 @@ namespace EvbeDex.Common
 			lock (packs)
 			{
 				Dictionary<string, string> pack;
-				if (packs.TryGetValue(code, out pack))
+				if (packs.TryGetValue(TranslationsPath + code, out pack))
 					return pack;
 				pack = new Dictionary<string, string>();
 				// File names are matched without regard to case, as Translation lowercases them.
@@ -101,7 +101,7 @@ namespace EvbeDex.Common
 						break;
 					}
 				}
-				packs[code] = pack;
+				packs[TranslationsPath + code] = pack;
 				return pack;
 			}
 		}
