@@ -36,7 +36,7 @@ namespace SSWeb.Services
             if (AuthorizationCode != reqAuthCode || !ServiceFunctions.Authenticate(authUserName, authPassword))
                 throw new System.UnauthorizedAccessException("Authentication failure.  authUserName, authPassword, and AuthorizationCode must match settings");
 
-            ReportData rd = ServiceCommunication.ExecuteQueryOnSite(SiteID.ToString(), Query);
+            QueryDataReturn rd = ServiceCommunication.ExecuteQueryOnSite(SiteID.ToString(), Query);
             DataSet ds = new DataSet();
             ds.Tables.Add(rd.TableData);
             return ds;
