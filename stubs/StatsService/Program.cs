@@ -1,0 +1,87 @@
+// Stand-in for the back-end statistics service: a console program (run by Mono) that
+// registers the remoting objects SiteList (ISiteList) and SSQuery (IQuery, ITask) on a
+// TCP channel bound to 127.0.0.1.
+//   mono StatsService.exe [port] [service key | path of the web app's AppConfig.xml]
+// The key is the ServiceKey of the server record the web interface sends as AuthString.
+// Given a file, the service reads the ServiceKey of its server record with IP 127.0.0.1
+// (the local host the config store creates) at each check, so the file may appear later.
+namespace StatsService
+{
+	using System;
+	using System.Collections;
+	using System.IO;
+	using System.Runtime.Remoting;
+	using System.Runtime.Remoting.Channels;
+	using System.Runtime.Remoting.Channels.Tcp;
+	using System.Runtime.Serialization.Formatters;
+	using System.Threading;
+	using System.Xml;
+
+	public class Program
+	{
+		private static string key = "";
+		private static string keyFile;
+
+		public static void Main(string[] args)
+		{
+			int port = args.Length > 0 ? int.Parse(args[0]) : 50003;
+			Start(port, args.Length > 1 ? args[1] : "");
+			Console.WriteLine("Statistics service stand-in listening on 127.0.0.1:" + port);
+			Thread.Sleep(Timeout.Infinite);
+		}
+
+		/// <summary>
+		/// Registers the channel and the two objects; unregister the channel returned to stop.
+		/// </summary>
+		public static TcpServerChannel Start(int port, string keyOrFile)
+		{
+			keyFile = File.Exists(keyOrFile) || keyOrFile.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? keyOrFile : null;
+			key = keyOrFile;
+			Hashtable props = new Hashtable();
+			props["name"] = "StatsService" + port;
+			props["port"] = port;
+			props["bindTo"] = "127.0.0.1";
+			BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
+			provider.TypeFilterLevel = TypeFilterLevel.Full;
+			TcpServerChannel channel = new TcpServerChannel(props, provider);
+			ChannelServices.RegisterChannel(channel, false);
+			RemotingServices.Marshal(new SiteList(), "SiteList");
+			RemotingServices.Marshal(new SSQuery(), "SSQuery");
+			return channel;
+		}
+
+		/// <summary>the service key the web interface must send</summary>
+		public static string ServiceKey()
+		{
+			if (keyFile == null) return key;
+			if (!File.Exists(keyFile)) return null;
+			XmlDocument doc = new XmlDocument();
+			doc.Load(keyFile);
+			XmlNode n = doc.SelectSingleNode("//*[local-name()='RemoteServer'][*[local-name()='IP']='127.0.0.1']/*[local-name()='ServiceKey']");
+			return n == null ? null : n.InnerText;
+		}
+
+		/// <summary>throws "not authorized" unless the key is the service key</summary>
+		public static void CheckKey(string AuthString)
+		{
+			if (AuthString != ServiceKey()) throw new Exception("not authorized");
+		}
+
+		/// <summary>the folder of the service's own log files (remote_log)</summary>
+		public static string LogFolder
+		{
+			get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs"); }
+		}
+
+		/// <summary>adds a line to today's service log, Logs/sssvc_yyyyMMdd.log</summary>
+		public static void Log(string text)
+		{
+			lock (typeof(Program))
+			{
+				Directory.CreateDirectory(LogFolder);
+				File.AppendAllText(Path.Combine(LogFolder, "sssvc_" + DateTime.Now.ToString("yyyyMMdd") + ".log"),
+					DateTime.Now.ToString("HH:mm:ss") + " " + text + "\r\n");
+			}
+		}
+	}
+}

@@ -1,0 +1,662 @@
+// Stand-in for the back-end statistics service: the SSQuery remoting object (IQuery, ITask).
+// It parses the query text the web interface sends,
+//   select <* | columns> from <function>[(args)] [where <filter>] [order by <sort>]
+//   update config_server set name=value, ... where 1=1
+//   delete from config_sites[_no_delete] where siteID='<n>'
+// and computes each function's table from the sites kept by SiteList and the hits of their
+// logs. A function is one entry of the Functions table; an unknown one throws.
+namespace StatsService
+{
+	using System;
+	using System.Collections;
+	using System.Collections.Generic;
+	using System.Data;
+	using System.Diagnostics;
+	using System.Globalization;
+	using System.IO;
+	using System.IO.Compression;
+	using System.Linq;
+	using System.Net;
+	using System.Reflection;
+	using System.Text;
+	using System.Text.RegularExpressions;
+	using System.Threading;
+	using SmarterStats.Interface;
+
+	///-------------------------------------------------------------
+	/// <summary>
+	/// One function call of a query: its arguments, the other variables, and the reply
+	/// (a function may fill FooterData or MultiResultTables).
+	/// </summary>
+	///-------------------------------------------------------------
+	public class Call
+	{
+		public string Name;
+		public List<string> Args = new List<string>();
+		public string[] Variables;
+		public QueryDataReturn Result;
+
+		public int Int(int i) { return int.Parse(Args[i]); }
+		public DateTime Start { get { return SSQuery.ParseDate(Args[1]); } }
+		public DateTime End { get { return SSQuery.ParseDate(Args[2]); } }
+
+		/// <summary>the site of argument i</summary>
+		public Site SiteOf(int i)
+		{
+			Site s = SiteList.Find(Int(i));
+			if (s == null) throw new Exception("Site " + Args[i] + " is not known to this service");
+			return s;
+		}
+
+		/// <summary>the site of argument 0, or every site when it is 0</summary>
+		public List<Site> Sites
+		{
+			get { return Int(0) == 0 ? SiteList.AllSites() : new List<Site> { SiteOf(0) }; }
+		}
+
+		/// <summary>the site of argument i, its new logs read first unless it is busy or paused</summary>
+		public Site Imported(int i)
+		{
+			Site s = SiteOf(i);
+			if (s.Status == "") s.Import();
+			return s;
+		}
+
+		/// <summary>the hits of a site between Start and End (whole days), new logs read first</summary>
+		public List<Hit> HitsOf(Site s)
+		{
+			if (s.Status == "") s.Import();
+			DateTime start = Start, end = End;
+			return s.Hits.Where(h => h.Date.Date >= start && h.Date.Date <= end).ToList();
+		}
+
+		/// <summary>the hits of the site of argument 0 between Start and End</summary>
+		public List<Hit> Hits
+		{
+			get { return HitsOf(SiteOf(0)); }
+		}
+	}
+
+	///-------------------------------------------------------------
+	/// <summary>
+	/// The remote object SSQuery (IQuery, ITask).
+	/// </summary>
+	///-------------------------------------------------------------
+	public class SSQuery : MarshalByRefObject, IQuery, ITask
+	{
+		/// <summary>the service's processing and importing settings (config_server)</summary>
+		private static readonly Dictionary<string, string> Config = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "DefaultSessionTimeout", "15" }, { "DefaultMaxSessionsTrackedPerSite", "100000" }, { "LogReaderTimeSlice", "15" },
+			{ "LogReaderThreads", "1" }, { "Priority", "normal" }, { "WorkerRowsBeforeSleep", "500" }, { "WorkerSleepTime", "1" },
+			{ "DebugLevel", "10" }, { "CompressionLevel", "5" }, { "SleepMinutesBetweenImportLoops", "15" },
+			{ "ProcessingTimeMin", "12:00 AM" }, { "ProcessingTimeMax", "11:59 PM" }
+		};
+
+		/// <summary>raw-log exports by ticket: Status, Done, File</summary>
+		private static readonly Dictionary<string, object[]> Exports = new Dictionary<string, object[]>();
+
+		/// <summary>tasks (ITask) by ticket</summary>
+		private static readonly Dictionary<string, Thread> Tasks = new Dictionary<string, Thread>();
+		private static readonly Dictionary<string, object> TaskResults = new Dictionary<string, object>();
+
+		private static int running;
+		private static long lowMemory = long.MaxValue;
+
+		/// <summary>the query functions, by name</summary>
+		public static readonly Dictionary<string, Func<Call, DataTable>> Functions = new Dictionary<string, Func<Call, DataTable>>(StringComparer.OrdinalIgnoreCase)
+		{
+			#region service and site status
+			{ "version_info", c => Rows(Table(c, "Version", typeof(string), "BuildDate", typeof(DateTime)),
+				new object[] { Assembly.GetExecutingAssembly().GetName().Version.ToString(), File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location) }) },
+			{ "server_memory_usage", ServerMemoryUsage },
+			{ "config_server", c =>
+				{
+					lock (Config) return Rows(Table(c, Config.Keys.SelectMany(k => new object[] { k, typeof(string) }).ToArray()), Config.Values.ToArray());
+				} },
+			{ "SiteCurrentStatus", c => Rows(Table(c, "currentAction", typeof(string), "currentActionData", typeof(string), "errors", typeof(string)),
+				new[] { c.Imported(0) }.Where(s => s.HitsByFile.Count > 0 || s.Errors != "").Select(s => new object[] { s.Status, s.StatusData, s.Errors }).ToArray()) },
+			{ "site_current_action", c => Rows(Table(c, "siteID", typeof(int), "currentAction", typeof(string), "currentActionData", typeof(string), "errors", typeof(string)),
+				SiteList.AllSites().Select(s => new object[] { s.SiteID, s.Status, s.StatusData, s.Errors }).ToArray()) },
+			{ "site_status", c => Rows(Table(c, "siteID", typeof(int), "Status", typeof(string)),
+				SiteList.AllSites().Select(s => new object[] { s.SiteID, s.Status }).ToArray()) },
+			{ "site_import_history", c =>
+				{
+					Site s = c.Imported(0);
+					lock (s) return Rows(Table(c, "Filename", typeof(string), "LastTimeStamp", typeof(long), "LastTimeStampHolder", typeof(long),
+						"RowsProcessed", typeof(long), "RowsSkipped", typeof(long), "RowsParsed", typeof(long)),
+						s.History.Values.Select(f => new object[] { f.Filename, f.LastTimeStamp, f.LastTimeStampHolder, f.RowsProcessed, f.RowsSkipped, f.RowsParsed }).ToArray());
+				} },
+			{ "valid_dates", c =>
+				{
+					List<Hit> hits = c.Imported(0).Hits;
+					return Rows(Table(c, "DateStart", typeof(long), "DateStop", typeof(long)),
+						hits.Count == 0 ? new object[] { 0L, 0L } : new object[] { Day(hits.Min(h => h.Date)), Day(hits.Max(h => h.Date)) });
+				} },
+			#endregion
+
+			#region diagnostics
+			{ "check_site_history_one", c => Rows(Table(c, "status", typeof(string), "siteid", typeof(int)),
+				new object[] { SiteList.Find(c.Int(4)) != null ? "OK" : "Missing", c.Int(4) }) },
+			{ "check_site_history_all", c => Rows(Table(c, "status", typeof(string), "siteid", typeof(int)),
+				SiteList.AllSites().Select(s => new object[] { "OK", s.SiteID }).ToArray()) },
+			{ "check_zip_files_one", c => CheckZipFiles(c, new List<Site> { c.SiteOf(4) }) },
+			{ "check_zip_files_all", c => CheckZipFiles(c, SiteList.AllSites()) },
+			{ "remote_log", RemoteLog },
+			#endregion
+
+			#region log folders
+			{ "verify_path", c =>
+				{
+					bool exists = Directory.Exists(c.Args[0]);
+					return Rows(Table(c, "DirExists", typeof(bool), "FileMatches", typeof(int)),
+						new object[] { exists, exists ? Directory.GetFiles(c.Args[0], c.Args[1].Length == 0 ? "*" : c.Args[1]).Length : 0 });
+				} },
+			{ "auto_detect", AutoDetect },
+			{ "testftpserver", TestFtpServer },
+			{ "get_directory_list_with_files", c =>
+				{
+					Program.CheckKey(c.Args[0]);
+					string dir = c.Args[1].Replace('?', ' ');
+					DataTable dt = Table(c, "path", typeof(string), "folder", typeof(string), "isFolder", typeof(bool));
+					if (dir.Length == 0) return Rows(dt, Directory.GetLogicalDrives().Select(d => new object[] { d, d, true }).ToArray());
+					Rows(dt, Directory.GetDirectories(dir).OrderBy(d => d).Select(d => new object[] { d, Path.GetFileName(d), true }).ToArray());
+					return Rows(dt, Directory.GetFiles(dir).OrderBy(f => f).Select(f => new object[] { f, Path.GetFileName(f), false }).ToArray());
+				} },
+			{ "get_iis_site_info", c =>
+				{
+					Program.CheckKey(c.Args[0]);
+					throw new Exception("CustomError: NotIIS6Compatible - there is no IIS on this host");
+				} },
+			#endregion
+
+			#region moves and exports
+			{ "move_source_check", c =>
+				{
+					Site s = SiteList.Find(c.Int(0));
+					return Rows(Table(c, "Status", typeof(string), "SizeRequired", typeof(long)), s == null
+						? new object[] { "Site " + c.Args[0] + " is not known to the source server", 0L }
+						: new object[] { "OK", Directory.Exists(s.SmarterLogPath) ? Directory.GetFiles(s.SmarterLogPath, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length) : 0L });
+				} },
+			{ "move_destination_check", MoveDestinationCheck },
+			{ "move_begin_moving", c =>
+				{
+					Program.Log("Site " + c.Args[0] + " will be moved here (" + c.Args[1] + ")");
+					return Rows(Table(c, "Status", typeof(string)), new object[] { "OK" });
+				} },
+			{ "export_log", ExportLog },
+			{ "export_log_check", c =>
+				{
+					object[] e;
+					lock (Exports) if (!Exports.TryGetValue(c.Args[0], out e)) e = new object[] { "Error: ticket not found", true, DBNull.Value };
+					return Rows(Table(c, "Status", typeof(string), "Done", typeof(bool), "File", typeof(string)), e);
+				} },
+			{ "export_log_abort", c =>
+				{
+					lock (Exports) Exports.Remove(c.Args[0]);
+					return Table(c, "Status", typeof(string));
+				} },
+			#endregion
+
+			#region totals and reports over the hits
+			{ "fActivityGrandTotalForAllSites", ActivityGrandTotal },
+			{ "fActivityGrandTotalForSite", ActivityGrandTotal },
+			{ "fBandwidthGrandTotalForAllSites", c => Rows(Table(c, "SiteID", typeof(int), "SiteName", typeof(string), "RawBandwidth", typeof(long)),
+				c.Sites.Select(s => new object[] { s.SiteID, s.DomainName, c.HitsOf(s).Sum(h => h.Bytes + h.BytesIn) }).ToArray()) },
+			{ "fBandwidthGrandTotalForSite", c => Functions["fBandwidthGrandTotalForAllSites"](c) },
+			{ "fTopFilesNoDefault", c =>
+				{
+					List<Hit> hits = c.Hits;
+					Dictionary<string, int> visits = PageVisits(hits);
+					return Rows(Table(c, "URIStemText", typeof(string), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long), "Bandwidth", typeof(double)),
+						hits.GroupBy(h => h.Page).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count(), (long)g.Count(IsView), (long)visits[g.Key], (double)g.Sum(h => h.Bytes) }).ToArray());
+				} },
+			{ "fWelcomePageVar1", WelcomePage },
+			#endregion
+		};
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+
+		#region IQuery, ITask
+		public QueryDataReturn ExecuteReturnDataReturn(string queryText, string[] otherVariables)
+		{
+			Interlocked.Increment(ref running);
+			try
+			{
+				return Execute(queryText, otherVariables);
+			}
+			catch (Exception ex)
+			{
+				Program.Log("Query failed: " + queryText + " - " + ex.Message);
+				throw;
+			}
+			finally
+			{
+				Interlocked.Decrement(ref running);
+			}
+		}
+
+		public string StartTask(string queryText)
+		{
+			string ticket = Guid.NewGuid().ToString("N");
+			Thread t = new Thread(() =>
+			{
+				object result;
+				try
+				{
+					DataSet ds = new DataSet();
+					ds.Tables.Add(Execute(queryText, new string[0]).TableData);
+					result = ds;
+				}
+				catch (Exception ex)
+				{
+					result = ex;
+				}
+				lock (Tasks) TaskResults[ticket] = result;
+			});
+			t.IsBackground = true;
+			lock (Tasks) Tasks[ticket] = t;
+			t.Start();
+			return ticket;
+		}
+
+		public string GetTaskStatus(string Ticket)
+		{
+			lock (Tasks)
+			{
+				object result;
+				if (TaskResults.TryGetValue(Ticket, out result)) return result is Exception ? "Error: " + ((Exception)result).Message : "Done";
+				return Tasks.ContainsKey(Ticket) ? "Running" : "Error: ticket not found";
+			}
+		}
+
+		public DataSet GetTaskResults(string Ticket)
+		{
+			object result;
+			lock (Tasks) TaskResults.TryGetValue(Ticket, out result);
+			if (result is Exception) throw (Exception)result;
+			return (DataSet)result;
+		}
+
+		public void AbortTask(string Ticket)
+		{
+			Thread t;
+			lock (Tasks)
+			{
+				if (Tasks.TryGetValue(Ticket, out t)) Tasks.Remove(Ticket);
+				TaskResults.Remove(Ticket);
+			}
+			if (t != null && t.IsAlive) t.Abort();
+		}
+		#endregion
+
+		#region parser
+		/// <summary>
+		/// Runs one statement. Every statement answers a non-null TableData.
+		/// </summary>
+		public static QueryDataReturn Execute(string queryText, string[] otherVariables)
+		{
+			const RegexOptions opt = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+			string q = queryText.Trim().TrimEnd(';').Trim();
+			QueryDataReturn r = new QueryDataReturn();
+			Match m = Regex.Match(q, @"^update\s+config_server\s+set\s+(.*?)\s*where\s+1\s*=\s*1$", opt);
+			if (m.Success)
+			{
+				foreach (string pair in m.Groups[1].Value.Split(','))
+				{
+					int eq = pair.IndexOf('=');
+					if (eq > 0) lock (Config) Config[pair.Substring(0, eq).Trim()] = pair.Substring(eq + 1).Trim();
+				}
+				r.TableData = new DataTable("config_server");
+				return r;
+			}
+			m = Regex.Match(q, @"^delete\s+from\s+(config_sites|config_sites_no_delete)\s+where\s+siteid\s*=\s*'?(\d+)'?$", opt);
+			if (m.Success)
+			{
+				DeleteSite(int.Parse(m.Groups[2].Value), m.Groups[1].Value.ToLowerInvariant() == "config_sites");
+				r.TableData = new DataTable(m.Groups[1].Value);
+				return r;
+			}
+			m = Regex.Match(q, @"^select\s+(?<cols>.+?)\s+from\s+(?<fn>\w+)\s*(?<rest>.*)$", opt);
+			if (!m.Success) throw new Exception("Statement not understood: " + queryText);
+			Call c = new Call { Name = m.Groups["fn"].Value, Variables = otherVariables ?? new string[0], Result = r };
+			string rest = m.Groups["rest"].Value;
+			if (rest.StartsWith("(")) rest = rest.Substring(ReadArgs(rest, c.Args));
+			Match clauses = Regex.Match(rest.Trim(), @"^(where\s+(?<where>.*?))?\s*(order\s+by\s+(?<order>.*))?$", opt);
+			if (!clauses.Success) throw new Exception("Statement not understood: " + queryText);
+
+			Func<Call, DataTable> fn;
+			if (!Functions.TryGetValue(c.Name, out fn)) throw new Exception("Unknown function: " + c.Name);
+			DataTable dt = fn(c);
+			DataView dv = new DataView(dt);
+			dv.RowFilter = clauses.Groups["where"].Value;
+			dv.Sort = clauses.Groups["order"].Value.Trim();
+			string cols = m.Groups["cols"].Value.Trim();
+			dt = cols == "*" ? dv.ToTable() : dv.ToTable(false, cols.Split(',').Select(s => s.Trim()).ToArray());
+			int maxRows;
+			if (c.Args.Count >= 4 && int.TryParse(c.Args[3], out maxRows) && maxRows > 0)
+			{
+				while (dt.Rows.Count > maxRows) dt.Rows.RemoveAt(maxRows);
+			}
+			r.TableData = dt;
+			return r;
+		}
+
+		/// <summary>
+		/// Reads the arguments in "(...)": quoted strings ('' is a quote) and bare words,
+		/// separated by commas or blanks. Returns the index after the ")".
+		/// </summary>
+		private static int ReadArgs(string s, List<string> args)
+		{
+			int i = 1;
+			while (i < s.Length && s[i] != ')')
+			{
+				if (s[i] == ',' || char.IsWhiteSpace(s[i]))
+				{
+					i++;
+					continue;
+				}
+				StringBuilder sb = new StringBuilder();
+				if (s[i] == '\'')
+				{
+					for (i++; i < s.Length; i++)
+					{
+						if (s[i] != '\'') sb.Append(s[i]);
+						else if (i + 1 < s.Length && s[i + 1] == '\'') sb.Append(s[++i]);
+						else
+						{
+							i++;
+							break;
+						}
+					}
+				}
+				else
+				{
+					for (; i < s.Length && s[i] != ',' && s[i] != ')' && !char.IsWhiteSpace(s[i]); i++) sb.Append(s[i]);
+				}
+				args.Add(sb.ToString());
+			}
+			if (i >= s.Length) throw new Exception("Missing ) in " + s);
+			return i + 1;
+		}
+
+		public static DateTime ParseDate(string s)
+		{
+			DateTime d;
+			if (DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) || DateTime.TryParse(s, out d)) return d.Date;
+			throw new Exception("Not a date: " + s);
+		}
+		#endregion
+
+		#region helpers
+		/// <summary>a table named after the call, with (name, type) column pairs</summary>
+		private static DataTable Table(Call c, params object[] columns)
+		{
+			DataTable dt = new DataTable(c.Name);
+			for (int i = 0; i < columns.Length; i += 2) dt.Columns.Add((string)columns[i], (Type)columns[i + 1]);
+			return dt;
+		}
+
+		private static DataTable Rows(DataTable dt, params object[][] rows)
+		{
+			foreach (object[] row in rows) dt.Rows.Add(row);
+			return dt;
+		}
+
+		/// <summary>the UTC day of a date as a FILETIME</summary>
+		public static long Day(DateTime d)
+		{
+			return new DateTime(d.Year, d.Month, d.Day, 0, 0, 0, DateTimeKind.Utc).ToFileTimeUtc();
+		}
+
+		/// <summary>a page view: a page extension of the defaults, or a folder</summary>
+		private static bool IsView(Hit h)
+		{
+			int dot = h.Page.LastIndexOf('.');
+			string ext = dot > h.Page.LastIndexOf('/') ? h.Page.Substring(dot) : "";
+			return h.Page.EndsWith("/") || SiteList.PageExtensions.Contains(ext, StringComparer.OrdinalIgnoreCase);
+		}
+
+		/// <summary>
+		/// The visits among the hits: the hits of one client (IP and user agent) with no gap
+		/// longer than the session timeout.
+		/// </summary>
+		private static List<List<Hit>> Visits(IEnumerable<Hit> hits)
+		{
+			int timeout;
+			lock (Config) timeout = int.Parse(Config["DefaultSessionTimeout"]);
+			List<List<Hit>> visits = new List<List<Hit>>();
+			foreach (IGrouping<string, Hit> client in hits.GroupBy(h => h.ClientIP + "|" + h.UserAgent))
+			{
+				List<Hit> v = null;
+				foreach (Hit h in client.OrderBy(h => h.Date))
+				{
+					if (v == null || (h.Date - v[v.Count - 1].Date).TotalMinutes > timeout) visits.Add(v = new List<Hit>());
+					v.Add(h);
+				}
+			}
+			return visits;
+		}
+
+		/// <summary>the number of visits that asked for each page</summary>
+		private static Dictionary<string, int> PageVisits(List<Hit> hits)
+		{
+			return Visits(hits).SelectMany(v => v.Select(h => h.Page).Distinct()).GroupBy(p => p).ToDictionary(g => g.Key, g => g.Count());
+		}
+
+		private static string Host(string url)
+		{
+			Uri u;
+			return Uri.TryCreate(url, UriKind.Absolute, out u) ? u.Host.ToLowerInvariant() : "";
+		}
+		#endregion
+
+		#region functions
+		private static DataTable ServerMemoryUsage(Call c)
+		{
+			Process p = Process.GetCurrentProcess();
+			lowMemory = Math.Min(lowMemory, p.WorkingSet64);
+			Site heavy = SiteList.AllSites().OrderByDescending(s => s.Hits.Count).FirstOrDefault();
+			return Rows(Table(c, "High", typeof(long), "Low", typeof(long), "Current", typeof(long), "HighSiteID", typeof(int), "HighSiteName", typeof(string),
+				"RunningQueries", typeof(int), "ValidMRS", typeof(bool), "GatherPaused", typeof(bool)),
+				new object[] { p.PeakWorkingSet64, lowMemory, p.WorkingSet64, heavy == null ? 0 : heavy.SiteID, heavy == null ? "" : heavy.DomainName,
+					running, c.Args[0] == Program.ServiceKey(), false });
+		}
+
+		private static DataTable CheckZipFiles(Call c, List<Site> sites)
+		{
+			DataTable dt = Table(c, "status", typeof(string), "fullpath", typeof(string), "text", typeof(string));
+			foreach (Site s in sites.Where(s => Directory.Exists(s.SmarterLogPath)))
+			{
+				foreach (string path in Directory.GetFiles(s.SmarterLogPath, "*.zip", SearchOption.AllDirectories))
+				{
+					try
+					{
+						using (ZipArchive zip = ZipFile.OpenRead(path))
+						{
+							foreach (ZipArchiveEntry e in zip.Entries)
+							{
+								using (Stream st = e.Open()) st.CopyTo(Stream.Null);
+							}
+						}
+						dt.Rows.Add("OK", path, "");
+					}
+					catch (InvalidDataException ex)
+					{
+						dt.Rows.Add("ZIPError", path, ex.Message);
+					}
+					catch (Exception ex)
+					{
+						dt.Rows.Add("Exception", path, ex.Message);
+					}
+				}
+			}
+			return dt;
+		}
+
+		/// <summary>
+		/// remote_log('[M/D/YYYY]', '[search]', '[sssvc|ftplog]'): the lines of the service's
+		/// log of that day (the newest without a date) that hold the search text, or
+		/// "filenotfound".
+		/// </summary>
+		private static DataTable RemoteLog(Call c)
+		{
+			string prefix = c.Args.Count > 2 && c.Args[2].Length > 0 ? c.Args[2] : "sssvc";
+			string date = c.Args.Count > 0 ? c.Args[0] : "";
+			string search = c.Args.Count > 1 ? c.Args[1] : "";
+			string file = date.Length > 0 ? Path.Combine(Program.LogFolder, prefix + "_" + ParseDate(date).ToString("yyyyMMdd") + ".log")
+				: Directory.Exists(Program.LogFolder) ? Directory.GetFiles(Program.LogFolder, prefix + "_*.log").OrderBy(f => f).LastOrDefault() : null;
+			DataTable dt = Table(c, "Text", typeof(string));
+			if (file == null || !File.Exists(file)) return Rows(dt, new object[] { "filenotfound" });
+			return Rows(dt, File.ReadAllLines(file).Where(l => l.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0).Select(l => new object[] { l + "\r\n" }).ToArray());
+		}
+
+		/// <summary>auto_detect('dir', 'wildcard'): the format of the first matching log file</summary>
+		private static DataTable AutoDetect(Call c)
+		{
+			string file = Directory.GetFiles(c.Args[0], c.Args[1].Length == 0 ? "*" : c.Args[1]).OrderBy(f => f).FirstOrDefault();
+			string type = "";
+			foreach (string line in file == null ? new string[0] : File.ReadLines(file).Take(50))
+			{
+				if (line.StartsWith("#Fields:")) type = "W3Cex";
+				else if (line.StartsWith("#") || line.Length == 0) continue;
+				else if (type == "" && line.Split(',').Length >= 14) type = "IIS";
+				else if (type == "" && Regex.IsMatch(line, "^\\S+ \\S+ \\S+ \\[[^\\]]+\\] \"[^\"]*\" \\d{3} \\S+$")) type = "NCSA";
+				else if (type == "" && Regex.IsMatch(line, "^\\S+ \\S+ \\S+ \\[[^\\]]+\\] \"[^\"]*\" \\d{3} \\S+ \"[^\"]*\" \"[^\"]*\"")) type = "ApacheNCSAEx";
+				if (type != "") break;
+			}
+			return Rows(Table(c, "CouldDetect", typeof(bool), "LogType", typeof(string)), new object[] { type != "", type });
+		}
+
+		/// <summary>
+		/// testftpserver('host', 'port', 'dir', 'user', 'password', 'wildcard'): lists the FTP
+		/// folder and counts the files matching the wildcard.
+		/// </summary>
+		private static DataTable TestFtpServer(Call c)
+		{
+			DataTable dt = Table(c, "Success", typeof(bool), "Message", typeof(string));
+			FtpWebRequest req = (FtpWebRequest)WebRequest.Create("ftp://" + c.Args[0] + ":" + c.Args[1] + "/" + c.Args[2].Trim('/') + "/");
+			req.Method = WebRequestMethods.Ftp.ListDirectory;
+			req.Credentials = new NetworkCredential(c.Args[3], c.Args[4]);
+			List<string> names = new List<string>();
+			try
+			{
+				using (WebResponse resp = req.GetResponse())
+				using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
+				{
+					string line;
+					while ((line = sr.ReadLine()) != null) names.Add(Path.GetFileName(line.TrimEnd('/')));
+				}
+			}
+			catch (WebException ex)
+			{
+				FtpWebResponse fr = ex.Response as FtpWebResponse;
+				if (fr == null || fr.StatusCode != FtpStatusCode.ActionNotTakenFileUnavailable) throw;
+				return Rows(dt, new object[] { false, "Could not find directory" });
+			}
+			Regex like = new Regex("^" + Regex.Escape(c.Args[5].Length == 0 ? "*" : c.Args[5]).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
+			return names.Any(n => like.IsMatch(n)) ? Rows(dt, new object[] { true, "" }) : Rows(dt, new object[] { false, "No files" });
+		}
+
+		/// <summary>move_destination_check('path', size): the path's drive can hold size bytes</summary>
+		private static DataTable MoveDestinationCheck(Call c)
+		{
+			DataTable dt = Table(c, "Status", typeof(string));
+			string dir = c.Args[0];
+			while (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir)) dir = Path.GetDirectoryName(dir);
+			if (string.IsNullOrEmpty(dir)) return Rows(dt, new object[] { "The destination path " + c.Args[0] + " can not be reached" });
+			string full = Path.GetFullPath(dir);
+			DriveInfo drive = DriveInfo.GetDrives().Where(d => full.StartsWith(d.RootDirectory.FullName)).OrderByDescending(d => d.RootDirectory.FullName.Length).First();
+			return Rows(dt, new object[] { drive.AvailableFreeSpace >= long.Parse(c.Args[1]) ? "OK" : "There is not enough free space at " + c.Args[0] });
+		}
+
+		/// <summary>
+		/// export_log(siteID 'start' 'end', 'type'): writes the site's W3C lines of those days
+		/// into its export folder and answers the ticket export_log_check reads.
+		/// </summary>
+		private static DataTable ExportLog(Call c)
+		{
+			Site s = c.SiteOf(0);
+			string ticket = Guid.NewGuid().ToString("N");
+			object[] state;
+			if (c.Args[3] != "W3Cex")
+				state = new object[] { "Error: this service exports W3Cex logs only", true, DBNull.Value };
+			else
+			{
+				string name = string.Format("{0}_{1:yyyyMMdd}_{2:yyyyMMdd}.log", s.SiteID, c.Start, c.End);
+				StringBuilder sb = new StringBuilder();
+				string fields = null;
+				foreach (Hit h in c.Hits.OrderBy(h => h.Date))
+				{
+					if (h.Fields != fields) sb.Append((fields = h.Fields) + "\r\n");
+					sb.Append(h.Line + "\r\n");
+				}
+				Directory.CreateDirectory(s.LogFileExportPath);
+				File.WriteAllText(Path.Combine(s.LogFileExportPath, name), sb.ToString());
+				state = new object[] { "Export finished", true, name };
+			}
+			lock (Exports) Exports[ticket] = state;
+			return Rows(Table(c, "Ticket", typeof(string)), new object[] { ticket });
+		}
+
+		private static DataTable ActivityGrandTotal(Call c)
+		{
+			DataTable dt = Table(c, "SiteID", typeof(int), "SiteName", typeof(string), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long),
+				"BandwidthBytes", typeof(long), "RawBandwidthBytes", typeof(long));
+			foreach (Site s in c.Sites)
+			{
+				List<Hit> hits = c.HitsOf(s);
+				dt.Rows.Add(s.SiteID, s.DomainName, (long)hits.Count, (long)hits.Count(IsView), (long)Visits(hits).Count, hits.Sum(h => h.Bytes), hits.Sum(h => h.Bytes + h.BytesIn));
+			}
+			return dt;
+		}
+
+		/// <summary>
+		/// fWelcomePageVar1: the dashboard's tables in MultiResultTables (activitybyday,
+		/// topreferrers, searchengines, searchphrases, toppages); TableData is activitybyday.
+		/// A search is a referrer from another host with a q, p or query parameter.
+		/// </summary>
+		private static DataTable WelcomePage(Call c)
+		{
+			Site s = c.SiteOf(0);
+			List<Hit> hits = c.HitsOf(s);
+			List<List<Hit>> visits = Visits(hits);
+			Func<Hit, string> phrase = h =>
+			{
+				Match m = Regex.Match(h.Referrer, "[?&](q|p|query)=([^&]*)", RegexOptions.IgnoreCase);
+				return m.Success ? Uri.UnescapeDataString(m.Groups[2].Value.Replace('+', ' ')) : "";
+			};
+			List<Hit> entries = visits.Select(v => v[0]).Where(h => Host(h.Referrer) != "" && Host(h.Referrer) != s.DomainName.ToLowerInvariant()).ToList();
+			List<Hit> searches = entries.Where(h => phrase(h) != "").ToList();
+
+			Hashtable tables = new Hashtable();
+			tables["activitybyday"] = Rows(Table(c, "Date", typeof(long), "bandwidth", typeof(double), "Visits", typeof(long), "Views", typeof(long)),
+				hits.GroupBy(h => h.Date.Date).OrderBy(g => g.Key).Select(g => new object[] { Day(g.Key), (double)g.Sum(h => h.Bytes),
+					(long)visits.Count(v => v[0].Date.Date == g.Key), (long)g.Count(IsView) }).ToArray());
+			tables["topreferrers"] = Rows(Table(c, "ReferrerHost", typeof(string), "Visits", typeof(long)),
+				entries.GroupBy(h => Host(h.Referrer)).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
+			tables["searchengines"] = Rows(Table(c, "SearchEngineName", typeof(string), "Visits", typeof(long)),
+				searches.GroupBy(h => Regex.Replace(Host(h.Referrer), "^www\\.", "")).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
+			tables["searchphrases"] = Rows(Table(c, "Phrase", typeof(string), "Visits", typeof(long)),
+				searches.GroupBy(phrase).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
+			tables["toppages"] = Rows(Table(c, "URIStemText", typeof(string), "Hits", typeof(long)),
+				hits.Where(IsView).GroupBy(h => h.Page).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
+			foreach (DictionaryEntry e in tables) ((DataTable)e.Value).TableName = (string)e.Key;
+			c.Result.MultiResultTables = tables;
+			return (DataTable)tables["activitybyday"];
+		}
+
+		/// <summary>forgets a site; with deleteData its SmarterLogs folder goes too</summary>
+		private static void DeleteSite(int siteID, bool deleteData)
+		{
+			Site s = SiteList.Find(siteID);
+			lock (SiteList.Sites) SiteList.Sites.Remove(siteID);
+			Program.Log("Site " + siteID + " removed" + (deleteData ? " with its data" : ""));
+			if (deleteData && s != null && s.SmarterLogPath.Length > 0 && Directory.Exists(s.SmarterLogPath)) Directory.Delete(s.SmarterLogPath, true);
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using SmarterStats.Interface;
+using Xunit;
+
+namespace Tests.Service
+{
+	/// <summary>
+	/// Starts the statistics service stand-in on 127.0.0.1 on a free port, with a site log folder
+	/// holding a W3C log of two days, three pages, one image and one referrer.
+	/// </summary>
+	public class StatsServiceFixture : IDisposable
+	{
+		public readonly string Key = "1A2B3C4D-5E6F7A8B";
+		public readonly string LogFolder = Path.Combine(Path.GetTempPath(), "statsservice-" + Guid.NewGuid().ToString("N"));
+		public readonly int Port;
+		private readonly TcpServerChannel channel;
+
+		public StatsServiceFixture()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			Port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			channel = StatsService.Program.Start(Port, Key);
+
+			Directory.CreateDirectory(LogFolder);
+			File.WriteAllText(Path.Combine(LogFolder, "u_ex240301.log"),
+				"#Software: Microsoft Internet Information Services 7.5\r\n" +
+				"#Version: 1.0\r\n" +
+				"#Fields: date time s-ip cs-method cs-uri-stem cs-uri-query s-port cs-username c-ip cs(User-Agent) cs(Referer) sc-status sc-substatus sc-win32-status sc-bytes cs-bytes time-taken\r\n" +
+				"2024-03-01 10:00:00 10.0.0.1 GET /index.htm - 80 - 192.168.1.10 Mozilla/5.0+(X11) http://www.search.example/find?q=blue+widgets 200 0 0 1000 200 15\r\n" +
+				"2024-03-01 10:01:00 10.0.0.1 GET /logo.gif - 80 - 192.168.1.10 Mozilla/5.0+(X11) http://example.com/index.htm 200 0 0 500 100 15\r\n" +
+				"2024-03-01 10:02:00 10.0.0.1 GET /about.htm - 80 - 192.168.1.10 Mozilla/5.0+(X11) http://example.com/index.htm 200 0 0 2000 100 15\r\n" +
+				"2024-03-02 09:00:00 10.0.0.1 GET /index.htm - 80 - 192.168.1.20 Mozilla/5.0+(X11) - 200 0 0 1000 100 15\r\n" +
+				"2024-03-02 09:05:00 10.0.0.1 GET /contact.htm - 80 - 192.168.1.20 Mozilla/5.0+(X11) http://example.com/index.htm 200 0 0 3000 100 15\r\n");
+			SiteList().SiteUpdate(Key, Defaults, "OK: " + Record(7, LogFolder, ""));
+		}
+
+		/// <summary>the defaults payload as ServiceCommunication.GetDefaultSettings builds it</summary>
+		public const string Defaults = "OK: 12|0|localhost|.htm,.html,.aspx|.aspx|.zip|.pdf|.exe|.gif,.jpg|0|0|";
+
+		/// <summary>a site record laid out as ConfigSiteSettings.ToString() writes it</summary>
+		public static string Record(int siteID, string logPath, string action)
+		{
+			string[] f = Enumerable.Repeat("", 46).ToArray();
+			f[0] = "1"; f[1] = siteID.ToString(); f[2] = "0"; f[3] = "0"; f[4] = "W3Cex"; f[6] = "example.com";
+			f[8] = logPath.Replace(",", "@@COMMA@@"); f[9] = "*.log"; f[12] = action; f[14] = "0"; f[18] = "0"; f[19] = "0";
+			f[20] = "T0"; f[28] = "False"; f[29] = "24"; f[31] = "21"; f[35] = "0"; f[37] = "0"; f[42] = "False"; f[45] = "False";
+			return string.Join(",", f) + "," + "Horizon," + "False,";
+		}
+
+		public ISiteList SiteList()
+		{
+			return (ISiteList)Activator.GetObject(typeof(ISiteList), "tcp://127.0.0.1:" + Port + "/SiteList");
+		}
+
+		public IQuery Query()
+		{
+			return (IQuery)Activator.GetObject(typeof(IQuery), "tcp://127.0.0.1:" + Port + "/SSQuery");
+		}
+
+		public void Dispose()
+		{
+			ChannelServices.UnregisterChannel(channel);
+			Directory.Delete(LogFolder, true);
+		}
+	}
+
+	public class StatsServiceTests : IClassFixture<StatsServiceFixture>
+	{
+		private readonly StatsServiceFixture svc;
+
+		public StatsServiceTests(StatsServiceFixture svc)
+		{
+			this.svc = svc;
+		}
+
+		[Fact]
+		public void PushedSiteComesBackInStatusForAllSites()
+		{
+			QueryStatusReturn[] all = svc.SiteList().QueryStatusForAllSites(svc.Key);
+
+			Assert.Contains(all, s => s.SiteID == 7);
+		}
+
+		[Theory]
+		[InlineData("2024-03-01", "2024-03-01", 3, 2, 1, 3500)]
+		[InlineData("2024-03-02", "2024-03-02", 2, 2, 1, 4000)]
+		[InlineData("2024-03-01", "2024-03-02", 5, 4, 2, 7500)]
+		public void ActivityTotalsAreThoseOfTheLog(string start, string end, long hits, long views, long visits, long bytes)
+		{
+			DataRow r = svc.Query().ExecuteReturnDataReturn("select * from fActivityGrandTotalForSite(7, '" + start + "', '" + end + "')", new string[0]).TableData.Rows[0];
+
+			Assert.Equal(new long[] { hits, views, visits, bytes }, new[] { (long)r["Hits"], (long)r["Views"], (long)r["Visits"], (long)r["BandwidthBytes"] });
+		}
+
+		[Fact]
+		public void WelcomePageHasTheDayTotalsAndTheReferrer()
+		{
+			QueryDataReturn q = svc.Query().ExecuteReturnDataReturn("select * from fWelcomePageVar1(7,'2024-03-01','2024-03-02',0)", new string[0]);
+			DataTable days = (DataTable)q.MultiResultTables["activitybyday"];
+			DataTable referrers = (DataTable)q.MultiResultTables["topreferrers"];
+
+			Assert.Equal(new[] { new DateTime(2024, 3, 1, 0, 0, 0, DateTimeKind.Utc).ToFileTimeUtc(), new DateTime(2024, 3, 2, 0, 0, 0, DateTimeKind.Utc).ToFileTimeUtc() },
+				days.Rows.Cast<DataRow>().Select(r => (long)r["Date"]));
+			Assert.Equal(new[] { 3500.0, 4000.0 }, days.Rows.Cast<DataRow>().Select(r => (double)r["bandwidth"]));
+			Assert.Equal("www.search.example", referrers.Rows[0]["ReferrerHost"]);
+		}
+
+		[Fact]
+		public void TopFilesCountTheRequestsOfEachPage()
+		{
+			DataTable t = svc.Query().ExecuteReturnDataReturn("Select URIStemText,Hits From fTopFilesNoDefault(7,'2024-03-01','2024-03-02',0) where URIStemText like '%.htm' Order by URIStemText", new string[0]).TableData;
+
+			Assert.Equal(new[] { "/about.htm:1", "/contact.htm:1", "/index.htm:2" }, t.Rows.Cast<DataRow>().Select(r => (string)r["URIStemText"] + ":" + r["Hits"]));
+		}
+
+		[Fact]
+		public void WrongServiceKeyIsRefused()
+		{
+			Exception ex = Assert.ThrowsAny<Exception>(() => svc.SiteList().SiteUpdate("00000000-00000000", StatsServiceFixture.Defaults, "OK: " + StatsServiceFixture.Record(8, svc.LogFolder, "")));
+
+			Assert.Equal("not authorized", ex.Message);
+			Assert.DoesNotContain(svc.SiteList().QueryStatusForAllSites(svc.Key), s => s.SiteID == 8);
+		}
+
+		[Fact]
+		public void UnknownFunctionIsAnErrorNotRows()
+		{
+			Assert.ThrowsAny<Exception>(() => svc.Query().ExecuteReturnDataReturn("select * from fNoSuchReport(7,'2024-03-01','2024-03-02',0)", new string[0]));
+		}
+	}
+}
