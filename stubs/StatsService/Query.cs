@@ -4,7 +4,8 @@
 //   update config_server set name=value, ... where 1=1
 //   delete from config_sites[_no_delete] where siteID='<n>'
 // and computes each function's table from the sites kept by SiteList and the hits of their
-// logs. A function is one entry of the Functions table; an unknown one throws.
+// logs. A function is one entry of the Functions table (report functions take
+// (siteID,'start','end',maxrows[,...]) and read Call.Hits); an unknown one throws.
 namespace StatsService
 {
 	using System;
@@ -204,13 +205,7 @@ namespace StatsService
 			{ "fBandwidthGrandTotalForAllSites", c => Rows(Table(c, "SiteID", typeof(int), "SiteName", typeof(string), "RawBandwidth", typeof(long)),
 				c.Sites.Select(s => new object[] { s.SiteID, s.DomainName, c.HitsOf(s).Sum(h => h.Bytes + h.BytesIn) }).ToArray()) },
 			{ "fBandwidthGrandTotalForSite", c => Functions["fBandwidthGrandTotalForAllSites"](c) },
-			{ "fTopFilesNoDefault", c =>
-				{
-					List<Hit> hits = c.Hits;
-					Dictionary<string, int> visits = PageVisits(hits);
-					return Rows(Table(c, "URIStemText", typeof(string), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long), "Bandwidth", typeof(double)),
-						hits.GroupBy(h => h.Page).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count(), (long)g.Count(IsView), (long)visits[g.Key], (double)g.Sum(h => h.Bytes) }).ToArray());
-				} },
+			{ "fTopFilesNoDefault", c => PerKey(c, "URIStemText", h => h.Page) },
 			{ "fWelcomePageVar1", WelcomePage },
 			#endregion
 		};
@@ -441,10 +436,17 @@ namespace StatsService
 			return visits;
 		}
 
-		/// <summary>the number of visits that asked for each page</summary>
-		private static Dictionary<string, int> PageVisits(List<Hit> hits)
+		/// <summary>
+		/// A report table of the hits of the call grouped by a key (page, client IP, ...):
+		/// the key column, Hits, Views, Visits (visits that made such a hit) and Bandwidth,
+		/// most hits first.
+		/// </summary>
+		private static DataTable PerKey(Call c, string keyColumn, Func<Hit, string> key)
 		{
-			return Visits(hits).SelectMany(v => v.Select(h => h.Page).Distinct()).GroupBy(p => p).ToDictionary(g => g.Key, g => g.Count());
+			List<Hit> hits = c.Hits;
+			Dictionary<string, int> visits = Visits(hits).SelectMany(v => v.Select(key).Distinct()).GroupBy(k => k).ToDictionary(g => g.Key, g => g.Count());
+			return Rows(Table(c, keyColumn, typeof(string), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long), "Bandwidth", typeof(double)),
+				hits.GroupBy(key).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count(), (long)g.Count(IsView), (long)visits[g.Key], (double)g.Sum(h => h.Bytes) }).ToArray());
 		}
 
 		private static string Host(string url)
