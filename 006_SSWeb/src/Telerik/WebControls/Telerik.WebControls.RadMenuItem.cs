@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using SSWeb.Library.HelperClasses;
-using SSWeb.HelperClasses;
 
 namespace Telerik.WebControls {
     /// <summary>
@@ -15,7 +14,7 @@ namespace Telerik.WebControls {
     /// back as null.
     /// </summary>
     [ToolboxItem(false)]
-    public class RadMenuItem : BasePageControl {
+    public partial class RadMenuItem : BasePageControl {
 
         #region Constructors
 
