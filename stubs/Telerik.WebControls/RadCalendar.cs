@@ -171,7 +171,7 @@ namespace Telerik.WebControls
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
-			ClientScripts.Register(Page);
+			ClientScripts.Register(this);
 		}
 
 		protected override void Render(HtmlTextWriter writer)
@@ -195,7 +195,7 @@ namespace Telerik.WebControls
 			{
 				writer.Write("<tr>");
 				if (ShowRowHeaders)
-					writer.Write("<th><a href=\"#\" onclick=\"return RadCalendarToggle('" + ClientID + "', this.parentNode.parentNode.parentNode);\">" + Image(RowHeaderImage, "&rsaquo;") + "</a></th>");
+					writer.Write("<th><a href=\"#\" onclick=\"return RadCalendarToggle('" + ClientID + "', this.parentNode.parentNode);\">" + Image(RowHeaderImage, "&rsaquo;") + "</a></th>");
 				for (int i = 0; i < 7; i++, day = day.AddDays(1))
 				{
 					bool selected = selectedDates.Contains(day);

@@ -95,8 +95,8 @@ function RadMenuInit(id)
 }
 
 // Windows: each RadWindow is a hidden box with an iframe; radopen(url, name) opens one by its ID.
-var RadWindows = {};
-var RadWindowFirst = null;
+var RadWindows = window.RadWindows || {};
+var RadWindowFirst = window.RadWindowFirst || null;
 function RadWindowInit(id, name)
 {
 	var el = document.getElementById(id);

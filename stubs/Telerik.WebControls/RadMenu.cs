@@ -2,7 +2,8 @@
 // RadMenuItemCollection, the ItemClick event and its args, the animation and group settings).
 // RadMenuItem itself is the first commit's 006_SSWeb/src/Telerik/WebControls/Telerik.WebControls.RadMenuItem.cs,
 // built into this assembly; the other half of that partial class is below.
-// Markup: items are nested directly inside the menu or inside an item, as child controls.
+// Markup: items are nested directly inside the menu or inside an item, as child controls
+// (runat="server"); attributes that name no property (Requires, MenuID, ...) go into Attributes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -250,7 +251,7 @@ namespace Telerik.WebControls
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
-			ClientScripts.Register(Page);
+			ClientScripts.Register(this, "window." + ClientID + " = RadMenuInit('" + ClientID + "');");
 			Page.ClientScript.GetPostBackEventReference(this, "");
 		}
 
@@ -258,7 +259,7 @@ namespace Telerik.WebControls
 		{
 			writer.Write("<div id=\"" + ClientID + "\" class=\"RadMenu" + (IsContext ? " RadMenuContext\" style=\"display:none\"" : "\"") + ">");
 			Items.Render(writer, this, null);
-			writer.Write("</div><script type=\"text/javascript\">window." + ClientID + " = RadMenuInit('" + ClientID + "');</script>");
+			writer.Write("</div>");
 		}
 	}
 

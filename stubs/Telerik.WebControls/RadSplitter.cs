@@ -1,5 +1,5 @@
 // Stand-in for the splitter family of the Telerik.WebControls library: RadSplitter laying out its
-// RadPane and RadSplitBar children (nested in markup) side by side (Vertical) or stacked
+// RadPane and RadSplitBar children (nested in markup, runat="server") side by side (Vertical) or stacked
 // (Horizontal) in a table, honouring the panes' Width, Height and Visible.
 using System;
 using System.Web.UI;

@@ -2,7 +2,7 @@
 // items, joined (MultiPageID) to a RadMultiPage of PageView sections. Clicking a tab shows the page
 // view with the same index, client-side; both controls keep the selected index in a hidden field,
 // so it survives postbacks. Markup: Tab controls nested in the strip, PageView controls in the
-// multipage.
+// multipage (runat="server").
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -109,7 +109,7 @@ namespace Telerik.WebControls
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
-			ClientScripts.Register(Page);
+			ClientScripts.Register(this);
 		}
 
 		protected override void Render(HtmlTextWriter writer)

@@ -327,7 +327,7 @@ namespace Telerik.WebControls
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
-			ClientScripts.Register(Page);
+			ClientScripts.Register(this, "window." + ClientID + " = { SelectedNode: null };");
 			Page.ClientScript.GetPostBackEventReference(this, "");
 		}
 
@@ -337,7 +337,6 @@ namespace Telerik.WebControls
 			writer.Write("<div id=\"" + ClientID + "\" class=\"RadTreeView\">");
 			RenderNodes(writer, nodes, "", open, false);
 			writer.Write("<input type=\"hidden\" id=\"" + ClientID + "_state\" name=\"" + UniqueID + "\" value=\"" + string.Join(",", open.ToArray()) + "\" /></div>");
-			writer.Write("<script type=\"text/javascript\">window." + ClientID + " = { SelectedNode: null };</script>");
 		}
 
 		private void RenderNodes(HtmlTextWriter writer, RadTreeNodeCollection col, string prefix, List<string> open, bool hidden)

@@ -1,5 +1,5 @@
 // Stand-in for the window family of the Telerik.WebControls library: RadWindowManager holding
-// RadWindow popups (nested in it in markup). Each window renders as a hidden box with a title bar
+// RadWindow popups (nested in it in markup, runat="server"). Each window renders as a hidden box with a title bar
 // and an iframe; page script opens one with radopen(url, windowID) and a page shown inside gets
 // its window with GetRadWindow() (see RadControls.js).
 using System;
@@ -12,7 +12,6 @@ namespace Telerik.WebControls
 	[Flags]
 	public enum RadWindowBehaviorFlags
 	{
-		None = 0,
 		Close = 1,
 		Move = 2
 	}
@@ -27,11 +26,6 @@ namespace Telerik.WebControls
 			get { return new ChildList<RadWindow>(this); }
 		}
 
-		protected override void OnPreRender(EventArgs e)
-		{
-			base.OnPreRender(e);
-			ClientScripts.Register(Page);
-		}
 	}
 
 	public class RadWindow : Control
@@ -44,15 +38,20 @@ namespace Telerik.WebControls
 		public Unit Width { get; set; }
 		public Unit Height { get; set; }
 
-		protected override void Render(HtmlTextWriter writer)
+		protected override void OnPreRender(EventArgs e)
 		{
+			base.OnPreRender(e);
 			int w = Width.IsEmpty ? 400 : (int)Width.Value;
 			int h = Height.IsEmpty ? 300 : (int)Height.Value;
+			ClientScripts.Register(this, "(function () { var w = RadWindowInit('" + ClientID + "','" + ID + "'); w.SetSize(" + w + "," + h + ");"
+				+ (string.IsNullOrEmpty(NavigateUrl) ? "" : " w.SetUrl('" + HttpUtility.JavaScriptStringEncode(ResolveUrl(NavigateUrl)) + "');") + " })();");
+		}
+
+		protected override void Render(HtmlTextWriter writer)
+		{
 			writer.Write("<div id=\"" + ClientID + "\" class=\"RadWindow\"><div class=\"rwTitle\"><a href=\"#\" class=\"rwClose\""
-				+ ((Behavior & RadWindowBehaviorFlags.Close) == 0 && Behavior != RadWindowBehaviorFlags.None ? " style=\"display:none\"" : "") + ">&times;</a><span class=\"rwTitleText\">"
+				+ ((Behavior & RadWindowBehaviorFlags.Close) == 0 && Behavior != 0 ? " style=\"display:none\"" : "") + ">&times;</a><span class=\"rwTitleText\">"
 				+ HttpUtility.HtmlEncode(Title) + "</span></div><iframe name=\"" + ID + "\" frameborder=\"0\" style=\"width:100%;border:0\"></iframe></div>");
-			writer.Write("<script type=\"text/javascript\">(function () { var w = RadWindowInit('" + ClientID + "','" + ID + "'); w.SetSize(" + w + "," + h + ");"
-				+ (string.IsNullOrEmpty(NavigateUrl) ? "" : " w.SetUrl('" + HttpUtility.JavaScriptStringEncode(ResolveUrl(NavigateUrl)) + "');") + " })();</script>");
 		}
 	}
 }

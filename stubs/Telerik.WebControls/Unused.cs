@@ -137,7 +137,6 @@ namespace Telerik.WebControls
 	[Flags]
 	public enum ProgressIndicators
 	{
-		None = 0,
 		TotalProgressBar = 1,
 		CurrentFileName = 2,
 		TimeEstimated = 4,

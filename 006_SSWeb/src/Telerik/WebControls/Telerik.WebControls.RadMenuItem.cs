@@ -11,7 +11,7 @@ using SSWeb.Library.HelperClasses;
 namespace Telerik.WebControls {
     /// <summary>
     /// A menu item that keeps every property as a string in Attributes, so an unset property reads
-    /// back as null.
+    /// back as null (NavigateUrl as "").
     /// </summary>
     [ToolboxItem(false)]
     public partial class RadMenuItem : BasePageControl {
@@ -44,7 +44,7 @@ namespace Telerik.WebControls {
         }
 
         public string NavigateUrl {
-            get { return Attributes["NavigateUrl"]; }
+            get { return Attributes["NavigateUrl"] ?? ""; }
             set { Attributes["NavigateUrl"] = value; }
         }
 
