@@ -7,15 +7,14 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using SSWeb.Library.HelperClasses;
-using SSWeb.HelperClasses;
 
 namespace Telerik.WebControls {
     /// <summary>
     /// A menu item that keeps every property as a string in Attributes, so an unset property reads
-    /// back as null.
+    /// back as null (NavigateUrl as "").
     /// </summary>
     [ToolboxItem(false)]
-    public class RadMenuItem : BasePageControl {
+    public partial class RadMenuItem : BasePageControl {
 
         #region Constructors
 
@@ -45,7 +44,7 @@ namespace Telerik.WebControls {
         }
 
         public string NavigateUrl {
-            get { return Attributes["NavigateUrl"]; }
+            get { return Attributes["NavigateUrl"] ?? ""; }
             set { Attributes["NavigateUrl"] = value; }
         }
 
