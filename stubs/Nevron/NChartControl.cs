@@ -84,7 +84,8 @@ namespace Nevron.Chart.WebForm
                     graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
                     new NChartPainter(control, new NGdiCanvas(graphics), size.Width, size.Height).Paint();
                 }
-                bitmap.Save(fileName, format.Format);
+                using (FileStream file = File.Create(fileName))
+                    bitmap.Save(file, format.Format);
             }
         }
     }
