@@ -97,12 +97,26 @@ namespace Abderaware.Net.Mime
         {
             MailMessage mail = new MailMessage();
             mail.From = new MailAddress(From);
-            mail.To.Add(To);
-            if (!string.IsNullOrEmpty(CC))
-                mail.CC.Add(CC);
+            AddAddresses(mail.To, To);
+            AddAddresses(mail.CC, CC);
             mail.Subject = Subject;
+            mail.SubjectEncoding = Encoding.UTF8;
+            mail.BodyEncoding = Encoding.UTF8;
             AddBody(mail);
             return mail;
+        }
+
+        /// <summary>
+        /// Adds the addresses of a list separated by commas or semicolons (as the report pages
+        /// accept them).
+        /// </summary>
+        private static void AddAddresses(MailAddressCollection addresses, string list)
+        {
+            foreach (string address in (list ?? "").Split(',', ';'))
+            {
+                if (address.Trim().Length > 0)
+                    addresses.Add(address.Trim());
+            }
         }
 
         protected abstract void AddBody(MailMessage mail);

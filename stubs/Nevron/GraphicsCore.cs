@@ -169,7 +169,7 @@ namespace Nevron.GraphicsCore
         public NLength Width = new NLength(1, NGraphicsUnit.Pixel);
         public LinePattern Pattern;
 
-        public NStrokeStyle() { }
+        internal NStrokeStyle() { }
 
         public NStrokeStyle(Color color)
         {

@@ -65,11 +65,11 @@ namespace Nevron.Chart.WebForm
         {
             if (format is NSvgImageFormat)
             {
-                NSvgCanvas svg = new NSvgCanvas(size.Width, size.Height);
-                new NChartPainter(control, svg, size.Width, size.Height).Paint();
+                using (NSvgCanvas svg = new NSvgCanvas(size.Width, size.Height))
                 using (FileStream file = File.Create(fileName))
                 using (GZipStream zip = new GZipStream(file, CompressionMode.Compress))
                 {
+                    new NChartPainter(control, svg, size.Width, size.Height).Paint();
                     byte[] bytes = Encoding.UTF8.GetBytes(svg.ToString());
                     zip.Write(bytes, 0, bytes.Length);
                 }

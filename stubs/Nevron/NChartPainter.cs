@@ -279,12 +279,7 @@ namespace Nevron.Chart.WebForm
     /// </summary>
     internal abstract class NCanvas
     {
-        private Graphics measure;
-
-        protected NCanvas(Graphics measure)
-        {
-            this.measure = measure;
-        }
+        protected Graphics measure;
 
         public abstract void FillRectangle(Color color, RectangleF r);
         public abstract void DrawRectangle(Color color, float width, RectangleF r);
@@ -309,9 +304,10 @@ namespace Nevron.Chart.WebForm
     {
         private Graphics g;
 
-        public NGdiCanvas(Graphics g) : base(g)
+        public NGdiCanvas(Graphics g)
         {
             this.g = g;
+            measure = g;
         }
 
         public override void FillRectangle(Color color, RectangleF r)
@@ -363,16 +359,24 @@ namespace Nevron.Chart.WebForm
     /// <summary>
     /// Writes the drawing as an SVG document; text is measured with System.Drawing.
     /// </summary>
-    internal class NSvgCanvas : NCanvas
+    internal class NSvgCanvas : NCanvas, IDisposable
     {
+        private Bitmap bitmap = new Bitmap(1, 1);
         private StringBuilder svg = new StringBuilder();
         private int width;
         private int height;
 
-        public NSvgCanvas(int width, int height) : base(Graphics.FromImage(new Bitmap(1, 1)))
+        public NSvgCanvas(int width, int height)
         {
+            measure = Graphics.FromImage(bitmap);
             this.width = width;
             this.height = height;
+        }
+
+        public void Dispose()
+        {
+            measure.Dispose();
+            bitmap.Dispose();
         }
 
         private static string F(double v)

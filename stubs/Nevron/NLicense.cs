@@ -41,7 +41,6 @@ namespace Nevron
 
         public bool LockLicense
         {
-            get { return lockLicense; }
             set { lockLicense = value; }
         }
     }
