@@ -370,10 +370,11 @@ namespace SSWeb.HelperClasses.Skinning
                     AdjustMenu(rmi.Items, thePage);
                 }
 
-                // Attributes are cleared after use so Requires and MenuID are not rendered into
-                // the page markup; this must come after both the switch and the recursion into
+                // Requires and MenuID are removed after use so they are not rendered into the
+                // page markup; this must come after both the switch and the recursion into
                 // children.
-                rmi.Attributes.Clear();
+                rmi.Attributes.Remove("Requires");
+                rmi.Attributes.Remove("MenuID");
             }
         }
 
