@@ -12,7 +12,7 @@ namespace SSWeb.Client.Popups
 		/// Unknown doubles as the "not yet parsed" marker, so an unrecognised ReportType string is
 		/// re-parsed on every access; the result is the same each time.
 		/// </summary>
-		private SSWeb.HelperClasses.ReportTypes _reportType = SSWeb.HelperClasses.ReportTypes.Unknown;
+		private SSWeb.Client.ReportTypes _reportType = SSWeb.Client.ReportTypes.Unknown;
 		private string _reportId;
 
 		private string ReportTypeStr
@@ -25,31 +25,31 @@ namespace SSWeb.Client.Popups
 				return _reportTypeStr;
 			}
 		}
-		private SSWeb.HelperClasses.ReportTypes ReportType
+		private SSWeb.Client.ReportTypes ReportType
 		{
 			get
 			{
-				if (_reportType == SSWeb.HelperClasses.ReportTypes.Unknown)
+				if (_reportType == SSWeb.Client.ReportTypes.Unknown)
 				{
 					switch (ReportTypeStr.ToLowerInvariant())
 					{
 						case "reportitem":
-							_reportType = SSWeb.HelperClasses.ReportTypes.ReportItem;
+							_reportType = SSWeb.Client.ReportTypes.ReportItem;
 							break;
 						case "interactive":
-							_reportType = SSWeb.HelperClasses.ReportTypes.Interactive;
+							_reportType = SSWeb.Client.ReportTypes.Interactive;
 							break;
 						case "favorite":
-							_reportType = SSWeb.HelperClasses.ReportTypes.Favorite;
+							_reportType = SSWeb.Client.ReportTypes.Favorite;
 							break;
 						case "custom":
-							_reportType = SSWeb.HelperClasses.ReportTypes.Custom;
+							_reportType = SSWeb.Client.ReportTypes.Custom;
 							break;
 						case "standard":
-							_reportType = SSWeb.HelperClasses.ReportTypes.Standard;
+							_reportType = SSWeb.Client.ReportTypes.Standard;
 							break;
 						default:
-							_reportType = SSWeb.HelperClasses.ReportTypes.Unknown;
+							_reportType = SSWeb.Client.ReportTypes.Unknown;
 							break;
 					}
 				}
@@ -128,25 +128,25 @@ namespace SSWeb.Client.Popups
 				string title = "";
 				switch (ReportType)
 				{
-					case SSWeb.HelperClasses.ReportTypes.ReportItem:
+					case SSWeb.Client.ReportTypes.ReportItem:
 						SmarterStats.Config.V3.ReportItem ri = Global.ReportConfig.GetReportItem(ReportId);
 						if (ri != null)
 							title = GlobalString(ri.TitleResourceName);
 						break;
-					case SSWeb.HelperClasses.ReportTypes.Favorite:
+					case SSWeb.Client.ReportTypes.Favorite:
 						SmarterStats.Config.FavoriteReportRequest fr = GetFavoriteReport(ReportId);
 						if (fr != null)
 							title = fr.friendlyName;
 						break;
-					case SSWeb.HelperClasses.ReportTypes.Custom:
+					case SSWeb.Client.ReportTypes.Custom:
 						SmarterStats.Config.CustomReport cr = GetCustomReport(ReportId);
 						if (cr != null)
 							title = cr.name;
 						break;
-					case SSWeb.HelperClasses.ReportTypes.Interactive:
+					case SSWeb.Client.ReportTypes.Interactive:
 						title = GlobalString("@DataMining");
 						break;
-					case SSWeb.HelperClasses.ReportTypes.Standard:
+					case SSWeb.Client.ReportTypes.Standard:
 						SmarterStats.Config.V3.StandardReport sr = Global.ReportConfig.GetStandardReport(ReportId);
 						if (sr != null)
 							title = GlobalString(sr.TitleResourceName);
@@ -162,7 +162,7 @@ namespace SSWeb.Client.Popups
 
 		private void WriteReportPreview()
 		{
-			SSWeb.HelperClasses.PopupValues pv = new SSWeb.HelperClasses.PopupValues(Request);
+			SSWeb.Client.Popups.PopupValues pv = new SSWeb.Client.Popups.PopupValues(Request);
 			SSWeb.HelperClasses.PrintReportHelper pr = new SSWeb.HelperClasses.PrintReportHelper(HelperClasses.Authentication.ActiveAccount, pv, this.Page);
 			litReport.Text = pr.GetReportHtml();
 		}
