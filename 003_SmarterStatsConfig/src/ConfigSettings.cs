@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using EvbeDex.Common;
 
@@ -31,6 +32,12 @@ namespace SmarterStats.Config
 		public bool LicensingScreenShown;
 		public bool LocalHostDeleted;
 		public string WebServiceAuthorizationCode;
+		public bool ShowAutoReminderPopups;
+		/// <summary>
+		/// Ids of the reminders already fetched from the daily data service, kept as a comma list
+		/// in the UsedReminderIdList column.
+		/// </summary>
+		public List<int> UsedReminderIdList;
 
 		//Server Defaults
 		public int DefaultSessionTimeout;
@@ -304,6 +311,12 @@ namespace SmarterStats.Config
 			LocalHostDeleted = DataHelper.SafeBool(oSettingsRow["LocalHostDeleted"], false);
 
 			WebServiceAuthorizationCode = DataHelper.SafeString(oSettingsRow["WebServiceAuthorizationCode"], "");
+			ShowAutoReminderPopups = DataHelper.SafeBool(oSettingsRow["ShowAutoReminderPopups"], true);
+			UsedReminderIdList = new List<int>();
+			foreach (string id in DataHelper.SafeString(oSettingsRow["UsedReminderIdList"]).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				UsedReminderIdList.Add(int.Parse(id));
+			}
 
 			DefaultTimeZoneIndex = DataHelper.SafeInt(oSettingsRow["DefaultTimeZoneIndex"], -1);
 			DefaultSessionTimeout = DataHelper.SafeInt(oSettingsRow["DefaultSessionTimeout"], 15);
@@ -455,6 +468,8 @@ namespace SmarterStats.Config
 			oSettingsRow["LicensingScreenShown"] = LicensingScreenShown;
 			oSettingsRow["LocalHostDeleted"] = LocalHostDeleted;
 			oSettingsRow["WebServiceAuthorizationCode"] = WebServiceAuthorizationCode;
+			oSettingsRow["ShowAutoReminderPopups"] = ShowAutoReminderPopups;
+			oSettingsRow["UsedReminderIdList"] = string.Join(",", UsedReminderIdList);
 
 			oSettingsRow["DefaultTimeZoneIndex"] = DefaultTimeZoneIndex;
 			oSettingsRow["DefaultSessionTimeout"] = DefaultSessionTimeout;
@@ -768,6 +783,8 @@ namespace SmarterStats.Config
 			LicensingScreenShown = false;
 			LocalHostDeleted = false;
 			WebServiceAuthorizationCode = "";
+			ShowAutoReminderPopups = true;
+			UsedReminderIdList = new List<int>();
 
 			Skin = "Horizon";
 			AllowSkinOverrideBySite = false;

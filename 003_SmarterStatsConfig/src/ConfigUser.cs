@@ -401,7 +401,7 @@ namespace SmarterStats.Config
                     writer.WriteElementString("SubjectOverride", _scheduledReport.SubjectOverride.Trim());
                 if (_scheduledReport.Message.Trim().Length > 0)
                     writer.WriteElementString("Message", _scheduledReport.Message.Trim());
-                if (_scheduledReport.EmailFormat != ScheduledReportFormat.MSExcel)
+                if (_scheduledReport.EmailFormat != ConfigScheduledReport.EmailFormats.HtmlPlusPlainText)
                     writer.WriteElementString("EmailFormat", ((int)_scheduledReport.EmailFormat).ToString());
                 writer.WriteEndElement();
             }

@@ -19,7 +19,6 @@ using System.Xml.Serialization;
 using Telerik.WebControls;
 using EvbeDex.MasterPages.V5;
 using EvbeDex.Licensing;
-using SmarterStats.Config.LogImport;
 using EvbeDex.Ftp;
 using System.Net.Mail;
 using EvbeDex.Web.WebServices;

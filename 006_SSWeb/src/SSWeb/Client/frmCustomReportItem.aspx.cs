@@ -274,8 +274,8 @@ namespace SSWeb.Client
             lstDateRange.Items.Clear();
             lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_Today"), ReportRequestDateRangeOption.Today.ToString()));
             lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_Yesterday"), ReportRequestDateRangeOption.Yesterday.ToString()));
-            lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_Last7Days"), ReportRequestDateRangeOption.Week.ToString()));
-            lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_Last30Days"), ReportRequestDateRangeOption.Month.ToString()));
+            lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_Last7Days"), ReportRequestDateRangeOption.Last7Days.ToString()));
+            lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_Last30Days"), ReportRequestDateRangeOption.Last30Days.ToString()));
             lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_WeekToDate"), ReportRequestDateRangeOption.WeekToDate.ToString()));
             lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_MonthToDate"), ReportRequestDateRangeOption.MonthToDate.ToString()));
             lstDateRange.Items.Add(new System.Web.UI.WebControls.ListItem(GlobalString("@DateRange_QuarterToDate"), ReportRequestDateRangeOption.QuarterToDate.ToString()));
@@ -287,7 +287,7 @@ namespace SSWeb.Client
 
             // New items default to the last seven days. Edit mode can overwrite this selection
             // later.
-            SetListValue(lstDateRange, ReportRequestDateRangeOption.Week.ToString());
+            SetListValue(lstDateRange, ReportRequestDateRangeOption.Last7Days.ToString());
         }
 
         /// <summary>

@@ -177,7 +177,7 @@ namespace SSWeb.HelperClasses
 			string textreport = "";
 
 			Utility.Log.Trace("    -- Rendering Report", "EmailReports_detailed.log", -10, "Debugging", 0);
-			if (EmailFormat == ConfigScheduledReport.EmailFormats.Html)
+			if (EmailFormat == ConfigScheduledReport.EmailFormats.HtmlPlusPlainText)
 			{
 				Renderer.DeliveryFormat = ReportDeliveryFormat.EmailHtml;
 				try
@@ -599,7 +599,7 @@ namespace SSWeb.HelperClasses
 			{
 				Utility.Log.Trace("      -- Setup Message Parts", "EmailReports_detailed.log", -100, "Debugging", 0);
 			}
-			if (EmailFormat == ConfigScheduledReport.EmailFormats.Html)
+			if (EmailFormat == ConfigScheduledReport.EmailFormats.HtmlPlusPlainText)
 			{
 				// Create the message as a multipart and add the text/html part
 				message = new Abderaware.Net.Mime.Message("multipart", "related", "This email must be viewed in an HTML capable mail client.");
@@ -652,7 +652,7 @@ namespace SSWeb.HelperClasses
 			{
 				Utility.Log.Trace("      -- Getting Image Parts", "EmailReports_detailed.log", -100, "Debugging", 0);
 			}
-			if (EmailFormat == ConfigScheduledReport.EmailFormats.Html || ShowCharts)
+			if (EmailFormat == ConfigScheduledReport.EmailFormats.HtmlPlusPlainText || ShowCharts)
 			{
 				// Attach all the image parts to the emailS
 				Abderaware.Net.Mime.Part imagePart2;

@@ -125,7 +125,7 @@ namespace SSWeb.HelperClasses
                     helppic = AddMapping(WebPath.PhysicalAppPath + "App_Themes\\" + SkinHelper.GetTheme() + "\\Images\\Stats\\helpreport.gif");
                     break;
                 case ReportDeliveryFormat.Web:
-                    AppSettings appSettings = AppConfigFile.Settings;
+                    ConfigSettings appSettings = AppConfigFile.Settings;
                     help = "Javascript:BringUpHelp('" + CustomPage.HelpURLBase + "?page=ReportItem_" + reportItemID.Replace(" ", "%20") + "&p=" + CustomPage.HelpPermissionString + "&v=" + CustomStatsPage.ApplicationVersion + "&lic=" + CustomPage.HelpLicenseLevelString + "')";
                     helppic = WebPath.PhysicalAppPath + "/App_Themes/" + SkinHelper.GetTheme() + "/Images/Stats/helpreport.gif";
                     break;
@@ -588,7 +588,7 @@ namespace SSWeb.HelperClasses
 
         public CustomReport GetCustomReport(string guid, Authentication ActiveAccount)
         {
-            AppSettings appSettings = AppConfigFile.Settings;
+            ConfigSettings appSettings = AppConfigFile.Settings;
             Authentication a = ActiveAccount;
             ConfigUser u = ConfigUser.GetOne(a.SiteID, a.Username, false);
             List<CustomReport> cList = new List<CustomReport>(u.CustomReports);
@@ -602,7 +602,7 @@ namespace SSWeb.HelperClasses
 
         private FavoriteReportRequest GetFavoriteReport(string guid, Authentication ActiveAccount)
         {
-            AppSettings appSettings = AppConfigFile.Settings;
+            ConfigSettings appSettings = AppConfigFile.Settings;
             Authentication a = ActiveAccount;
             ConfigUser u = ConfigUser.GetOne(a.SiteID, a.Username, false);
             List<FavoriteReportRequest> fList = new List<FavoriteReportRequest>(u.FavoriteReports);

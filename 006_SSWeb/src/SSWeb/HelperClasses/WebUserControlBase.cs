@@ -27,7 +27,7 @@ namespace SSWeb.HelperClasses
                 // request.
                 if (_currentUser == null)
                 {
-                    SmarterStats.Config.Configuration cnf = SmarterStats.Config.AppConfigFile.Settings;
+                    SmarterStats.Config.ConfigSettings cnf = SmarterStats.Config.AppConfigFile.Settings;
                     Authentication au = Authentication.ActiveAccount;
                     _currentUser = SmarterStats.Config.ConfigUser.GetOne(au.SiteID, au.Username, Authentication.IsImpersonating);
                 }

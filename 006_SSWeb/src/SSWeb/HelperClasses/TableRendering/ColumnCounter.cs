@@ -109,7 +109,7 @@ namespace SSWeb.HelperClasses.TableRendering
 				}
                 if (Renderer.DeliveryFormat == ReportDeliveryFormat.WebPage)
 				{
-					ServerSettings settings = AppConfigFile.Settings;
+					ConfigSettings settings = AppConfigFile.Settings;
 					string theme = SkinHelper.GetTheme();
 					string imgVirtualPath = String.Format("{0}App_Themes/{1}/Images/Stats/Percents/{2}", WebPath.VirtualAppPath, theme, imgName);
 					sb.AppendFormat("<td valign=middle {0} align='left'><img src=\"{1}\"></td>\r\n", CellClassString, imgVirtualPath);

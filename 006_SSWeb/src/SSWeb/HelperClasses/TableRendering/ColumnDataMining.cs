@@ -80,10 +80,10 @@ namespace SSWeb.HelperClasses.TableRendering
 
 		private string CurrentUser()
 		{
-			if (SmarterStats.Config.Authentication.ActiveAccount.Authenticated && SmarterStats.Config.Authentication.ActiveAccount.SiteID != 0)
+			if (Authentication.ActiveAccount.Authenticated && Authentication.ActiveAccount.SiteID != 0)
 			{
 				// If not the system administrator
-				return ConfigSite.GetOne(SmarterStats.Config.Authentication.ActiveAccount.SiteID).Name;
+				return ConfigSite.GetOne(Authentication.ActiveAccount.SiteID).Name;
 			}
 			else
 			{

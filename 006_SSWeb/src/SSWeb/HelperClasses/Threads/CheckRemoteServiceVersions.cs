@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Reflection;
 
-using SSCDT = SmarterStats.Config.DataTypes;
 using SSC = SmarterStats.Config;
 using SSData = SmarterStats.Data;
 
