@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Xml;
 
 namespace SmarterStats.Config.Events
@@ -137,10 +136,14 @@ namespace SmarterStats.Config.Events
 				Directory.CreateDirectory(RemindersFolder);
 				foreach (string userName in ChangedUsers)
 				{
-					XmlTextWriter writer = new XmlTextWriter(Path.Combine(RemindersFolder, userName + ".xml"), Encoding.UTF8);
+					// Line breaks in the text are written as character references, so a body read
+					// back keeps its "\r\n" (the popup turns them into <br />).
+					XmlWriterSettings settings = new XmlWriterSettings();
+					settings.Indent = true;
+					settings.NewLineHandling = NewLineHandling.Entitize;
+					XmlWriter writer = XmlWriter.Create(Path.Combine(RemindersFolder, userName + ".xml"), settings);
 					try
 					{
-						writer.Formatting = Formatting.Indented;
 						writer.WriteStartDocument();
 						writer.WriteStartElement("Reminders");
 						foreach (EventReminderEntity reminder in GetAll(userName))
