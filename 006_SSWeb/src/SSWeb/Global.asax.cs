@@ -18,9 +18,6 @@ using EvbeDex.Web.HelperClasses;
 using EvbeDex.Web.Controls;
 using EvbeDex.Common;
 using SSWeb.HelperClasses;
-using SSWeb.HelperClasses.Notifications;
-using SSWeb.HelperClasses.Ping;
-using SSWeb.HelperClasses.Serialization;
 using SSWeb.HelperClasses.Threads;
 using SSWeb.HelperClasses.Utility;
 

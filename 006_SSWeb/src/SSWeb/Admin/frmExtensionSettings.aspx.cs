@@ -6,10 +6,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using SmarterStats.Reporting;
 using SmarterStats.Config;
 using EvbeDex.Common;
-using SmarterStats.Common.Models;
 using SmarterStats.Interface;
 
 

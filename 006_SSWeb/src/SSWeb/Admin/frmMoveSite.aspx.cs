@@ -6,7 +6,6 @@ namespace SSWeb.Admin
 	using System.Web.UI.HtmlControls;
 	using EvbeDex.Web.Controls;
 	using SmarterStats.Config;
-    using SSWeb.HelperClasses.Localization;
 
 
 	public class frmMoveSite : SSWeb.HelperClasses.CustomPage

@@ -6,7 +6,6 @@ using System.Web.UI;
 using EvbeDex.Common.TimeZone;
 using SmarterStats.Config;
 using EvbeDex.Common;
-using SSWeb.HelperClasses.Configuration;
 using SSWeb.HelperClasses.Utility;
 using EvbeDex.Web;
 using SSWeb.HelperClasses;

@@ -1,7 +1,6 @@
 using System; 
 using System.Collections.Generic; 
 using System.Linq; 
-using SmarterStats.Common; 
 using SmarterStats.Config; 
 using SmarterStats.Config.V3; 
 using SSWeb.HelperClasses; 

@@ -14,7 +14,6 @@ using EvbeDex.Web.WebServices;
 using SSWeb.HelperClasses.DnsLib;
 using SSWeb.HelperClasses.Licensing;
 
-using SmarterStats.Interface.Core;
 using SmarterStats.Config;
 using SmarterStats.Data.Events;
 

@@ -1,7 +1,6 @@
 namespace SSWeb.HelperClasses
 {
     using SSWeb.Client;
-    using Library.HelperClasses.MobileDevices;
 
     /// <summary>
     /// A saved favourite report. The defaults mark an entry whose id, name and report type have not

@@ -12,7 +12,6 @@ using System.Data.SqlClient;
 using System.Web.Services;
 
 using SmarterStats.Data;
-using SmarterStats.Common.Models;
 using SmarterStats.Config;
 using SmarterStats.Interface;
 

@@ -5,7 +5,6 @@ using System.Data;
 using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
-using SmarterStats.Clustering;
 using SSWeb.HelperClasses;
 using SSWeb.HelperClasses.Licensing;
 using SSWeb.HelperClasses.Utility;

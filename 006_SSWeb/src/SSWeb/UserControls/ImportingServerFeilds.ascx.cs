@@ -8,7 +8,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using SSWeb.HelperClasses;
 using EvbeDex.Common;
-using SSWeb.BO;
 using System.Text;
 using SmarterStats.Config;
 using EvbeDex.Web.Controls;

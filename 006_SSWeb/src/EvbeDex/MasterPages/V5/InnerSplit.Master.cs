@@ -9,7 +9,6 @@ using SSWeb.HelperClasses;
 using EvbeDex.Web;
 using EvbeDex.Web.HttpHandlers;
 using EvbeDex.Common;
-using SmarterStats.Data.Importing.Utilities;
 using SSWeb.UserControls;
 
 using Telerik.WebControls;

@@ -1,8 +1,6 @@
 using System;
 using EvbeDex.Common;
 using EvbeDex.Web;
-using SmarterStats.Data.Common;
-using SmarterStats.Data.DataLayer;
 using System.Web;
 using System.Web.UI.HtmlControls;
 using System.Web.UI;

@@ -12,7 +12,6 @@ namespace SSWeb.Client.Popups
     using SmarterStats.Config;
     using SmarterStats.Data;
     using SmarterStats.Interface;
-    using SmarterStats.Interface.Data;
     #endregion
 
     /// <summary>

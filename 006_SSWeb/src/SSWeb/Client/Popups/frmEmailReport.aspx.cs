@@ -4,7 +4,6 @@ namespace SSWeb.Client.Popups
 	using System.Web;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-	using SSWeb.Client.Menus;
 	using SSWeb.HelperClasses;
 	using EvbeDex.Web.Controls;
 	using SmarterStats.Config;

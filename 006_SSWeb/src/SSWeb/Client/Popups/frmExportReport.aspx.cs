@@ -2,12 +2,10 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using SSWeb.HelperClasses.Translation;
 using SSWeb.HelperClasses;
 using System.Text;
 using SmarterStats.Config;
 using SmarterStats.Config.V3;
-using SSWeb.HelperClasses.ReportItemBreakdown;
 
 namespace SSWeb.Client.Popups
 {

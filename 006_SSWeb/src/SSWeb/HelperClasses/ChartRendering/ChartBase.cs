@@ -7,7 +7,6 @@ using Nevron.Chart.WebForm;
 using Nevron.GraphicsCore;
 using EvbeDex.Common;
 using EvbeDex.Web;
-using SmarterStats.Data.Common;
 
 namespace SSWeb.HelperClasses.ChartRendering
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Text;
-using SSWeb.HelperClasses.ReportItemBreakdown;
 using EvbeDex.Common;
 
 namespace SSWeb.HelperClasses.TableRendering
