@@ -1,7 +1,6 @@
 using System.Web.UI;
 using System.Web;
 using System.Web.Security;
-using EvbeDex.HyperControls.WebFormsTester;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;

@@ -6,8 +6,6 @@ namespace SSWeb.UserControls
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
 	
-    using EvbeDex.HyperControls.HyperForm;
-    using EvbeDex.HyperControls.HyperForm.Rules;
     using SmarterStats.Interface;
     using SmarterStats.Config;
 	
