@@ -120,7 +120,8 @@ namespace EvbeDex.HyperControls
 		private static string[] itemSep = new string[] { ",,.,," };
 
 		/// <summary>
-		/// The ids of the rows selected in the browser, read from the posted SelectedIDs field.
+		/// The ids of the rows selected in the browser, read from the posted SelectedIDs field when
+		/// first asked for.
 		/// </summary>
 		public List<string> CheckedRows
 		{
@@ -150,13 +151,6 @@ namespace EvbeDex.HyperControls
 		{
 			DataSource = data;
 			DataBind();
-		}
-
-		protected override void OnLoad(EventArgs e)
-		{
-			base.OnLoad(e);
-			_CheckedRows = null;
-			_CheckedRows = CheckedRows;
 		}
 
 		/// <summary>
