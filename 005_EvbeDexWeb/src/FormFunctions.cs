@@ -17,6 +17,14 @@ namespace EvbeDex.Web
         SystemAdmin = 0,
         DomainAdmin = 1,
         User = 2,
+        // Names the web interface uses for the same levels.
+        System = SystemAdmin,
+        SysAdmin = SystemAdmin,
+        Admin = DomainAdmin,
+        SiteAdmin = DomainAdmin,
+        administrator = DomainAdmin,
+        Standard = DomainAdmin,
+        ReadOnly = User,
     }
 
 	/// <summary>

@@ -45,7 +45,7 @@ namespace EvbeDex.Web.HelperClasses
 
         private bool _enableAnimation = false;
 
-        protected bool EnableAnimation
+        public bool EnableAnimation
         {
             get { return _enableAnimation; }
             set { _enableAnimation = value; }
