@@ -1,0 +1,1 @@
+<%@ Application Inherits="SSWeb.Global" Language="C#" %>
