@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="SSWeb.Default" MasterPageFile="~/MasterPages/Horizon/Root.Master" AutoEventWireup="false" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="SSWeb.Logout" AutoEventWireup="true" %>

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="SSWeb.UserControls.PanelBarTemplates.ReportOptions" AutoEventWireup="false" %>

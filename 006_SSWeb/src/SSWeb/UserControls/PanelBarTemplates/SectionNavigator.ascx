@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="SSWeb.UserControls.PanelBarTemplates.SectionNavigator" AutoEventWireup="true" %>
+<telerik:RadTreeView ID="Nav" runat="server" />
