@@ -85,7 +85,7 @@ namespace SSWeb.Admin
         }
         protected override void OnPreRender(EventArgs e)
         {
-            ScriptManager.RegisterStartupScript(Page, GetType(), "Annoying", "var el = parent.document.getElementById('PageHeaderVersion'); if (el) el.innerHTML = '" + ProductNameAndVersion.GetRenderedString(RenderMode.Html) + "';", true);
+            ScriptManager.RegisterStartupScript(Page, GetType(), "Annoying", "var el = parent.document.getElementById('PageHeaderVersion'); if (el) el.innerHTML = '" + ProductNameAndVersion.GetRenderedString(2) + "';", true);
             base.OnPreRender(e);
         }
         #endregion

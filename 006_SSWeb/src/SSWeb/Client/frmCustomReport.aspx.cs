@@ -11,6 +11,7 @@ using SmarterStats.Config;
 using EvbeDex.Web;
 using EvbeDex.Web.Controls;
 using Telerik.WebControls;
+using SSWeb.HelperClasses;
 
 namespace SSWeb.Client
 {

@@ -567,6 +567,52 @@ namespace SSWeb.Client
         }
 
         /// <summary>
+        /// Shows a favorite's stored values as labels; a favorite item keeps only its name and
+        /// guid, so its other values are not edited here.
+        /// </summary>
+        /// <param name="favoriteReport">Favorite report info</param>
+        private void SetFavoriteLabels(FavoriteReportRequest favoriteReport)
+        {
+            ShowHideAll(true);
+            ShowLabelsHideInputs();
+            lblRows.Text = favoriteReport.rowCount == 0 ? GlobalString("@All") : favoriteReport.rowCount.ToString();
+            lblSortBy.Text = favoriteReport.sortBy;
+            lblDateRange.Text = GetDateRangeFriendlyName(favoriteReport.dateRangeType);
+            lblChart.Text = favoriteReport.chartType;
+            lblValue1.Text = favoriteReport.chartValue1;
+            lblValue2.Text = favoriteReport.chartValue2;
+            FilterSet filterSet = GetFilterSet(favoriteReport.filterSetGuid);
+            lblFilterSet.Text = filterSet == null ? GlobalString("@None") : filterSet.name;
+            lblSpiderFilter.Text = favoriteReport.spiderFilter.HasValue() ? favoriteReport.spiderFilter : GlobalString("@AllSpiders");
+            trSpiderFilter.Visible = ShowSpiderFilter(favoriteReport.reportId);
+            if (txtName.Text == ViewState_FriendlyName)
+            {
+                txtName.Text = favoriteReport.friendlyName;
+                ViewState_FriendlyName = txtName.Text;
+            }
+        }
+
+        /// <summary>
+        /// Puts the stored values of the item being edited into the inputs, once UpdateSelection
+        /// has filled the lists for its report.
+        /// </summary>
+        private void SetFieldValues()
+        {
+            CustomReportRequest rr = WorkingReportRequest;
+            txtName.Text = rr.friendlyName;
+            ViewState_FriendlyName = rr.friendlyName;
+            if (rr.reportType.ToLowerInvariant() == "favorite")
+            {
+                return;
+            }
+            SetListValue(lstRows, rr.rowCount.ToString());
+            SetListValue(lstSortBy, rr.sortBy);
+            SetListValue(lstDateRange, rr.dateRangeType.ToString());
+            SetListValue(lstFilterSet, rr.filterSetGuid);
+            SetChartLists(rr.reportType, rr.reportId, rr.chartType, rr.chartValue1, rr.chartValue2);
+        }
+
+        /// <summary>
         /// Sets display of rows with top rows
         /// </summary>
         /// <param name="visible">True=Visible; False=Hidden</param>

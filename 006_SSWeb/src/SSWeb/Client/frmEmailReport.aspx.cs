@@ -1,5 +1,6 @@
 using System;
 using EvbeDex.Common;
+using EvbeDex.Web;
 using EvbeDex.Web.Controls;
 using SmarterStats.Config;
 using SSWeb.HelperClasses;

@@ -171,6 +171,41 @@ namespace SSWeb.Client
 		}
 
 		/// <summary>
+		/// Shows the stored favorite's values in the controls that the save handlers read back.
+		/// </summary>
+		private void SetValues()
+		{
+			SmarterStats.Config.FavoriteReportRequest favReport = FavoriteReport;
+			if (IsReportItem)
+			{
+				try
+				{
+					SmarterStats.Config.V3.ReportItem item = Global.ReportConfig.GetReportItem(favReport.reportId);
+					lblReportItemCont.Text = item.TitleResourceName.StartsWith("@") ? GlobalString(item.TitleResourceName) : item.TitleResourceName;
+				}
+				catch {}
+				txtName.Text = favReport.friendlyName;
+				SetListValue(lstDateRange, favReport.dateRangeType.ToString());
+				SetListValue(lstRows, favReport.rowCount.ToString());
+				SetListValue(lstSort, favReport.sortBy);
+				SetListValue(lstChart, favReport.chartType);
+				SetListValue(lstValue1, favReport.chartValue1);
+				SetListValue(lstValue2, favReport.chartValue2);
+				SetListValue(lstFilterSet, favReport.filterSetGuid);
+				SetListValue(lstSpiderFilter, favReport.spiderFilter);
+			}
+			else if (IsInteractiveReport)
+			{
+				txtName_Int.Text = favReport.friendlyName;
+				SetListValue(lstDateRange_Int, favReport.dateRangeType.ToString());
+				SetListValue(lstInteractiveQuestions, favReport.reportId);
+				SetListValue(lstRows_Int, favReport.rowCount.ToString());
+				txtResourceURL.Text = favReport.interactiveFilePath;
+				SetListValue(lstFilterSet_Int, favReport.filterSetGuid);
+			}
+		}
+
+		/// <summary>
 		/// Initializes the different controls on the page
 		/// </summary>
 		private void InitializeControls()
@@ -261,7 +296,7 @@ namespace SSWeb.Client
 		{
 			// An empty value means no spider filter is applied.
 			lstSpiderFilter.Items.Add(new ListItem(GlobalString("@AllSpiders"), ""));
-			foreach (string row in Utility.SpidersList.Spiders)
+			foreach (string row in SSWeb.HelperClasses.Utility.SpidersList.Spiders)
 			{
 				// Trim the row if necessary.
 				string rowToShow = ((row.Length > 28) ? row.Substring(0, 25) + "..." : row);

@@ -881,6 +881,34 @@ namespace SSWeb.Client
 
         #region Reload data from favorite or custom report requests
 
+        private void SetFavoriteReportValues(FavoriteReportRequest favoriteReport)
+        {
+            try
+            {
+                DateTime startDate = DateTime.Now;
+                DateTime endDate = DateTime.Now;
+
+                ReportRequest.GetDateRange(favoriteReport.dateRangeType, out startDate, out endDate);
+
+                SetDateRange(
+                    startDate,
+                    endDate
+                    );
+            }
+            catch { }
+
+            SetListValue(lstMaxRows, favoriteReport.rowCount.ToString());
+            SetListValue(lstSort, favoriteReport.sortBy);
+            SetListValue(lstChart, favoriteReport.chartType);
+            SetListValue(lstValue1, favoriteReport.chartValue1);
+            SetListValue(lstValue2, favoriteReport.chartValue2);
+            SetListValue(lstSpiderFilter, favoriteReport.spiderFilter);
+            if (favoriteReport.filterSetGuid.HasValue() && SetListValue(lstFilterSet, favoriteReport.filterSetGuid))
+            {
+                activeFilterSet = favoriteReport.filterSetGuid;
+            }
+        }
+
         private void SetCustomReportValues(CustomReport customReport)
         {
             try
@@ -1358,7 +1386,7 @@ namespace SSWeb.Client
 
             try
             {
-                ReportRequest sr = Global.ReportConfig.GetStandardReport(standardReportID);
+                StandardReport sr = Global.ReportConfig.GetStandardReport(standardReportID);
                 sb.Append("<div class=\"Report\">");
                 ReportRenderer rr = new ReportRenderer(Page);
                 LoadActiveFilterSet();

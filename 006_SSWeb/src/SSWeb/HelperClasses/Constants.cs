@@ -1,10 +1,12 @@
 namespace SSWeb.HelperClasses
 {
 	/// <summary>
-	/// Holds no members; only the default constructor exists.
+	/// Shared constants. NullI marks an int that holds no value.
 	/// </summary>
 	public class Constants
 	{
+		public const int NullI = int.MinValue;
+
 		public Constants()
 		{
 		}

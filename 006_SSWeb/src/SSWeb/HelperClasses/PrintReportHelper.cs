@@ -203,7 +203,7 @@ namespace SSWeb.HelperClasses
                 // These lookups reload the user and the custom report definition, but their
                 // results do not affect the returned HTML.
                 ConfigUser usr = ConfigUser.GetOne(activeAccount.SiteID, activeAccount.Username, false);
-                ReportRequest r = renderer.GetCustomReport(reportVals.ReportID, activeAccount);
+                CustomReport r = renderer.GetCustomReport(reportVals.ReportID, activeAccount);
                 return b.ToString();
             }
 

@@ -34,7 +34,7 @@ namespace SSWeb.Client.Popups
             try
             {
                 string sql = string.Format("Select URIStemText,Views,Visits From fTopFilesNoDefault({0}, '{1}', '{2}', 0) Order by URIStemText", siteID, DateTimeHelper.ToString(dtStart), DateTimeHelper.ToString(dtEnd));
-                DataTable dt = SSWeb.HelperClasses.ServiceCommunication.ExecuteQueryOnSiteWithCache(siteID.ToString(), sql).TableData;
+                DataTable dt = SSWeb.HelperClasses.ServiceCommunication.ExecuteQueryOnSiteWithCache(siteID.ToString(), sql, new string[0]).TableData;
                 foreach (DataRow row in dt.Rows)
                 {
                     string path = (string)row["URIStemText"];

@@ -284,7 +284,7 @@ namespace SSWeb.Client.Popups
 		private void FillSpiderFilter()
 		{
 			lstSpiderFilter.Items.Add(new ListItem(GlobalString("@AllSpiders"), ""));
-			string[] spiders = Utility.SpidersList.Spiders;
+			string[] spiders = SSWeb.HelperClasses.Utility.SpidersList.Spiders;
 
 			foreach (string s in spiders)
 			{

@@ -1,6 +1,7 @@
 using Telerik.WebControls;
 using System.Web.UI;
 
+using EvbeDex.Common;
 using EvbeDex.Web;
 
 using SSWeb.HelperClasses.Utility;
