@@ -124,7 +124,9 @@ namespace Telerik.WebControls
 
 		public string Text { get; set; }
 		public string Value { get; set; }
-		public string NavigateUrl { get; set; }
+		private string navigateUrl = "";
+		/// <summary>"" when the node has no URL (a folder or a placeholder node).</summary>
+		public string NavigateUrl { get { return navigateUrl; } set { navigateUrl = value ?? ""; } }
 		public string ImageUrl { get; set; }
 		public string Target { get; set; }
 		public bool Expanded { get; set; }

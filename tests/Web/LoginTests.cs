@@ -33,6 +33,15 @@ namespace Tests.Web
 		}
 
 		[Fact]
+		public void SiteAdministratorLogsIn()
+		{
+			var browser = app.NewClient();
+			string shell = browser.Login(WebAppFixture.SiteId.ToString(), WebAppFixture.SiteAdmin, WebAppFixture.SiteAdminPassword);
+			Assert.EndsWith("/Default.aspx", browser.LastUrl);
+			Assert.Contains("Client/frmCustomerWelcome.aspx", shell);
+		}
+
+		[Fact]
 		public void WrongPasswordIsRefused()
 		{
 			var browser = app.NewClient();

@@ -13,9 +13,33 @@ namespace Tests.Web
 	/// <summary>
 	/// The running program, started the way start.sh starts it (service stand-in, FastCGI, nginx),
 	/// on free ports, over a copy of the web root so that each run begins with a new config store.
+	/// Before the start the store gets its one site (the free edition allows one): SiteId, with a log
+	/// folder of two days of W3C logs (LogLines) and its site administrator; the program sends it
+	/// to the service on its first pass.
 	/// </summary>
-	public sealed class WebAppFixture : IDisposable
+	public class WebAppFixture : IDisposable
 	{
+		public const int SiteId = 1;
+		public const string SiteAdmin = "siteadmin";
+		public const string SiteAdminPassword = "secret";
+		public static readonly DateTime Day1 = DateTime.Today.AddDays(-2), Day2 = DateTime.Today.AddDays(-1);
+		public readonly string LogFolder = Path.Combine(Path.GetTempPath(), "sslogs" + Guid.NewGuid().ToString("N"));
+		public readonly string StatsFolder = Path.Combine(Path.GetTempPath(), "ssstats" + Guid.NewGuid().ToString("N"));
+
+		/// <summary>The W3C lines of the site's logs: date, page, client IP, user agent, referrer, status, bytes.</summary>
+		public static readonly string[][] LogLines =
+		{
+			new[] { Day1.ToString("yyyy-MM-dd"), "/index.html", "10.0.0.1", "Mozilla/5.0", "http://www.google.com/search?q=web+stats", "200", "1000" },
+			new[] { Day1.ToString("yyyy-MM-dd"), "/about.html", "10.0.0.1", "Mozilla/5.0", "-", "200", "500" },
+			new[] { Day1.ToString("yyyy-MM-dd"), "/index.html", "10.0.0.2", "Mozilla/5.0", "http://www.example.org/links.html", "200", "1000" },
+			new[] { Day2.ToString("yyyy-MM-dd"), "/index.html", "10.0.0.3", "Mozilla/5.0", "-", "200", "1000" },
+			new[] { Day2.ToString("yyyy-MM-dd"), "/products.html", "10.0.0.3", "Mozilla/5.0", "http://www.example.org/links.html", "200", "2000" },
+			new[] { Day2.ToString("yyyy-MM-dd"), "/about.html", "10.0.0.9", "Googlebot/2.1", "-", "200", "500" },
+			new[] { Day2.ToString("yyyy-MM-dd"), "/missing.html", "10.0.0.3", "Mozilla/5.0", "-", "404", "100" }
+		};
+
+		protected virtual bool WithSite { get { return true; } }
+
 		public static readonly string RepoRoot = FindRepoRoot();
 		public readonly string WebRoot = Path.Combine(Path.GetTempPath(), "ssweb" + Guid.NewGuid().ToString("N"));
 		public readonly int Port = Tests.Ftp.FtpServerFixture.FreePort();
@@ -24,9 +48,11 @@ namespace Tests.Web
 		public WebAppFixture()
 		{
 			CopyFolder(Path.Combine(RepoRoot, "006_SSWeb/src/SSWeb"), WebRoot);
-			foreach (string f in Directory.GetFiles(Path.Combine(WebRoot, "App_Data/Config"), "*.xml"))
+			foreach (string f in Directory.GetFiles(Path.Combine(WebRoot, "App_Data/Config"), "*.xml", SearchOption.AllDirectories))
 				if (Path.GetFileName(f).StartsWith("AppConfig") || Path.GetFileName(f).StartsWith("Site"))
 					File.Delete(f);
+			if (WithSite)
+				AddSite();
 			var psi = new ProcessStartInfo("/bin/bash", "-c \"exec setsid bash start.sh\"")
 			{
 				WorkingDirectory = RepoRoot,
@@ -49,12 +75,67 @@ namespace Tests.Web
 				try
 				{
 					if (client.Get("Login.aspx").Contains("txtPassword"))
+					{
+						if (WithSite)
+							WaitForSitePush();
 						return;
+					}
 				}
 				catch (Exception) { }
 				Thread.Sleep(1000);
 			}
 			throw new InvalidOperationException("The program did not start");
+		}
+
+		/// <summary>
+		/// Writes the site, its settings and its site administrator through the config store, and
+		/// its logs, before the program starts.
+		/// </summary>
+		private void AddSite()
+		{
+			Directory.CreateDirectory(LogFolder);
+			Directory.CreateDirectory(StatsFolder);
+			foreach (var day in new[] { Day1, Day2 })
+			{
+				var text = new System.Text.StringBuilder("#Software: Microsoft Internet Information Services 6.0\n#Version: 1.0\n");
+				text.Append("#Fields: date time s-ip cs-method cs-uri-stem cs-uri-query s-port cs-username c-ip cs(User-Agent) cs(Referer) sc-status sc-substatus sc-win32-status sc-bytes\n");
+				int second = 0;
+				foreach (string[] l in LogLines)
+					if (l[0] == day.ToString("yyyy-MM-dd"))
+						text.AppendFormat("{0} 10:00:{1:00} 127.0.0.1 GET {2} - 80 - {3} {4} {5} {6} 0 0 {7}\n", l[0], second++, l[1], l[2], l[3], l[4], l[5], l[6]);
+				File.WriteAllText(Path.Combine(LogFolder, "ex" + day.ToString("yyMMdd") + ".log"), text.ToString());
+			}
+
+			string config = Path.Combine(WebRoot, "App_Data/Config/");
+			string previousFile = SmarterStats.Config.AppConfigFile.AppConfigFilename;
+			string previousSites = SmarterStats.Config.SiteConfigFile.SiteConfigFileFormatString;
+			SmarterStats.Config.AppConfigFile.AppConfigFilename = config + "AppConfig.xml";
+			SmarterStats.Config.SiteConfigFile.SiteConfigFileFormatString = config + "Sites/Site{0}.xml";
+			try
+			{
+				SmarterStats.Config.ConfigServer.AddLocalHost();
+				new SmarterStats.Config.ConfigSite { ID = SiteId, ServerID = SmarterStats.Config.ConfigServer.GetAll()[0].ID, Name = "www.example.com" }.Save();
+				var settings = SmarterStats.Config.ConfigSiteSettings.GetOne(SiteId);
+				settings.DomainName = "www.example.com";
+				settings.LogFilePath = LogFolder;
+				settings.SmarterLogPath = StatsFolder;
+				settings.Save();
+				new SmarterStats.Config.ConfigUser { SiteID = SiteId, UserName = SiteAdmin, Password = SiteAdminPassword, SecurityLevel = "Admin", IsSiteOwner = true }.Save();
+			}
+			finally
+			{
+				SmarterStats.Config.AppConfigFile.AppConfigFilename = previousFile;
+				SmarterStats.Config.SiteConfigFile.SiteConfigFileFormatString = previousSites;
+			}
+		}
+
+		/// <summary>The program sends its sites to the service 15 s after it starts.</summary>
+		private void WaitForSitePush()
+		{
+			string log = Path.Combine(WebRoot, "App_Data/Logs/ServiceCommunication.log");
+			for (int i = 0; i < 60 && !(File.Exists(log) && File.ReadAllText(log).Contains("Sending site list")); i++)
+				Thread.Sleep(1000);
+			Thread.Sleep(3000);
 		}
 
 		public WebClientSession NewClient()
@@ -94,8 +175,20 @@ namespace Tests.Web
 				start.WaitForExit(10000);
 			}
 			catch { }
-			try { Directory.Delete(WebRoot, true); } catch { }
+			foreach (string d in new[] { WebRoot, LogFolder, StatsFolder })
+				try { Directory.Delete(d, true); } catch { }
 		}
+	}
+
+	/// <summary>The running program with no site yet (the first-run wizard, adding the first site).</summary>
+	public class EmptyWebAppFixture : WebAppFixture
+	{
+		protected override bool WithSite { get { return false; } }
+	}
+
+	[CollectionDefinition("WebAppEmpty")]
+	public class EmptyWebAppCollection : ICollectionFixture<EmptyWebAppFixture>
+	{
 	}
 
 	[CollectionDefinition("WebApp")]
