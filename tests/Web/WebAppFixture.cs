@@ -106,27 +106,29 @@ namespace Tests.Web
 				File.WriteAllText(Path.Combine(LogFolder, "ex" + day.ToString("yyMMdd") + ".log"), text.ToString());
 			}
 
-			string config = Path.Combine(WebRoot, "App_Data/Config/");
-			string previousFile = SmarterStats.Config.AppConfigFile.AppConfigFilename;
-			string previousSites = SmarterStats.Config.SiteConfigFile.SiteConfigFileFormatString;
+			// The store keeps its files in statics and caches: it is written from a domain of its own.
+			AppDomain domain = AppDomain.CreateDomain("seed", null, AppDomain.CurrentDomain.SetupInformation);
+			domain.SetData("config", Path.Combine(WebRoot, "App_Data/Config/"));
+			domain.SetData("logs", LogFolder);
+			domain.SetData("stats", StatsFolder);
+			domain.DoCallBack(WriteSite);
+			AppDomain.Unload(domain);
+		}
+
+		private static void WriteSite()
+		{
+			AppDomain domain = AppDomain.CurrentDomain;
+			string config = (string)domain.GetData("config");
 			SmarterStats.Config.AppConfigFile.AppConfigFilename = config + "AppConfig.xml";
 			SmarterStats.Config.SiteConfigFile.SiteConfigFileFormatString = config + "Sites/Site{0}.xml";
-			try
-			{
-				SmarterStats.Config.ConfigServer.AddLocalHost();
-				new SmarterStats.Config.ConfigSite { ID = SiteId, ServerID = SmarterStats.Config.ConfigServer.GetAll()[0].ID, Name = "www.example.com" }.Save();
-				var settings = SmarterStats.Config.ConfigSiteSettings.GetOne(SiteId);
-				settings.DomainName = "www.example.com";
-				settings.LogFilePath = LogFolder;
-				settings.SmarterLogPath = StatsFolder;
-				settings.Save();
-				new SmarterStats.Config.ConfigUser { SiteID = SiteId, UserName = SiteAdmin, Password = SiteAdminPassword, SecurityLevel = "Admin", IsSiteOwner = true }.Save();
-			}
-			finally
-			{
-				SmarterStats.Config.AppConfigFile.AppConfigFilename = previousFile;
-				SmarterStats.Config.SiteConfigFile.SiteConfigFileFormatString = previousSites;
-			}
+			SmarterStats.Config.ConfigServer.AddLocalHost();
+			new SmarterStats.Config.ConfigSite { ID = SiteId, ServerID = SmarterStats.Config.ConfigServer.GetAll()[0].ID, Name = "www.example.com" }.Save();
+			var settings = SmarterStats.Config.ConfigSiteSettings.GetOne(SiteId);
+			settings.DomainName = "www.example.com";
+			settings.LogFilePath = (string)domain.GetData("logs");
+			settings.SmarterLogPath = (string)domain.GetData("stats");
+			settings.Save();
+			new SmarterStats.Config.ConfigUser { SiteID = SiteId, UserName = SiteAdmin, Password = SiteAdminPassword, SecurityLevel = "Admin", IsSiteOwner = true }.Save();
 		}
 
 		/// <summary>The program sends its sites to the service 15 s after it starts.</summary>
