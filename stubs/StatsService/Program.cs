@@ -4,12 +4,15 @@
 //   mono StatsService.exe [port] [service key | path of the web app's AppConfig.xml]
 // The key is the ServiceKey of the server record the web interface sends as AuthString.
 // Given a file, the service reads the ServiceKey of its server record with IP 127.0.0.1
-// (the local host the config store creates) at each check, so the file may appear later.
+// (the local host the config store creates) at each check, so the file may appear later,
+// and the spider names of the Spiders.xml beside it (the web app's App_Data/Config).
+// Paths the web app sends may hold backslashes: run it with MONO_IOMAP=all.
 namespace StatsService
 {
 	using System;
 	using System.Collections;
 	using System.IO;
+	using System.Linq;
 	using System.Runtime.Remoting;
 	using System.Runtime.Remoting.Channels;
 	using System.Runtime.Remoting.Channels.Tcp;
@@ -21,6 +24,7 @@ namespace StatsService
 	{
 		private static string key = "";
 		private static string keyFile;
+		private static MarshalByRefObject siteList, query;
 
 		public static void Main(string[] args)
 		{
@@ -31,10 +35,17 @@ namespace StatsService
 		}
 
 		/// <summary>
-		/// Registers the channel and the two objects; unregister the channel returned to stop.
+		/// Registers the channel and the two objects, as a new instance that knows no site yet;
+		/// unregister the channel returned to stop.
 		/// </summary>
 		public static TcpServerChannel Start(int port, string keyOrFile)
 		{
+			if (siteList != null)
+			{
+				RemotingServices.Disconnect(siteList);
+				RemotingServices.Disconnect(query);
+			}
+			lock (SiteList.Sites) SiteList.Sites.Clear();
 			keyFile = File.Exists(keyOrFile) || keyOrFile.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? keyOrFile : null;
 			key = keyOrFile;
 			Hashtable props = new Hashtable();
@@ -45,8 +56,8 @@ namespace StatsService
 			provider.TypeFilterLevel = TypeFilterLevel.Full;
 			TcpServerChannel channel = new TcpServerChannel(props, provider);
 			ChannelServices.RegisterChannel(channel, false);
-			RemotingServices.Marshal(new SiteList(), "SiteList");
-			RemotingServices.Marshal(new SSQuery(), "SSQuery");
+			RemotingServices.Marshal(siteList = new SiteList(), "SiteList");
+			RemotingServices.Marshal(query = new SSQuery(), "SSQuery");
 			return channel;
 		}
 
@@ -59,6 +70,16 @@ namespace StatsService
 			doc.Load(keyFile);
 			XmlNode n = doc.SelectSingleNode("//*[local-name()='RemoteServer'][*[local-name()='IP']='127.0.0.1']/*[local-name()='ServiceKey']");
 			return n == null ? null : n.InnerText;
+		}
+
+		/// <summary>the Name of each Spider element of the Spiders.xml beside the AppConfig.xml (none without it)</summary>
+		public static string[] Spiders()
+		{
+			string file = keyFile == null ? null : Path.Combine(Path.GetDirectoryName(Path.GetFullPath(keyFile)), "Spiders.xml");
+			if (file == null || !File.Exists(file)) return new string[0];
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			return doc.SelectNodes("//*[local-name()='Spider']/@Name").Cast<XmlNode>().Select(n => n.Value).Where(n => n.Length > 0).ToArray();
 		}
 
 		/// <summary>throws "not authorized" unless the key is the service key</summary>

@@ -6,6 +6,9 @@
 // and computes each function's table from the sites kept by SiteList and the hits of their
 // logs. A function is one entry of the Functions table (report functions take
 // (siteID,'start','end',maxrows[,...]) and read Call.Hits); an unknown one throws.
+// A report table (Call.Report) loses the rows whose text key (column 0) matches a line of
+// the Filters variable and gets FooterData: total, average, other (rows past maxrows) and
+// filter (rows filtered) over its number columns.
 namespace StatsService
 {
 	using System;
@@ -36,6 +39,14 @@ namespace StatsService
 		public List<string> Args = new List<string>();
 		public string[] Variables;
 		public QueryDataReturn Result;
+		public bool Report;
+
+		/// <summary>the value of the variable "name=value" the web app sent, or ""</summary>
+		public string Variable(string name)
+		{
+			string v = Variables.FirstOrDefault(s => s.StartsWith(name + "=", StringComparison.OrdinalIgnoreCase));
+			return v == null ? "" : v.Substring(name.Length + 1);
+		}
 
 		public int Int(int i) { return int.Parse(Args[i]); }
 		public DateTime Start { get { return SSQuery.ParseDate(Args[1]); } }
@@ -71,6 +82,13 @@ namespace StatsService
 			return s.Hits.Where(h => h.Date.Date >= start && h.Date.Date <= end).ToList();
 		}
 
+		/// <summary>the day totals of a site between Start and End, new logs read first</summary>
+		public List<KeyValuePair<DateTime, SmarterStats.Data.SmarterLogs.DailyTotalStatsFilePartItem[]>> Days(Site s)
+		{
+			if (s.Status == "") s.Import();
+			return s.DayTotals(Start, End);
+		}
+
 		/// <summary>the hits of the site of argument 0 between Start and End</summary>
 		public List<Hit> Hits
 		{
@@ -83,7 +101,7 @@ namespace StatsService
 	/// The remote object SSQuery (IQuery, ITask).
 	/// </summary>
 	///-------------------------------------------------------------
-	public class SSQuery : MarshalByRefObject, IQuery, ITask
+	public partial class SSQuery : MarshalByRefObject, IQuery, ITask
 	{
 		/// <summary>the service's processing and importing settings (config_server)</summary>
 		private static readonly Dictionary<string, string> Config = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -203,10 +221,21 @@ namespace StatsService
 			{ "fActivityGrandTotalForAllSites", ActivityGrandTotal },
 			{ "fActivityGrandTotalForSite", ActivityGrandTotal },
 			{ "fBandwidthGrandTotalForAllSites", c => Rows(Table(c, "SiteID", typeof(int), "SiteName", typeof(string), "RawBandwidth", typeof(long)),
-				c.Sites.Select(s => new object[] { s.SiteID, s.DomainName, c.HitsOf(s).Sum(h => h.Bytes + h.BytesIn) }).ToArray()) },
+				c.Sites.Select(s => new object[] { s.SiteID, s.DomainName, c.Days(s).Sum(d => d.Value[1].Bandwidth) }).ToArray()) },
 			{ "fBandwidthGrandTotalForSite", c => Functions["fBandwidthGrandTotalForAllSites"](c) },
 			{ "fTopFilesNoDefault", c => PerKey(c, "URIStemText", h => h.Page) },
 			{ "fWelcomePageVar1", WelcomePage },
+			{ "fActivityByDay", ActivityByDay },
+			{ "fTopPages", c => PerKey(c, "Page", h => h.Page, IsView) },
+			{ "fTopEntryPages", c => PerVisit(c, "Page", v => v.Where(IsView).Select(h => h.Page).FirstOrDefault()) },
+			{ "fTopReferrers", c => PerVisit(c, "ReferrerHost", v => v[0].Referrer == "" ? "21C077A7A4A14016825A775187E5D0D0" : Entry(c, v)) },
+			{ "fTopSearchEngines", c => PerVisit(c, "SearchEngineName", v => Entry(c, v) == null || Phrase(v[0]) == "" ? null : Engine(v[0])) },
+			{ "fTopSearchPhrases", c => PerVisit(c, "Phrase", v => Entry(c, v) == null || Phrase(v[0]) == "" ? null : Phrase(v[0])) },
+			{ "fTopBrowsers", Browsers },
+			{ "fTopStatusCodes", c => PerKey(c, "StatusCode", h => h.Status.ToString()) },
+			{ "fTopIPs", c => PerKey(c, "IPAddress", h => h.ClientIP) },
+			{ "fTopFileTypes", c => PerKey(c, "FileType", h => Extension(h).TrimStart('.').ToLowerInvariant(), h => Extension(h) != "") },
+			{ "fTopPagesSpider", TopPagesSpider },
 			#endregion
 		};
 
@@ -332,10 +361,9 @@ namespace StatsService
 			string cols = m.Groups["cols"].Value.Trim();
 			dt = cols == "*" ? dv.ToTable() : dv.ToTable(false, cols.Split(',').Select(s => s.Trim()).ToArray());
 			int maxRows;
-			if (c.Args.Count >= 4 && int.TryParse(c.Args[3], out maxRows) && maxRows > 0)
-			{
-				while (dt.Rows.Count > maxRows) dt.Rows.RemoveAt(maxRows);
-			}
+			if (c.Args.Count < 4 || !int.TryParse(c.Args[3], out maxRows)) maxRows = 0;
+			if (c.Report) r.FooterData = Footer(dt, Filter(dt, c.Variable("Filters")), maxRows);
+			while (maxRows > 0 && dt.Rows.Count > maxRows) dt.Rows.RemoveAt(maxRows);
 			r.TableData = dt;
 			return r;
 		}
@@ -407,19 +435,24 @@ namespace StatsService
 			return new DateTime(d.Year, d.Month, d.Day, 0, 0, 0, DateTimeKind.Utc).ToFileTimeUtc();
 		}
 
-		/// <summary>a page view: a page extension of the defaults, or a folder</summary>
-		private static bool IsView(Hit h)
+		/// <summary>the extension of the hit's file (".htm"), or ""</summary>
+		private static string Extension(Hit h)
 		{
 			int dot = h.Page.LastIndexOf('.');
-			string ext = dot > h.Page.LastIndexOf('/') ? h.Page.Substring(dot) : "";
-			return h.Page.EndsWith("/") || SiteList.PageExtensions.Contains(ext, StringComparer.OrdinalIgnoreCase);
+			return dot > h.Page.LastIndexOf('/') ? h.Page.Substring(dot) : "";
+		}
+
+		/// <summary>a page view: a page extension of the defaults, or a folder</summary>
+		public static bool IsView(Hit h)
+		{
+			return h.Page.EndsWith("/") || SiteList.PageExtensions.Contains(Extension(h), StringComparer.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
 		/// The visits among the hits: the hits of one client (IP and user agent) with no gap
 		/// longer than the session timeout.
 		/// </summary>
-		private static List<List<Hit>> Visits(IEnumerable<Hit> hits)
+		public static List<List<Hit>> Visits(IEnumerable<Hit> hits)
 		{
 			int timeout;
 			lock (Config) timeout = int.Parse(Config["DefaultSessionTimeout"]);
@@ -441,9 +474,10 @@ namespace StatsService
 		/// the key column, Hits, Views, Visits (visits that made such a hit) and Bandwidth,
 		/// most hits first.
 		/// </summary>
-		private static DataTable PerKey(Call c, string keyColumn, Func<Hit, string> key)
+		private static DataTable PerKey(Call c, string keyColumn, Func<Hit, string> key, Func<Hit, bool> where = null)
 		{
-			List<Hit> hits = c.Hits;
+			c.Report = true;
+			List<Hit> hits = c.Hits.Where(where ?? (h => true)).ToList();
 			Dictionary<string, int> visits = Visits(hits).SelectMany(v => v.Select(key).Distinct()).GroupBy(k => k).ToDictionary(g => g.Key, g => g.Count());
 			return Rows(Table(c, keyColumn, typeof(string), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long), "Bandwidth", typeof(double)),
 				hits.GroupBy(key).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count(), (long)g.Count(IsView), (long)visits[g.Key], (double)g.Sum(h => h.Bytes) }).ToArray());
@@ -604,49 +638,48 @@ namespace StatsService
 			return Rows(Table(c, "Ticket", typeof(string)), new object[] { ticket });
 		}
 
+		/// <summary>per site: the sums of the day totals files over the days asked</summary>
 		private static DataTable ActivityGrandTotal(Call c)
 		{
 			DataTable dt = Table(c, "SiteID", typeof(int), "SiteName", typeof(string), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long),
 				"BandwidthBytes", typeof(long), "RawBandwidthBytes", typeof(long));
 			foreach (Site s in c.Sites)
 			{
-				List<Hit> hits = c.HitsOf(s);
-				dt.Rows.Add(s.SiteID, s.DomainName, (long)hits.Count, (long)hits.Count(IsView), (long)Visits(hits).Count, hits.Sum(h => h.Bytes), hits.Sum(h => h.Bytes + h.BytesIn));
+				var days = c.Days(s);
+				dt.Rows.Add(s.SiteID, s.DomainName, days.Sum(d => (long)d.Value[0].Hits), days.Sum(d => (long)d.Value[0].PageViews), days.Sum(d => (long)d.Value[0].Sessions),
+					days.Sum(d => d.Value[0].Bandwidth), days.Sum(d => d.Value[1].Bandwidth));
 			}
 			return dt;
 		}
 
 		/// <summary>
-		/// fWelcomePageVar1: the dashboard's tables in MultiResultTables (activitybyday,
-		/// topreferrers, searchengines, searchphrases, toppages); TableData is activitybyday.
-		/// A search is a referrer from another host with a q, p or query parameter.
+		/// fWelcomePageVar1: the dashboard's tables in MultiResultTables (activitybyday from the
+		/// day totals files, topreferrers, searchengines, searchphrases, toppages, each without
+		/// the rows the Filters variable filters); TableData is activitybyday.
 		/// </summary>
 		private static DataTable WelcomePage(Call c)
 		{
 			Site s = c.SiteOf(0);
 			List<Hit> hits = c.HitsOf(s);
-			List<List<Hit>> visits = Visits(hits);
-			Func<Hit, string> phrase = h =>
-			{
-				Match m = Regex.Match(h.Referrer, "[?&](q|p|query)=([^&]*)", RegexOptions.IgnoreCase);
-				return m.Success ? Uri.UnescapeDataString(m.Groups[2].Value.Replace('+', ' ')) : "";
-			};
-			List<Hit> entries = visits.Select(v => v[0]).Where(h => Host(h.Referrer) != "" && Host(h.Referrer) != s.DomainName.ToLowerInvariant()).ToList();
-			List<Hit> searches = entries.Where(h => phrase(h) != "").ToList();
+			List<Hit> entries = Visits(hits).Select(v => Entry(c, v) == null ? null : v[0]).Where(h => h != null).ToList();
+			List<Hit> searches = entries.Where(h => Phrase(h) != "").ToList();
 
 			Hashtable tables = new Hashtable();
 			tables["activitybyday"] = Rows(Table(c, "Date", typeof(long), "bandwidth", typeof(double), "Visits", typeof(long), "Views", typeof(long)),
-				hits.GroupBy(h => h.Date.Date).OrderBy(g => g.Key).Select(g => new object[] { Day(g.Key), (double)g.Sum(h => h.Bytes),
-					(long)visits.Count(v => v[0].Date.Date == g.Key), (long)g.Count(IsView) }).ToArray());
+				c.Days(s).Select(d => new object[] { Day(d.Key), (double)d.Value[0].Bandwidth, (long)d.Value[0].Sessions, (long)d.Value[0].PageViews }).ToArray());
 			tables["topreferrers"] = Rows(Table(c, "ReferrerHost", typeof(string), "Visits", typeof(long)),
 				entries.GroupBy(h => Host(h.Referrer)).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
 			tables["searchengines"] = Rows(Table(c, "SearchEngineName", typeof(string), "Visits", typeof(long)),
-				searches.GroupBy(h => Regex.Replace(Host(h.Referrer), "^www\\.", "")).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
+				searches.GroupBy(Engine).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
 			tables["searchphrases"] = Rows(Table(c, "Phrase", typeof(string), "Visits", typeof(long)),
-				searches.GroupBy(phrase).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
+				searches.GroupBy(Phrase).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
 			tables["toppages"] = Rows(Table(c, "URIStemText", typeof(string), "Hits", typeof(long)),
 				hits.Where(IsView).GroupBy(h => h.Page).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
-			foreach (DictionaryEntry e in tables) ((DataTable)e.Value).TableName = (string)e.Key;
+			foreach (DictionaryEntry e in tables)
+			{
+				((DataTable)e.Value).TableName = (string)e.Key;
+				Filter((DataTable)e.Value, c.Variable("Filters"));
+			}
 			c.Result.MultiResultTables = tables;
 			return (DataTable)tables["activitybyday"];
 		}

@@ -1,13 +1,35 @@
 // Stand-in for the back-end statistics service: the SiteList remoting object and the
-// sites it keeps, as the web interface pushes them (SiteUpdate, FullSiteUpdate).
+// sites it keeps, as the web interface pushes them (SiteUpdate, FullSiteUpdate). A site's
+// import settings (time zone, query-string options, default documents, exclusions) apply
+// to the hits as its logs are read, and each day's totals go to the DailyTotalStatsFile of
+// its month in the site's SmarterLogPath.
 namespace StatsService
 {
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
+	using System.Net;
+	using System.Text.RegularExpressions;
 	using System.Threading;
+	using EvbeDex.Common;
+	using EvbeDex.Common.TimeZone;
+	using SmarterStats.Data.SmarterLogs;
 	using SmarterStats.Interface;
+	using SStatSvc.Utility;
+
+	///-------------------------------------------------------------
+	/// <summary>
+	/// The day totals file of a month; a day's part is put in by its index (day of month - 1).
+	/// </summary>
+	///-------------------------------------------------------------
+	public class DayTotalsFile : DailyTotalStatsFile
+	{
+		public void SetDay(int index, DailyTotalStatsFilePart part)
+		{
+			DayParts[index] = part;
+		}
+	}
 
 	///-------------------------------------------------------------
 	/// <summary>
@@ -47,6 +69,12 @@ namespace StatsService
 		public string CurrentAction { get { return F[12]; } }
 		public string MoveSmarterLogPath { get { return F[15]; } }
 
+		/// <summary>field i of the record, "" past its end</summary>
+		public string Field(int i)
+		{
+			return i < F.Length ? F[i] : "";
+		}
+
 		/// <summary>a snapshot of the hits read so far</summary>
 		public List<Hit> Hits
 		{
@@ -68,6 +96,7 @@ namespace StatsService
 					return;
 				}
 				Errors = "";
+				HashSet<DateTime> days = new HashSet<DateTime>();
 				foreach (string path in Directory.GetFiles(LogFilePath, LogFileWildcard).OrderBy(p => p))
 				{
 					string name = Path.GetFileName(path);
@@ -80,8 +109,11 @@ namespace StatsService
 					History[name] = f;
 					try
 					{
-						List<Hit> hits = W3CLog.Read(path, out f.RowsParsed, out f.RowsSkipped);
+						List<Hit> read = W3CLog.Read(path, out f.RowsParsed, out f.RowsSkipped);
+						List<Hit> hits = read.Where(Keeps).ToList();
+						f.RowsSkipped += read.Count - hits.Count;
 						HitsByFile[name] = hits;
+						days.UnionWith(hits.Select(h => h.Date.Date));
 						f.RowsProcessed = hits.Count;
 						f.LastTimeStampHolder = f.LastTimeStamp = hits.Count == 0 ? 0 : hits.Max(h => h.Date).ToFileTimeUtc();
 					}
@@ -90,20 +122,131 @@ namespace StatsService
 						Errors += "Could not read " + path + ": " + ex.Message + "\r\n";
 					}
 				}
+				SaveDayTotals(days);
 				Status = action;
 				StatusData = "";
 			}
 		}
 
-		/// <summary>forgets every hit and every imported file</summary>
+		/// <summary>forgets every hit, every imported file and the day totals files</summary>
 		public void Reset()
 		{
 			lock (this)
 			{
 				History.Clear();
 				HitsByFile.Clear();
+				if (SmarterLogPath.Length > 0 && Directory.Exists(SmarterLogPath))
+				{
+					foreach (string file in Directory.GetFiles(SmarterLogPath, "DailyTotals.stat", SearchOption.AllDirectories)) File.Delete(file);
+				}
 			}
 		}
+
+		#region import settings
+		/// <summary>
+		/// Brings a hit read from the log into the site's terms (time zone, ";..." stripped,
+		/// ignored query-string items dropped, default documents as their folder) and tells
+		/// whether the exclusions keep it: directories (DirectoryExcludeList), files
+		/// (FileExcludeList), host headers and IPs or ranges ("a-b"), each list comma-separated,
+		/// where a ">>value<<" item includes (only included values are kept once one is listed).
+		/// </summary>
+		public bool Keeps(Hit h)
+		{
+			int zone;
+			h.Date = TimeZoneImporter.GetValidTimeZone(int.TryParse(Field(20).TrimStart('T'), out zone) ? zone : 85, true).ConvertFromUtc(h.Date);
+			if (Field(42) == "True" && h.Page.IndexOf(';') >= 0) h.Page = h.Page.Substring(0, h.Page.IndexOf(';'));
+			string[] ignored = Field(41).Split(new char[] { ',', ';', ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			h.Query = string.Join("&", h.Query.Split('&').Where(p => p.Length > 0 && !ignored.Contains(p.Split('=')[0], StringComparer.OrdinalIgnoreCase)));
+			int slash = h.Page.LastIndexOf('/');
+			if (Field(43).Split(';').Contains(h.Page.Substring(slash + 1), StringComparer.OrdinalIgnoreCase)) h.Page = h.Page.Substring(0, slash + 1);
+			return Passes(Field(40), d => (h.Page + "/").StartsWith(("/" + d.Trim('/') + "/").Replace("//", "/"), StringComparison.OrdinalIgnoreCase))
+				&& Passes(Field(46), f => Like(h.Page, f))
+				&& Passes(Field(44), hh => Like(h.Host, hh))
+				&& Passes(Field(21), ip => InRange(h.ClientIP, ip));
+		}
+
+		private static bool Passes(string list, Func<string, bool> matches)
+		{
+			string[] items = list.Split(',').Select(i => i.Trim()).Where(i => i.Length > 0).ToArray();
+			string[] includes = items.Where(i => i.Length > 4 && i.StartsWith(">>") && i.EndsWith("<<")).ToArray();
+			return !items.Except(includes).Any(matches) && (includes.Length == 0 || includes.Any(i => matches(i.Substring(2, i.Length - 4))));
+		}
+
+		/// <summary>the value matches the pattern, whose * or % stand for any text (no case)</summary>
+		public static bool Like(string value, string pattern)
+		{
+			return Regex.IsMatch(value, "^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("%", ".*") + "$", RegexOptions.IgnoreCase);
+		}
+
+		private static bool InRange(string ip, string range)
+		{
+			string[] ends = range.Split('-');
+			IPAddress a, lo, hi;
+			if (!IPAddress.TryParse(ip, out a) || !IPAddress.TryParse(ends[0].Trim(), out lo) || !IPAddress.TryParse(ends[ends.Length - 1].Trim(), out hi)) return false;
+			long n = ConvertHelper.IPToLong(a);
+			return n >= ConvertHelper.IPToLong(lo) && n <= ConvertHelper.IPToLong(hi);
+		}
+		#endregion
+
+		#region day totals
+		/// <summary>the day totals file of the month of a day (FileHelper's monthly stat file)</summary>
+		private string DayTotalsPath(DateTime day)
+		{
+			return FileHelper.GetSaveFileByMonth("DailyTotals", SmarterLogPath, day, true).Replace('\\', Path.DirectorySeparatorChar);
+		}
+
+		/// <summary>
+		/// Writes the totals of each of these days, from all the site's hits of that day: item
+		/// "Total" (hits, visits begun that day, page views, bytes sent) and item "Raw" (the same
+		/// with bytes sent and received).
+		/// </summary>
+		private void SaveDayTotals(IEnumerable<DateTime> days)
+		{
+			if (SmarterLogPath.Length == 0) return;
+			List<Hit> all = Hits;
+			List<List<Hit>> visits = SSQuery.Visits(all);
+			foreach (IGrouping<string, DateTime> month in days.GroupBy(DayTotalsPath))
+			{
+				DayTotalsFile file = new DayTotalsFile();
+				file.Open(SmarterLogPath, month.Key, 5);
+				foreach (DateTime day in month)
+				{
+					List<Hit> hits = all.Where(h => h.Date.Date == day).ToList();
+					DailyTotalStatsFilePart part = new DailyTotalStatsFilePart { Changed = true, Header = new StandardHeader("DTSF", 1, day) };
+					foreach (string key in new[] { "Total", "Raw" })
+					{
+						part.WrapperLookup[key] = new DailyTotalStatsFilePartItem { Value = key, Hits = hits.Count, Sessions = visits.Count(v => v[0].Date.Date == day),
+							PageViews = hits.Count(SSQuery.IsView), Bandwidth = hits.Sum(h => key == "Raw" ? h.Bytes + h.BytesIn : h.Bytes) };
+					}
+					file.SetDay(day.Day - 1, part);
+				}
+				file.CommitToDisk();
+				file.Close();
+			}
+		}
+
+		/// <summary>the "Total" and "Raw" items of each day from start to end that has totals, read back from the files</summary>
+		public List<KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>> DayTotals(DateTime start, DateTime end)
+		{
+			List<KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>> list = new List<KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>>();
+			DailyTotalStatsFile file = null;
+			lock (this)
+			{
+				for (DateTime day = start.Date; SmarterLogPath.Length > 0 && day <= end.Date; day = day.AddDays(1))
+				{
+					if (file == null || file.Filename != DayTotalsPath(day))
+					{
+						file = new DailyTotalStatsFile();
+						file.Open(SmarterLogPath, DayTotalsPath(day), 5);
+					}
+					DailyTotalStatsFilePart part = file.GetForDay(day.Day - 1);
+					if (part != null)
+						list.Add(new KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>(day, new[] { (DailyTotalStatsFilePartItem)part.WrapperLookup["Total"], (DailyTotalStatsFilePartItem)part.WrapperLookup["Raw"] }));
+				}
+			}
+			return list;
+		}
+		#endregion
 
 		/// <summary>
 		/// Copies the site's SmarterLogs folder to the move destination.

@@ -19,6 +19,7 @@ namespace StatsService
 		public string Query = "";	// cs-uri-query
 		public string Referrer = "";	// cs(Referer)
 		public string ClientIP = "";	// c-ip
+		public string Host = "";	// cs-host
 		public string UserAgent = "";	// cs(User-Agent)
 		public int Status;			// sc-status
 		public long Bytes;			// sc-bytes
@@ -91,6 +92,7 @@ namespace StatsService
 					case "cs-uri-query": h.Query = v; break;
 					case "cs(referer)": h.Referrer = v; break;
 					case "c-ip": h.ClientIP = v; break;
+					case "cs-host": h.Host = v; break;
 					case "cs(user-agent)": h.UserAgent = v.Replace('+', ' '); break;
 					case "sc-status": int.TryParse(v, out h.Status); break;
 					case "sc-bytes": long.TryParse(v, out h.Bytes); break;

@@ -1,0 +1,135 @@
+// Stand-in for the back-end statistics service: the report table functions that
+// App_Data/Config/ReportConfig.xml names (the QueryTable of each report item), computed from
+// the site's hits or its day totals files, and the filter set and footer of report tables.
+namespace StatsService
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Data;
+	using System.Linq;
+	using System.Text.RegularExpressions;
+
+	public partial class SSQuery
+	{
+		#region filter sets and footers
+		/// <summary>
+		/// Deletes the rows whose text key (column 0) matches a line of the filter set (the
+		/// Filters variable: one pattern a line, * or % for any text); returns how many went.
+		/// </summary>
+		private static long Filter(DataTable dt, string filters)
+		{
+			string[] patterns = filters.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Trim()).Where(f => f.Length > 0).ToArray();
+			if (patterns.Length == 0 || dt.Columns.Count == 0 || dt.Columns[0].DataType != typeof(string)) return 0;
+			DataRow[] gone = dt.Select().Where(row => patterns.Any(p => Site.Like((string)row[0], p))).ToArray();
+			foreach (DataRow row in gone) row.Delete();
+			dt.AcceptChanges();
+			return gone.Length;
+		}
+
+		/// <summary>
+		/// The footer rows the renderer reads, keyed by column 0: total and average of each
+		/// number column after the key, then other (rows past maxRows) and filter (rows the
+		/// filter set took), their count in column 1.
+		/// </summary>
+		private static DataTable Footer(DataTable dt, long filtered, int maxRows)
+		{
+			DataTable f = new DataTable("footer");
+			f.Columns.Add("Type", typeof(string));
+			List<DataColumn> cols = dt.Columns.Cast<DataColumn>().Skip(1).Where(col => col.DataType == typeof(long) || col.DataType == typeof(double)).ToList();
+			foreach (DataColumn col in cols) f.Columns.Add(col.ColumnName, typeof(long));
+			long[] totals = cols.Select(col => dt.Rows.Cast<DataRow>().Sum(row => Convert.ToInt64(row[col]))).ToArray();
+			f.Rows.Add(new object[] { "total" }.Concat(totals.Cast<object>()).ToArray());
+			f.Rows.Add(new object[] { "average" }.Concat(totals.Select(t => (object)(dt.Rows.Count == 0 ? 0 : t / dt.Rows.Count))).ToArray());
+			foreach (KeyValuePair<string, long> count in new Dictionary<string, long> { { "other", maxRows > 0 ? Math.Max(0, dt.Rows.Count - maxRows) : 0 }, { "filter", filtered } })
+			{
+				object[] row = Enumerable.Repeat((object)0L, f.Columns.Count).ToArray();
+				row[0] = count.Key;
+				if (row.Length > 1) row[1] = count.Value;
+				f.Rows.Add(row);
+			}
+			return f;
+		}
+		#endregion
+
+		#region visits, referrers and searches
+		/// <summary>
+		/// A report table of the visits of the call grouped by a key of each visit (null leaves
+		/// the visit out): the key column, Visits and Views (page views in those visits).
+		/// </summary>
+		private static DataTable PerVisit(Call c, string keyColumn, Func<List<Hit>, string> key)
+		{
+			c.Report = true;
+			return Rows(Table(c, keyColumn, typeof(string), "Visits", typeof(long), "Views", typeof(long)),
+				Visits(c.Hits).Select(v => new { Key = key(v), Views = (long)v.Count(IsView) }).Where(v => v.Key != null).GroupBy(v => v.Key)
+					.OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count(), g.Sum(v => v.Views) }).ToArray());
+		}
+
+		/// <summary>the referring host of a visit that came from another site, or null</summary>
+		private static string Entry(Call c, List<Hit> visit)
+		{
+			string host = Host(visit[0].Referrer);
+			return host == "" || host == c.SiteOf(0).DomainName.ToLowerInvariant() ? null : host;
+		}
+
+		/// <summary>the search phrase of a referrer (its q, p or query parameter), or ""</summary>
+		private static string Phrase(Hit h)
+		{
+			Match m = Regex.Match(h.Referrer, "[?&](q|p|query)=([^&]*)", RegexOptions.IgnoreCase);
+			return m.Success ? Uri.UnescapeDataString(m.Groups[2].Value.Replace('+', ' ')) : "";
+		}
+
+		/// <summary>the search engine of a referrer: its host without "www."</summary>
+		private static string Engine(Hit h)
+		{
+			return Regex.Replace(Host(h.Referrer), "^www\\.", "");
+		}
+		#endregion
+
+		#region agents
+		/// <summary>user agent tokens and the browser each names, the first found wins</summary>
+		private static readonly string[,] BrowserTokens =
+		{
+			{ "Edg/", "Edge" }, { "OPR/", "Opera" }, { "Opera", "Opera" }, { "Chrome/", "Chrome" }, { "Firefox/", "Firefox" },
+			{ "MSIE", "Internet Explorer" }, { "Trident/", "Internet Explorer" }, { "Safari/", "Safari" }
+		};
+
+		/// <summary>the spider of Spiders.xml whose name the user agent holds, or null</summary>
+		private static string Spider(string[] spiders, Hit h)
+		{
+			return spiders.FirstOrDefault(s => h.UserAgent.IndexOf(s, StringComparison.OrdinalIgnoreCase) >= 0);
+		}
+
+		/// <summary>fTopBrowsers: hits and visits by browser; spiders, no agent and unknown agents by the codes the renderer names</summary>
+		private static DataTable Browsers(Call c)
+		{
+			string[] spiders = Program.Spiders();
+			return PerKey(c, "Browser", h =>
+			{
+				if (h.UserAgent == "") return "49DF74070B8A4afc9BDEDFF2A48E5451";
+				if (Spider(spiders, h) != null) return "41406E01F8614e7eB2AE456551D96204";
+				for (int i = 0; i < BrowserTokens.GetLength(0); i++)
+				{
+					if (h.UserAgent.IndexOf(BrowserTokens[i, 0], StringComparison.OrdinalIgnoreCase) >= 0) return BrowserTokens[i, 1];
+				}
+				return "BC64A5A6276440f6AF7830FA776D157C";
+			});
+		}
+
+		/// <summary>fTopPagesSpider: the pages spiders asked for; the SpiderFilter variable keeps one spider's</summary>
+		private static DataTable TopPagesSpider(Call c)
+		{
+			string[] spiders = Program.Spiders();
+			string only = c.Variable("SpiderFilter");
+			return PerKey(c, "Page", h => h.Page, h => only == "" ? Spider(spiders, h) != null : Spider(new[] { only }, h) != null);
+		}
+		#endregion
+
+		/// <summary>fActivityByDay: hits, views, visits and bandwidth of each day, from the day totals files</summary>
+		private static DataTable ActivityByDay(Call c)
+		{
+			c.Report = true;
+			return Rows(Table(c, "Date", typeof(long), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long), "Bandwidth", typeof(double)),
+				c.Days(c.SiteOf(0)).Select(d => new object[] { Day(d.Key), (long)d.Value[0].Hits, (long)d.Value[0].PageViews, (long)d.Value[0].Sessions, (double)d.Value[0].Bandwidth }).ToArray());
+		}
+	}
+}
