@@ -83,7 +83,7 @@ namespace StatsService
 		}
 
 		/// <summary>the day totals of a site between Start and End, new logs read first</summary>
-		public List<KeyValuePair<DateTime, SmarterStats.Data.SmarterLogs.DailyTotalStatsFilePartItem[]>> Days(Site s)
+		public List<DayTotal> Days(Site s)
 		{
 			if (s.Status == "") s.Import();
 			return s.DayTotals(Start, End);
@@ -221,7 +221,7 @@ namespace StatsService
 			{ "fActivityGrandTotalForAllSites", ActivityGrandTotal },
 			{ "fActivityGrandTotalForSite", ActivityGrandTotal },
 			{ "fBandwidthGrandTotalForAllSites", c => Rows(Table(c, "SiteID", typeof(int), "SiteName", typeof(string), "RawBandwidth", typeof(long)),
-				c.Sites.Select(s => new object[] { s.SiteID, s.DomainName, c.Days(s).Sum(d => d.Value[1].Bandwidth) }).ToArray()) },
+				c.Sites.Select(s => new object[] { s.SiteID, s.DomainName, c.Days(s).Sum(d => d.Raw.Bandwidth) }).ToArray()) },
 			{ "fBandwidthGrandTotalForSite", c => Functions["fBandwidthGrandTotalForAllSites"](c) },
 			{ "fTopFilesNoDefault", c => PerKey(c, "URIStemText", h => h.Page) },
 			{ "fWelcomePageVar1", WelcomePage },
@@ -645,9 +645,9 @@ namespace StatsService
 				"BandwidthBytes", typeof(long), "RawBandwidthBytes", typeof(long));
 			foreach (Site s in c.Sites)
 			{
-				var days = c.Days(s);
-				dt.Rows.Add(s.SiteID, s.DomainName, days.Sum(d => (long)d.Value[0].Hits), days.Sum(d => (long)d.Value[0].PageViews), days.Sum(d => (long)d.Value[0].Sessions),
-					days.Sum(d => d.Value[0].Bandwidth), days.Sum(d => d.Value[1].Bandwidth));
+				List<DayTotal> days = c.Days(s);
+				dt.Rows.Add(s.SiteID, s.DomainName, days.Sum(d => (long)d.Total.Hits), days.Sum(d => (long)d.Total.PageViews), days.Sum(d => (long)d.Total.Sessions),
+					days.Sum(d => d.Total.Bandwidth), days.Sum(d => d.Raw.Bandwidth));
 			}
 			return dt;
 		}
@@ -666,7 +666,7 @@ namespace StatsService
 
 			Hashtable tables = new Hashtable();
 			tables["activitybyday"] = Rows(Table(c, "Date", typeof(long), "bandwidth", typeof(double), "Visits", typeof(long), "Views", typeof(long)),
-				c.Days(s).Select(d => new object[] { Day(d.Key), (double)d.Value[0].Bandwidth, (long)d.Value[0].Sessions, (long)d.Value[0].PageViews }).ToArray());
+				c.Days(s).Select(d => new object[] { Day(d.Day), (double)d.Total.Bandwidth, (long)d.Total.Sessions, (long)d.Total.PageViews }).ToArray());
 			tables["topreferrers"] = Rows(Table(c, "ReferrerHost", typeof(string), "Visits", typeof(long)),
 				entries.GroupBy(h => Host(h.Referrer)).OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
 			tables["searchengines"] = Rows(Table(c, "SearchEngineName", typeof(string), "Visits", typeof(long)),

@@ -129,7 +129,7 @@ namespace StatsService
 		{
 			c.Report = true;
 			return Rows(Table(c, "Date", typeof(long), "Hits", typeof(long), "Views", typeof(long), "Visits", typeof(long), "Bandwidth", typeof(double)),
-				c.Days(c.SiteOf(0)).Select(d => new object[] { Day(d.Key), (long)d.Value[0].Hits, (long)d.Value[0].PageViews, (long)d.Value[0].Sessions, (double)d.Value[0].Bandwidth }).ToArray());
+				c.Days(c.SiteOf(0)).Select(d => new object[] { Day(d.Day), (long)d.Total.Hits, (long)d.Total.PageViews, (long)d.Total.Sessions, (double)d.Total.Bandwidth }).ToArray());
 		}
 	}
 }

@@ -20,6 +20,17 @@ namespace StatsService
 
 	///-------------------------------------------------------------
 	/// <summary>
+	/// One day's totals as read back from its day totals file.
+	/// </summary>
+	///-------------------------------------------------------------
+	public class DayTotal
+	{
+		public DateTime Day;
+		public DailyTotalStatsFilePartItem Total, Raw;
+	}
+
+	///-------------------------------------------------------------
+	/// <summary>
 	/// The day totals file of a month; a day's part is put in by its index (day of month - 1).
 	/// </summary>
 	///-------------------------------------------------------------
@@ -226,9 +237,9 @@ namespace StatsService
 		}
 
 		/// <summary>the "Total" and "Raw" items of each day from start to end that has totals, read back from the files</summary>
-		public List<KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>> DayTotals(DateTime start, DateTime end)
+		public List<DayTotal> DayTotals(DateTime start, DateTime end)
 		{
-			List<KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>> list = new List<KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>>();
+			List<DayTotal> list = new List<DayTotal>();
 			DailyTotalStatsFile file = null;
 			lock (this)
 			{
@@ -241,7 +252,7 @@ namespace StatsService
 					}
 					DailyTotalStatsFilePart part = file.GetForDay(day.Day - 1);
 					if (part != null)
-						list.Add(new KeyValuePair<DateTime, DailyTotalStatsFilePartItem[]>(day, new[] { (DailyTotalStatsFilePartItem)part.WrapperLookup["Total"], (DailyTotalStatsFilePartItem)part.WrapperLookup["Raw"] }));
+						list.Add(new DayTotal { Day = day, Total = (DailyTotalStatsFilePartItem)part.WrapperLookup["Total"], Raw = (DailyTotalStatsFilePartItem)part.WrapperLookup["Raw"] });
 				}
 			}
 			return list;
