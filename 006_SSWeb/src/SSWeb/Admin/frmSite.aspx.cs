@@ -696,7 +696,7 @@ namespace SSWeb.Admin
 		{
 			ConfigServer configServer = ConfigServer.GetOne(ServerID);
 
-			var script = string.Format("IISSettingsImportPopup('{0}');", configServer.IP);
+			var script = string.Format("IISSettingsImportPopup('{0}');", configServer.ID);
 			ScriptManager.RegisterStartupScript(this, GetType(), "IISSettingsImportPopup", script, true);
 		}
 
