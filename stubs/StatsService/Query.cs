@@ -25,6 +25,7 @@ namespace StatsService
 	using System.Text;
 	using System.Text.RegularExpressions;
 	using System.Threading;
+	using System.Xml;
 	using SmarterStats.Interface;
 
 	///-------------------------------------------------------------
@@ -182,11 +183,7 @@ namespace StatsService
 					Rows(dt, Directory.GetDirectories(dir).OrderBy(d => d).Select(d => new object[] { d, Path.GetFileName(d), true }).ToArray());
 					return Rows(dt, Directory.GetFiles(dir).OrderBy(f => f).Select(f => new object[] { f, Path.GetFileName(f), false }).ToArray());
 				} },
-			{ "get_iis_site_info", c =>
-				{
-					Program.CheckKey(c.Args[0]);
-					throw new Exception("CustomError: NotIIS6Compatible - there is no IIS on this host");
-				} },
+			{ "get_iis_site_info", IISSiteInfo },
 			#endregion
 
 			#region moves and exports
@@ -595,6 +592,25 @@ namespace StatsService
 			}
 			Regex like = new Regex("^" + Regex.Escape(c.Args[5].Length == 0 ? "*" : c.Args[5]).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
 			return names.Any(n => like.IsMatch(n)) ? Rows(dt, new object[] { true, "" }) : Rows(dt, new object[] { false, "No files" });
+		}
+
+		/// <summary>
+		/// get_iis_site_info('key'): the IIS sites of this host, read from IISSites.xml in the
+		/// service's folder (IIS can't run here), one element per site:
+		///   &lt;site id="1" siteName="Default Web Site" defaultDocs="default.htm index.htm"
+		///         logPath="C:\inetpub\logs\W3SVC1" hostHeaders="www.example.com" /&gt;
+		/// Without the file the host has no IIS (NotIIS6Compatible).
+		/// </summary>
+		private static DataTable IISSiteInfo(Call c)
+		{
+			Program.CheckKey(c.Args[0]);
+			string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IISSites.xml");
+			if (!File.Exists(file)) throw new Exception("CustomError: NotIIS6Compatible - there is no IIS on this host");
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			return Rows(Table(c, "SiteID", typeof(string), "SiteName", typeof(string), "DefaultDocs", typeof(string), "LogPath", typeof(string), "HostHeaders", typeof(string)),
+				doc.SelectNodes("//site").Cast<XmlElement>().Select(e => new object[] { e.GetAttribute("id"), e.GetAttribute("siteName"), e.GetAttribute("defaultDocs"),
+					e.GetAttribute("logPath"), e.GetAttribute("hostHeaders") }).ToArray());
 		}
 
 		/// <summary>move_destination_check('path', size): the path's drive can hold size bytes</summary>

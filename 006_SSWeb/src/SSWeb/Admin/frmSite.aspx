@@ -189,13 +189,7 @@
 			document.getElementById('<%= tblFtp.ClientID %>').style.display = ftp ? '' : 'none';
 		}
 
-		function ShowGenericRadWindow(url, height, width)
-		{
-			var w = window.open(url, 'GenericWindow', 'width=' + width + ',height=' + height + ',resizable=yes,scrollbars=yes');
-			if (w) w.focus();
-		}
-
-		// Popups hand their choice back here: the server picked (frmServerChange), a folder
+		// Popups (ShowGenericRadWindow) hand their choice back here: the server picked (frmServerChange), a folder
 		// (frmRemoteFileBrowser, frmFtpFileBrowser) or an IIS site (frmPopupIISSiteList).
 		function ServerPicked() { <%= UpdateServerPicked %>; }
 

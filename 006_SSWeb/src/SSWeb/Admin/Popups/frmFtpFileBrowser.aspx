@@ -8,7 +8,7 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="BPH" runat="server">
 	<evbedex:ButtonBarIcon ID="btnOK" runat="server" ResourceIDGlobal="@OK" ClientSideScriptOnClick="FolderOK()" />
-	<evbedex:ButtonBarIcon ID="btnCancel" runat="server" ResourceIDGlobal="@Cancel" ClientSideScriptOnClick="window.close()" />
+	<evbedex:ButtonBarIcon ID="btnCancel" runat="server" ResourceIDGlobal="@Cancel" ClientSideScriptOnClick="GetRadWindow().Close()" />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="Scripts" runat="server">
 	<script type="text/javascript">
@@ -16,9 +16,10 @@
 		function FolderOK()
 		{
 			var node = window['<%= tvFtpFileBrowser.ClientID %>'].SelectedNode;
-			if (node && window.opener && window.opener.FolderPicked)
-				window.opener.FolderPicked(node.Value);
-			window.close();
+			var wnd = GetRadWindow();
+			if (node)
+				wnd.BrowserWindow.FolderPicked(node.Value);
+			wnd.Close();
 		}
 	</script>
 </asp:Content>

@@ -15,10 +15,10 @@
 		// The chosen site's settings go back to the site page, which applies them.
 		function frmPopupIISSIteList_OK(settings)
 		{
-			if (window.opener && window.opener.IISSitePicked)
-				window.opener.IISSitePicked(settings);
-			window.close();
+			var wnd = GetRadWindow();
+			wnd.BrowserWindow.IISSitePicked(settings);
+			wnd.Close();
 		}
-		function frmPopupIISSiteList_Cancel() { window.close(); }
+		function frmPopupIISSiteList_Cancel() { GetRadWindow().Close(); }
 	</script>
 </asp:Content>

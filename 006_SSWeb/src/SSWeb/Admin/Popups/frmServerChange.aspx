@@ -9,16 +9,16 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="BPH" runat="server">
 	<evbedex:ButtonBarIcon ID="btnOk" runat="server" ResourceIDGlobal="@OK" />
-	<evbedex:ButtonBarIcon ID="btnCancel" runat="server" ResourceIDGlobal="@Cancel" ClientSideScriptOnClick="window.close()" />
+	<evbedex:ButtonBarIcon ID="btnCancel" runat="server" ResourceIDGlobal="@Cancel" ClientSideScriptOnClick="GetRadWindow().Close()" />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="Scripts" runat="server">
 	<script type="text/javascript">
 		// The server is kept in the session; the site page shows it after its refresh.
 		function btnOK_Click()
 		{
-			if (window.opener && window.opener.ServerPicked)
-				window.opener.ServerPicked();
-			window.close();
+			var wnd = GetRadWindow();
+			wnd.BrowserWindow.ServerPicked();
+			wnd.Close();
 		}
 	</script>
 </asp:Content>

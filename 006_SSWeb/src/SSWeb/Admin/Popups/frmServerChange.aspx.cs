@@ -52,7 +52,7 @@ namespace SSWeb.Admin.Popups
 
             foreach (System.Web.UI.WebControls.ListItem item in lst.Items)
             {
-				if(item.Value == value)
+				if(item.Text == value)
 				{
 					item.Selected = true;
                     bFound = true;
