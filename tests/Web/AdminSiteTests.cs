@@ -121,11 +121,11 @@ namespace Tests.Web
 				Assert.Contains("value=\"www.edited.example\"", page);
 				Assert.Contains(WebUtility.HtmlEncode(Backslashed(logs).TrimEnd('\\')), page);
 
-				browser.PostBack(url, page, new Dictionary<string, string>
+				string saved = browser.PostBack(url, page, new Dictionary<string, string>
 				{
 					{ "txtDomainName", "www.renamed.example" }, { "lstStatus", status }, { "SiteAdmin", "rbUseExistingUser" }
 				}, Target(page, "btnSave"));
-				Assert.EndsWith("/Admin/frmSites.aspx", browser.LastUrl);
+				Assert.True(browser.LastUrl.EndsWith("/Admin/frmSites.aspx"), Tip(saved));
 				string site = File.ReadAllText(app.ConfigPath("Sites/Site" + id + ".xml"));
 				Assert.Contains("<DomainName>www.renamed.example</DomainName>", site);
 				Assert.Contains("<CurrentAction>" + action + "</CurrentAction>", site);
