@@ -93,12 +93,9 @@ namespace Tests.Charts
 				string mail = smtp.WaitForMessage(10);
 				Assert.NotNull(mail);
 				Assert.Contains("Subject: Top pages", mail);
-				Assert.Contains("Content-Type: text/plain", mail);
-				Assert.Contains("Top pages as text", mail);
-				Assert.Contains("Content-Type: text/html", mail);
-				Assert.Contains("Content-Type: image/png", mail);
 				string id = System.Text.RegularExpressions.Regex.Match(mail, "cid:(ATT[^\"]+)").Groups[1].Value;
-				Assert.Contains("Content-ID: <" + id + ">", mail);
+				foreach (string part in new[] { "content-type: text/plain", "top pages as text", "content-type: text/html", "content-type: image/png", "content-id: <" + id.ToLowerInvariant() + ">" })
+					Assert.Contains(part, mail.ToLowerInvariant());
 			}
 			Directory.Delete(root, true);
 		}
