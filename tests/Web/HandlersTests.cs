@@ -26,7 +26,7 @@ namespace Tests.Web
 		[Theory]
 		[InlineData("App_Themes/Horizon/CSS/StyleSheet.ashx?guid=1&fileMask=Test", "App_Themes/Horizon/CSS/Test.css", "p { margin: 0 }", "text/css")]
 		[InlineData("App_Themes/Horizon/Javascript/JavaScript.ashx?guid=1&fileMask=Test", "App_Data/Javascript/Test.js", "var a = 1;", "text/javascript")]
-		[InlineData("JavaScript.ashx?fileMask=Test", "App_Data/Javascript/Test.js", "var b = 2;", "text/javascript")]
+		[InlineData("JavaScript.ashx?fileMask=Root", "App_Data/Javascript/Root.js", "var b = 2;", "text/javascript")]
 		[InlineData("Visifire.ashx", "HelperClasses/ChartRendering/Visifire.xap", "PK-xap", "application/x-silverlight-2-b2")]
 		[InlineData("TempResource.ashx?file=chart.png", "App_Data/Temp/chart.png", "PNG-bytes", "image/png")]
 		[InlineData("TreeviewImage.ashx?i=test.gif", "App_Themes/Horizon/Images/16x16/test.gif", "GIF-bytes", "image/gif")]

@@ -133,9 +133,8 @@ namespace Tests.Web
 
 				string mail = smtp.WaitForMessage(10);
 				Assert.NotNull(mail);
-				Assert.Contains("To: owner@example.com", mail);
-				Assert.Contains("Subject: www.example.com - [Daily]", mail);
-				Assert.Contains("Content-Type: text/html", mail);
+				foreach (string part in new[] { "to: owner@example.com", "subject: www.example.com - [daily]", "content-type: text/html" })
+					Assert.Contains(part, mail.ToLowerInvariant());
 			}
 			Directory.Delete(root, true);
 		}

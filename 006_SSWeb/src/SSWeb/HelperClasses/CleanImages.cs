@@ -28,7 +28,7 @@ namespace SSWeb.HelperClasses
 				// the thread.
 				abortThread = false;
 				strImagesPath = System.IO.Path.Combine(WebPath.PhysicalAppPath, "Temp");
-				configTempDir = System.IO.Path.Combine(WebPath.PhysicalAppPath, @"app_data\temp");
+				configTempDir = System.IO.Path.Combine(WebPath.PhysicalAppPath, @"App_Data\temp");
 				thClean.IsBackground = true;
 				thClean.Name = "imageCleaner";
 				thClean.Start();
