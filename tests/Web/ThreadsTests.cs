@@ -138,6 +138,31 @@ namespace Tests.Web
 			}
 			Directory.Delete(root, true);
 		}
+
+		/// <summary>
+		/// The version check reads version_info from the service of each server; a server where
+		/// no service answers is skipped with the failure in the log.
+		/// </summary>
+		[Fact]
+		public void CheckRemoteServiceVersionsReadsServiceVersion()
+		{
+			string root = WebRootDomain.CopyData(app.WebRoot);
+			string log = Path.Combine(root, "App_Data/Logs/SSLog.log");
+			WebRootDomain.Run(root, () =>
+			{
+				WebRootDomain.UseConfigStore();
+				new ConfigServer { ID = 2, IP = "127.0.0.2", Name = "none" }.Save();
+				var check = SSWeb.HelperClasses.Threads.CheckRemoteServiceVersions.GetInstance();
+				check.Start();
+				WebRootDomain.WaitFor(() => File.Exists(WebRootDomain.Data<string>(0)), 30);
+				if (check.HasMismatches)
+					AppDomain.CurrentDomain.SetData("error", "versions differ");
+			}, log);
+			string text = File.ReadAllText(log);
+			Assert.Contains("127.0.0.2|Failed|select * from version_info", text);
+			Assert.DoesNotContain("127.0.0.1|Failed", text);
+			Directory.Delete(root, true);
+		}
 	}
 
 	/// <summary>
