@@ -264,7 +264,8 @@ namespace SSWeb.HelperClasses
 			Random random = new Random();
 			int nextNumber = random.Next(0, 50);
 
-			string url = string.Format("https://a{0}.vendor-services.example/ProductInfo.asmx", nextNumber);
+			// Web.config SSWeb.ProductInfoUrl, when set, replaces the vendor host (a run reaches no outside host).
+			string url = System.Configuration.ConfigurationSettings.AppSettings["SSWeb.ProductInfoUrl"] ?? string.Format("https://a{0}.vendor-services.example/ProductInfo.asmx", nextNumber);
 
             try
             {

@@ -1620,9 +1620,9 @@ namespace SSWeb.Services
 
         /// <summary>
         /// Starts a move through internalMoveSite and wraps its status string in a GenericResult.
-        /// CopyFiles is not passed on. The switch compares the whole returned string, so a reply
-        /// only matches "OK" or "ERROR" when the string equals that word exactly; anything else
-        /// lands in the default branch with ResultCode -2 and the text as the message.
+        /// CopyFiles is not passed on. The switch reads the word before the first colon, so "OK: ..."
+        /// and "ERROR: ..." match; a remote check's own text lands in the default branch with
+        /// ResultCode -2 and the text as the message.
         /// </summary>
         [WebMethod(Description = "Moves one site from one Server to another Server listed in the MRS.")]
         public GenericResult MoveSite(string authUserName, string authPassword, int SiteID, int DestServerID, string DestSmarterLogPath, string DestLogFilePath, string DestExportPath, string DestExportPathURL, bool CopyFiles)
@@ -1646,7 +1646,7 @@ namespace SSWeb.Services
             try
             {
                 ret = internalMoveSite(SiteID, DestServerID, DestSmarterLogPath, DestLogFilePath, DestExportPath, DestExportPathURL);
-                switch (ret)
+                switch (ret.Split(':')[0])
                 {
                     case "ERROR":
                         genericResult.Result = false;
