@@ -793,10 +793,10 @@ namespace SSWeb.Admin
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].CssClass = "FixedWidth";
             // The "currently" and "status" columns are not sortable, because their values arrive
             // from the client after render.
-            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("currently", GlobalString("@currently")));
+            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("currently", GlobalString("@currently"))).HtmlEncode = false;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].HorizontalAlign = HorizontalAlign.Center;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].CssClass = "FixedWidth";
-            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("status", GlobalString("@status")));
+            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("status", GlobalString("@status"))).HtmlEncode = false;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].HorizontalAlign = HorizontalAlign.Center;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].CssClass = "FixedWidth";
             var linkColumn = new EvbeDex.HyperControls.HGUrlColumn("editURL");
