@@ -124,6 +124,7 @@ namespace Tests.Web
 			SmarterStats.Config.ConfigServer.AddLocalHost();
 			new SmarterStats.Config.ConfigSite { ID = SiteId, ServerID = SmarterStats.Config.ConfigServer.GetAll()[0].ID, Name = "www.example.com" }.Save();
 			var settings = SmarterStats.Config.ConfigSiteSettings.GetOne(SiteId);
+			settings.ServerID = SmarterStats.Config.ConfigServer.GetAll()[0].ID;
 			settings.DomainName = "www.example.com";
 			settings.LogFilePath = (string)domain.GetData("logs");
 			settings.SmarterLogPath = (string)domain.GetData("stats");

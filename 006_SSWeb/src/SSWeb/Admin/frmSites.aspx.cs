@@ -404,7 +404,7 @@ namespace SSWeb.Admin
             switch (e.Item.Value.Trim().ToLowerInvariant())
             {
                 case "mnurundiagnostics":
-                    url = string.Format("~/admin/frmDiagnostics.aspx?SiteID={0}", id);
+                    url = string.Format("~/Admin/frmDiagnostics.aspx?SiteID={0}", id);
                     break;
                 case "mnureprosssite":
                     popupUrl = string.Format("{0}Admin/frmReprocessSite.aspx?SiteID={1}", this.VPath, id);
@@ -413,10 +413,10 @@ namespace SSWeb.Admin
                     popupUrl = string.Format("{0}Admin/frmReImport.aspx?SiteID={1}", this.VPath, id);
                     break;
                 case "mnumovesite":
-                    url = string.Format("~/admin/frmMoveSite.aspx?SiteID={0}", id);
+                    url = string.Format("~/Admin/frmMoveSite.aspx?SiteID={0}", id);
                     break;
                 case "mnulogsimported":
-                    url = string.Format("~/admin/frmLogsImported.aspx?SiteID={0}", id);
+                    url = string.Format("~/Admin/frmLogsImported.aspx?SiteID={0}", id);
                     break;
             }
 
@@ -542,7 +542,7 @@ namespace SSWeb.Admin
             }
 
             // The id list is appended to the query string as SiteID.
-            ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "ShowReprocess", "ShowGenericRadWindow(\"" + WebPath.VirtualAppPath + "admin/popups/frmSitesDeleteLogs.aspx?SiteID=" + val + "\", 300, 300);", true);
+            ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "ShowReprocess", "ShowGenericRadWindow(\"" + WebPath.VirtualAppPath + "Admin/Popups/frmSitesDeleteLogs.aspx?SiteID=" + val + "\", 300, 300);", true);
             this.GenerateGrid();
         }
 
