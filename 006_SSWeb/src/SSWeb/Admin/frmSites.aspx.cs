@@ -404,7 +404,7 @@ namespace SSWeb.Admin
             switch (e.Item.Value.Trim().ToLowerInvariant())
             {
                 case "mnurundiagnostics":
-                    url = string.Format("~/admin/frmDiagnostics.aspx?SiteID={0}", id);
+                    url = string.Format("~/Admin/frmDiagnostics.aspx?SiteID={0}", id);
                     break;
                 case "mnureprosssite":
                     popupUrl = string.Format("{0}Admin/frmReprocessSite.aspx?SiteID={1}", this.VPath, id);
@@ -413,10 +413,10 @@ namespace SSWeb.Admin
                     popupUrl = string.Format("{0}Admin/frmReImport.aspx?SiteID={1}", this.VPath, id);
                     break;
                 case "mnumovesite":
-                    url = string.Format("~/admin/frmMoveSite.aspx?SiteID={0}", id);
+                    url = string.Format("~/Admin/frmMoveSite.aspx?SiteID={0}", id);
                     break;
                 case "mnulogsimported":
-                    url = string.Format("~/admin/frmLogsImported.aspx?SiteID={0}", id);
+                    url = string.Format("~/Admin/frmLogsImported.aspx?SiteID={0}", id);
                     break;
             }
 
@@ -542,7 +542,7 @@ namespace SSWeb.Admin
             }
 
             // The id list is appended to the query string as SiteID.
-            ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "ShowReprocess", "ShowGenericRadWindow(\"" + WebPath.VirtualAppPath + "admin/popups/frmSitesDeleteLogs.aspx?SiteID=" + val + "\", 300, 300);", true);
+            ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "ShowReprocess", "ShowGenericRadWindow(\"" + WebPath.VirtualAppPath + "Admin/Popups/frmSitesDeleteLogs.aspx?SiteID=" + val + "\", 300, 300);", true);
             this.GenerateGrid();
         }
 
@@ -793,10 +793,10 @@ namespace SSWeb.Admin
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].CssClass = "FixedWidth";
             // The "currently" and "status" columns are not sortable, because their values arrive
             // from the client after render.
-            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("currently", GlobalString("@currently")));
+            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("currently", GlobalString("@currently"))).HtmlEncode = false;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].HorizontalAlign = HorizontalAlign.Center;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].CssClass = "FixedWidth";
-            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("status", GlobalString("@status")));
+            this.HyperGrid1.AddColumn(new EvbeDex.HyperControls.HGDataColumn("status", GlobalString("@status"))).HtmlEncode = false;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].HorizontalAlign = HorizontalAlign.Center;
             this.HyperGrid1.Columns[this.HyperGrid1.Columns.Count - 1].CssClass = "FixedWidth";
             var linkColumn = new EvbeDex.HyperControls.HGUrlColumn("editURL");
