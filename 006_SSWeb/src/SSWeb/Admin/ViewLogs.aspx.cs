@@ -314,7 +314,7 @@ namespace SSWeb.Admin
 			}
 
 			//Get an origin path
-			string origFolder = Path.Combine(WebPath.PhysicalAppPath, "app_data\\temp");
+			string origFolder = Path.Combine(WebPath.PhysicalAppPath, "App_Data\\temp");
 
 			//Build the file name
 			string addDateText = searchDate == DateTime.MinValue ? "" : searchDate.ToString().Replace('/', '_').Replace(':', '_') + "_";
@@ -361,7 +361,7 @@ namespace SSWeb.Admin
 			}
 
 			//Get an origin path
-			string origFolder = Path.Combine(WebPath.PhysicalAppPath, "app_data\\temp");
+			string origFolder = Path.Combine(WebPath.PhysicalAppPath, "App_Data\\temp");
 
 			//Build the file name
 			string addDateText = searchDate == DateTime.MinValue ? "" : searchDate.ToString().Replace('/', '_').Replace(':', '_') + "_";
@@ -396,10 +396,11 @@ namespace SSWeb.Admin
 				}
 				string[] parts = line.Split(' ');
 				int len = parts.Length;
-				if (len >= 3)
+				// The writer's "G" format has no AM/PM part in a 24-hour culture: date and time are then the last two parts.
+				if (len >= 2)
 				{
-					string dt = string.Format("{0} {1} {2}", parts[len - 3], parts[len - 2], parts[len - 1]);
-					if (!DateTime.TryParse(dt, out retVal))
+					string dt = string.Format("{0} {1} {2}", len >= 3 ? parts[len - 3] : "", parts[len - 2], parts[len - 1]);
+					if (!DateTime.TryParse(dt, out retVal) && !DateTime.TryParse(parts[len - 2] + " " + parts[len - 1], out retVal))
 					{
 						retVal = DateTime.MinValue;
 					}
@@ -419,9 +420,10 @@ namespace SSWeb.Admin
 		private string SearchWebLogFile(string type, DateTime searchDate, string searchString)
 		{
 			//Get the Log file path
-			string origFolder = Path.Combine(WebPath.PhysicalAppPath, "app_data\\logs");
+			string origFolder = Path.Combine(WebPath.PhysicalAppPath, "App_Data\\Logs");
 			string filename = string.Format("{0}.log", type);
-			string origPath = Path.Combine(origFolder, filename);
+			// The log writer names its files SSLog.log, SSExceptions.Log and so on: matched without regard to case.
+			string origPath = Array.Find(Directory.GetFiles(origFolder), f => string.Equals(Path.GetFileName(f), filename, StringComparison.OrdinalIgnoreCase)) ?? Path.Combine(origFolder, filename);
 			StringBuilder resultBuilder = new StringBuilder();
 
 			//Check for existence of the log file and return error if missing

@@ -261,7 +261,7 @@ namespace SSWeb.Admin
             //  Check READ
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\temp\\AboutThisFolder.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\temp\\AboutThisFolder.txt";
                 sr = new StreamReader(filename);
                 sr.Close();
 
@@ -275,7 +275,7 @@ namespace SSWeb.Admin
             //  Check WRITE
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\temp\\TestFile-DeleteMe.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\temp\\TestFile-DeleteMe.txt";
                 sw = new StreamWriter(filename, false);
                 sw.WriteLine("This is a test file.  Feel free to delete it.");
                 sw.Close();
@@ -285,7 +285,7 @@ namespace SSWeb.Admin
                 //  Check DELETE
                 try
                 {
-                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\temp\\TestFile-DeleteMe.txt";
+                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\temp\\TestFile-DeleteMe.txt";
                     File.Delete(filename);
                     delete = true;
                 }
@@ -320,7 +320,7 @@ namespace SSWeb.Admin
             //  Check READ
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\config\\AboutThisFolder.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\AboutThisFolder.txt";
                 sr = new StreamReader(filename);
                 sr.Close();
 
@@ -334,7 +334,7 @@ namespace SSWeb.Admin
             //  Check WRITE
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\config\\TestFile-DeleteMe.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\TestFile-DeleteMe.txt";
                 sw = new StreamWriter(filename, false);
                 sw.WriteLine("This is a test file.  Feel free to delete it.");
                 sw.Close();
@@ -344,7 +344,7 @@ namespace SSWeb.Admin
                 //  Check DELETE
                 try
                 {
-                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\config\\TestFile-DeleteMe.txt";
+                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\TestFile-DeleteMe.txt";
                     File.Delete(filename);
                     delete = true;
                 }
@@ -379,7 +379,7 @@ namespace SSWeb.Admin
             //  Check READ
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\config\\sites\\AboutThisFolder.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\Sites\\AboutThisFolder.txt";
                 sr = new StreamReader(filename);
                 sr.Close();
 
@@ -393,7 +393,7 @@ namespace SSWeb.Admin
             //  Check WRITE
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\config\\sites\\TestFile-DeleteMe.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\Sites\\TestFile-DeleteMe.txt";
                 sw = new StreamWriter(filename, false);
                 sw.WriteLine("This is a test file.  Feel free to delete it.");
                 sw.Close();
@@ -403,7 +403,7 @@ namespace SSWeb.Admin
                 //  Check DELETE
                 try
                 {
-                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\config\\sites\\TestFile-DeleteMe.txt";
+                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\Sites\\TestFile-DeleteMe.txt";
                     File.Delete(filename);
                     delete = true;
                 }
@@ -438,7 +438,7 @@ namespace SSWeb.Admin
             //  Check READ
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\logs\\AboutThisFolder.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Logs\\AboutThisFolder.txt";
                 sr = new StreamReader(filename);
                 sr.Close();
 
@@ -452,7 +452,7 @@ namespace SSWeb.Admin
             //  Check WRITE
             try
             {
-                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\logs\\TestFile-DeleteMe.txt";
+                filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Logs\\TestFile-DeleteMe.txt";
                 sw = new StreamWriter(filename, false);
                 sw.WriteLine("This is a test file.  Feel free to delete it.");
                 sw.Close();
@@ -462,7 +462,7 @@ namespace SSWeb.Admin
                 //  Check DELETE
                 try
                 {
-                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "app_data\\logs\\TestFile-DeleteMe.txt";
+                    filename = EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Logs\\TestFile-DeleteMe.txt";
                     File.Delete(filename);
                     delete = true;
                 }

@@ -99,11 +99,10 @@ namespace SSWeb.UserControls
             ConfigSettings settings = AppConfigFile.Settings;
             CustomPage.SetListValue(lstCompressionLevel, settings.DefaultCompressLevel.ToString());
             txtIdleTimeBetweenLoops.Text = settings.DefaultIdleLoopsTime.ToString();
-            // The start picker is loaded from DefaultImportTimeDayTo and the end picker from
-            // DefaultImportTimeDayFrom, matching SaveDefaults. Swapping one side alone would
-            // reverse the window.
-            StartDatePicker.SelectedDate = Convert.ToDateTime(settings.DefaultImportTimeDayTo);
-            EndDatePicker.SelectedDate = Convert.ToDateTime(settings.DefaultImportTimeDayFrom);
+            // The start picker is loaded from DefaultImportTimeDayFrom and the end picker from
+            // DefaultImportTimeDayTo, matching SaveDefaults.
+            StartDatePicker.SelectedDate = Convert.ToDateTime(settings.DefaultImportTimeDayFrom);
+            EndDatePicker.SelectedDate = Convert.ToDateTime(settings.DefaultImportTimeDayTo);
         }
 
         public void SaveDefaults()
@@ -114,8 +113,8 @@ namespace SSWeb.UserControls
             settings.DefaultIdleLoopsTime = Convert.ToInt32(txtIdleTimeBetweenLoops.Text);
             // Times are stored as "h:mm tt" text, for example "11:59 PM", and read back with
             // Convert.ToDateTime.
-            settings.DefaultImportTimeDayTo = StartDatePicker.SelectedDate.Value.ToString("h:mm tt");
-            settings.DefaultImportTimeDayFrom = EndDatePicker.SelectedDate.Value.ToString("h:mm tt");
+            settings.DefaultImportTimeDayFrom = StartDatePicker.SelectedDate.Value.ToString("h:mm tt");
+            settings.DefaultImportTimeDayTo = EndDatePicker.SelectedDate.Value.ToString("h:mm tt");
 
             AppConfigFile.Settings = settings;
         }

@@ -104,19 +104,18 @@ namespace SSWeb.Admin.Defaults
         {
             try
             {
-                // The update runs only when every checkbox is ticked. If any is cleared, nothing
-                // is sent, yet the success message is still shown.
+                // The update runs when any checkbox is ticked and sends the ticked settings.
                 if (chkSessionTimeout.Checked  //DefaultSessionTimeout
-                    && chkMaxSessions.Checked  //DefaultMaxSessionsTrackedPerSite
-                    && chkReaderTimeSlice.Checked  //LogReaderTimeSlice
-                    && chkReaderThreads.Checked  //LogReaderThreads
-                    && chkBasePrioritys.Checked  //Priority
-                    && chkRowsBeforeSleep.Checked  //WorkerRowsBeforeSleep
-                    && chkRowSleepTime.Checked  //WorkerSleepTime
-                    && chkDebugLevel.Checked  //DebugLevel
-                    && chkCompressionLevel.Checked  //CompressionLevel
-                    && chkIdleTimeLoops.Checked  //SleepMinutesBetweenImportLoops
-                    && chkImportTimeDay.Checked  //ProcessingTimeMax, ProcessingTimeMin
+                    || chkMaxSessions.Checked  //DefaultMaxSessionsTrackedPerSite
+                    || chkReaderTimeSlice.Checked  //LogReaderTimeSlice
+                    || chkReaderThreads.Checked  //LogReaderThreads
+                    || chkBasePrioritys.Checked  //Priority
+                    || chkRowsBeforeSleep.Checked  //WorkerRowsBeforeSleep
+                    || chkRowSleepTime.Checked  //WorkerSleepTime
+                    || chkDebugLevel.Checked  //DebugLevel
+                    || chkCompressionLevel.Checked  //CompressionLevel
+                    || chkIdleTimeLoops.Checked  //SleepMinutesBetweenImportLoops
+                    || chkImportTimeDay.Checked  //ProcessingTimeMax, ProcessingTimeMin
                     )
                 {
                     ConfigSettings cfgGl = AppConfigFile.Settings;
@@ -185,12 +184,11 @@ namespace SSWeb.Admin.Defaults
                         }
                         if (chkImportTimeDay.Checked)  //ProcessingTimeMax, ProcessingTimeMin
                         {
-                            // The names cross over: ProcessingTimeMin gets the "To" default and
-                            // ProcessingTimeMax gets the "From" default, the same order used in
-                            // the checkbox label. This is the last clause, with no trailing comma,
+                            // ProcessingTimeMin gets the "From" default and ProcessingTimeMax the
+                            // "To" default. This is the last clause, with no trailing comma,
                             // so it must stay last whenever the WHERE is appended.
-                            sbCmd.AppendFormat("ProcessingTimeMin={0}, ", cfgGl.DefaultImportTimeDayTo);
-                            sbCmd.AppendFormat("ProcessingTimeMax={0} ", cfgGl.DefaultImportTimeDayFrom);
+                            sbCmd.AppendFormat("ProcessingTimeMin={0}, ", cfgGl.DefaultImportTimeDayFrom);
+                            sbCmd.AppendFormat("ProcessingTimeMax={0} ", cfgGl.DefaultImportTimeDayTo);
                         }
 
                         // "where 1=1" targets every row of config_server on that server. Values go
@@ -231,9 +229,8 @@ namespace SSWeb.Admin.Defaults
             //New
             chkCompressionLevel.Text = string.Format(PageString("CompressLevel"), cfg.DefaultCompressLevel);
             chkIdleTimeLoops.Text = string.Format(PageString("IdleTimeBetweenLoops"), cfg.DefaultIdleLoopsTime);
-            // Argument 0 is the "To" time and argument 1 is the "From" time, matching the order
-            // written by the update.
-            chkImportTimeDay.Text = string.Format(PageString("ImportTimeOfDay"), cfg.DefaultImportTimeDayTo, cfg.DefaultImportTimeDayFrom);
+            // Argument 0 is the "From" time and argument 1 is the "To" time.
+            chkImportTimeDay.Text = string.Format(PageString("ImportTimeOfDay"), cfg.DefaultImportTimeDayFrom, cfg.DefaultImportTimeDayTo);
         }
 
         /// <summary>

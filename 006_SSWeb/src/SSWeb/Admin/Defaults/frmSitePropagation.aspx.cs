@@ -71,7 +71,7 @@ namespace SSWeb.Admin.Defaults
                 chkSmarterLogDir.Text = String.Format(PageString("SmarterLogDir"), smarterLogDir);
                 chkDefaultDocuments.Text = String.Format(PageString("DefaultDoc"), defaultDocument);
                 chkOriginalLog.Text = String.Format(PageString("OriginalLog"), set.DefaultLogFileDays.ToString());
-                chkSmarterLog.Text = String.Format(PageString("SmarterLogDir"), set.DefaultSmarterLogFileMonths.ToString());
+                chkSmarterLog.Text = String.Format(PageString("SmarterLog"), set.DefaultSmarterLogFileMonths.ToString());
 			}
 			catch
 			{
