@@ -25,6 +25,8 @@ http {
   client_body_temp_path $RUN/body; fastcgi_temp_path $RUN/fastcgi; proxy_temp_path $RUN/proxy;
   uwsgi_temp_path $RUN/uwsgi; scgi_temp_path $RUN/scgi;
   client_max_body_size 50m;
+  # Posted forms stay in memory: the worker (nobody) cannot write into the run folder.
+  client_body_buffer_size 50m;
   server {
     listen 127.0.0.1:$PORT;
     root $ROOT;

@@ -14,10 +14,11 @@
 			<asp:UpdatePanel ID="UpdatePanel2" runat="server"><ContentTemplate>
 				<table id="tblAdministraativeEmails" runat="server" class="FormTable">
 					<tr><td><evbedex:GlobalizedLabel ID="lblSmarterLogDirectory" runat="server" ResourceIDPage="SmarterLogDirectory" /></td><td><asp:TextBox ID="txtDefaultSmarterLogDirText" runat="server" Columns="50" /></td></tr>
-					<tr><td><evbedex:GlobalizedLabel ID="lblDefaultDocuments" runat="server" ResourceIDPage="DefaultDocuments" /></td><td><asp:TextBox ID="txtDefaultDocument" runat="server" TextMode="MultiLine" Rows="5" Columns="40" /></td></tr>
 					<tr><td><evbedex:GlobalizedLabel ID="lblTimeZone" runat="server" ResourceIDPage="TimeZone" /></td><td><asp:DropDownList ID="lstTimeZone" runat="server" /></td></tr>
 				</table>
 			</ContentTemplate></asp:UpdatePanel>
+			<%-- Outside the update panel and table: Mono indents a text area's content by the nesting depth, and the tabs would be posted back. --%>
+			<div class="FormRow"><evbedex:GlobalizedLabel ID="lblDefaultDocuments" runat="server" ResourceIDPage="DefaultDocuments" /><br /><asp:TextBox ID="txtDefaultDocument" runat="server" TextMode="MultiLine" Rows="5" Columns="40" /></div>
 		</telerik:PageView>
 		<telerik:PageView ID="pvAutoDeletion" runat="server">
 			<asp:UpdatePanel ID="UpdatePanel1" runat="server"><ContentTemplate>
