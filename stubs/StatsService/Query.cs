@@ -506,7 +506,7 @@ namespace StatsService
 		/// </summary>
 		private static DataTable RemoteLog(Call c)
 		{
-			string prefix = c.Args.Count > 2 && c.Args[2].Length > 0 ? c.Args[2] : "sssvc";
+			string prefix = (c.Args.Count > 2 && c.Args[2].Length > 0 ? c.Args[2] : "sssvc").ToLowerInvariant();
 			string date = c.Args.Count > 0 ? c.Args[0] : "";
 			string search = c.Args.Count > 1 ? c.Args[1] : "";
 			string file = date.Length > 0 ? Path.Combine(Program.LogFolder, prefix + "_" + ParseDate(date).ToString("yyyyMMdd") + ".log")

@@ -91,7 +91,7 @@ namespace SSWeb.Admin
 		{
 			btnDownload.Click += new EventHandler(btnDownload_Click);
 			btnSearch.Click += new EventHandler(btnSearch_Click);
-			ddlServer.TextChanged += new EventHandler(ddlServer_SelectedIndexChanged);
+			ddlServer.SelectedIndexChanged += new EventHandler(ddlServer_SelectedIndexChanged);
 
 			this.Load += new System.EventHandler(this.Page_Load);
 			base.OnInit(e);
