@@ -11,6 +11,7 @@ FCGI_PORT=${FCGI_PORT:-9000}
 [ -n "${NOBUILD:-}" ] || dotnet build SmarterStats.slnx -v q -nologo
 export MONO_IOMAP=all
 RUN=$(mktemp -d)
+chmod 755 "$RUN"   # nginx workers (nobody when started as root) keep large request bodies here
 trap 'kill $(jobs -p) 2>/dev/null; wait 2>/dev/null; rm -rf "$RUN"' EXIT INT TERM
 
 mono stubs/StatsService/bin/Debug/net48/StatsService.exe 50003 "$ROOT/App_Data/Config/AppConfig.xml" > "$RUN/service.log" 2>&1 &
@@ -25,8 +26,6 @@ http {
   client_body_temp_path $RUN/body; fastcgi_temp_path $RUN/fastcgi; proxy_temp_path $RUN/proxy;
   uwsgi_temp_path $RUN/uwsgi; scgi_temp_path $RUN/scgi;
   client_max_body_size 50m;
-  # Posted forms stay in memory: the worker (nobody) cannot write into the run folder.
-  client_body_buffer_size 50m;
   server {
     listen 127.0.0.1:$PORT;
     root $ROOT;
