@@ -531,7 +531,7 @@ namespace SSWeb.HelperClasses
             System.Collections.IDictionary d = ChannelServices.GetChannelSinkProperties(RemoteSL);
             // Sets the channel-level timeout on the proxy. The polling loop below enforces the
             // same limit on the wait in this method.
-            d["timeout"] = timeoutMS;
+            try { d["timeout"] = timeoutMS; } catch (NotSupportedException) { } // Mono's sink properties are read-only; the wait below still ends at timeoutMS
             string tHelper;
             try
             {
@@ -583,7 +583,7 @@ namespace SSWeb.HelperClasses
             string remoteObject = string.Format("tcp://{0}:50003/SSQuery", ServerIPOrName);
             SmarterStats.Interface.ITask RemoteSL = (SmarterStats.Interface.ITask)Activator.GetObject(typeof(SmarterStats.Interface.ITask), remoteObject);
             System.Collections.IDictionary d = ChannelServices.GetChannelSinkProperties(RemoteSL);
-            d["timeout"] = timeoutMS;
+            try { d["timeout"] = timeoutMS; } catch (NotSupportedException) { } // Mono's sink properties are read-only; the wait below still ends at timeoutMS
             string tHelper;
             try
             {
@@ -634,7 +634,7 @@ namespace SSWeb.HelperClasses
             string remoteObject = string.Format("tcp://{0}:50003/SSQuery", ServerIPOrName);
             SmarterStats.Interface.ITask RemoteSL = (SmarterStats.Interface.ITask)Activator.GetObject(typeof(SmarterStats.Interface.ITask), remoteObject);
             System.Collections.IDictionary d = ChannelServices.GetChannelSinkProperties(RemoteSL);
-            d["timeout"] = timeoutMS;
+            try { d["timeout"] = timeoutMS; } catch (NotSupportedException) { } // Mono's sink properties are read-only; the wait below still ends at timeoutMS
             string tHelper;
             try
             {
@@ -684,7 +684,7 @@ namespace SSWeb.HelperClasses
             string remoteObject = string.Format("tcp://{0}:50003/SSQuery", ServerIPOrName);
             SmarterStats.Interface.ITask RemoteSL = (SmarterStats.Interface.ITask)Activator.GetObject(typeof(SmarterStats.Interface.ITask), remoteObject);
             System.Collections.IDictionary d = ChannelServices.GetChannelSinkProperties(RemoteSL);
-            d["timeout"] = timeoutMS;
+            try { d["timeout"] = timeoutMS; } catch (NotSupportedException) { } // Mono's sink properties are read-only; the wait below still ends at timeoutMS
             string tHelper;
             try
             {
@@ -743,7 +743,7 @@ namespace SSWeb.HelperClasses
             string remoteObject = string.Format("tcp://{0}:50003/SSQuery", ServerIPOrName);
             SmarterStats.Interface.IQuery RemoteSL = (SmarterStats.Interface.IQuery)Activator.GetObject(typeof(SmarterStats.Interface.IQuery), remoteObject);
             System.Collections.IDictionary d = ChannelServices.GetChannelSinkProperties(RemoteSL);
-            d["timeout"] = timeoutMS;
+            try { d["timeout"] = timeoutMS; } catch (NotSupportedException) { } // Mono's sink properties are read-only; the wait below still ends at timeoutMS
             string tHelper;
             try
             {
