@@ -195,8 +195,12 @@ namespace EvbeDex.HyperControls
 				{
 					if (col is HGCheckBoxColumn)
 						row.Id = (col as HGCheckBoxColumn).GetID(dataItem, ClientID, rowNum);
+					// An app-relative URL ("~/Client/...") is resolved here: the browser can't follow it.
 					if (col is HGUrlColumn)
-						row.Urls.Add((col as HGUrlColumn).GetUrl(dataItem, row.Urls.Count));
+					{
+						string url = (col as HGUrlColumn).GetUrl(dataItem, row.Urls.Count);
+						row.Urls.Add(url.StartsWith("~/") ? ResolveUrl(url) : url);
+					}
 					else if (col.Visible)
 						row.Cells.Add(string.Format("<td class=\"{0}\">{1}</td>", columnClasses[col], col.RenderedString(dataItem, ClientID, rowNum)));
 				}
