@@ -246,7 +246,7 @@ namespace SSWeb.Client {
 
                 // The service returns a ticket that identifies this export in later check and
                 // abort calls. Rows[0] is expected to exist and to hold it.
-                string sql = string.Format("select * from export_log({0} '{1}' '{2}', '{3}')", config.ID, DateTimeHelper.ToString(radStartDate.SelectedDate.Value), DateTimeHelper.ToString(radEndDate.SelectedDate.Value), lstLogType.SelectedItem.Value);
+                string sql = string.Format("select * from export_log({0}, '{1}', '{2}', '{3}')", config.ID, DateTimeHelper.ToString(radStartDate.SelectedDate.Value), DateTimeHelper.ToString(radEndDate.SelectedDate.Value), lstLogType.SelectedItem.Value);
                 DataTable data = ServiceCommunication.ExecuteQuery(config.GetServer().IP, sql, XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
                 Ticket = (string)data.Rows[0]["Ticket"];
                 // The ticket is stored twice: Ticket is cleared when the export finishes, while
