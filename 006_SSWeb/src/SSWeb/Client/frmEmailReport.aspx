@@ -5,8 +5,8 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="TPH" runat="server">
 	<telerik:RadTabStrip ID="TabStrip" runat="server">
-		<telerik:Tab ID="tabRequired" runat="server" Text="$TabRequired" />
-		<telerik:Tab ID="tabOptional" runat="server" Text="$TabOptional" />
+		<telerik:Tab ID="tabRequired" runat="server" Text="@TabRequired" />
+		<telerik:Tab ID="tabOptional" runat="server" Text="@TabOptional" />
 	</telerik:RadTabStrip>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="MPH" runat="server">

@@ -13,9 +13,9 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="TPH" runat="server">
 	<telerik:RadTabStrip ID="TabStrip" runat="server">
-		<telerik:Tab ID="tabEditCustomReport" runat="server" Text="$TabGeneral" />
-		<telerik:Tab ID="tabIgnoreItems" runat="server" Text="$TabQueryStrings" />
-		<telerik:Tab ID="tabEditReportItems" runat="server" Text="$TabExclusions" />
+		<telerik:Tab ID="tabEditCustomReport" runat="server" Text="@TabGeneral" />
+		<telerik:Tab ID="tabIgnoreItems" runat="server" Text="@TabQueryStrings" />
+		<telerik:Tab ID="tabEditReportItems" runat="server" Text="@TabExclusions" />
 	</telerik:RadTabStrip>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="MPH" runat="server">

@@ -6,8 +6,8 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="TPH" runat="server">
 	<telerik:RadTabStrip ID="TabStrip" runat="server">
-		<telerik:Tab ID="Tab1" runat="server" Text="$TabUserInformation" />
-		<telerik:Tab ID="Tab2" runat="server" Text="$TabReportOptions" />
+		<telerik:Tab ID="Tab1" runat="server" Text="@TabUserInformation" />
+		<telerik:Tab ID="Tab2" runat="server" Text="@TabReportOptions" />
 	</telerik:RadTabStrip>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="MPH" runat="server">
