@@ -9,7 +9,7 @@ namespace Tests.Web
 {
 	/// <summary>
 	/// Admin/frmSite in a program with no site yet: the admin adds a site with a log folder of two
-	/// days of W3C logs (after a mistake the page refuses), the service gets it, the admin edits it
+	/// days of W3C logs (after a mistake the page refuses), the service reads them, the admin edits it
 	/// and pauses or disables it; a site whose logs come by FTP, with the FTP test and the FTP
 	/// folder browser on a local FTP server. Each test deletes its site again.
 	/// </summary>
@@ -93,10 +93,13 @@ namespace Tests.Web
 				Assert.Contains("<SiteName>www.added.example</SiteName>", File.ReadAllText(app.ConfigPath("AppConfig.xml")));
 				Assert.Contains(Path.GetFileName(logs), File.ReadAllText(app.ConfigPath("Sites/Site" + id + ".xml")));
 
-				// The service has the site: the status of its server names it as its largest site.
-				page = browser.Get("Admin/frmAllServiceStatus.aspx");
-				page = browser.PostBack("Admin/frmAllServiceStatus.aspx", page, new Dictionary<string, string>(), Target(page, "btnRefresh"));
-				Assert.Contains("www.added.example", page);
+				// The site list shows it; the service has read its two days of logs (logs imported).
+				Assert.Contains("www.added.example", browser.Get("Admin/frmSites.aspx"));
+				string imported = "";
+				for (int i = 0; i < 20 && !imported.Contains("ex" + WebAppFixture.Day2.ToString("yyMMdd") + ".log"); i++, System.Threading.Thread.Sleep(500))
+					imported = browser.Get("Admin/frmLogsImported.aspx?SiteID=" + id);
+				Assert.Contains("ex" + WebAppFixture.Day1.ToString("yyMMdd") + ".log", imported);
+				Assert.Contains("ex" + WebAppFixture.Day2.ToString("yyMMdd") + ".log", imported);
 			}
 			finally
 			{
