@@ -28,7 +28,7 @@ namespace Tests.Web
 		[InlineData("App_Themes/Horizon/Javascript/JavaScript.ashx?guid=1&fileMask=Test", "App_Data/Javascript/Test.js", "var a = 1;", "text/javascript")]
 		[InlineData("JavaScript.ashx?fileMask=Root", "App_Data/Javascript/Root.js", "var b = 2;", "text/javascript")]
 		[InlineData("Visifire.ashx", "HelperClasses/ChartRendering/Visifire.xap", "PK-xap", "application/x-silverlight-2-b2")]
-		[InlineData("TempResource.ashx?file=chart.png", "App_Data/Temp/chart.png", "PNG-bytes", "image/png")]
+		[InlineData("TempResource.ashx?file=chart.png", "App_Data/temp/chart.png", "PNG-bytes", "image/png")]
 		[InlineData("TreeviewImage.ashx?i=test.gif", "App_Themes/Horizon/Images/16x16/test.gif", "GIF-bytes", "image/gif")]
 		public void HandlerServesFile(string url, string file, string content, string contentType)
 		{

@@ -56,9 +56,9 @@ namespace EvbeDex.Web.HttpHandlers
 
       context.Response.ContentType = _mimeText;
 
-      // Build path to App_Data/Temp folder and stream file.      
+      // Build path to App_Data/temp folder and stream file.      
       string physicalFile = WebPath.PhysicalAppPath;
-      physicalFile += "App_Data/Temp/" + file;
+      physicalFile += "App_Data/temp/" + file;
 
       FileStream fs = null;
       try
