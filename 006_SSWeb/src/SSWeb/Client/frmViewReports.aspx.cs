@@ -25,7 +25,7 @@ namespace SSWeb.Client
         #region Private Member Variables
 
         private string _reportTypeStr;
-        private ReportTypes _reportType;
+        private ReportTypes _reportType = ReportTypes.Unknown;
         private string _favoriteReportGuid;
         private string _fileName;
 

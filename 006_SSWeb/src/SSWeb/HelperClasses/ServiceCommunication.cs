@@ -743,7 +743,8 @@ namespace SSWeb.HelperClasses
             string remoteObject = string.Format("tcp://{0}:50003/SSQuery", ServerIPOrName);
             SmarterStats.Interface.IQuery RemoteSL = (SmarterStats.Interface.IQuery)Activator.GetObject(typeof(SmarterStats.Interface.IQuery), remoteObject);
             System.Collections.IDictionary d = ChannelServices.GetChannelSinkProperties(RemoteSL);
-            d["timeout"] = timeoutMS;
+            // Mono's sink properties are read-only; there the polling loop below keeps the limit.
+            try { d["timeout"] = timeoutMS; } catch (NotSupportedException) { }
             string tHelper;
             try
             {
