@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests.Web
+{
+	/// <summary>
+	/// The site's reports through the running program, as the site administrator uses them: the
+	/// dashboard, the report viewer with its date range, the export, favorites and custom reports.
+	/// The figures are those of the site's logs (WebAppFixture.LogLines).
+	/// </summary>
+	[Collection("WebApp")]
+	public class ReportsTests
+	{
+		private readonly WebAppFixture app;
+
+		public ReportsTests(WebAppFixture app)
+		{
+			this.app = app;
+		}
+
+		/// <summary>Logs in as the site administrator; the shell shows the dashboard first.</summary>
+		private WebClientSession SiteAdmin()
+		{
+			var browser = app.NewClient();
+			browser.Login(WebAppFixture.SiteId.ToString(), WebAppFixture.SiteAdmin, WebAppFixture.SiteAdminPassword);
+			browser.Get("Client/frmCustomerWelcome.aspx");
+			return browser;
+		}
+
+		private static int Hits(string page)
+		{
+			return WebAppFixture.LogLines.Count(l => l[1] == page);
+		}
+
+		private static string Bytes(DateTime day)
+		{
+			return WebAppFixture.LogLines.Where(l => l[0] == day.ToString("yyyy-MM-dd")).Sum(l => long.Parse(l[6])).ToString("N0", System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		[Fact]
+		public void DashboardShowsTheLogsPagesAndReferrals()
+		{
+			string page = SiteAdmin().Get("Client/frmCustomerWelcome.aspx");
+			Assert.Matches("/about.html</td>\\s*<td[^>]*>" + Hits("/about.html"), page);
+			Assert.Matches("/products.html</td>\\s*<td[^>]*>" + Hits("/products.html"), page);
+			Assert.Contains("www.example.org", page);
+			Assert.Contains("web stats", page);
+			Assert.Contains("vChart42.render", page);
+		}
+
+		[Fact]
+		public void ViewerShowsEachDayAndAChangedRangeChangesIt()
+		{
+			var browser = SiteAdmin();
+			string path = "Client/frmViewReports.aspx?ReportType=ReportItem&SubReportName=ACT_Daily_Totals";
+			string page = browser.Get(path);
+			Assert.Contains(Bytes(WebAppFixture.Day1), page);
+			Assert.Contains(Bytes(WebAppFixture.Day2), page);
+
+			page = browser.PostBack(path, page, new Dictionary<string, string> { { "RadCalendar1", WebAppFixture.Day2.ToString("yyyy-MM-dd") } }, "btnGenerateReport");
+			Assert.Contains(Bytes(WebAppFixture.Day2), page);
+			Assert.DoesNotContain(Bytes(WebAppFixture.Day1), page);
+		}
+
+		[Fact]
+		public void ExportHoldsTheReportRows()
+		{
+			var browser = SiteAdmin();
+			string viewer = browser.Get("Client/frmViewReports.aspx?ReportType=ReportItem&SubReportName=Top_Pages");
+			string qs = Regex.Unescape(Regex.Match(viewer, "ExportReportPopup\\('[^']*','[^']*','[^']*','([^']*)'\\)").Groups[1].Value);
+			string popup = "Client/Popups/frmExportReport.aspx?" + qs;
+			string csv = browser.PostBack(popup, browser.Get(popup), new Dictionary<string, string> { { "lstExport", "CSV" } }, "btnExport");
+			Assert.Contains("\"/about.html\",\"" + Hits("/about.html") + "\"", csv);
+			Assert.Contains("\"/products.html\",\"" + Hits("/products.html") + "\"", csv);
+			Assert.DoesNotContain("<html", csv);
+		}
+
+		[Fact]
+		public void FavoriteIsSavedListedViewedAndDeleted()
+		{
+			var browser = SiteAdmin();
+			string viewer = browser.Get("Client/frmViewReports.aspx?ReportType=ReportItem&SubReportName=Top_Pages");
+			string qs = Regex.Unescape(Regex.Match(viewer, "AddFavoritePopup\\('[^']*','[^']*','[^']*','([^']*)'\\)").Groups[1].Value);
+			string popup = "Client/Popups/frmFavoriteReport.aspx?" + qs;
+			string form = browser.Get(popup);
+			Assert.Contains("Enter a name for the favorite.", browser.PostBack(popup, form, new Dictionary<string, string> { { "txtName", " " } }, "btnSave"));
+			Assert.Contains("ReloadLeftBar()", browser.PostBack(popup, form, new Dictionary<string, string> { { "txtName", "Pages I watch" } }, "btnSave"));
+
+			string guid = Regex.Match(browser.Get("Default.aspx"), "data-value=\"([0-9a-f]{32})\"[^>]*>(?:(?!</li>).)*Pages I watch").Groups[1].Value;
+			Assert.NotEmpty(guid);
+			Assert.Contains("/products.html", browser.Get("Client/frmViewReports.aspx?ReportType=Favorite&favoriteReport=" + guid));
+
+			string delete = "Client/Popups/frmDeleteConfirm.aspx?Type=favorite&ReportId=" + guid;
+			Assert.Contains("HandleDeletionSuccess()", browser.PostBack(delete, browser.Get(delete), new Dictionary<string, string>(), "btnDelete"));
+			Assert.DoesNotContain(guid, browser.Get("Default.aspx"));
+		}
+
+		[Fact]
+		public void CustomReportOfTwoItemsIsSavedListedViewedAndDeleted()
+		{
+			var browser = SiteAdmin();
+			string page = browser.Get("Client/frmCustomReport.aspx");
+			Assert.Contains("Enter a name for the custom report.", browser.PostBack("Client/frmCustomReport.aspx", page, new Dictionary<string, string> { { "txtName", "" } }, "btnSave"));
+			page = browser.PostBack("Client/frmCustomReport.aspx", page, new Dictionary<string, string> { { "txtName", "My two" } }, "btnAdd");
+			foreach (string report in new[] { "Top_Pages", "Top_Referrers" })
+			{
+				if (report != "Top_Pages")
+					page = browser.PostBack(Path(browser), page, new Dictionary<string, string>(), "btnAdd");
+				string item = Path(browser);
+				page = browser.PostBack(item, page, new Dictionary<string, string> { { "lstReports", report } }, "lstReports");
+				page = browser.PostBack(item, page, new Dictionary<string, string> { { "lstReports", report }, { "txtName", report + " item" } }, "btnSave");
+			}
+			page = browser.PostBack(Path(browser), page, new Dictionary<string, string>(), "btnSave");
+			Assert.Contains("ReportType=Custom", browser.LastUrl);
+			Assert.Contains("Top_Pages item", page);
+			Assert.Contains("Top_Referrers item", page);
+			Assert.Contains("www.example.org", page);
+
+			string guid = Regex.Match(browser.LastUrl, "ReportId=([0-9a-f]{32})").Groups[1].Value;
+			Assert.Contains("ReportType%3dCustom%26ReportId%3d" + guid, browser.Get("Default.aspx"));
+			string delete = "Client/Popups/frmDeleteConfirm.aspx?Type=custom&ReportId=" + guid;
+			Assert.Contains("HandleDeletionSuccess()", browser.PostBack(delete, browser.Get(delete), new Dictionary<string, string>(), "btnDelete"));
+			Assert.DoesNotContain(guid, browser.Get("Default.aspx"));
+		}
+
+		private static string Path(WebClientSession browser)
+		{
+			return browser.LastUrl.Substring(browser.LastUrl.IndexOf("Client/"));
+		}
+	}
+}
