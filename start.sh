@@ -11,6 +11,7 @@ FCGI_PORT=${FCGI_PORT:-9000}
 [ -n "${NOBUILD:-}" ] || dotnet build SmarterStats.slnx -v q -nologo
 export MONO_IOMAP=all
 RUN=$(mktemp -d)
+chmod 711 "$RUN" # nginx workers keep large request bodies (view state) in $RUN/body
 trap 'kill $(jobs -p) 2>/dev/null; wait 2>/dev/null; rm -rf "$RUN"' EXIT INT TERM
 
 mono stubs/StatsService/bin/Debug/net48/StatsService.exe 50003 "$ROOT/App_Data/Config/AppConfig.xml" > "$RUN/service.log" 2>&1 &

@@ -72,7 +72,8 @@ namespace Tests.Web
 			string viewer = browser.Get("Client/frmViewReports.aspx?ReportType=ReportItem&SubReportName=Top_Pages");
 			string qs = Regex.Unescape(Regex.Match(viewer, "ExportReportPopup\\('[^']*','[^']*','[^']*','([^']*)'\\)").Groups[1].Value);
 			string popup = "Client/Popups/frmExportReport.aspx?" + qs;
-			string csv = browser.PostBack(popup, browser.Get(popup), new Dictionary<string, string> { { "lstExport", "CSV" } }, "btnExport");
+			string form = browser.Get(popup);
+			string csv = browser.PostBack(popup, form, new Dictionary<string, string> { { "lstExport", "CSV" } }, Target(form, "btnExport"));
 			Assert.Contains("\"/about.html\",\"" + Hits("/about.html") + "\"", csv);
 			Assert.Contains("\"/products.html\",\"" + Hits("/products.html") + "\"", csv);
 			Assert.DoesNotContain("<html", csv);
@@ -86,15 +87,16 @@ namespace Tests.Web
 			string qs = Regex.Unescape(Regex.Match(viewer, "AddFavoritePopup\\('[^']*','[^']*','[^']*','([^']*)'\\)").Groups[1].Value);
 			string popup = "Client/Popups/frmFavoriteReport.aspx?" + qs;
 			string form = browser.Get(popup);
-			Assert.Contains("Enter a name for the favorite.", browser.PostBack(popup, form, new Dictionary<string, string> { { "txtName", " " } }, "btnSave"));
-			Assert.Contains("ReloadLeftBar()", browser.PostBack(popup, form, new Dictionary<string, string> { { "txtName", "Pages I watch" } }, "btnSave"));
+			Assert.Contains("Enter a name for the favorite.", browser.PostBack(popup, form, new Dictionary<string, string> { { "txtName", " " } }, Target(form, "btnSave")));
+			Assert.Contains("ReloadLeftBar()", browser.PostBack(popup, form, new Dictionary<string, string> { { "txtName", "Pages I watch" } }, Target(form, "btnSave")));
 
 			string guid = Regex.Match(browser.Get("Default.aspx"), "data-value=\"([0-9a-f]{32})\"[^>]*>(?:(?!</li>).)*Pages I watch").Groups[1].Value;
 			Assert.NotEmpty(guid);
 			Assert.Contains("/products.html", browser.Get("Client/frmViewReports.aspx?ReportType=Favorite&favoriteReport=" + guid));
 
 			string delete = "Client/Popups/frmDeleteConfirm.aspx?Type=favorite&ReportId=" + guid;
-			Assert.Contains("HandleDeletionSuccess()", browser.PostBack(delete, browser.Get(delete), new Dictionary<string, string>(), "btnDelete"));
+			string confirm = browser.Get(delete);
+			Assert.Contains("HandleDeletionSuccess()", browser.PostBack(delete, confirm, new Dictionary<string, string>(), Target(confirm, "btnDelete")));
 			Assert.DoesNotContain(guid, browser.Get("Default.aspx"));
 		}
 
@@ -103,17 +105,17 @@ namespace Tests.Web
 		{
 			var browser = SiteAdmin();
 			string page = browser.Get("Client/frmCustomReport.aspx");
-			Assert.Contains("Enter a name for the custom report.", browser.PostBack("Client/frmCustomReport.aspx", page, new Dictionary<string, string> { { "txtName", "" } }, "btnSave"));
-			page = browser.PostBack("Client/frmCustomReport.aspx", page, new Dictionary<string, string> { { "txtName", "My two" } }, "btnAdd");
+			Assert.Contains("Enter a name for the custom report.", browser.PostBack("Client/frmCustomReport.aspx", page, new Dictionary<string, string> { { "txtName", "" } }, Target(page, "btnSave")));
+			page = browser.PostBack("Client/frmCustomReport.aspx", page, new Dictionary<string, string> { { "txtName", "My two" } }, Target(page, "btnAdd"));
 			foreach (string report in new[] { "Top_Pages", "Top_Referrers" })
 			{
 				if (report != "Top_Pages")
-					page = browser.PostBack(Path(browser), page, new Dictionary<string, string>(), "btnAdd");
+					page = browser.PostBack(Path(browser), page, new Dictionary<string, string>(), Target(page, "btnAdd"));
 				string item = Path(browser);
 				page = browser.PostBack(item, page, new Dictionary<string, string> { { "lstReports", report } }, "lstReports");
-				page = browser.PostBack(item, page, new Dictionary<string, string> { { "lstReports", report }, { "txtName", report + " item" } }, "btnSave");
+				page = browser.PostBack(item, page, new Dictionary<string, string> { { "lstReports", report }, { "txtName", report + " item" } }, Target(page, "btnSave"));
 			}
-			page = browser.PostBack(Path(browser), page, new Dictionary<string, string>(), "btnSave");
+			page = browser.PostBack(Path(browser), page, new Dictionary<string, string>(), Target(page, "btnSave"));
 			Assert.Contains("ReportType=Custom", browser.LastUrl);
 			Assert.Contains("Top_Pages item", page);
 			Assert.Contains("Top_Referrers item", page);
@@ -122,8 +124,15 @@ namespace Tests.Web
 			string guid = Regex.Match(browser.LastUrl, "ReportId=([0-9a-f]{32})").Groups[1].Value;
 			Assert.Contains("ReportType%3dCustom%26ReportId%3d" + guid, browser.Get("Default.aspx"));
 			string delete = "Client/Popups/frmDeleteConfirm.aspx?Type=custom&ReportId=" + guid;
-			Assert.Contains("HandleDeletionSuccess()", browser.PostBack(delete, browser.Get(delete), new Dictionary<string, string>(), "btnDelete"));
+			string confirm = browser.Get(delete);
+			Assert.Contains("HandleDeletionSuccess()", browser.PostBack(delete, confirm, new Dictionary<string, string>(), Target(confirm, "btnDelete")));
 			Assert.DoesNotContain(guid, browser.Get("Default.aspx"));
+		}
+
+		/// <summary>The postback target of a page's button bar icon (it has no form field).</summary>
+		private static string Target(string page, string id)
+		{
+			return Regex.Match(page, "__doPostBack\\('([^']*\\$" + id + ")'").Groups[1].Value;
 		}
 
 		private static string Path(WebClientSession browser)
