@@ -234,6 +234,23 @@ namespace StatsService
 			{ "fTopFileTypes", c => PerKey(c, "FileType", h => Extension(h).TrimStart('.').ToLowerInvariant(), h => Extension(h) != "") },
 			{ "fTopPagesSpider", TopPagesSpider },
 			#endregion
+
+			#region interactive reports: argument 4 is the file or the IP address
+			{ "fIntDailyActivity", c => Daily(c, OnFile(c)) },
+			{ "fIntIPBandwidth", c => Daily(c, FromIP(c)) },
+			{ "fIntDirectReferrers", c => PerKey(c, "Referrer", h => h.Referrer == "" ? "21C077A7A4A14016825A775187E5D0D0" : h.Referrer, OnFile(c)) },
+			{ "fIntInitialReferrers", c => PerVisit(c, "Referrer", v => !v.Any(OnFile(c)) ? null : v[0].Referrer == "" ? "21C077A7A4A14016825A775187E5D0D0" : v[0].Referrer) },
+			{ "fIntEntryPages", c => PerVisit(c, "Page", v => v.Any(OnFile(c)) ? v.Where(IsView).Select(h => h.Page).FirstOrDefault() : null) },
+			{ "fIntExitPages", c => PerVisit(c, "Page", v => v.Any(OnFile(c)) ? v.Where(IsView).Select(h => h.Page).LastOrDefault() : null) },
+			{ "fIntVisitsBeforeHit", VisitsBeforeHit },
+			{ "fIntQueryStrings", c => PerKey(c, "QueryString", h => h.Query, h => OnFile(c)(h) && h.Query != "") },
+			{ "fIntQueryItems", QueryItems },
+			{ "fIntTopPathsByIP", c => PerVisit(c, "Path", v => v[0].ClientIP == c.Args[4] && v.Any(IsView) ? PathOf(v) : null) },
+			{ "fIntTopFilesByIP", c => PerKey(c, "Page", h => h.Page, FromIP(c)) },
+			{ "fIntTopIPsByFile", c => PerKey(c, "IPAddress", h => h.ClientIP, OnFile(c)) },
+			{ "fIntTopPathsByVisitorsToPage", c => PerVisit(c, "Path", v => v.Any(OnFile(c)) && v.Any(IsView) ? PathOf(v) : null) },
+			{ "fIntGeographicsByFile", c => PerVisit(c, "Country", v => v.Any(OnFile(c)) ? Country(v[0].ClientIP) : null) },
+			#endregion
 		};
 
 		public override object InitializeLifetimeService()

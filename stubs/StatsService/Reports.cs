@@ -1,11 +1,14 @@
 // Stand-in for the back-end statistics service: the report table functions that
 // App_Data/Config/ReportConfig.xml names (the QueryTable of each report item), computed from
 // the site's hits or its day totals files, and the filter set and footer of report tables.
+// The interactive reports (INT_*) take a fifth argument, the file or the IP address asked
+// about; their countries come from Debian's geoiplookup (geoip-bin).
 namespace StatsService
 {
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
+	using System.Diagnostics;
 	using System.Linq;
 	using System.Text.RegularExpressions;
 
@@ -121,6 +124,79 @@ namespace StatsService
 			string[] spiders = Program.Spiders();
 			string only = c.Variable("SpiderFilter");
 			return PerKey(c, "Page", h => h.Page, h => only == "" ? Spider(spiders, h) != null : Spider(new[] { only }, h) != null);
+		}
+		#endregion
+
+		#region interactive reports
+		/// <summary>the hits on the file of argument 4 (its path, as the site's pages are listed)</summary>
+		private static Func<Hit, bool> OnFile(Call c)
+		{
+			string file = c.Args[4];
+			return h => string.Equals(h.Page, file, StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>the hits of the IP address of argument 4</summary>
+		private static Func<Hit, bool> FromIP(Call c)
+		{
+			string ip = c.Args[4];
+			return h => h.ClientIP == ip;
+		}
+
+		/// <summary>the page views of a visit, one after another</summary>
+		private static string PathOf(List<Hit> visit)
+		{
+			return string.Join(" > ", visit.Where(IsView).Select(h => h.Page));
+		}
+
+		/// <summary>fIntDailyActivity, fIntIPBandwidth: hits, visits and bandwidth of each day of the hits taken</summary>
+		private static DataTable Daily(Call c, Func<Hit, bool> take)
+		{
+			c.Report = true;
+			return Rows(Table(c, "Date", typeof(long), "Hits", typeof(long), "Visits", typeof(long), "Bandwidth", typeof(double)),
+				c.Hits.Where(take).GroupBy(h => h.Date.Date).OrderBy(g => g.Key)
+					.Select(g => new object[] { Day(g.Key), (long)g.Count(), (long)Visits(g).Count, (double)g.Sum(h => h.Bytes) }).ToArray());
+		}
+
+		/// <summary>fIntQueryItems: the name=value items of the query strings of the hits on the file</summary>
+		private static DataTable QueryItems(Call c)
+		{
+			c.Report = true;
+			return Rows(Table(c, "QueryItem", typeof(string), "Hits", typeof(long)),
+				c.Hits.Where(OnFile(c)).SelectMany(h => h.Query.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)).GroupBy(i => i)
+					.OrderByDescending(g => g.Count()).Select(g => new object[] { g.Key, (long)g.Count() }).ToArray());
+		}
+
+		/// <summary>
+		/// fIntVisitsBeforeHit: how many visits each visitor (IP address and agent) made before
+		/// the first visit that hit the file, and how many visitors made that many
+		/// </summary>
+		private static DataTable VisitsBeforeHit(Call c)
+		{
+			c.Report = true;
+			Func<Hit, bool> onFile = OnFile(c);
+			return Rows(Table(c, "VisitsBefore", typeof(long), "Visitors", typeof(long)),
+				Visits(c.Hits).GroupBy(v => v[0].ClientIP + "|" + v[0].UserAgent).Select(g => g.OrderBy(v => v[0].Date).ToList().FindIndex(v => v.Any(onFile)))
+					.Where(n => n >= 0).GroupBy(n => n).OrderBy(g => g.Key).Select(g => new object[] { (long)g.Key, (long)g.Count() }).ToArray());
+		}
+
+		/// <summary>the countries of IP addresses, as geoiplookup names them</summary>
+		private static readonly Dictionary<string, string> Countries = new Dictionary<string, string>();
+
+		/// <summary>the country of an IP address, or "Unknown" where the database has none</summary>
+		private static string Country(string ip)
+		{
+			lock (Countries)
+			{
+				string country;
+				if (Countries.TryGetValue(ip, out country)) return country;
+				ProcessStartInfo psi = new ProcessStartInfo("geoiplookup", ip) { UseShellExecute = false, RedirectStandardOutput = true };
+				using (Process p = Process.Start(psi))
+				{
+					Match m = Regex.Match(p.StandardOutput.ReadToEnd(), ": [A-Z0-9]{2}, (.+)");
+					p.WaitForExit();
+					return Countries[ip] = m.Success ? m.Groups[1].Value.Trim() : "Unknown";
+				}
+			}
 		}
 		#endregion
 

@@ -129,6 +129,35 @@ namespace Tests.Web
 			Assert.DoesNotContain(guid, browser.Get("Default.aspx"));
 		}
 
+		[Fact]
+		public void InteractiveReportAnswersItsQuestionForTheFile()
+		{
+			var browser = SiteAdmin();
+			const string viewer = "Client/frmViewReports.aspx?ReportType=Interactive&mine=INT_TopIPsByFile&File=";
+			// The service counts a default document as its folder: /index.html is "/".
+			string page = browser.Get(viewer + "%2F");
+			foreach (string[] l in WebAppFixture.LogLines.Where(l => l[1] == "/index.html"))
+				Assert.Matches(Regex.Escape(l[2]) + "</td>\\s*<td[^>]*>1</td>", page);
+			Assert.DoesNotContain("10.0.0.9", page);
+			Assert.Contains("No data for this date range.", browser.Get(viewer + "%2Fnosuch.html"));
+		}
+
+		[Fact]
+		public void DataMiningIconAsksAQuestionOfItsPage()
+		{
+			var browser = SiteAdmin();
+			Assert.Contains("RadDataMine('/products.html');", browser.Get("Client/frmViewReports.aspx?ReportType=ReportItem&SubReportName=Top_Pages"));
+			string popup = "Client/Popups/frmDataMine.aspx?file=%2Fproducts.html";
+			string form = browser.Get(popup);
+			string answer = browser.PostBack(popup, form, new Dictionary<string, string> { { "lstInteractiveReports", "INT_DailyActivity" } }, Target(form, "btnGetReport"));
+			Assert.Contains("GetReportDataMine(\"/products.html\",\"INT_DailyActivity\");", answer);
+
+			// The viewer the opener goes to: the file's one hit, on the second day.
+			string page = browser.Get("Client/frmViewReports.aspx?ReportType=Interactive&File=%2Fproducts.html&mine=INT_DailyActivity");
+			Assert.Matches(WebAppFixture.Day2.ToString("MM/dd/yyyy") + "</td>\\s*<td[^>]*>1</td>", page);
+			Assert.DoesNotContain(WebAppFixture.Day1.ToString("MM/dd/yyyy") + "</td>", page);
+		}
+
 		/// <summary>The postback target of a page's button bar icon (it has no form field).</summary>
 		private static string Target(string page, string id)
 		{

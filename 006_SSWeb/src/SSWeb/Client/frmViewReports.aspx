@@ -141,10 +141,8 @@
 		}
 		function ReloadMenu() { if (parent.UpdateSection) parent.UpdateSection('reload'); }
 		function SetInteractiveFile(file) { document.getElementById('<%= txtFilename.ClientID %>').value = file; }
-		function RadDataMine(row)
+		function RadDataMine(file)
 		{
-			var cell = event.target.parentNode.parentNode.querySelector('a');
-			var file = cell ? (cell.getAttribute('title') || cell.textContent) : '';
 			return ReportPopup('frmDataMine.aspx', 'file=' + encodeURIComponent(file), 'DataMineWindow', 420, 200);
 		}
 		function GetReportDataMine(file, report)
