@@ -55,7 +55,8 @@ namespace Tests.Service
 		public static string ReportQuery(string reportID, int siteID, int maxRows)
 		{
 			ReportItem ri = ReportConfig().GetReportItem(reportID);
-			return string.Format("select * from {0}({1},'{2}','{3}',{4}{5}) {6} {7}", ri.QueryTable, siteID, "2024-03-01", "2024-03-02", maxRows, "", "", "order by " + ri.DefaultSort);
+			return string.Format("select * from {0}({1},'{2}','{3}',{4}{5}) {6} {7}", ri.QueryTable, siteID, "2024-03-01", "2024-03-02", maxRows,
+				reportID.StartsWith("INT_") ? ",'/index.htm'" : "", "", "order by " + ri.DefaultSort);
 		}
 
 		/// <summary>a file of the web root's App_Data/Config</summary>

@@ -143,6 +143,23 @@ namespace Tests.Web
 		}
 
 		[Fact]
+		public void InteractiveFavoriteShowsItsQuestionForItsFile()
+		{
+			var browser = SiteAdmin();
+			string popup = "Client/Popups/frmFavoriteReport.aspx?reportType=Interactive&reportId=INT_TopIPsByFile&Rows=10&INTFile=%2Fproducts.html";
+			string form = browser.Get(popup);
+			Assert.Contains("ReloadLeftBar()", browser.PostBack(popup, form, new Dictionary<string, string> { { "txtName_Int", "Product visitors" } }, Target(form, "btnSave")));
+			string guid = Regex.Match(browser.Get("Default.aspx"), "data-value=\"([0-9a-f]{32})\"[^>]*>(?:(?!</li>).)*Product visitors").Groups[1].Value;
+			string page = browser.Get("Client/frmViewReports.aspx?ReportType=Favorite&favoriteReport=" + guid);
+			Assert.Matches("10.0.0.3</td>\\s*<td[^>]*>1</td>", page);
+			Assert.DoesNotContain("10.0.0.1</td>", page);
+
+			string delete = "Client/Popups/frmDeleteConfirm.aspx?Type=favorite&ReportId=" + guid;
+			string confirm = browser.Get(delete);
+			browser.PostBack(delete, confirm, new Dictionary<string, string>(), Target(confirm, "btnDelete"));
+		}
+
+		[Fact]
 		public void DataMiningIconAsksAQuestionOfItsPage()
 		{
 			var browser = SiteAdmin();

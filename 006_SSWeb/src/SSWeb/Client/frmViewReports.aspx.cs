@@ -599,6 +599,8 @@ namespace SSWeb.Client
                     trSpiderFilter.Visible = false;
 
                     FillInteractiveReportsList();
+                    SetListValue(lstInteractiveReports, favoriteReport.reportId);
+                    txtFilename.Text = favoriteReport.interactiveFilePath;
                     break;
                 default:
                     break;
