@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Web
 {
 	/// <summary>
-	/// The report viewer's popups (e-mail, print preview) and its filter set, through the running
+	/// The report viewer's popups (e-mail, print preview, site file browser) and its filter set, through the running
 	/// program as the site administrator uses them, on the Top Pages report of the site's logs.
 	/// </summary>
 	[Collection("WebApp")]
@@ -66,6 +66,16 @@ namespace Tests.Web
 					browser.PostBack("Client/frmEmailReportSettings.aspx", settings, new Dictionary<string, string> { { "txtSMTPServer", "" }, { "txtFromAddress", "" } }, Target(settings, "btnSave"));
 				}
 			}
+		}
+
+		[Fact]
+		public void SiteFileBrowserListsTheSitesFiles()
+		{
+			var browser = SiteAdmin();
+			string viewer = browser.Get("Client/frmViewReports.aspx?ReportType=Interactive");
+			string page = browser.Get("Client/Popups/frmSiteFileBrowser.aspx?" + Regex.Match(System.Net.WebUtility.HtmlDecode(viewer), "BrowseSitePopup\\('([^']*)'\\)").Groups[1].Value);
+			foreach (string file in WebAppFixture.LogLines.Select(l => l[1]).Where(f => f != "/index.html"))
+				Assert.Contains("data-value=\"" + file + "\"", page);
 		}
 
 		[Fact]
