@@ -143,7 +143,7 @@ namespace Tests.Web
 		}
 
 		[Fact]
-		public void InteractiveFavoriteShowsItsQuestionForItsFile()
+		public void InteractiveFavoriteShowsItsQuestionForItsFileAndIsEdited()
 		{
 			var browser = SiteAdmin();
 			string popup = "Client/Popups/frmFavoriteReport.aspx?reportType=Interactive&reportId=INT_TopIPsByFile&Rows=10&INTFile=%2Fproducts.html";
@@ -153,6 +153,14 @@ namespace Tests.Web
 			string page = browser.Get("Client/frmViewReports.aspx?ReportType=Favorite&favoriteReport=" + guid);
 			Assert.Matches("10.0.0.3</td>\\s*<td[^>]*>1</td>", page);
 			Assert.DoesNotContain("10.0.0.1</td>", page);
+
+			// Edited to another file (a blank name is refused first).
+			string edit = "Client/frmFavoriteReport.aspx?favoriteReportId=" + guid;
+			form = browser.Get(edit);
+			Assert.Contains("Enter a name for the favorite.", browser.PostBack(edit, form, new Dictionary<string, string> { { "txtName_Int", "" } }, Target(form, "btnSave")));
+			page = browser.PostBack(edit, form, new Dictionary<string, string> { { "txtResourceURL", "/about.html" } }, Target(form, "btnSave"));
+			Assert.Contains("ReportType=Favorite", browser.LastUrl);
+			Assert.Contains("10.0.0.9</td>", page);
 
 			string delete = "Client/Popups/frmDeleteConfirm.aspx?Type=favorite&ReportId=" + guid;
 			string confirm = browser.Get(delete);
