@@ -108,6 +108,27 @@ namespace Tests.Web
 			}
 		}
 
+		[Fact]
+		public void SiteWithoutLogsTellsItsOwnerNothingIsImported()
+		{
+			var browser = app.NewClient();
+			browser.Login("ADMIN", "admin", "admin");
+			string logs = Path.Combine(Path.GetTempPath(), "sslogs" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(logs);
+			int id = AddSite(browser, new Dictionary<string, string> { { "txtDomainName", "www.empty.example" }, { "txtLogFileDirectory", Backslashed(logs) } });
+			try
+			{
+				var owner = app.NewClient();
+				owner.Login(id.ToString(), "owner", "secret");
+				Assert.Contains("No log data has been imported for this site yet.", owner.Get("Client/frmCustomerWelcome.aspx"));
+			}
+			finally
+			{
+				DeleteSite(browser, id);
+				Directory.Delete(logs, true);
+			}
+		}
+
 		[Theory]
 		[InlineData("Pause", "paused")]
 		[InlineData("Stop", "disabled")]
