@@ -339,9 +339,11 @@ namespace Telerik.WebControls
 		protected override void Render(HtmlTextWriter writer)
 		{
 			string list = ClientID + "_times";
-			writer.Write("<span id=\"" + ClientID + "\" class=\"RadPicker\"><input type=\"" + InputType + "\" id=\"" + ClientID + "_input\" name=\"" + UniqueID + "\"");
-			if (SelectedDate.HasValue)
-				writer.Write(" value=\"" + SelectedDate.Value.ToString(Format, CultureInfo.InvariantCulture) + "\"");
+			// The value posts from a hidden field the browser input fills: partial postbacks send
+			// text and hidden fields only.
+			string value = SelectedDate.HasValue ? " value=\"" + SelectedDate.Value.ToString(Format, CultureInfo.InvariantCulture) + "\"" : "";
+			writer.Write("<span id=\"" + ClientID + "\" class=\"RadPicker\"><input type=\"hidden\" name=\"" + UniqueID + "\"" + value + " /><input type=\"" + InputType + "\" id=\"" + ClientID + "_input\"" + value);
+			writer.Write(" oninput=\"this.previousSibling.value = this.value\"");
 			if (InputType != "time" && MinDate != DateTime.MinValue)
 				writer.Write(" min=\"" + MinDate.ToString(Format, CultureInfo.InvariantCulture) + "\" max=\"" + MaxDate.ToString(Format, CultureInfo.InvariantCulture) + "\"");
 			if (InputType != "date" && timeView.Interval > TimeSpan.Zero)

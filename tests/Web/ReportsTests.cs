@@ -66,6 +66,22 @@ namespace Tests.Web
 		}
 
 		[Fact]
+		public void EnteredDatesAreTakenEitherWayRoundWithinTheStatistics()
+		{
+			var browser = SiteAdmin();
+			string path = "Client/frmViewReports.aspx?ReportType=ReportItem&SubReportName=ACT_Daily_Totals";
+			string page = browser.Get(path);
+			page = browser.PostBack(path, page, new Dictionary<string, string>(), AdminSiteTests.Target(page, "btnShowDateRange"));
+			Func<DateTime, DateTime, string> report = (start, end) => browser.PostBack(path, page, new Dictionary<string, string>
+				{ { "RadStartDate", start.ToString("yyyy-MM-dd") }, { "RadEndDate", end.ToString("yyyy-MM-dd") } }, "btnGenerateReport");
+
+			string swapped = report(WebAppFixture.Day2, WebAppFixture.Day1);
+			Assert.Contains(Bytes(WebAppFixture.Day1), swapped);
+			Assert.Contains(Bytes(WebAppFixture.Day2), swapped);
+			Assert.Contains("The statistics run from", report(WebAppFixture.Day1.AddDays(-30), WebAppFixture.Day1.AddDays(-20)));
+		}
+
+		[Fact]
 		public void ExportHoldsTheReportRows()
 		{
 			var browser = SiteAdmin();
