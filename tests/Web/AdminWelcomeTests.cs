@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests.Web
 {
 	/// <summary>
-	/// The first-run wizard (Admin/frmWelcome) through the running program with no site yet: the
+	/// The first-run wizard (Admin/frmWelcome), where the first login goes, through the running program with no site yet: the
 	/// admin keeps admin/admin, sets the statistics folder and adds the first site with its log folder
 	/// and site administrator, then lands in the shell; the site is listed with the service's status
 	/// and the admin deletes it again (Popups/frmSitesDeleteLogs), so the program has no site again.
@@ -32,8 +32,8 @@ namespace Tests.Web
 		public void WizardAddsTheFirstSiteWhichTheAdminCanDelete()
 		{
 			var browser = app.NewClient();
-			browser.Login("ADMIN", "admin", "admin");
-			string page = browser.Get(Wizard);
+			string page = browser.Login("ADMIN", "admin", "admin");
+			Assert.EndsWith("/" + Wizard, browser.LastUrl);
 			var admin = new Dictionary<string, string> { { "txtAdminUsername", "admin" }, { "txtAdminPassword", "admin" }, { "txtVerifyAdminPassword", "admn" } };
 			Assert.Contains("The passwords do not match.", page = browser.PostBack(Wizard, page, admin, Next));
 			admin["txtVerifyAdminPassword"] = "admin";
@@ -53,11 +53,11 @@ namespace Tests.Web
 			browser.Get(Wizard);
 			Assert.EndsWith("/default.aspx", browser.LastUrl);
 
-			// The site administrator logs in; the list shows the site with what the service says of
+			// The site administrator logs in to the first-login wizard; the list shows the site with what the service says of
 			// its log folder (there is none).
 			var owner = app.NewClient();
 			owner.Login(siteId, "owner", "ownerpw");
-			Assert.EndsWith("/Default.aspx", owner.LastUrl);
+			Assert.EndsWith("/Client/frmWelcome.aspx", owner.LastUrl);
 			string list = browser.Get("Admin/frmSites.aspx");
 			Assert.Contains("www.first.example", list);
 			Assert.Contains("could not be found.", AdminSitesTests.SiteInfoLookup(app, int.Parse(siteId)));

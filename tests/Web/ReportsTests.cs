@@ -143,6 +143,7 @@ namespace Tests.Web
 			string confirm = browser.Get(delete);
 			Assert.Contains("HandleDeletionSuccess()", browser.PostBack(delete, confirm, new Dictionary<string, string>(), Target(confirm, "btnDelete")));
 			Assert.DoesNotContain(guid, browser.Get("Default.aspx"));
+			Assert.Contains("parent.UpdateSection('reload')", browser.Get("Client/frmCustomReport.aspx?RefreshMenu=true"));
 		}
 
 		[Fact]

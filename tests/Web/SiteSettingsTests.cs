@@ -102,7 +102,7 @@ namespace Tests.Web
 
 			var kim = app.NewClient();
 			kim.Login(WebAppFixture.SiteId.ToString(), "kim", "pw1");
-			Assert.EndsWith("/Default.aspx", kim.LastUrl);
+			Assert.EndsWith("/Client/frmWelcome.aspx", kim.LastUrl);
 
 			form = browser.Get("Client/frmUser.aspx?username=kim");
 			Assert.Contains("<option selected=\"selected\" value=\"Last30Days\">", form);
@@ -257,8 +257,8 @@ namespace Tests.Web
 			try
 			{
 				var lee = app.NewClient();
-				lee.Login(WebAppFixture.SiteId.ToString(), "lee", "pw");
-				string step = lee.Get("Client/frmWelcome.aspx");
+				string step = lee.Login(WebAppFixture.SiteId.ToString(), "lee", "pw");
+				Assert.EndsWith("/Client/frmWelcome.aspx", lee.LastUrl);
 				step = lee.PostBack("Client/frmWelcome.aspx", step, Fields("lstDefaultDateRange", "Yesterday", "lstDefaultRows", "50", "ddlChartBodyType", "2", "chkShowCharts", "on"), "ctl00$BPH$btnNext");
 				Assert.Contains("Finish saves your choices", step);
 				lee.PostBack("Client/frmWelcome.aspx", step, Fields(), "ctl00$BPH$btnSave");

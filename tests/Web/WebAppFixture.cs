@@ -15,7 +15,7 @@ namespace Tests.Web
 	/// on free ports, over a copy of the web root so that each run begins with a new config store.
 	/// Before the start the store gets its one site (the free edition allows one): SiteId, with a log
 	/// folder of two days of W3C logs (LogLines) and its site administrator; the program sends it
-	/// to the service on its first pass.
+	/// to the service on its first pass. The first-run and site administrator's wizards are done.
 	/// </summary>
 	public class WebAppFixture : IDisposable
 	{
@@ -122,6 +122,9 @@ namespace Tests.Web
 			SmarterStats.Config.AppConfigFile.AppConfigFilename = config + "AppConfig.xml";
 			SmarterStats.Config.SiteConfigFile.SiteConfigFileFormatString = config + "Sites/Site{0}.xml";
 			SmarterStats.Config.ConfigServer.AddLocalHost();
+			var app = SmarterStats.Config.AppConfigFile.Settings;
+			app.WelcomeWizardProgress = 6;
+			SmarterStats.Config.AppConfigFile.Settings = app;
 			new SmarterStats.Config.ConfigSite { ID = SiteId, ServerID = SmarterStats.Config.ConfigServer.GetAll()[0].ID, Name = "www.example.com" }.Save();
 			var settings = SmarterStats.Config.ConfigSiteSettings.GetOne(SiteId);
 			settings.ServerID = SmarterStats.Config.ConfigServer.GetAll()[0].ID;
@@ -129,7 +132,7 @@ namespace Tests.Web
 			settings.LogFilePath = (string)domain.GetData("logs");
 			settings.SmarterLogPath = (string)domain.GetData("stats");
 			settings.Save();
-			new SmarterStats.Config.ConfigUser { SiteID = SiteId, UserName = SiteAdmin, Password = SiteAdminPassword, SecurityLevel = "Admin", IsSiteOwner = true }.Save();
+			new SmarterStats.Config.ConfigUser { SiteID = SiteId, UserName = SiteAdmin, Password = SiteAdminPassword, SecurityLevel = "Admin", IsSiteOwner = true, WizardStep = 2 }.Save();
 		}
 
 		/// <summary>The program sends its sites to the service 15 s after it starts.</summary>

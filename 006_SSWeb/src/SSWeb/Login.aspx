@@ -17,8 +17,12 @@
 			ok = false;
 		}
 
-		if (ok)
-			Response.Redirect("Default.aspx");
+		// The system administrator goes through the first-run wizard, and a site user through the
+		// first-login wizard, as whole pages until they are finished.
+		if (ok && SSWeb.HelperClasses.Authentication.SystemAdminLoggedIn)
+			Response.Redirect(SmarterStats.Config.AppConfigFile.Settings.WelcomeWizardProgress < new SSWeb.Admin.frmWelcome().lastStep ? "Admin/frmWelcome.aspx" : "Default.aspx");
+		else if (ok)
+			Response.Redirect(SSWeb.Global.CurrentUser.WizardStep < new SSWeb.Client.frmWelcome().lastStep ? "Client/frmWelcome.aspx" : "Default.aspx");
 		else
 			lblFailure.Text = GlobalString("@LoginFailed");
 	}

@@ -30,3 +30,7 @@
 		</telerik:PageView>
 	</telerik:RadMultiPage>
 </asp:Content>
+<asp:Content ContentPlaceHolderID="Scripts" runat="server">
+	<%-- After a custom report is deleted (RefreshMenu, as frmViewReports reads it) the navigation drops it. --%>
+	<% if (!IsPostBack && Request.QueryString["RefreshMenu"] == "true") { %><script type="text/javascript">parent.UpdateSection('reload');</script><% } %>
+</asp:Content>

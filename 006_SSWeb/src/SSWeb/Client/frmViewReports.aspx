@@ -136,7 +136,7 @@
 		// Called back by the popups.
 		function ReportDeleted()
 		{
-			var url = '<%= DeleteRedirectUrl %>';
+			var url = '<%= VPath %>Client/<%= DeleteRedirectUrl %>';
 			location.href = url + (url.indexOf('?') < 0 ? '?' : '&') + 'RefreshMenu=true';
 		}
 		function ReloadMenu() { if (parent.UpdateSection) parent.UpdateSection('reload'); }
