@@ -1,22 +1,6 @@
 // Stand-in client script for the Telerik.WebControls library: tab strip and multipage, tree view,
 // menu and context menu, windows (radopen, GetRadWindow), calendar. Plain DOM, no other library.
-(function ()
-{
-	if (document.getElementById('RadStubCss'))
-		return;
-	var css = '.RadTabStrip ul{list-style:none;margin:0;padding:0}.RadTabStrip li{display:inline-block;margin-right:2px}'
-		+ '.RadTabStrip a{display:block;padding:3px 10px;border:1px solid #aaa;border-bottom:0;text-decoration:none}.RadTabStrip a.rtsSelected{font-weight:bold;background:#eee}'
-		+ '.RadMenu ul{list-style:none;margin:0;padding:0}.RadMenu li{position:relative;display:inline-block}.RadMenu li ul{display:none;position:absolute;left:0;top:100%;z-index:1000;background:#fff;border:1px solid #aaa;min-width:150px}'
-		+ '.RadMenu li ul li,.RadMenuContext li{display:block}.RadMenu li ul li ul{left:100%;top:0}.RadMenu li:hover>ul{display:block}.RadMenu a{display:block;padding:2px 8px;white-space:nowrap}'
-		+ '.RadMenuContext{position:fixed;z-index:1000;background:#fff;border:1px solid #aaa}.RadMenu a.rmDisabled{color:#999}'
-		+ '.RadTreeView ul{list-style:none;margin:0;padding-left:16px}.RadTreeView>ul{padding-left:0}.RadTreeView .rtToggle{display:inline-block;width:12px;cursor:pointer}.RadTreeView .rtSelected{background:#cde}'
-		+ '.RadWindow{display:none;position:fixed;left:50%;top:50%;z-index:2000;background:#fff;border:1px solid #666}.RadWindow .rwTitle{background:#ddd;padding:2px 4px;cursor:move}.RadWindow .rwClose{float:right;cursor:pointer}'
-		+ '.RadCalendar td[data-date]{cursor:pointer}.RadCalendar td.rcSelected{background:#cde}';
-	var s = document.createElement('style');
-	s.id = 'RadStubCss';
-	s.appendChild(document.createTextNode(css));
-	(document.head || document.getElementsByTagName('head')[0]).appendChild(s);
-})();
+// Their styles are the theme's (App_Themes/<theme>/Controls/, which StyleSheet.ashx serves).
 
 // Tab strip: marks the tab, keeps the index in the strip's hidden field and shows the page view.
 function RadTabStripSelect(stripId, index, multiPageId)

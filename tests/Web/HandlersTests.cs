@@ -54,7 +54,7 @@ namespace Tests.Web
 
 		/// <summary>
 		/// The provider hides the theme's style sheets from ASP.NET's theme, so a themed page links
-		/// them through StyleSheet.ashx only.
+		/// them through StyleSheet.ashx only, with the theme's control styles and no exception text.
 		/// </summary>
 		[Fact]
 		public void ThemeStyleSheetsComeThroughStyleSheetHandler()
@@ -64,6 +64,9 @@ namespace Tests.Web
 			string page = client.Get("Default.aspx");
 			Assert.Contains("App_Themes/Horizon/CSS/StyleSheet.ashx?", page);
 			Assert.DoesNotContain("CSS/SV5.css", page);
+			string css = client.Get(System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(page, "App_Themes/Horizon/CSS/StyleSheet.ashx[^\"]*").Value));
+			Assert.Contains(".RadTreeView", css);
+			Assert.DoesNotContain("Exception", css);
 		}
 	}
 }

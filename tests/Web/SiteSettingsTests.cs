@@ -192,6 +192,7 @@ namespace Tests.Web
 			Assert.Equal(new[] { "10.0.0.1", "10.0.0.2" }, Reprocess(browser, "10.0.0.1", "10.0.0.2"));
 
 			settings = browser.Get("Client/frmImportSettings.aspx");
+			Assert.Contains("txtQueryStringItemsToIgnore\">\r\nsessionid</textarea>", settings);
 			settings = browser.PostBack("Client/frmImportSettings.aspx", settings, Fields("txtQueryStringItemsToIgnore", "", "HyperGrid1SelectedIDs", "exremip|10.0.0.3-10.0.0.9|0"), "ctl00$BPH$btnDelete");
 			Assert.Empty(RowIds(settings));
 			Assert.DoesNotContain("<IPExcludeList>", SiteFile());

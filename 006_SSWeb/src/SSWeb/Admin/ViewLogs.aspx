@@ -11,8 +11,9 @@
 			<tr><td><evbedex:GlobalizedLabel ID="GlobalizedLabel2" runat="server" ResourceIDPage="LogType" /></td><td><asp:DropDownList ID="ddType" runat="server" /></td></tr>
 			<tr><td><evbedex:GlobalizedLabel ID="GlobalizedLabel3" runat="server" ResourceIDPage="SearchFor" /></td><td><asp:TextBox ID="txtSearchString" runat="server" /></td></tr>
 		</table>
-		<table id="tblResults" runat="server" visible="false" class="FormTable">
-			<tr><td><asp:TextBox ID="txtResults" runat="server" TextMode="MultiLine" Rows="25" Columns="120" ReadOnly="true" /></td></tr>
-		</table>
 	</ContentTemplate></asp:UpdatePanel>
+	<%-- Outside update panels and server tables: Mono indents a text area's content by the nesting depth. The box
+	     shows when tblResults is rendered before it (SV5.css). --%>
+	<table id="tblResults" runat="server" visible="false" />
+	<asp:TextBox ID="txtResults" runat="server" TextMode="MultiLine" Rows="25" Columns="120" ReadOnly="true" CssClass="LogResults" />
 </asp:Content>

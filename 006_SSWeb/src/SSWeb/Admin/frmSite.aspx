@@ -108,7 +108,7 @@
 							<td>
 								<asp:TextBox ID="txtLogFileDirectory" runat="server" />
 								<input type="button" value="<%= PageString("Browse") %>" onclick="BrowseServer('<%= txtLogFileDirectory.ClientID %>');" />
-								<asp:TextBox ID="txtImportedSettingsFromIIS" runat="server" style="display:none" />
+								<asp:TextBox ID="txtImportedSettingsFromIIS" runat="server" TextMode="MultiLine" style="display:none" />
 							</td>
 						</tr>
 						<tr>

@@ -8,9 +8,12 @@
 		<ContentTemplate>
 			<table id="tblFilterSet" runat="server" class="FormTable">
 				<tr><td><evbedex:GlobalizedLabel ID="lblName" runat="server" ResourceIDGlobal="@Name" /></td><td><asp:TextBox ID="txtName" runat="server" /></td></tr>
-				<tr><td><evbedex:GlobalizedLabel ID="lblFilters" runat="server" ResourceIDPage="Filters" /></td><td><asp:TextBox ID="txtFilters" runat="server" TextMode="MultiLine" Rows="8" Columns="50" /></td></tr>
-				<tr><td></td><td><evbedex:GlobalizedCheckbox ID="chkSetAsDefault" runat="server" ResourceIDPage="SetAsDefault" /></td></tr>
 			</table>
 		</ContentTemplate>
 	</asp:UpdatePanel>
+	<%-- Outside update panels and server tables: Mono indents a text area's content by the nesting depth, and the tabs would be posted back. --%>
+	<table class="FormTable">
+		<tr><td><evbedex:GlobalizedLabel ID="lblFilters" runat="server" ResourceIDPage="Filters" /></td><td><asp:TextBox ID="txtFilters" runat="server" TextMode="MultiLine" Rows="8" Columns="50" /></td></tr>
+		<tr><td></td><td><evbedex:GlobalizedCheckbox ID="chkSetAsDefault" runat="server" ResourceIDPage="SetAsDefault" /></td></tr>
+	</table>
 </asp:Content>

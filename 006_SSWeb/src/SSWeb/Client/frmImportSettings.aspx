@@ -19,8 +19,7 @@
 	</telerik:RadTabStrip>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="MPH" runat="server">
-	<asp:UpdatePanel ID="pnlUpdate" runat="server">
-		<ContentTemplate>
+	<%-- Outside update panels and server tables: Mono indents a text area's content by the nesting depth, and the tabs would be posted back. --%>
 			<telerik:RadMultiPage ID="MP1" runat="server">
 				<telerik:PageView ID="PV1" runat="server">
 					<table class="FormTable">
@@ -35,12 +34,12 @@
 					</table>
 				</telerik:PageView>
 				<telerik:PageView ID="PV2" runat="server">
+					<asp:UpdatePanel ID="pnlUpdate" runat="server"><ContentTemplate>
 					<evbedex:HyperContextMenu ID="HyperContextMenu1" runat="server" />
 					<hc:HyperGrid ID="HyperGrid1" runat="server" CssClass="HyperGrid" />
+					</ContentTemplate></asp:UpdatePanel>
 				</telerik:PageView>
 			</telerik:RadMultiPage>
-		</ContentTemplate>
-	</asp:UpdatePanel>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="Scripts" runat="server">
 	<script type="text/javascript">
