@@ -170,7 +170,7 @@ namespace SmarterStats.Config
 			sb.AppendFormat("{0},", FtpSettings.SupportsResume);
 			
 			// file extension
-			sb.AppendFormat("{0}", DataHelper.EnPipe(this.FileExcludeList));
+			sb.AppendFormat("{0},", DataHelper.EnPipe(this.FileExcludeList));
 
 			// custom skin
 			sb.AppendFormat("{0},", DataHelper.EnPipe(this.Skin));

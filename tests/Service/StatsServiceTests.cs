@@ -85,7 +85,7 @@ namespace Tests.Service
 			f[7] = Path.Combine(logPath, "SmarterLogs" + siteID); f[8] = logPath.Replace(",", "@@COMMA@@"); f[9] = "*.log"; f[12] = action; f[14] = "0"; f[18] = "0"; f[19] = "0";
 			f[20] = "T85"; f[28] = "False"; f[29] = "24"; f[31] = "21"; f[35] = "0"; f[37] = "0"; f[42] = "False"; f[45] = "False";
 			if (value != null) f[field] = value.Replace(",", "@@COMMA@@");
-			return string.Join(",", f) + "," + "False,";
+			return string.Join(",", f) + ",,False,";
 		}
 
 		public ISiteList SiteList()
