@@ -127,8 +127,8 @@ namespace StatsService
 		public static readonly Dictionary<string, Func<Call, DataTable>> Functions = new Dictionary<string, Func<Call, DataTable>>(StringComparer.OrdinalIgnoreCase)
 		{
 			#region service and site status
-			{ "version_info", c => Rows(Table(c, "Version", typeof(string), "BuildDate", typeof(DateTime)),
-				new object[] { Assembly.GetExecutingAssembly().GetName().Version.ToString(), File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location) }) },
+			{ "version_info", c => Rows(Table(c, "Version", typeof(string), "BuildDate", typeof(long)),
+				new object[] { Assembly.GetExecutingAssembly().GetName().Version.ToString(), File.GetLastWriteTimeUtc(Assembly.GetExecutingAssembly().Location).ToFileTimeUtc() }) },
 			{ "server_memory_usage", ServerMemoryUsage },
 			{ "config_server", c =>
 				{
@@ -231,7 +231,7 @@ namespace StatsService
 			{ "fTopBrowsers", Browsers },
 			{ "fTopStatusCodes", c => PerKey(c, "StatusCode", h => h.Status.ToString()) },
 			{ "fTopIPs", c => PerKey(c, "IPAddress", h => h.ClientIP) },
-			{ "fTopFileTypes", c => PerKey(c, "FileType", h => Extension(h).TrimStart('.').ToLowerInvariant(), h => Extension(h) != "") },
+			{ "fTopFileTypes", c => PerKey(c, "FileType", h => FileType(c.SiteOf(0), h), h => FileType(c.SiteOf(0), h) != "") },
 			{ "fTopPagesSpider", TopPagesSpider },
 			#endregion
 
@@ -449,17 +449,23 @@ namespace StatsService
 			return new DateTime(d.Year, d.Month, d.Day, 0, 0, 0, DateTimeKind.Utc).ToFileTimeUtc();
 		}
 
-		/// <summary>the extension of the hit's file (".htm"), or ""</summary>
-		private static string Extension(Hit h)
+		/// <summary>the extension of the file of a path (".htm"), or ""</summary>
+		private static string Extension(string page)
 		{
-			int dot = h.Page.LastIndexOf('.');
-			return dot > h.Page.LastIndexOf('/') ? h.Page.Substring(dot) : "";
+			int dot = page.LastIndexOf('.');
+			return dot > page.LastIndexOf('/') ? page.Substring(dot) : "";
+		}
+
+		/// <summary>the type of the hit's file ("htm"), a folder's that of the site's (first) default document, or ""</summary>
+		private static string FileType(Site s, Hit h)
+		{
+			return Extension(h.Page.EndsWith("/") ? s.DefaultDocuments.FirstOrDefault() ?? "" : h.Page).TrimStart('.').ToLowerInvariant();
 		}
 
 		/// <summary>a page view: a page extension of the defaults, or a folder</summary>
 		public static bool IsView(Hit h)
 		{
-			return h.Page.EndsWith("/") || SiteList.PageExtensions.Contains(Extension(h), StringComparer.OrdinalIgnoreCase);
+			return h.Page.EndsWith("/") || SiteList.PageExtensions.Contains(Extension(h.Page), StringComparer.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
@@ -614,9 +620,10 @@ namespace StatsService
 		/// <summary>
 		/// get_iis_site_info('key'): the IIS sites of this host, read from IISSites.xml in the
 		/// service's folder (IIS can't run here), one element per site:
-		///   &lt;site id="1" siteName="Default Web Site" defaultDocs="default.htm index.htm"
+		///   &lt;site id="1" siteName="Default Web Site" defaultDocs="default.htm,index.htm"
 		///         logPath="C:\inetpub\logs\W3SVC1" hostHeaders="www.example.com" /&gt;
-		/// Without the file the host has no IIS (NotIIS6Compatible).
+		/// The default documents (split at commas or blanks) are answered one a line, as the site
+		/// screen's box takes them. Without the file the host has no IIS (NotIIS6Compatible).
 		/// </summary>
 		private static DataTable IISSiteInfo(Call c)
 		{
@@ -626,7 +633,7 @@ namespace StatsService
 			XmlDocument doc = new XmlDocument();
 			doc.Load(file);
 			return Rows(Table(c, "SiteID", typeof(string), "SiteName", typeof(string), "DefaultDocs", typeof(string), "LogPath", typeof(string), "HostHeaders", typeof(string)),
-				doc.SelectNodes("//site").Cast<XmlElement>().Select(e => new object[] { e.GetAttribute("id"), e.GetAttribute("siteName"), e.GetAttribute("defaultDocs"),
+				doc.SelectNodes("//site").Cast<XmlElement>().Select(e => new object[] { e.GetAttribute("id"), e.GetAttribute("siteName"), string.Join("\r\n", e.GetAttribute("defaultDocs").Split(new[] { ',', ';', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)),
 					e.GetAttribute("logPath"), e.GetAttribute("hostHeaders") }).ToArray());
 		}
 

@@ -30,26 +30,23 @@ namespace StatsService
 		}
 
 		/// <summary>
-		/// The footer rows the renderer reads, keyed by column 0: total and average of each
-		/// number column after the key, then other (rows past maxRows) and filter (rows the
-		/// filter set took), their count in column 1.
+		/// The footer rows the renderer reads, keyed by column 0, with a row count in column 1
+		/// (Count): total and average of each number column after the key, other (the sums of
+		/// the rows past maxRows) and filter (how many rows the filter set took).
 		/// </summary>
 		private static DataTable Footer(DataTable dt, long filtered, int maxRows)
 		{
 			DataTable f = new DataTable("footer");
 			f.Columns.Add("Type", typeof(string));
+			f.Columns.Add("Count", typeof(long));
 			List<DataColumn> cols = dt.Columns.Cast<DataColumn>().Skip(1).Where(col => col.DataType == typeof(long) || col.DataType == typeof(double)).ToList();
 			foreach (DataColumn col in cols) f.Columns.Add(col.ColumnName, typeof(long));
-			long[] totals = cols.Select(col => dt.Rows.Cast<DataRow>().Sum(row => Convert.ToInt64(row[col]))).ToArray();
-			f.Rows.Add(new object[] { "total" }.Concat(totals.Cast<object>()).ToArray());
-			f.Rows.Add(new object[] { "average" }.Concat(totals.Select(t => (object)(dt.Rows.Count == 0 ? 0 : t / dt.Rows.Count))).ToArray());
-			foreach (KeyValuePair<string, long> count in new Dictionary<string, long> { { "other", maxRows > 0 ? Math.Max(0, dt.Rows.Count - maxRows) : 0 }, { "filter", filtered } })
-			{
-				object[] row = Enumerable.Repeat((object)0L, f.Columns.Count).ToArray();
-				row[0] = count.Key;
-				if (row.Length > 1) row[1] = count.Value;
-				f.Rows.Add(row);
-			}
+			Func<IEnumerable<DataRow>, object[]> sums = rows => cols.Select(col => (object)rows.Sum(row => Convert.ToInt64(row[col]))).ToArray();
+			DataRow[] all = dt.Rows.Cast<DataRow>().ToArray(), other = maxRows > 0 ? all.Skip(maxRows).ToArray() : new DataRow[0];
+			f.Rows.Add(new object[] { "total", (long)all.Length }.Concat(sums(all)).ToArray());
+			f.Rows.Add(new object[] { "average", (long)all.Length }.Concat(sums(all).Select(t => (object)(all.Length == 0 ? 0 : (long)t / all.Length))).ToArray());
+			f.Rows.Add(new object[] { "other", (long)other.Length }.Concat(sums(other)).ToArray());
+			f.Rows.Add(new object[] { "filter", filtered }.Concat(cols.Select(col => (object)0L)).ToArray());
 			return f;
 		}
 		#endregion

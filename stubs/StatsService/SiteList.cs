@@ -80,6 +80,12 @@ namespace StatsService
 		public string CurrentAction { get { return F[12]; } }
 		public string MoveSmarterLogPath { get { return F[15]; } }
 
+		/// <summary>the default documents, split at ";", "," or any white space</summary>
+		public string[] DefaultDocuments
+		{
+			get { return Regex.Split(Field(43), @"[;,\s]+").Where(d => d.Length > 0).ToArray(); }
+		}
+
 		/// <summary>field i of the record, "" past its end</summary>
 		public string Field(int i)
 		{
@@ -166,10 +172,10 @@ namespace StatsService
 			int zone;
 			h.Date = TimeZoneImporter.GetValidTimeZone(int.TryParse(Field(20).TrimStart('T'), out zone) ? zone : 85, true).ConvertFromUtc(h.Date);
 			if (Field(42) == "True" && h.Page.IndexOf(';') >= 0) h.Page = h.Page.Substring(0, h.Page.IndexOf(';'));
-			string[] ignored = Field(41).Split(new char[] { ',', ';', ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] ignored = Regex.Split(Field(41), @"[,;\s]+");
 			h.Query = string.Join("&", h.Query.Split('&').Where(p => p.Length > 0 && !ignored.Contains(p.Split('=')[0], StringComparer.OrdinalIgnoreCase)));
 			int slash = h.Page.LastIndexOf('/');
-			if (Field(43).Split(';').Contains(h.Page.Substring(slash + 1), StringComparer.OrdinalIgnoreCase)) h.Page = h.Page.Substring(0, slash + 1);
+			if (DefaultDocuments.Contains(h.Page.Substring(slash + 1), StringComparer.OrdinalIgnoreCase)) h.Page = h.Page.Substring(0, slash + 1);
 			return Passes(Field(40), d => (h.Page + "/").StartsWith(("/" + d.Trim('/') + "/").Replace("//", "/"), StringComparison.OrdinalIgnoreCase))
 				&& Passes(Field(46), f => Like(h.Page, f))
 				&& Passes(Field(44), hh => Like(h.Host, hh))
