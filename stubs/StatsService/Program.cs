@@ -6,7 +6,8 @@
 // Given a file, the service reads the ServiceKey of its server record with IP 127.0.0.1
 // (the local host the config store creates) at each check, so the file may appear later,
 // and the spider names of the Spiders.xml beside it (the web app's App_Data/Config).
-// Paths the web app sends may hold backslashes: run it with MONO_IOMAP=all.
+// The web app's paths hold backslashes (a local folder here is entered as \srv\logs\site1\):
+// the service reads them in this host's form and answers paths in theirs.
 namespace StatsService
 {
 	using System;
@@ -86,6 +87,18 @@ namespace StatsService
 		public static void CheckKey(string AuthString)
 		{
 			if (AuthString != ServiceKey()) throw new Exception("not authorized");
+		}
+
+		/// <summary>a path in the web app's form (\srv\logs\) in this host's form (/srv/logs/)</summary>
+		public static string Local(string path)
+		{
+			return path.Replace('\\', Path.DirectorySeparatorChar);
+		}
+
+		/// <summary>a path of this host in the web app's form, with backslashes</summary>
+		public static string Web(string path)
+		{
+			return path.Replace(Path.DirectorySeparatorChar, '\\');
 		}
 
 		/// <summary>the folder of the service's own log files (remote_log)</summary>

@@ -168,20 +168,20 @@ namespace StatsService
 			#region log folders
 			{ "verify_path", c =>
 				{
-					bool exists = Directory.Exists(c.Args[0]);
+					bool exists = Directory.Exists(Program.Local(c.Args[0]));
 					return Rows(Table(c, "DirExists", typeof(bool), "FileMatches", typeof(int)),
-						new object[] { exists, exists ? Directory.GetFiles(c.Args[0], c.Args[1].Length == 0 ? "*" : c.Args[1]).Length : 0 });
+						new object[] { exists, exists ? Directory.GetFiles(Program.Local(c.Args[0]), c.Args[1].Length == 0 ? "*" : c.Args[1]).Length : 0 });
 				} },
 			{ "auto_detect", AutoDetect },
 			{ "testftpserver", TestFtpServer },
 			{ "get_directory_list_with_files", c =>
 				{
 					Program.CheckKey(c.Args[0]);
-					string dir = c.Args[1].Replace('?', ' ');
+					string dir = Program.Local(c.Args[1].Replace('?', ' '));
 					DataTable dt = Table(c, "path", typeof(string), "folder", typeof(string), "isFolder", typeof(bool));
-					if (dir.Length == 0) return Rows(dt, Directory.GetLogicalDrives().Select(d => new object[] { d, d, true }).ToArray());
-					Rows(dt, Directory.GetDirectories(dir).OrderBy(d => d).Select(d => new object[] { d, Path.GetFileName(d), true }).ToArray());
-					return Rows(dt, Directory.GetFiles(dir).OrderBy(f => f).Select(f => new object[] { f, Path.GetFileName(f), false }).ToArray());
+					if (dir.Length == 0) return Rows(dt, Directory.GetLogicalDrives().Where(d => Path.GetPathRoot(d) == d).Select(d => new object[] { Program.Web(d), Program.Web(d), true }).ToArray());
+					Rows(dt, Directory.GetDirectories(dir).OrderBy(d => d).Select(d => new object[] { Program.Web(d), Path.GetFileName(d), true }).ToArray());
+					return Rows(dt, Directory.GetFiles(dir).OrderBy(f => f).Select(f => new object[] { Program.Web(f), Path.GetFileName(f), false }).ToArray());
 				} },
 			{ "get_iis_site_info", IISSiteInfo },
 			#endregion
@@ -573,7 +573,7 @@ namespace StatsService
 		/// <summary>auto_detect('dir', 'wildcard'): the format of the first matching log file</summary>
 		private static DataTable AutoDetect(Call c)
 		{
-			string file = Directory.GetFiles(c.Args[0], c.Args[1].Length == 0 ? "*" : c.Args[1]).OrderBy(f => f).FirstOrDefault();
+			string file = Directory.GetFiles(Program.Local(c.Args[0]), c.Args[1].Length == 0 ? "*" : c.Args[1]).OrderBy(f => f).FirstOrDefault();
 			string type = "";
 			foreach (string line in file == null ? new string[0] : File.ReadLines(file).Take(50))
 			{
@@ -641,7 +641,7 @@ namespace StatsService
 		private static DataTable MoveDestinationCheck(Call c)
 		{
 			DataTable dt = Table(c, "Status", typeof(string));
-			string dir = c.Args[0];
+			string dir = Program.Local(c.Args[0]);
 			while (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir)) dir = Path.GetDirectoryName(dir);
 			if (string.IsNullOrEmpty(dir)) return Rows(dt, new object[] { "The destination path " + c.Args[0] + " can not be reached" });
 			string full = Path.GetFullPath(dir);

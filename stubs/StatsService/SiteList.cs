@@ -73,12 +73,12 @@ namespace StatsService
 		public int ServerID { get { return int.Parse(F[0]); } }
 		public int SiteID { get { return int.Parse(F[1]); } }
 		public string DomainName { get { return F[6]; } }
-		public string SmarterLogPath { get { return F[7]; } }
-		public string LogFilePath { get { return F[8]; } }
+		public string SmarterLogPath { get { return Program.Local(F[7]); } }
+		public string LogFilePath { get { return Program.Local(F[8]); } }
 		public string LogFileWildcard { get { return F[9].Length == 0 ? "*" : F[9]; } }
-		public string LogFileExportPath { get { return F[10]; } }
+		public string LogFileExportPath { get { return Program.Local(F[10]); } }
 		public string CurrentAction { get { return F[12]; } }
-		public string MoveSmarterLogPath { get { return F[15]; } }
+		public string MoveSmarterLogPath { get { return Program.Local(F[15]); } }
 
 		/// <summary>the default documents, split at ";", "," or any white space</summary>
 		public string[] DefaultDocuments

@@ -245,16 +245,17 @@ namespace Tests.Web
 			browser.Login("ADMIN", "admin", "admin");
 			const string url = "Admin/Popups/frmRemoteFileBrowser.aspx?serverId=1";
 			string tree = browser.Get(url);
-			string path = "/";
-			// From the root down to the site's log folder, expanding one folder at a time.
+			string path = "\\";
+			// From the root down to the site's log folder, expanding one folder at a time; the
+			// folders come in the site screen's form, with backslashes.
 			foreach (string folder in app.LogFolder.Trim('/').Split('/'))
 			{
 				string node = Regex.Match(tree, "_n([0-9_]+)\" data-value=\"" + Regex.Escape(path) + "\"").Groups[1].Value;
 				Assert.NotEqual("", node);
 				tree = browser.PostBack(url, tree, new Dictionary<string, string> { { "__EVENTARGUMENT", node } }, AdminSiteTests.Target(tree, "tvRemoteFolderBrowser"));
-				path = path.TrimEnd('/') + "/" + folder;
+				path = path.TrimEnd('\\') + "\\" + folder;
 			}
-			Assert.Contains("data-value=\"" + app.LogFolder + "\"", tree);
+			Assert.Contains("data-value=\"" + app.LogFolder.Replace('/', '\\') + "\"", tree);
 		}
 
 		[Fact]
