@@ -650,16 +650,17 @@ namespace StatsService
 		}
 
 		/// <summary>
-		/// export_log(siteID 'start' 'end', 'type'): writes the site's W3C lines of those days
-		/// into its export folder and answers the ticket export_log_check reads.
+		/// export_log(siteID 'start' 'end', 'type'): writes the site's hits of those days as lines
+		/// of the type (W3Cex, IIS, NCSA, ApacheCLF, ApacheNCSAEx, IPlanetCLF or CLF) into its
+		/// export folder and answers the ticket export_log_check reads.
 		/// </summary>
 		private static DataTable ExportLog(Call c)
 		{
 			Site s = c.SiteOf(0);
 			string ticket = Guid.NewGuid().ToString("N");
 			object[] state;
-			if (c.Args[3] != "W3Cex")
-				state = new object[] { "Error: this service exports W3Cex logs only", true, DBNull.Value };
+			if (W3CLog.Write(new Hit(), c.Args[3]) == null)
+				state = new object[] { "Error: this service can't export " + c.Args[3] + " logs", true, DBNull.Value };
 			else
 			{
 				string name = string.Format("{0}_{1:yyyyMMdd}_{2:yyyyMMdd}.log", s.SiteID, c.Start, c.End);
@@ -667,8 +668,8 @@ namespace StatsService
 				string fields = null;
 				foreach (Hit h in c.Hits.OrderBy(h => h.Date))
 				{
-					if (h.Fields != fields) sb.Append((fields = h.Fields) + "\r\n");
-					sb.Append(h.Line + "\r\n");
+					if (c.Args[3] == "W3Cex" && W3CLog.FieldsOf(h) != fields) sb.Append((fields = W3CLog.FieldsOf(h)) + "\r\n");
+					sb.Append(W3CLog.Write(h, c.Args[3]) + "\r\n");
 				}
 				Directory.CreateDirectory(s.LogFileExportPath);
 				File.WriteAllText(Path.Combine(s.LogFileExportPath, name), sb.ToString());

@@ -126,7 +126,7 @@ namespace StatsService
 					History[name] = f;
 					try
 					{
-						List<Hit> read = W3CLog.Read(path, out f.RowsParsed, out f.RowsSkipped);
+						List<Hit> read = W3CLog.Read(path, F[4], out f.RowsParsed, out f.RowsSkipped);
 						List<Hit> hits = read.Where(Keeps).ToList();
 						f.RowsSkipped += read.Count - hits.Count;
 						HitsByFile[name] = hits;
@@ -161,7 +161,8 @@ namespace StatsService
 
 		#region import settings
 		/// <summary>
-		/// Brings a hit read from the log into the site's terms (time zone, ";..." stripped,
+		/// Brings a hit read from the log into the site's terms (time zone unless the log has the
+		/// site's time, ";..." stripped,
 		/// ignored query-string items dropped, default documents as their folder) and tells
 		/// whether the exclusions keep it: directories (DirectoryExcludeList), files
 		/// (FileExcludeList), host headers and IPs or ranges ("a-b"), each list comma-separated,
@@ -170,7 +171,9 @@ namespace StatsService
 		public bool Keeps(Hit h)
 		{
 			int zone;
-			h.Date = TimeZoneImporter.GetValidTimeZone(int.TryParse(Field(20).TrimStart('T'), out zone) ? zone : 85, true).ConvertFromUtc(h.Date);
+			var tz = TimeZoneImporter.GetValidTimeZone(int.TryParse(Field(20).TrimStart('T'), out zone) ? zone : 85, true);
+			h.Utc = h.Local ? h.Date + (h.Date - tz.ConvertFromUtc(h.Date)) : h.Date;
+			if (!h.Local) h.Date = tz.ConvertFromUtc(h.Date);
 			if (Field(42) == "True" && h.Page.IndexOf(';') >= 0) h.Page = h.Page.Substring(0, h.Page.IndexOf(';'));
 			string[] ignored = Regex.Split(Field(41), @"[,;\s]+");
 			h.Query = string.Join("&", h.Query.Split('&').Where(p => p.Length > 0 && !ignored.Contains(p.Split('=')[0], StringComparer.OrdinalIgnoreCase)));

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -231,6 +232,51 @@ namespace Tests.Service
 			DataRow r = svc.Query().ExecuteReturnDataReturn(query, new string[0]).TableData.Rows[0];
 
 			Assert.Equal(new long[] { 5, 4, 2, 7500 }, new[] { (long)r["Hits"], (long)r["Views"], (long)r["Visits"], (long)r["BandwidthBytes"] });
+		}
+
+		/// <summary>the requests of the fixture's W3C log: client, UTC time, page, bytes, referrer</summary>
+		private static readonly string[][] Requests =
+		{
+			new[] { "192.168.1.10", "2024-03-01 10:00:00", "/index.htm", "1000", "http://www.search.example/find?q=blue+widgets" },
+			new[] { "192.168.1.10", "2024-03-01 10:01:00", "/logo.gif", "500", "http://example.com/index.htm" },
+			new[] { "192.168.1.10", "2024-03-01 10:02:00", "/about.htm", "2000", "http://example.com/index.htm" },
+			new[] { "192.168.1.20", "2024-03-02 09:00:00", "/index.htm", "1000", "-" },
+			new[] { "192.168.1.20", "2024-03-02 09:05:00", "/contact.htm", "3000", "http://example.com/index.htm" },
+		};
+
+		[Theory]
+		[InlineData(20, "NCSA", "apache")]
+		[InlineData(21, "IIS", "iis")]
+		[InlineData(22, "", "apache")]
+		[InlineData(23, "", "iis")]
+		public void ApacheCombinedAndIISLogsGiveTheDayTotalsOfTheirFormatSetOrDetected(int siteID, string format, string log)
+		{
+			string logs = Path.Combine(svc.LogFolder, "site" + siteID);
+			Directory.CreateDirectory(logs);
+			// The Apache log writes its first request at UTC-11 (the day before there); the IIS log in the site's time (GMT).
+			File.WriteAllLines(Path.Combine(logs, "access.log"), Requests.Select(r => DateTime.Parse(r[1], CultureInfo.InvariantCulture)).Select((t, i) => log == "iis"
+				? string.Format(CultureInfo.InvariantCulture, "{0}, -, {1:M/d/yy, H:mm:ss}, W3SVC1, WEB1, 10.0.0.1, 15, 100, {2}, 200, 0, GET, {3}, -,", Requests[i][0], t, Requests[i][3], Requests[i][2])
+				: string.Format(CultureInfo.InvariantCulture, "{0} - - [{1:dd/MMM/yyyy:HH:mm:ss} {2}] \"GET {3} HTTP/1.1\" 200 {4} \"{5}\" \"Mozilla/5.0 (X11)\"", Requests[i][0], i == 0 ? t.AddHours(-11) : t,
+					i == 0 ? "-1100" : "+0000", Requests[i][2], Requests[i][3], Requests[i][4])).ToArray());
+			svc.SiteList().SiteUpdate(svc.Key, StatsServiceFixture.Defaults, "OK: " + StatsServiceFixture.Record(siteID, logs, "", 4, format));
+
+			foreach (string[] day in new[] { new[] { "2024-03-01", "3", "2", "1", "3500" }, new[] { "2024-03-02", "2", "2", "1", "4000" } })
+			{
+				DataRow r = svc.Query().ExecuteReturnDataReturn("select * from fActivityGrandTotalForSite(" + siteID + ", '" + day[0] + "', '" + day[0] + "')", new string[0]).TableData.Rows[0];
+				Assert.Equal(day.Skip(1).Select(long.Parse), new[] { (long)r["Hits"], (long)r["Views"], (long)r["Visits"], (long)r["BandwidthBytes"] });
+			}
+		}
+
+		[Fact]
+		public void NcsaExportHasALineARequest()
+		{
+			string exports = Path.Combine(svc.LogFolder, "exports");
+			svc.SiteList().SiteUpdate(svc.Key, StatsServiceFixture.Defaults, "OK: " + StatsServiceFixture.Record(24, svc.LogFolder, "", 10, exports));
+			string ticket = (string)svc.Query().ExecuteReturnDataReturn("select * from export_log(24, '2024-03-01', '2024-03-02', 'NCSA')", new string[0]).TableData.Rows[0]["Ticket"];
+			DataRow done = svc.Query().ExecuteReturnDataReturn("select * from export_log_check('" + ticket + "')", new string[0]).TableData.Rows[0];
+
+			Assert.Equal(Requests.Select(r => string.Format(CultureInfo.InvariantCulture, "{0} - - [{1:dd/MMM/yyyy:HH:mm:ss} +0000] \"GET {2}\" 200 {3}", r[0], DateTime.Parse(r[1], CultureInfo.InvariantCulture), r[2], r[3])),
+				File.ReadAllLines(Path.Combine(exports, (string)done["File"])));
 		}
 
 		[Fact]
