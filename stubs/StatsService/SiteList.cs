@@ -1,5 +1,6 @@
 // Stand-in for the back-end statistics service: the SiteList remoting object and the
-// sites it keeps, as the web interface pushes them (SiteUpdate, FullSiteUpdate). A site's
+// sites it keeps, as the web interface pushes them (SiteUpdate, FullSiteUpdate); an FTP
+// site's logs are fetched (FtpWebRequest) into its data folder, then read as usual. A site's
 // import settings (time zone, query-string options, default documents, exclusions) apply
 // to the hits as its logs are read, and each day's totals go to the DailyTotalStatsFile of
 // its month in the site's SmarterLogPath.
@@ -69,6 +70,7 @@ namespace StatsService
 		public string LastAction;		// the CurrentAction last received
 		public Dictionary<string, ImportedFile> History = new Dictionary<string, ImportedFile>(StringComparer.OrdinalIgnoreCase);
 		public Dictionary<string, List<Hit>> HitsByFile = new Dictionary<string, List<Hit>>(StringComparer.OrdinalIgnoreCase);
+		private DateTime fetched = DateTime.MinValue;	// when an FTP site's logs were last fetched
 
 		public int ServerID { get { return int.Parse(F[0]); } }
 		public int SiteID { get { return int.Parse(F[1]); } }
@@ -98,23 +100,73 @@ namespace StatsService
 			get { lock (this) return HitsByFile.Values.SelectMany(l => l).ToList(); }
 		}
 
+		/// <summary>the folder whose logs are read: the log folder, or for an FTP site the FtpLogs folder of its data folder</summary>
+		public string LogFolder
+		{
+			get { return Field(28) == "True" ? Path.Combine(SmarterLogPath, "FtpLogs") : LogFilePath; }
+		}
+
+		/// <summary>
+		/// Fetches into LogFolder the files of the site's FTP folder (ftphost, ftpport, ftpdir,
+		/// ftpusername, ftppassword; passive, as the web app sends no mode) that match its
+		/// wildcard, once each ftpinterval hours (at once after Reset).
+		/// </summary>
+		private void Fetch()
+		{
+			int hours;
+			if (DateTime.UtcNow < fetched.AddHours(int.TryParse(Field(29), out hours) ? hours : 24)) return;
+			string url = "ftp://" + Field(30) + ":" + Field(31) + "/" + (Field(32).Trim('/', '\\') + "/").TrimStart('/');
+			Regex like = new Regex("^" + Regex.Escape(LogFileWildcard).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
+			Func<string, string, WebResponse> ftp = (u, method) =>
+			{
+				FtpWebRequest req = (FtpWebRequest)WebRequest.Create(u);
+				req.Method = method;
+				req.Credentials = new NetworkCredential(Field(33), Field(34));
+				req.Proxy = null;
+				return req.GetResponse();
+			};
+			List<string> names = new List<string>();
+			using (WebResponse resp = ftp(url, WebRequestMethods.Ftp.ListDirectory))
+			using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
+			{
+				string line;
+				while ((line = sr.ReadLine()) != null) names.Add(Path.GetFileName(line.TrimEnd('/')));
+			}
+			Directory.CreateDirectory(LogFolder);
+			foreach (string name in names.Where(n => like.IsMatch(n)))
+			{
+				using (WebResponse resp = ftp(url + name, WebRequestMethods.Ftp.DownloadFile))
+				using (FileStream fs = File.Create(Path.Combine(LogFolder, name))) resp.GetResponseStream().CopyTo(fs);
+			}
+			fetched = DateTime.UtcNow;
+		}
+
 		/// <summary>
 		/// Reads the log files of the site's log folder that are new or have grown since
-		/// they were last read (all of them after Reset).
+		/// they were last read (all of them after Reset), an FTP site's fetched first.
 		/// </summary>
 		public void Import()
 		{
 			lock (this)
 			{
 				string action = Status;
-				if (!Directory.Exists(LogFilePath))
+				string fetchError = "";
+				try
 				{
-					Errors = "The log file folder " + LogFilePath + " could not be found.";
+					if (Field(28) == "True") Fetch();
+				}
+				catch (Exception ex)
+				{
+					fetchError = "The logs could not be fetched from the FTP server " + Field(30) + ": " + ex.Message + "\r\n";
+				}
+				if (!Directory.Exists(LogFolder))
+				{
+					Errors = fetchError + "The log file folder " + LogFolder + " could not be found.";
 					return;
 				}
-				Errors = "";
+				Errors = fetchError;
 				HashSet<DateTime> days = new HashSet<DateTime>();
-				foreach (string path in Directory.GetFiles(LogFilePath, LogFileWildcard).OrderBy(p => p))
+				foreach (string path in Directory.GetFiles(LogFolder, LogFileWildcard).OrderBy(p => p))
 				{
 					string name = Path.GetFileName(path);
 					long length = new FileInfo(path).Length;
@@ -152,6 +204,7 @@ namespace StatsService
 			{
 				History.Clear();
 				HitsByFile.Clear();
+				fetched = DateTime.MinValue;
 				if (SmarterLogPath.Length > 0 && Directory.Exists(SmarterLogPath))
 				{
 					foreach (string file in Directory.GetFiles(SmarterLogPath, "DailyTotals.stat", SearchOption.AllDirectories)) File.Delete(file);

@@ -280,6 +280,22 @@ namespace Tests.Service
 		}
 
 		[Fact]
+		public void FtpSiteLogsAreFetchedAndImported()
+		{
+			using (var ftp = new Tests.Ftp.FtpServerFixture())
+			{
+				Directory.CreateDirectory(Path.Combine(ftp.Folder, "logs"));
+				File.Copy(Path.Combine(svc.LogFolder, "u_ex240301.log"), Path.Combine(ftp.Folder, "logs", "u_ex240301.log"));
+				string[] f = StatsServiceFixture.Record(25, Path.Combine(svc.LogFolder, "site25"), "").Split(',');
+				f[28] = "True"; f[30] = "127.0.0.1"; f[31] = ftp.Port.ToString(); f[32] = "logs"; f[33] = Tests.Ftp.FtpServerFixture.User; f[34] = Tests.Ftp.FtpServerFixture.Password;
+				svc.SiteList().SiteUpdate(svc.Key, StatsServiceFixture.Defaults, "OK: " + string.Join(",", f));
+				DataRow r = svc.Query().ExecuteReturnDataReturn("select * from fActivityGrandTotalForSite(25, '2024-03-01', '2024-03-02')", new string[0]).TableData.Rows[0];
+
+				Assert.Equal(new long[] { 5, 4, 2, 7500 }, new[] { (long)r["Hits"], (long)r["Views"], (long)r["Visits"], (long)r["BandwidthBytes"] });
+			}
+		}
+
+		[Fact]
 		public void UnknownFunctionIsAnErrorNotRows()
 		{
 			Assert.ThrowsAny<Exception>(() => svc.Query().ExecuteReturnDataReturn("select * from fNoSuchReport(7,'2024-03-01','2024-03-02',0)", new string[0]));
