@@ -127,8 +127,8 @@ namespace StatsService
 		public static readonly Dictionary<string, Func<Call, DataTable>> Functions = new Dictionary<string, Func<Call, DataTable>>(StringComparer.OrdinalIgnoreCase)
 		{
 			#region service and site status
-			{ "version_info", c => Rows(Table(c, "Version", typeof(string), "BuildDate", typeof(DateTime)),
-				new object[] { Assembly.GetExecutingAssembly().GetName().Version.ToString(), File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location) }) },
+			{ "version_info", c => Rows(Table(c, "Version", typeof(string), "BuildDate", typeof(long)),
+				new object[] { Assembly.GetExecutingAssembly().GetName().Version.ToString(), File.GetLastWriteTimeUtc(Assembly.GetExecutingAssembly().Location).ToFileTimeUtc() }) },
 			{ "server_memory_usage", ServerMemoryUsage },
 			{ "config_server", c =>
 				{
@@ -168,20 +168,20 @@ namespace StatsService
 			#region log folders
 			{ "verify_path", c =>
 				{
-					bool exists = Directory.Exists(c.Args[0]);
+					bool exists = Directory.Exists(Program.Local(c.Args[0]));
 					return Rows(Table(c, "DirExists", typeof(bool), "FileMatches", typeof(int)),
-						new object[] { exists, exists ? Directory.GetFiles(c.Args[0], c.Args[1].Length == 0 ? "*" : c.Args[1]).Length : 0 });
+						new object[] { exists, exists ? Directory.GetFiles(Program.Local(c.Args[0]), c.Args[1].Length == 0 ? "*" : c.Args[1]).Length : 0 });
 				} },
 			{ "auto_detect", AutoDetect },
 			{ "testftpserver", TestFtpServer },
 			{ "get_directory_list_with_files", c =>
 				{
 					Program.CheckKey(c.Args[0]);
-					string dir = c.Args[1].Replace('?', ' ');
+					string dir = Program.Local(c.Args[1].Replace('?', ' '));
 					DataTable dt = Table(c, "path", typeof(string), "folder", typeof(string), "isFolder", typeof(bool));
-					if (dir.Length == 0) return Rows(dt, Directory.GetLogicalDrives().Select(d => new object[] { d, d, true }).ToArray());
-					Rows(dt, Directory.GetDirectories(dir).OrderBy(d => d).Select(d => new object[] { d, Path.GetFileName(d), true }).ToArray());
-					return Rows(dt, Directory.GetFiles(dir).OrderBy(f => f).Select(f => new object[] { f, Path.GetFileName(f), false }).ToArray());
+					if (dir.Length == 0) return Rows(dt, Directory.GetLogicalDrives().Where(d => Path.GetPathRoot(d) == d).Select(d => new object[] { Program.Web(d), Program.Web(d), true }).ToArray());
+					Rows(dt, Directory.GetDirectories(dir).OrderBy(d => d).Select(d => new object[] { Program.Web(d), Path.GetFileName(d), true }).ToArray());
+					return Rows(dt, Directory.GetFiles(dir).OrderBy(f => f).Select(f => new object[] { Program.Web(f), Path.GetFileName(f), false }).ToArray());
 				} },
 			{ "get_iis_site_info", IISSiteInfo },
 			#endregion
@@ -231,7 +231,7 @@ namespace StatsService
 			{ "fTopBrowsers", Browsers },
 			{ "fTopStatusCodes", c => PerKey(c, "StatusCode", h => h.Status.ToString()) },
 			{ "fTopIPs", c => PerKey(c, "IPAddress", h => h.ClientIP) },
-			{ "fTopFileTypes", c => PerKey(c, "FileType", h => Extension(h).TrimStart('.').ToLowerInvariant(), h => Extension(h) != "") },
+			{ "fTopFileTypes", c => PerKey(c, "FileType", h => FileType(c.SiteOf(0), h), h => FileType(c.SiteOf(0), h) != "") },
 			{ "fTopPagesSpider", TopPagesSpider },
 			#endregion
 
@@ -449,17 +449,23 @@ namespace StatsService
 			return new DateTime(d.Year, d.Month, d.Day, 0, 0, 0, DateTimeKind.Utc).ToFileTimeUtc();
 		}
 
-		/// <summary>the extension of the hit's file (".htm"), or ""</summary>
-		private static string Extension(Hit h)
+		/// <summary>the extension of the file of a path (".htm"), or ""</summary>
+		private static string Extension(string page)
 		{
-			int dot = h.Page.LastIndexOf('.');
-			return dot > h.Page.LastIndexOf('/') ? h.Page.Substring(dot) : "";
+			int dot = page.LastIndexOf('.');
+			return dot > page.LastIndexOf('/') ? page.Substring(dot) : "";
+		}
+
+		/// <summary>the type of the hit's file ("htm"), a folder's that of the site's (first) default document, or ""</summary>
+		private static string FileType(Site s, Hit h)
+		{
+			return Extension(h.Page.EndsWith("/") ? s.DefaultDocuments.FirstOrDefault() ?? "" : h.Page).TrimStart('.').ToLowerInvariant();
 		}
 
 		/// <summary>a page view: a page extension of the defaults, or a folder</summary>
 		public static bool IsView(Hit h)
 		{
-			return h.Page.EndsWith("/") || SiteList.PageExtensions.Contains(Extension(h), StringComparer.OrdinalIgnoreCase);
+			return h.Page.EndsWith("/") || SiteList.PageExtensions.Contains(Extension(h.Page), StringComparer.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
@@ -567,7 +573,7 @@ namespace StatsService
 		/// <summary>auto_detect('dir', 'wildcard'): the format of the first matching log file</summary>
 		private static DataTable AutoDetect(Call c)
 		{
-			string file = Directory.GetFiles(c.Args[0], c.Args[1].Length == 0 ? "*" : c.Args[1]).OrderBy(f => f).FirstOrDefault();
+			string file = Directory.GetFiles(Program.Local(c.Args[0]), c.Args[1].Length == 0 ? "*" : c.Args[1]).OrderBy(f => f).FirstOrDefault();
 			string type = "";
 			foreach (string line in file == null ? new string[0] : File.ReadLines(file).Take(50))
 			{
@@ -614,9 +620,10 @@ namespace StatsService
 		/// <summary>
 		/// get_iis_site_info('key'): the IIS sites of this host, read from IISSites.xml in the
 		/// service's folder (IIS can't run here), one element per site:
-		///   &lt;site id="1" siteName="Default Web Site" defaultDocs="default.htm index.htm"
+		///   &lt;site id="1" siteName="Default Web Site" defaultDocs="default.htm,index.htm"
 		///         logPath="C:\inetpub\logs\W3SVC1" hostHeaders="www.example.com" /&gt;
-		/// Without the file the host has no IIS (NotIIS6Compatible).
+		/// The default documents (split at commas or blanks) are answered one a line, as the site
+		/// screen's box takes them. Without the file the host has no IIS (NotIIS6Compatible).
 		/// </summary>
 		private static DataTable IISSiteInfo(Call c)
 		{
@@ -626,7 +633,7 @@ namespace StatsService
 			XmlDocument doc = new XmlDocument();
 			doc.Load(file);
 			return Rows(Table(c, "SiteID", typeof(string), "SiteName", typeof(string), "DefaultDocs", typeof(string), "LogPath", typeof(string), "HostHeaders", typeof(string)),
-				doc.SelectNodes("//site").Cast<XmlElement>().Select(e => new object[] { e.GetAttribute("id"), e.GetAttribute("siteName"), e.GetAttribute("defaultDocs"),
+				doc.SelectNodes("//site").Cast<XmlElement>().Select(e => new object[] { e.GetAttribute("id"), e.GetAttribute("siteName"), string.Join("\r\n", e.GetAttribute("defaultDocs").Split(new[] { ',', ';', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)),
 					e.GetAttribute("logPath"), e.GetAttribute("hostHeaders") }).ToArray());
 		}
 
@@ -634,7 +641,7 @@ namespace StatsService
 		private static DataTable MoveDestinationCheck(Call c)
 		{
 			DataTable dt = Table(c, "Status", typeof(string));
-			string dir = c.Args[0];
+			string dir = Program.Local(c.Args[0]);
 			while (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir)) dir = Path.GetDirectoryName(dir);
 			if (string.IsNullOrEmpty(dir)) return Rows(dt, new object[] { "The destination path " + c.Args[0] + " can not be reached" });
 			string full = Path.GetFullPath(dir);
@@ -643,16 +650,17 @@ namespace StatsService
 		}
 
 		/// <summary>
-		/// export_log(siteID 'start' 'end', 'type'): writes the site's W3C lines of those days
-		/// into its export folder and answers the ticket export_log_check reads.
+		/// export_log(siteID 'start' 'end', 'type'): writes the site's hits of those days as lines
+		/// of the type (W3Cex, IIS, NCSA, ApacheCLF, ApacheNCSAEx, IPlanetCLF or CLF) into its
+		/// export folder and answers the ticket export_log_check reads.
 		/// </summary>
 		private static DataTable ExportLog(Call c)
 		{
 			Site s = c.SiteOf(0);
 			string ticket = Guid.NewGuid().ToString("N");
 			object[] state;
-			if (c.Args[3] != "W3Cex")
-				state = new object[] { "Error: this service exports W3Cex logs only", true, DBNull.Value };
+			if (W3CLog.Write(new Hit(), c.Args[3]) == null)
+				state = new object[] { "Error: this service can't export " + c.Args[3] + " logs", true, DBNull.Value };
 			else
 			{
 				string name = string.Format("{0}_{1:yyyyMMdd}_{2:yyyyMMdd}.log", s.SiteID, c.Start, c.End);
@@ -660,8 +668,8 @@ namespace StatsService
 				string fields = null;
 				foreach (Hit h in c.Hits.OrderBy(h => h.Date))
 				{
-					if (h.Fields != fields) sb.Append((fields = h.Fields) + "\r\n");
-					sb.Append(h.Line + "\r\n");
+					if (c.Args[3] == "W3Cex" && W3CLog.FieldsOf(h) != fields) sb.Append((fields = W3CLog.FieldsOf(h)) + "\r\n");
+					sb.Append(W3CLog.Write(h, c.Args[3]) + "\r\n");
 				}
 				Directory.CreateDirectory(s.LogFileExportPath);
 				File.WriteAllText(Path.Combine(s.LogFileExportPath, name), sb.ToString());

@@ -1,5 +1,6 @@
 // Stand-in for the back-end statistics service: the SiteList remoting object and the
-// sites it keeps, as the web interface pushes them (SiteUpdate, FullSiteUpdate). A site's
+// sites it keeps, as the web interface pushes them (SiteUpdate, FullSiteUpdate); an FTP
+// site's logs are fetched (FtpWebRequest) into its data folder, then read as usual. A site's
 // import settings (time zone, query-string options, default documents, exclusions) apply
 // to the hits as its logs are read, and each day's totals go to the DailyTotalStatsFile of
 // its month in the site's SmarterLogPath.
@@ -69,16 +70,23 @@ namespace StatsService
 		public string LastAction;		// the CurrentAction last received
 		public Dictionary<string, ImportedFile> History = new Dictionary<string, ImportedFile>(StringComparer.OrdinalIgnoreCase);
 		public Dictionary<string, List<Hit>> HitsByFile = new Dictionary<string, List<Hit>>(StringComparer.OrdinalIgnoreCase);
+		private DateTime fetched = DateTime.MinValue;	// when an FTP site's logs were last fetched
 
 		public int ServerID { get { return int.Parse(F[0]); } }
 		public int SiteID { get { return int.Parse(F[1]); } }
 		public string DomainName { get { return F[6]; } }
-		public string SmarterLogPath { get { return F[7]; } }
-		public string LogFilePath { get { return F[8]; } }
+		public string SmarterLogPath { get { return Program.Local(F[7]); } }
+		public string LogFilePath { get { return Program.Local(F[8]); } }
 		public string LogFileWildcard { get { return F[9].Length == 0 ? "*" : F[9]; } }
-		public string LogFileExportPath { get { return F[10]; } }
+		public string LogFileExportPath { get { return Program.Local(F[10]); } }
 		public string CurrentAction { get { return F[12]; } }
-		public string MoveSmarterLogPath { get { return F[15]; } }
+		public string MoveSmarterLogPath { get { return Program.Local(F[15]); } }
+
+		/// <summary>the default documents, split at ";", "," or any white space</summary>
+		public string[] DefaultDocuments
+		{
+			get { return Regex.Split(Field(43), @"[;,\s]+").Where(d => d.Length > 0).ToArray(); }
+		}
 
 		/// <summary>field i of the record, "" past its end</summary>
 		public string Field(int i)
@@ -92,23 +100,73 @@ namespace StatsService
 			get { lock (this) return HitsByFile.Values.SelectMany(l => l).ToList(); }
 		}
 
+		/// <summary>the folder whose logs are read: the log folder, or for an FTP site the FtpLogs folder of its data folder</summary>
+		public string LogFolder
+		{
+			get { return Field(28) == "True" ? Path.Combine(SmarterLogPath, "FtpLogs") : LogFilePath; }
+		}
+
+		/// <summary>
+		/// Fetches into LogFolder the files of the site's FTP folder (ftphost, ftpport, ftpdir,
+		/// ftpusername, ftppassword; passive, as the web app sends no mode) that match its
+		/// wildcard, once each ftpinterval hours (at once after Reset).
+		/// </summary>
+		private void Fetch()
+		{
+			int hours;
+			if (DateTime.UtcNow < fetched.AddHours(int.TryParse(Field(29), out hours) ? hours : 24)) return;
+			string url = "ftp://" + Field(30) + ":" + Field(31) + "/" + (Field(32).Trim('/', '\\') + "/").TrimStart('/');
+			Regex like = new Regex("^" + Regex.Escape(LogFileWildcard).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
+			Func<string, string, WebResponse> ftp = (u, method) =>
+			{
+				FtpWebRequest req = (FtpWebRequest)WebRequest.Create(u);
+				req.Method = method;
+				req.Credentials = new NetworkCredential(Field(33), Field(34));
+				req.Proxy = null;
+				return req.GetResponse();
+			};
+			List<string> names = new List<string>();
+			using (WebResponse resp = ftp(url, WebRequestMethods.Ftp.ListDirectory))
+			using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
+			{
+				string line;
+				while ((line = sr.ReadLine()) != null) names.Add(Path.GetFileName(line.TrimEnd('/')));
+			}
+			Directory.CreateDirectory(LogFolder);
+			foreach (string name in names.Where(n => like.IsMatch(n)))
+			{
+				using (WebResponse resp = ftp(url + name, WebRequestMethods.Ftp.DownloadFile))
+				using (FileStream fs = File.Create(Path.Combine(LogFolder, name))) resp.GetResponseStream().CopyTo(fs);
+			}
+			fetched = DateTime.UtcNow;
+		}
+
 		/// <summary>
 		/// Reads the log files of the site's log folder that are new or have grown since
-		/// they were last read (all of them after Reset).
+		/// they were last read (all of them after Reset), an FTP site's fetched first.
 		/// </summary>
 		public void Import()
 		{
 			lock (this)
 			{
 				string action = Status;
-				if (!Directory.Exists(LogFilePath))
+				string fetchError = "";
+				try
 				{
-					Errors = "The log file folder " + LogFilePath + " could not be found.";
+					if (Field(28) == "True") Fetch();
+				}
+				catch (Exception ex)
+				{
+					fetchError = "The logs could not be fetched from the FTP server " + Field(30) + ": " + ex.Message + "\r\n";
+				}
+				if (!Directory.Exists(LogFolder))
+				{
+					Errors = fetchError + "The log file folder " + LogFolder + " could not be found.";
 					return;
 				}
-				Errors = "";
+				Errors = fetchError;
 				HashSet<DateTime> days = new HashSet<DateTime>();
-				foreach (string path in Directory.GetFiles(LogFilePath, LogFileWildcard).OrderBy(p => p))
+				foreach (string path in Directory.GetFiles(LogFolder, LogFileWildcard).OrderBy(p => p))
 				{
 					string name = Path.GetFileName(path);
 					long length = new FileInfo(path).Length;
@@ -120,7 +178,7 @@ namespace StatsService
 					History[name] = f;
 					try
 					{
-						List<Hit> read = W3CLog.Read(path, out f.RowsParsed, out f.RowsSkipped);
+						List<Hit> read = W3CLog.Read(path, F[4], out f.RowsParsed, out f.RowsSkipped);
 						List<Hit> hits = read.Where(Keeps).ToList();
 						f.RowsSkipped += read.Count - hits.Count;
 						HitsByFile[name] = hits;
@@ -146,6 +204,7 @@ namespace StatsService
 			{
 				History.Clear();
 				HitsByFile.Clear();
+				fetched = DateTime.MinValue;
 				if (SmarterLogPath.Length > 0 && Directory.Exists(SmarterLogPath))
 				{
 					foreach (string file in Directory.GetFiles(SmarterLogPath, "DailyTotals.stat", SearchOption.AllDirectories)) File.Delete(file);
@@ -155,7 +214,8 @@ namespace StatsService
 
 		#region import settings
 		/// <summary>
-		/// Brings a hit read from the log into the site's terms (time zone, ";..." stripped,
+		/// Brings a hit read from the log into the site's terms (time zone unless the log has the
+		/// site's time, ";..." stripped,
 		/// ignored query-string items dropped, default documents as their folder) and tells
 		/// whether the exclusions keep it: directories (DirectoryExcludeList), files
 		/// (FileExcludeList), host headers and IPs or ranges ("a-b"), each list comma-separated,
@@ -164,12 +224,14 @@ namespace StatsService
 		public bool Keeps(Hit h)
 		{
 			int zone;
-			h.Date = TimeZoneImporter.GetValidTimeZone(int.TryParse(Field(20).TrimStart('T'), out zone) ? zone : 85, true).ConvertFromUtc(h.Date);
+			var tz = TimeZoneImporter.GetValidTimeZone(int.TryParse(Field(20).TrimStart('T'), out zone) ? zone : 85, true);
+			h.Utc = h.Local ? h.Date + (h.Date - tz.ConvertFromUtc(h.Date)) : h.Date;
+			if (!h.Local) h.Date = tz.ConvertFromUtc(h.Date);
 			if (Field(42) == "True" && h.Page.IndexOf(';') >= 0) h.Page = h.Page.Substring(0, h.Page.IndexOf(';'));
-			string[] ignored = Field(41).Split(new char[] { ',', ';', ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] ignored = Regex.Split(Field(41), @"[,;\s]+");
 			h.Query = string.Join("&", h.Query.Split('&').Where(p => p.Length > 0 && !ignored.Contains(p.Split('=')[0], StringComparer.OrdinalIgnoreCase)));
 			int slash = h.Page.LastIndexOf('/');
-			if (Field(43).Split(';').Contains(h.Page.Substring(slash + 1), StringComparer.OrdinalIgnoreCase)) h.Page = h.Page.Substring(0, slash + 1);
+			if (DefaultDocuments.Contains(h.Page.Substring(slash + 1), StringComparer.OrdinalIgnoreCase)) h.Page = h.Page.Substring(0, slash + 1);
 			return Passes(Field(40), d => (h.Page + "/").StartsWith(("/" + d.Trim('/') + "/").Replace("//", "/"), StringComparison.OrdinalIgnoreCase))
 				&& Passes(Field(46), f => Like(h.Page, f))
 				&& Passes(Field(44), hh => Like(h.Host, hh))

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -85,7 +86,7 @@ namespace Tests.Service
 			f[7] = Path.Combine(logPath, "SmarterLogs" + siteID); f[8] = logPath.Replace(",", "@@COMMA@@"); f[9] = "*.log"; f[12] = action; f[14] = "0"; f[18] = "0"; f[19] = "0";
 			f[20] = "T85"; f[28] = "False"; f[29] = "24"; f[31] = "21"; f[35] = "0"; f[37] = "0"; f[42] = "False"; f[45] = "False";
 			if (value != null) f[field] = value.Replace(",", "@@COMMA@@");
-			return string.Join(",", f) + "," + "False,";
+			return string.Join(",", f) + ",,False,";
 		}
 
 		public ISiteList SiteList()
@@ -231,6 +232,67 @@ namespace Tests.Service
 			DataRow r = svc.Query().ExecuteReturnDataReturn(query, new string[0]).TableData.Rows[0];
 
 			Assert.Equal(new long[] { 5, 4, 2, 7500 }, new[] { (long)r["Hits"], (long)r["Views"], (long)r["Visits"], (long)r["BandwidthBytes"] });
+		}
+
+		/// <summary>the requests of the fixture's W3C log: client, UTC time, page, bytes, referrer</summary>
+		private static readonly string[][] Requests =
+		{
+			new[] { "192.168.1.10", "2024-03-01 10:00:00", "/index.htm", "1000", "http://www.search.example/find?q=blue+widgets" },
+			new[] { "192.168.1.10", "2024-03-01 10:01:00", "/logo.gif", "500", "http://example.com/index.htm" },
+			new[] { "192.168.1.10", "2024-03-01 10:02:00", "/about.htm", "2000", "http://example.com/index.htm" },
+			new[] { "192.168.1.20", "2024-03-02 09:00:00", "/index.htm", "1000", "-" },
+			new[] { "192.168.1.20", "2024-03-02 09:05:00", "/contact.htm", "3000", "http://example.com/index.htm" },
+		};
+
+		[Theory]
+		[InlineData(20, "NCSA", "apache")]
+		[InlineData(21, "IIS", "iis")]
+		[InlineData(22, "", "apache")]
+		[InlineData(23, "", "iis")]
+		public void ApacheCombinedAndIISLogsGiveTheDayTotalsOfTheirFormatSetOrDetected(int siteID, string format, string log)
+		{
+			string logs = Path.Combine(svc.LogFolder, "site" + siteID);
+			Directory.CreateDirectory(logs);
+			// The Apache log writes its first request at UTC-11 (the day before there); the IIS log in the site's time (GMT).
+			File.WriteAllLines(Path.Combine(logs, "access.log"), Requests.Select(r => DateTime.Parse(r[1], CultureInfo.InvariantCulture)).Select((t, i) => log == "iis"
+				? string.Format(CultureInfo.InvariantCulture, "{0}, -, {1:M/d/yy, H:mm:ss}, W3SVC1, WEB1, 10.0.0.1, 15, 100, {2}, 200, 0, GET, {3}, -,", Requests[i][0], t, Requests[i][3], Requests[i][2])
+				: string.Format(CultureInfo.InvariantCulture, "{0} - - [{1:dd/MMM/yyyy:HH:mm:ss} {2}] \"GET {3} HTTP/1.1\" 200 {4} \"{5}\" \"Mozilla/5.0 (X11)\"", Requests[i][0], i == 0 ? t.AddHours(-11) : t,
+					i == 0 ? "-1100" : "+0000", Requests[i][2], Requests[i][3], Requests[i][4])).ToArray());
+			svc.SiteList().SiteUpdate(svc.Key, StatsServiceFixture.Defaults, "OK: " + StatsServiceFixture.Record(siteID, logs, "", 4, format));
+
+			foreach (string[] day in new[] { new[] { "2024-03-01", "3", "2", "1", "3500" }, new[] { "2024-03-02", "2", "2", "1", "4000" } })
+			{
+				DataRow r = svc.Query().ExecuteReturnDataReturn("select * from fActivityGrandTotalForSite(" + siteID + ", '" + day[0] + "', '" + day[0] + "')", new string[0]).TableData.Rows[0];
+				Assert.Equal(day.Skip(1).Select(long.Parse), new[] { (long)r["Hits"], (long)r["Views"], (long)r["Visits"], (long)r["BandwidthBytes"] });
+			}
+		}
+
+		[Fact]
+		public void NcsaExportHasALineARequest()
+		{
+			string exports = Path.Combine(svc.LogFolder, "exports");
+			svc.SiteList().SiteUpdate(svc.Key, StatsServiceFixture.Defaults, "OK: " + StatsServiceFixture.Record(24, svc.LogFolder, "", 10, exports));
+			string ticket = (string)svc.Query().ExecuteReturnDataReturn("select * from export_log(24, '2024-03-01', '2024-03-02', 'NCSA')", new string[0]).TableData.Rows[0]["Ticket"];
+			DataRow done = svc.Query().ExecuteReturnDataReturn("select * from export_log_check('" + ticket + "')", new string[0]).TableData.Rows[0];
+
+			Assert.Equal(Requests.Select(r => string.Format(CultureInfo.InvariantCulture, "{0} - - [{1:dd/MMM/yyyy:HH:mm:ss} +0000] \"GET {2}\" 200 {3}", r[0], DateTime.Parse(r[1], CultureInfo.InvariantCulture), r[2], r[3])),
+				File.ReadAllLines(Path.Combine(exports, (string)done["File"])));
+		}
+
+		[Fact]
+		public void FtpSiteLogsAreFetchedAndImported()
+		{
+			using (var ftp = new Tests.Ftp.FtpServerFixture())
+			{
+				Directory.CreateDirectory(Path.Combine(ftp.Folder, "logs"));
+				File.Copy(Path.Combine(svc.LogFolder, "u_ex240301.log"), Path.Combine(ftp.Folder, "logs", "u_ex240301.log"));
+				string[] f = StatsServiceFixture.Record(25, Path.Combine(svc.LogFolder, "site25"), "").Split(',');
+				f[28] = "True"; f[30] = "127.0.0.1"; f[31] = ftp.Port.ToString(); f[32] = "logs"; f[33] = Tests.Ftp.FtpServerFixture.User; f[34] = Tests.Ftp.FtpServerFixture.Password;
+				svc.SiteList().SiteUpdate(svc.Key, StatsServiceFixture.Defaults, "OK: " + string.Join(",", f));
+				DataRow r = svc.Query().ExecuteReturnDataReturn("select * from fActivityGrandTotalForSite(25, '2024-03-01', '2024-03-02')", new string[0]).TableData.Rows[0];
+
+				Assert.Equal(new long[] { 5, 4, 2, 7500 }, new[] { (long)r["Hits"], (long)r["Views"], (long)r["Visits"], (long)r["BandwidthBytes"] });
+			}
 		}
 
 		[Fact]
