@@ -25,9 +25,9 @@ namespace SmarterStats.Config
 					startDate=startDate.AddDays(-29);
 					break;
 				case ReportRequestDateRangeOption.LastWeek:
-					// Goes back 6 days and then to the Sunday. On a Wednesday the 10th, this gives
+					// Goes back 7 days and then to the Sunday. On a Wednesday the 10th, this gives
 					// Sunday the 31st to Saturday the 6th.
-					startDate=startDate.AddDays(-6);
+					startDate=startDate.AddDays(-7);
 					while (startDate.DayOfWeek!=DayOfWeek.Sunday) { startDate=startDate.AddDays(-1); }
 					endDate=startDate.AddDays(6);
 					break;

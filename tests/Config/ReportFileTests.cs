@@ -73,5 +73,16 @@ namespace Tests.Config
 			Assert.Equal(new[] { "page", "hits" }, item.tableItem.tableItems.Select(c => c.datafield));
 			Assert.Equal("Page", SSReportItemConfigFile.GetUniqueFilterFields()["page"]);
 		}
+
+		/// <summary>A favorite's "last week" is the Sunday-to-Saturday week before this one, on every day.</summary>
+		[Fact]
+		public void LastWeekIsTheWholeWeekBeforeThisOne()
+		{
+			DateTime start, end;
+			ReportRequest.GetDateRange(ReportRequestDateRangeOption.LastWeek, out start, out end);
+			DateTime sunday = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
+			Assert.Equal(sunday.AddDays(-7), start);
+			Assert.Equal(sunday.AddDays(-1), end);
+		}
 	}
 }

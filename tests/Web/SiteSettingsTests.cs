@@ -245,8 +245,21 @@ namespace Tests.Web
 			Assert.Contains("Settings saved.", Tip(page));
 			Assert.Contains("<option selected=\"selected\" value=\"Horizon\">", browser.Get("Client/frmSkins.aspx"));
 			Assert.Contains("<AllowSkinOverrideByUser>True</AllowSkinOverrideByUser>", SiteFile());
+
+			// While the site allows it, a site user chooses a skin of their own; then no more.
+			string form = browser.Get("Client/frmUser.aspx");
+			browser.PostBack("Client/frmUser.aspx", form, Fields("txtUserName", "sam", "txtNewPassword", "pw", "txtNewPasswordConfirmed", "pw", "lstChartType", "1"), "ctl00$BPH$btnSave");
+			var sam = app.NewClient();
+			sam.Login(WebAppFixture.SiteId.ToString(), "sam", "pw");
+			string own = sam.Get("Client/frmSkins.aspx");
+			Assert.Contains("Settings saved.", Tip(sam.PostBack("Client/frmSkins.aspx", own, Fields("lstSkins", "Horizon"), "ctl00$BPH$btnSave")));
+			Assert.Contains("<Skin>Horizon</Skin>", Regex.Match(SiteFile(), "(?s)<UserName>sam</UserName>.*?</User>").Value);
+
 			browser.PostBack("Client/frmSkins.aspx", page, Fields("lstSkins", "Use Server Default"), "ctl00$BPH$btnSave");
 			Assert.Contains("<AllowSkinOverrideByUser>False</AllowSkinOverrideByUser>", SiteFile());
+			sam.Get("Client/frmSkins.aspx");
+			Assert.EndsWith("/Client/frmCustomerWelcome.aspx", sam.LastUrl);
+			browser.PostBack("Client/frmUsers.aspx", browser.Get("Client/frmUsers.aspx"), Fields("HyperGrid1SelectedIDs", "sam"), "ctl00$BPH$btnDelete");
 		}
 
 		[Fact]

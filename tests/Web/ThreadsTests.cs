@@ -122,6 +122,10 @@ namespace Tests.Web
 					settings.DefaultSMTPServer = "127.0.0.1:" + WebRootDomain.Data<int>(0);
 					settings.FromEmailAddress = "stats@example.com";
 					AppConfigFile.Settings = settings;
+					// A daily report goes out after 02:00 site time: the site gets a zone where it is day now.
+					ConfigSiteSettings site = ConfigSiteSettings.GetOne(WebAppFixture.SiteId);
+					site.TimeZoneIndex = Array.Find(EvbeDex.Common.TimeZone.TimeZoneImporter.ImportDefaults(), z => z.ConvertFromUtc(DateTime.UtcNow).Hour >= 3 && z.ConvertFromUtc(DateTime.UtcNow).Hour < 22).Index;
+					site.Save();
 					ConfigUser user = ConfigUser.GetOne(WebAppFixture.SiteId, WebAppFixture.SiteAdmin);
 					user.ScheduledReports.Add(new ConfigScheduledReport { ReportID = "Overview", Frequency = 1, ToAddress = "owner@example.com", GUID = Guid.NewGuid().ToString() });
 					user.Save();

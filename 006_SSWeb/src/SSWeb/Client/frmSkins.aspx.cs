@@ -42,9 +42,9 @@ namespace SSWeb.Client
         private void frmSkins_Load(object sender, System.EventArgs e)
         {
 
-            // Non-administrators are sent away here, so the user branch in LoadSkins and the user
-            // save path are reached only if this check changes.
-            if (Authentication.ActiveAccount.SecurityLevel != AuthenticationSecurityLevel.administrator)
+            // Non-administrators choose their own skin (the user branch in LoadSkins and the user
+            // save path) only where the site lets users override its skin.
+            if (Authentication.ActiveAccount.SecurityLevel != AuthenticationSecurityLevel.administrator && !Site.GetSiteSettings().AllowSkinOverrideByUser)
             {
                 Response.Redirect("frmCustomerWelcome.aspx");
             }

@@ -1,6 +1,8 @@
 namespace EvbeDex.DNS.DNSLib
 {
+	using System.Linq;
 	using System.Net;
+	using System.Net.NetworkInformation;
 	using System.Net.Sockets;
 
 	public class DnsLookup
@@ -39,7 +41,10 @@ namespace EvbeDex.DNS.DNSLib
 		{
 			int id = Id;
 			byte[] queryData = query.GetQueryBytes(id);
-			byte[] answerBytes = QueryDnsServer(dnsServers[0], queryData);
+			// With no server set, the machine's own resolvers (its network interfaces' DNS servers) are asked.
+			string[] servers = dnsServers.Length > 0 ? dnsServers : NetworkInterface.GetAllNetworkInterfaces()
+				.SelectMany(n => n.GetIPProperties().DnsAddresses).Where(a => a.AddressFamily == AddressFamily.InterNetwork).Select(a => a.ToString()).ToArray();
+			byte[] answerBytes = QueryDnsServer(servers[0], queryData);
 			return new DnsAnswer(answerBytes);
 		}
 		public byte[] QueryDnsServer(string dnsServerIp, byte[] queryData)
