@@ -2,7 +2,7 @@
 # The start: builds the solution, then starts the statistics service stand-in (127.0.0.1:50003),
 # fastcgi-mono-server4 on the web root and nginx on 127.0.0.1:$PORT (default 8080).
 # Ctrl-C (or ending this script) stops all three.
-#   PORT=8080 FCGI_PORT=9000 WEBROOT=<web root> NOBUILD=1 bash start.sh
+#   PORT=8080 FCGI_PORT=9000 WEBROOT=<web root> SERVICE_SETTINGS=<service's settings file> NOBUILD=1 bash start.sh
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$(cd "${WEBROOT:-006_SSWeb/src/SSWeb}" && pwd)
@@ -14,7 +14,7 @@ RUN=$(mktemp -d)
 chmod 755 "$RUN"   # nginx workers (nobody when started as root) keep large request bodies here
 trap 'kill $(jobs -p) 2>/dev/null; wait 2>/dev/null; rm -rf "$RUN"' EXIT INT TERM
 
-mono stubs/StatsService/bin/Debug/net48/StatsService.exe 50003 "$ROOT/App_Data/Config/AppConfig.xml" > "$RUN/service.log" 2>&1 &
+mono stubs/StatsService/bin/Debug/net48/StatsService.exe 50003 "$ROOT/App_Data/Config/AppConfig.xml" "${SERVICE_SETTINGS:-}" > "$RUN/service.log" 2>&1 &
 fastcgi-mono-server4 /applications=/:"$ROOT" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
 cat > "$RUN/nginx.conf" <<CONF
 worker_processes 1;

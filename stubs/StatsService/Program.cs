@@ -1,7 +1,9 @@
 // Stand-in for the back-end statistics service: a console program (run by Mono) that
 // registers the remoting objects SiteList (ISiteList) and SSQuery (IQuery, ITask) on a
 // TCP channel bound to 127.0.0.1.
-//   mono StatsService.exe [port] [service key | path of the web app's AppConfig.xml]
+//   mono StatsService.exe [port] [service key | path of the web app's AppConfig.xml] [settings file]
+// The settings that the web interface saves on the service (config_server) are kept in the
+// settings file (ServiceSettings.txt beside the program by default) and read at its start.
 // The key is the ServiceKey of the server record the web interface sends as AuthString.
 // Given a file, the service reads the ServiceKey of its server record with IP 127.0.0.1
 // (the local host the config store creates) at each check, so the file may appear later,
@@ -31,6 +33,7 @@ namespace StatsService
 		{
 			int port = args.Length > 0 ? int.Parse(args[0]) : 50003;
 			Start(port, args.Length > 1 ? args[1] : "");
+			SSQuery.LoadConfig(args.Length > 2 && args[2] != "" ? args[2] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceSettings.txt"));
 			Console.WriteLine("Statistics service stand-in listening on 127.0.0.1:" + port);
 			Thread.Sleep(Timeout.Infinite);
 		}

@@ -113,6 +113,24 @@ namespace StatsService
 			{ "ProcessingTimeMin", "12:00 AM" }, { "ProcessingTimeMax", "11:59 PM" }
 		};
 
+		/// <summary>the file that keeps Config across restarts, one name=value a line (none: kept in memory only)</summary>
+		private static string configFile;
+
+		/// <summary>reads the settings kept in the file, which each update of config_server then rewrites</summary>
+		public static void LoadConfig(string file)
+		{
+			configFile = file;
+			if (!File.Exists(file)) return;
+			lock (Config)
+			{
+				foreach (string line in File.ReadAllLines(file))
+				{
+					int eq = line.IndexOf('=');
+					if (eq > 0) Config[line.Substring(0, eq)] = line.Substring(eq + 1);
+				}
+			}
+		}
+
 		/// <summary>raw-log exports by ticket: Status, Done, File</summary>
 		private static readonly Dictionary<string, object[]> Exports = new Dictionary<string, object[]>();
 
@@ -348,6 +366,7 @@ namespace StatsService
 					int eq = pair.IndexOf('=');
 					if (eq > 0) lock (Config) Config[pair.Substring(0, eq).Trim()] = pair.Substring(eq + 1).Trim();
 				}
+				lock (Config) if (configFile != null) File.WriteAllLines(configFile, Config.Select(p => p.Key + "=" + p.Value));
 				r.TableData = new DataTable("config_server");
 				return r;
 			}

@@ -184,7 +184,7 @@ namespace StatsService
 						HitsByFile[name] = hits;
 						days.UnionWith(hits.Select(h => h.Date.Date));
 						f.RowsProcessed = hits.Count;
-						f.LastTimeStampHolder = f.LastTimeStamp = hits.Count == 0 ? 0 : hits.Max(h => h.Date).ToFileTimeUtc();
+						f.LastTimeStampHolder = f.LastTimeStamp = hits.Count == 0 ? File.GetLastWriteTimeUtc(path).ToFileTimeUtc() : hits.Max(h => h.Date).ToFileTimeUtc();
 					}
 					catch (Exception ex)
 					{

@@ -46,6 +46,22 @@ namespace Tests.Licensing
             }
         }
 
+        [Fact]
+        public void GetTxtRecordsReadsEveryStringOfARecord()
+        {
+            byte[] packet = {
+                0, 1, 0x81, 0x80, 0, 1, 0, 1, 0, 0, 0, 0,
+                1, (byte)'t', 0, 0, 16, 0, 1,
+                0xC0, 12, 0, 16, 0, 1, 0, 0, 0, 60, 0, 23,
+                10, (byte)'f', (byte)'i', (byte)'r', (byte)'s', (byte)'t', (byte)' ', (byte)'p', (byte)'a', (byte)'r', (byte)'t',
+                11, (byte)'s', (byte)'e', (byte)'c', (byte)'o', (byte)'n', (byte)'d', (byte)' ', (byte)'p', (byte)'a', (byte)'r', (byte)'t' };
+
+            TxtRecord[] records = new DnsAnswer(packet).GetTxtRecords();
+
+            Assert.Single(records);
+            Assert.Equal(new[] { "first part", "second part" }, records[0].textArr);
+        }
+
         private static void WaitUntilListening(int port)
         {
             for (int tries = 0; tries < 100; tries++)

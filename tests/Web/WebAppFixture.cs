@@ -64,6 +64,7 @@ namespace Tests.Web
 			psi.EnvironmentVariables["PORT"] = Port.ToString();
 			psi.EnvironmentVariables["FCGI_PORT"] = Tests.Ftp.FtpServerFixture.FreePort().ToString();
 			psi.EnvironmentVariables["NOBUILD"] = "1";
+			psi.EnvironmentVariables["SERVICE_SETTINGS"] = Path.Combine(WebRoot, "App_Data/ServiceSettings.txt");
 			start = Process.Start(psi);
 			start.OutputDataReceived += (s, e) => { };
 			start.ErrorDataReceived += (s, e) => { };

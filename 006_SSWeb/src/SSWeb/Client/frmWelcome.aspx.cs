@@ -91,6 +91,9 @@ namespace SSWeb.Client
 
         protected void Page_Load(object sender, System.EventArgs e)
         {
+            // Include visifire chart on the full load, so the example chart of a later step finds it
+            ScriptManager.RegisterClientScriptInclude(Page, GetType(), "Visifire", WebPath.VirtualAppPath + "HelperClasses/ChartRendering/Visifire3.js");
+
             if (!IsPostBack)
             {
                 // Lists must be filled before SetValues runs, because selecting a saved value

@@ -272,14 +272,15 @@ namespace EvbeDex.DNS.DNSLib
         if ( rr.type == ResourceRecordType.TXT)
         {
           index = rr.rDataIndex;
-          endSection = data[index];
           strings.Clear();
 
-          if ( index++ < rr.rDataIndex + rr.rDataLength)
+          while ( index < rr.rDataIndex + rr.rDataLength)
           {
+            endSection = data[index++];
             sub = new byte[endSection];
             Array.Copy( data, index, sub, 0, endSection);
             strings.Add( Encoding.ASCII.GetString( sub));
+            index += endSection;
           }
           records.Add( new TxtRecord((string[]) strings.ToArray( typeof( string))));
         }
