@@ -184,11 +184,12 @@ namespace StatsService
 						HitsByFile[name] = hits;
 						days.UnionWith(hits.Select(h => h.Date.Date));
 						f.RowsProcessed = hits.Count;
-						f.LastTimeStampHolder = f.LastTimeStamp = hits.Count == 0 ? File.GetLastWriteTimeUtc(path).ToFileTimeUtc() : hits.Max(h => h.Date).ToFileTimeUtc();
+						f.LastTimeStampHolder = f.LastTimeStamp = hits.Count == 0 ? File.GetLastWriteTimeUtc(path).ToFileTimeUtc() : hits.Max(h => h.Utc).ToFileTimeUtc();
 					}
 					catch (Exception ex)
 					{
 						Errors += "Could not read " + path + ": " + ex.Message + "\r\n";
+						f.LastTimeStampHolder = f.LastTimeStamp = File.GetLastWriteTimeUtc(path).ToFileTimeUtc();
 					}
 				}
 				SaveDayTotals(days);

@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using EvbeDex.Common;
 using Xunit;
 
 namespace Tests.Web
@@ -44,6 +46,31 @@ namespace Tests.Web
 		private string CurrentAction()
 		{
 			return Regex.Match(File.ReadAllText(app.ConfigPath("Sites/Site1.xml")), "<CurrentAction>([^<]*)</CurrentAction>").Groups[1].Value;
+		}
+
+		/// <summary>The service reads the logs again; the logs imported page takes its status back (idle).</summary>
+		private string ImportedWhenDone(WebClientSession browser, string action)
+		{
+			string imported;
+			int tries = 0;
+			do
+			{
+				Thread.Sleep(500);
+				imported = browser.Get("Admin/frmLogsImported.aspx?SiteID=1");
+			}
+			while (CurrentAction() == action && ++tries < 20);
+			return imported;
+		}
+
+		/// <summary>The site administrator saves the site's time zone; the system admin has the logs imported again.</summary>
+		private void ReimportInZone(WebClientSession browser, string zone)
+		{
+			var owner = app.NewClient();
+			owner.Login(WebAppFixture.SiteId.ToString(), WebAppFixture.SiteAdmin, WebAppFixture.SiteAdminPassword);
+			owner.PostBack("Client/frmImportSettings.aspx", owner.Get("Client/frmImportSettings.aspx"), new Dictionary<string, string> { { "lstTimeZone", zone } }, "ctl00$BPH$btnSave");
+			const string popup = "Admin/frmReImport.aspx?SiteID=1";
+			browser.PostBack(popup, browser.Get(popup), new Dictionary<string, string>(), "ctl00$BrPH$btnOk");
+			ImportedWhenDone(browser, "reimporting");
 		}
 
 		[Fact]
@@ -111,15 +138,7 @@ namespace Tests.Web
 			Assert.Contains("btnOK_Click();", done);
 			Assert.Equal(action, CurrentAction());
 
-			// The service reads the logs again; the logs imported page takes its status back (idle).
-			string imported;
-			int tries = 0;
-			do
-			{
-				Thread.Sleep(500);
-				imported = browser.Get("Admin/frmLogsImported.aspx?SiteID=1");
-			}
-			while (CurrentAction() == action && ++tries < 20);
+			string imported = ImportedWhenDone(browser, action);
 			Assert.Equal("running", CurrentAction());
 			Assert.Contains("ex" + WebAppFixture.Day1.ToString("yyMMdd") + ".log", imported);
 		}
@@ -151,15 +170,26 @@ namespace Tests.Web
 		{
 			const string imported = "Admin/frmLogsImported.aspx?SiteID=1";
 			var browser = Admin();
-			string page = browser.Get(imported);
-			string day1 = "ex" + WebAppFixture.Day1.ToString("yyMMdd") + ".log", day2 = "ex" + WebAppFixture.Day2.ToString("yyMMdd") + ".log";
-			Assert.Matches(day1 + "</td><td class=\"ac\">[^<]+</td><td class=\"ac\">3</td>", page);
-			Assert.Matches(day2 + "</td><td class=\"ac\">[^<]+</td><td class=\"ac\">4</td>", page);
+			// In GMT the site's time is UTC: the site is read in GMT-12:00 here, and in GMT again after.
+			ReimportInZone(browser, "0");
+			try
+			{
+				string page = browser.Get(imported);
+				string day1 = "ex" + WebAppFixture.Day1.ToString("yyMMdd") + ".log", day2 = "ex" + WebAppFixture.Day2.ToString("yyMMdd") + ".log";
+				Assert.Matches(day1 + "</td><td class=\"ac\">[^<]+</td><td class=\"ac\">3</td>", page);
+				// A file's last entry is its last hit (10:00:03 UTC), shown in the machine's time.
+				string lastHit = DateTime.SpecifyKind(WebAppFixture.Day2.AddHours(10).AddSeconds(3), DateTimeKind.Utc).ToLocalTime().ToShortDateAndTimeString();
+				Assert.Contains(day2 + "</td><td class=\"ac\">" + lastHit + "</td><td class=\"ac\">4</td>", page);
 
-			string sorted = browser.PostBack(imported, page, new Dictionary<string, string> { { "__EVENTARGUMENT", "FileName desc" } }, "ctl00$MPH$HyperGrid1");
-			Assert.True(sorted.IndexOf(day2) < sorted.IndexOf(day1));
-			browser.PostBack(imported, sorted, new Dictionary<string, string>(), "ctl00$BPH$btnBack");
-			Assert.EndsWith("/Admin/frmSites.aspx", browser.LastUrl);
+				string sorted = browser.PostBack(imported, page, new Dictionary<string, string> { { "__EVENTARGUMENT", "FileName desc" } }, "ctl00$MPH$HyperGrid1");
+				Assert.True(sorted.IndexOf(day2) < sorted.IndexOf(day1));
+				browser.PostBack(imported, sorted, new Dictionary<string, string>(), "ctl00$BPH$btnBack");
+				Assert.EndsWith("/Admin/frmSites.aspx", browser.LastUrl);
+			}
+			finally
+			{
+				ReimportInZone(browser, "85");
+			}
 		}
 
 		[Fact]
