@@ -89,6 +89,8 @@ namespace EvbeDex.HyperControls
         public override string RenderedString(object dataItem, string gridname, int rowNum)
         {
             object dateObject = DataBinder.GetPropertyValue(dataItem, DataField);
+            if (dateObject is DBNull)
+                dateObject = null;
             // The cast requires the field to hold a DateTime or null.
             DateTime? dateAndTime = (DateTime?)dateObject;
             // Null shows the dash only when DashOnZero is on. Otherwise it falls through and
