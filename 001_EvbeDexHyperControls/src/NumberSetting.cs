@@ -132,10 +132,12 @@ namespace EvbeDex.HyperControls
             reason = string.Empty;
             if (!Visible || ReadOnly || !IsInValidationGroup(validationGroup))
                 return true;
-            // The TextSetting checks run first. A value that is not a number then fails here even
-            // when RequiresValue is false, because blank text does not parse.
+            // The TextSetting checks run first. A blank value then passes when RequiresValue is
+            // false, and any other value that is not a number fails here.
             if (!base.Validate(validationGroup, out reason))
                 return false;
+            if (!RequiresValue && string.IsNullOrEmpty(TextBox.Text))
+                return true;
             if (NumberMode == NumberModes.Integer)
             {
                 int num;
@@ -258,8 +260,8 @@ namespace EvbeDex.HyperControls
                 reason = string.Format(GlobalString("@Validation_RequireValueIfChecked"), GlobalString(LabelResourceID));
                 return false;
             }
-            // An optional blank value passes here without base. Base would otherwise reject it
-            // because blank text does not parse as a number. This only applies when
+            // An optional blank value passes here without base. Base would also accept it when
+            // RequiresValue is false. This only applies when
             // RequireValueIfChecked is set and the box is not ticked.
             if (RequireValueIfChecked && !RequiresValue && TextBox.Text.IsNullOrEmpty())
                 return true;
