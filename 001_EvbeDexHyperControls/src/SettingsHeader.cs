@@ -80,7 +80,8 @@ namespace EvbeDex.HyperControls
 
             // Spans both the label and setting columns so the header runs across the whole row.
             colLabel.ColumnSpan = 2;
-            colLabel.Text = GlobalString(LabelResourceID);
+            if (!string.IsNullOrEmpty(LabelResourceID))
+                colLabel.Text = GlobalString(LabelResourceID);
             // Added without a setting cell, so the row holds only this spanning cell.
             Controls.Add(colLabel);
         }
