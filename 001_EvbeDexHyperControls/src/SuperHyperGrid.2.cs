@@ -47,6 +47,9 @@ namespace EvbeDex.HyperControls
 
         protected override void OnPreRender(EventArgs e)
         {
+            // Binds as the base pre-render would; HyperGrid's pre-render is not run, because it
+            // registers a HyperGrid client object under this grid's constructor key first.
+            EnsureDataBound();
             ClientScriptProxy.Current.RegisterClientScriptResource(this, this.GetType(), "EvbeDex.HyperControls.SuperHyperGrid.js");
             ClientScriptProxy.Current.RegisterStartupScript(this, this.GetType(), this.ClientID + "Constructor", GenerateConstructor(), true);
         }
@@ -112,6 +115,7 @@ namespace EvbeDex.HyperControls
                 catch {
                 }
             }
+            base.OnLoad(e);
         }
         // Serializes the grid data and returns it as a JSON object.
         public string GetJsonData() {
