@@ -249,7 +249,8 @@ namespace SStatSvc.Utility{
 					{
 						iCnt++;
 						//Move the file to a proper name temporarily
-						FileHelper.SaferMove(filenameSource, filenameDest + ".new");
+						if (File.Exists(filenameSource))
+							FileHelper.SaferMove(filenameSource, filenameDest + ".new");
 						if (!IsValidFile(filenameDest + ".new", Verification))
 							throw new Exception(filenameDest + ".new could not be written correctly");
 						break;
