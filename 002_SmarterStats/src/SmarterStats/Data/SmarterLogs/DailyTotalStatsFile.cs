@@ -76,6 +76,7 @@ namespace SmarterStats.Data.SmarterLogs
 		{
 			System.IO.BinaryReader reader = null;
 			System.IO.Stream zipStream = null;
+			ZipFile zipFile = null;
 			bool locked = false;
 			try
 			{
@@ -83,7 +84,7 @@ namespace SmarterStats.Data.SmarterLogs
 				{
 					LockFile(this.Filename);
 					locked = true;
-					ZipFile zipFile = new ZipFile(FileHelper.SafeOpenFile(this.Filename, FileMode.Open, FileAccess.Read));
+					zipFile = new ZipFile(FileHelper.SafeOpenFile(this.Filename, FileMode.Open, FileAccess.Read));
 					foreach (ZipEntry ze in zipFile)
 					{
 						foreach (int day in days)
@@ -139,6 +140,11 @@ namespace SmarterStats.Data.SmarterLogs
 				{
 					zipStream.Close();
 					zipStream = null;
+				}
+				if (zipFile != null)
+				{
+					zipFile.Close();
+					zipFile = null;
 				}
 			}
 		}
