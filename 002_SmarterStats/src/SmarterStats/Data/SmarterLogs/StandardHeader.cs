@@ -19,8 +19,8 @@ namespace SmarterStats.Data.SmarterLogs
 		public int Length{ get{return(this.FileType.Length + 1 + 4 + 8 + 8 + 4 + 32);} }
 		public byte[] ReservedData = new byte[32];
 		/// <summary>
-		/// ToFileTime cannot represent dates before 1601, so earlier values are clamped to this on
-		/// write.
+		/// ToFileTime cannot represent dates before 1601 UTC, so earlier values are clamped to this,
+		/// or to the local time of file time zero if that is later, on write.
 		/// </summary>
 		DateTime DateAbsMin = new DateTime(1601, 1, 1);
 		
@@ -63,8 +63,9 @@ namespace SmarterStats.Data.SmarterLogs
 
 		public void Write(BinaryWriter writer)
 		{
-			if (this.DateStart < this.DateAbsMin) this.DateStart = this.DateAbsMin;
-			if (this.DateEnd < this.DateAbsMin) this.DateEnd = this.DateAbsMin;
+			DateTime writeMin = DateTime.FromFileTime(0) > this.DateAbsMin ? DateTime.FromFileTime(0) : this.DateAbsMin;
+			if (this.DateStart < writeMin) this.DateStart = writeMin;
+			if (this.DateEnd < writeMin) this.DateEnd = writeMin;
 
 			writer.Write(this.FileType);
 			writer.Write(this.Version);
@@ -84,9 +85,9 @@ namespace SmarterStats.Data.SmarterLogs
 			this.DataOffset = reader.ReadInt32();
 			this.ReservedData = reader.ReadBytes(32);
 
-			if (this.DateStart == DateAbsMin)
+			if (this.DateStart == DateAbsMin || this.DateStart == DateTime.FromFileTime(0))
 				this.DateStart = DateTime.MinValue;
-			if (this.DateEnd == DateAbsMin)
+			if (this.DateEnd == DateAbsMin || this.DateEnd == DateTime.FromFileTime(0))
 				this.DateEnd = DateTime.MinValue;
 		}
 	}
