@@ -122,7 +122,7 @@ namespace SmarterStats.Config.ConfigFiles
                 conversionHT.Add("top visiting spiders", "Spiders");
 
                 conversionHT.Add("top redirects", "ResultCodes");
-                conversionHT.Add("top client errors", "ResultCodes_5xx");
+                conversionHT.Add("top client errors", "ResultCodes");
                 conversionHT.Add("top page not found (404 errors)", "ResultCodes_404");
                 conversionHT.Add("top server errors", "ResultCodes");
                 conversionHT.Add("top server 500 details", "ResultCodes");
