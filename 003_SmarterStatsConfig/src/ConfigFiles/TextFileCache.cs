@@ -50,7 +50,7 @@ namespace SmarterStats.Config.ConfigFiles
 			lock(Locker)
 			{
 				TextFileCacheItem tci = (TextFileCacheItem)CacheTable[TextFilename];
-				if(tci!=null){CurrentCacheSize-=tci.CacheSize;}
+				if(tci!=null){CurrentCacheSize-=tci.CacheSize;tci.Close();}
 				CacheTable.Remove(TextFilename);
 			}
 		}
