@@ -149,6 +149,18 @@ namespace SmarterStats.Config
             if (u == null)
                 return false;
 
+            if (u.PasswordHash.Length > 0)
+            {
+                try
+                {
+                    CryptographyHelper.DecodeFromBase64(0, u.passwordKey, u.PasswordHash);
+                }
+                catch
+                {
+                    return false;
+                }
+            }
+
             return (string.Compare(u.Password, Password, IgnoreCase) == 0);
         }
         #endregion
@@ -162,7 +174,7 @@ namespace SmarterStats.Config
             PasswordHash = DataHelper.SafeString(row["Password"]);
             Skin = DataHelper.SafeString(row["Skin"]);
             ChartBodyType = DataHelper.SafeInt(row["ChartBodyType"]);
-            EnableAnimation = DataHelper.SafeBool(row["ShowCharts"], true);
+            EnableAnimation = DataHelper.SafeBool(row["EnableAnimation"], true);
             WizardStep = DataHelper.SafeInt(row["WizardStep"]);
 
             FirstName = DataHelper.SafeString(row["FirstName"]);
