@@ -60,6 +60,7 @@ namespace SmarterStats.Config
 					break;
 				case ReportRequestDateRangeOption.QuarterToDate:
 					GetQuarterStartAndEndDate(startDate,ref startDate,ref endDate);
+					endDate=System.DateTime.Today;
 					break;
 				case ReportRequestDateRangeOption.YearToDate:
 					startDate=startDate.AddMonths(-(startDate.Month-1));

@@ -84,5 +84,15 @@ namespace Tests.Config
 			Assert.Equal(sunday.AddDays(-7), start);
 			Assert.Equal(sunday.AddDays(-1), end);
 		}
+
+		/// <summary>"Quarter to date" runs from the quarter's first day to today, as the other ranges to date do.</summary>
+		[Fact]
+		public void QuarterToDateEndsToday()
+		{
+			DateTime start, end;
+			ReportRequest.GetDateRange(ReportRequestDateRangeOption.QuarterToDate, out start, out end);
+			Assert.Equal(new DateTime(DateTime.Today.Year, (DateTime.Today.Month - 1) / 3 * 3 + 1, 1), start);
+			Assert.Equal(DateTime.Today, end);
+		}
 	}
 }
