@@ -272,9 +272,12 @@ namespace SmarterStats.Config
 					// Otherwise "abshref" is used, and an empty value ends the loop.
 					if (next.Groups["href"].ToString().Length>0) {
 						geturl=next.Groups["href"].Value;
+						int qpos=geturl.IndexOf('?');
+						string extra=(qpos>=0) ? geturl.Substring(qpos) : "";
+						if (qpos>=0) { geturl=geturl.Substring(0,qpos); }
 						UriBuilder ub=new UriBuilder(httprequest.RequestUri.Scheme, httprequest.RequestUri.Host, 
                         // next line forces a URI reload with full absolute path regardless of the RegEx
-                            httprequest.RequestUri.Port, geturl); 
+                            httprequest.RequestUri.Port, geturl, extra); 
 						geturl=ub.ToString();
 					} else {
 						geturl=next.Groups["abshref"].Value;
