@@ -130,20 +130,26 @@ namespace SmarterStats.Config
         public void Load(int SiteIDIn)
         {
             IsLoading=true;
-            // A table-based file is detected by its root element. The reader stops there, so
-            // nothing from it has been parsed yet.
-            LoadResults result = LoadFromXmlFile(SiteConfigFilename(SiteIDIn));
-            if(result==LoadResults.ERR_VERSION2)
+            try
             {
-                // The table-based file is read through the DataSet path.
-                V2_Load(SiteIDIn);
-                // The file is then rewritten in the element format, so later loads take the normal
-                // path.
-                Save(SiteIDIn);
+                // A table-based file is detected by its root element. The reader stops there, so
+                // nothing from it has been parsed yet.
+                LoadResults result = LoadFromXmlFile(SiteConfigFilename(SiteIDIn));
+                if(result==LoadResults.ERR_VERSION2)
+                {
+                    // The table-based file is read through the DataSet path.
+                    V2_Load(SiteIDIn);
+                    // The file is then rewritten in the element format, so later loads take the normal
+                    // path.
+                    Save(SiteIDIn);
+                }
             }
-            // This flag is not reset inside a finally block. It is cleared only when the load and
-            // the conversion return normally.
-            this.IsLoading=false;
+            finally
+            {
+                // This flag is reset inside a finally block, so it is cleared even when the load
+                // or the conversion throws.
+                this.IsLoading=false;
+            }
         }
 
         /// <summary>
