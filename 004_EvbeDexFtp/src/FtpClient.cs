@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
@@ -122,6 +123,7 @@ namespace EvbeDex.Ftp
         private Socket socket;
         private TcpDataReceiver dataReceiver = new TcpDataReceiver();
         private IPAddress localIpAddress;
+        private int addressIndex = 0;
 
         public TcpClient(TcpClientSettings settings)
         {
@@ -158,7 +160,9 @@ namespace EvbeDex.Ftp
         {
             try
             {
-                ipAddresses = Dns.EndGetHostAddresses(asyncResult);
+                // IPv4 addresses are tried first: PORT and the data session speak IPv4 only.
+                ipAddresses = Dns.EndGetHostAddresses(asyncResult).OrderBy(a => a.AddressFamily != AddressFamily.InterNetwork).ToArray();
+                addressIndex = 0;
                 BeginConnect();
             }
             catch (Exception ex)
@@ -187,14 +191,20 @@ namespace EvbeDex.Ftp
 
             try
             {
-                socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket = new Socket(ipAddresses[addressIndex].AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 AsyncCallback cb = new AsyncCallback(EndConnect);
-                // Only the first resolved address is tried, and only over IPv4, so a name
-                // resolving first to IPv6 fails here.
-                socket.BeginConnect(ipAddresses[0], port, cb, null);
+                // Resolved addresses are tried in order, each with a socket of its own family.
+                socket.BeginConnect(ipAddresses[addressIndex], port, cb, null);
             }
             catch (Exception ex)
             {
+                if (addressIndex + 1 < ipAddresses.Length)
+                {
+                    if (socket != null)
+                        socket.Close();
+                    addressIndex++;
+                    return BeginConnect();
+                }
                 if (evtConnectionFailed != null)
                 {
                     TcpClientConnectionFailureEventArgs evtArgs = GetConnectionFailureArguments(ex.Message);
@@ -230,6 +240,13 @@ namespace EvbeDex.Ftp
             }
             catch (Exception ex)
             {
+                if (addressIndex + 1 < ipAddresses.Length)
+                {
+                    socket.Close();
+                    addressIndex++;
+                    BeginConnect();
+                    return;
+                }
                 if (evtConnectionFailed != null)
                 {
                     TcpClientConnectionFailureEventArgs evtArgs = GetConnectionFailureArguments(ex.Message);
@@ -301,14 +318,16 @@ namespace EvbeDex.Ftp
             }
 
             // Receiving restarts even after a processing error; it stops silently if the socket
-            // has been closed.
+            // has been closed locally, and raises the closed event otherwise.
             try
             {
                 AsyncCallback cb = new AsyncCallback(EndReceive);
                 socket.BeginReceive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None, cb, null);
             }
-            catch
+            catch (Exception ex)
             {
+                if (!(ex is ObjectDisposedException) && evtConnectionClosed != null)
+                    evtConnectionClosed(new TcpClientEventArgs());
                 return;
             }
         }
