@@ -137,11 +137,13 @@ namespace EvbeDex.Ftp
 
         /// <summary>
         /// Keeps trying successive ports until one binds. When no error handler is attached, a
-        /// failure is only retried, so the loop keeps going until a port binds.
+        /// failure is retried on the next port, at most once per port in the range, after which
+        /// the session is closed.
         /// </summary>
         private void Start_ListenForRemoteConnection()
         {
             bool passed = false;
+            int failedAttempts = 0;
             while (!passed)
             {
                 try
@@ -167,6 +169,13 @@ namespace EvbeDex.Ftp
 
                         //Kill the connection
                         Close();
+                        return;
+                    }
+
+                    if (++failedAttempts >= portRangeHigh - portRangeLow + 1)
+                    {
+                        Close();
+                        return;
                     }
                 }
             }
@@ -335,9 +344,9 @@ namespace EvbeDex.Ftp
             if (fileStream == null)
             {
                 bool fileExisted = System.IO.File.Exists(filePath);
-                // OpenOrCreate does not truncate: without a start position, new data overwrites
-                // from the beginning and any longer tail of an existing file is kept.
-                fileStream = new System.IO.FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
+                // Without a start position the file is created or truncated; with one it is opened
+                // without truncation so the existing data is kept.
+                fileStream = new System.IO.FileStream(filePath, fileStartPosition > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write);
                 binaryWriter = new System.IO.BinaryWriter(fileStream);
                 // Resuming seeks to fileStartPosition only if the file already existed; for a new
                 // file, writing starts at 0.
