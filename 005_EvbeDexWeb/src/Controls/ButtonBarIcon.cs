@@ -266,9 +266,8 @@ namespace EvbeDex.Web.Controls
             }
             if (!string.IsNullOrEmpty(ImageFile))
                 imageFile = ImageFile;
-            // Text comes from the resource only when the ResourceIDGlobal property itself is set.
-            // A text id that came only from config is not used for the label, and the Text
-            // property is shown instead.
+            // Text comes from the resource whenever a text id was resolved from config or from
+            // the ResourceIDGlobal property. Otherwise the Text property is shown instead.
             if (!string.IsNullOrEmpty(ResourceIDGlobal))
                 resourceIDGlobal = ResourceIDGlobal;
 
@@ -286,7 +285,7 @@ namespace EvbeDex.Web.Controls
 								</span>
 						    </span>
 					    </a>
-				    </div>", GetImageTag(imageFile), string.IsNullOrEmpty(ResourceIDGlobal) ? Text : ResourceManager.GetGlobalResourceString(resourceIDGlobal), GetBeginAnchorTag(TabIndex), this.ClientID);
+				    </div>", GetImageTag(imageFile), string.IsNullOrEmpty(resourceIDGlobal) ? Text : ResourceManager.GetGlobalResourceString(resourceIDGlobal), GetBeginAnchorTag(TabIndex), this.ClientID);
 
             if (this.RegisterForToggleSearch)
             {
