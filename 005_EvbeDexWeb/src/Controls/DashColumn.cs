@@ -12,11 +12,11 @@ namespace EvbeDex.Web.Controls
         protected override string FormatDataValue(object dataValue)
         {
             string s = "";
-            // A null value throws when no format string is set.
+            // A null value shows as "-" when no format string is set.
             if (!string.IsNullOrEmpty(DataFormatString))
                 s = string.Format(DataFormatString, dataValue);
             else
-                s = dataValue.ToString();
+                s = dataValue != null ? dataValue.ToString() : "";
             // Empty strings and a plain "0" show as "-". Formatted zeros such as "0.00" do not.
             if (s == "" || s == "0")
                 s = "-";
