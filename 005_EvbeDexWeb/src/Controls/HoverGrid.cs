@@ -446,19 +446,29 @@ namespace EvbeDex.Web.Controls
 				// row class unchanged.
 				if (animationsEnabled == false)
 				{
-					this.Page.ClientScript.RegisterClientScriptBlock(GetType(), "EvbeDex.Web.Controls.HoverGrid_RootScripts_" + HG_InstanceName, string.Format(CultureInfo.InvariantCulture, "<script language=\"javascript\"><!--\r\n\tfunction navout1_{0}(node) {{ window.status=''; }}\r\n\tfunction navout2_{0}(node) {{ window.status=''; }}\r\n\tfunction navover{0}(node) {{ window.status='{1}'; }} \r\n{2}\t// --> </script>", HG_InstanceName, ResourceManager.GetGlobalResourceString(HG_HoverMessageResourceKey), gotoString));
+					this.Page.ClientScript.RegisterClientScriptBlock(GetType(), "EvbeDex.Web.Controls.HoverGrid_RootScripts_" + HG_InstanceName, string.Format(CultureInfo.InvariantCulture, "<script language=\"javascript\"><!--\r\n\tfunction navout1_{0}(node) {{ window.status=''; }}\r\n\tfunction navout2_{0}(node) {{ window.status=''; }}\r\n\tfunction navover{0}(node) {{ window.status='{1}'; }} \r\n{2}\t// --> </script>", HG_InstanceName, JsEscape(ResourceManager.GetGlobalResourceString(HG_HoverMessageResourceKey)), gotoString));
 				}
 				else
 				{
 					// Hover uses the "ItemHover" class only when an edit URL field is set;
 					// otherwise it uses "ItemHoverNoClick".
-					this.Page.ClientScript.RegisterClientScriptBlock(GetType(), "EvbeDex.Web.Controls.HoverGrid_RootScripts_" + HG_InstanceName, string.Format(CultureInfo.InvariantCulture, "<script language=\"javascript\"><!--\r\n\tfunction navout1_{0}(node) {{ window.status=''; SetClasses(node, '{1}Item'); }}\r\n\tfunction navout2_{0}(node) {{ window.status=''; SetClasses(node, '{1}AltItem'); }}\r\n\tfunction navover{0}(node) {{ window.status='{2}'; SetClasses(node, '{1}{3}'); }} \r\n{4}\t// --> </script>", HG_InstanceName, HG_ClassSetName, ResourceManager.GetGlobalResourceString(HG_HoverMessageResourceKey), HG_EditURLField.Length > 0 ? "ItemHover" : "ItemHoverNoClick", gotoString));
+					this.Page.ClientScript.RegisterClientScriptBlock(GetType(), "EvbeDex.Web.Controls.HoverGrid_RootScripts_" + HG_InstanceName, string.Format(CultureInfo.InvariantCulture, "<script language=\"javascript\"><!--\r\n\tfunction navout1_{0}(node) {{ window.status=''; SetClasses(node, '{1}Item'); }}\r\n\tfunction navout2_{0}(node) {{ window.status=''; SetClasses(node, '{1}AltItem'); }}\r\n\tfunction navover{0}(node) {{ window.status='{2}'; SetClasses(node, '{1}{3}'); }} \r\n{4}\t// --> </script>", HG_InstanceName, HG_ClassSetName, JsEscape(ResourceManager.GetGlobalResourceString(HG_HoverMessageResourceKey)), HG_EditURLField.Length > 0 ? "ItemHover" : "ItemHoverNoClick", gotoString));
 				}
 			}
 			if (functionsToRender.Length > 0)
 			{
 				this.Page.ClientScript.RegisterClientScriptBlock(GetType(), "readurl" + HG_InstanceName, "<script language=\"javascript\"><!--\r\n" + functionsToRender.ToString() + "\t// --> </script>");
 			}
+		}
+
+		/// <summary>
+		/// Makes a value safe inside a single-quoted script string
+		/// </summary>
+		private static string JsEscape(string s)
+		{
+			if (s == null)
+				return s;
+			return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n").Replace("<", "\\x3C");
 		}
 
 		/// <summary>
@@ -524,7 +534,7 @@ namespace EvbeDex.Web.Controls
 
 			for (int i = 0; i < e.Item.Cells.Count; i++)
 			{
-				if (Columns[i].Visible == true)
+				if (i >= Columns.Count || Columns[i].Visible == true)
 				{
 					e.Item.Cells[i].CssClass = "DataGridCell";
 					if (firstCell == false)
@@ -576,7 +586,7 @@ namespace EvbeDex.Web.Controls
 					if (rowURL.Length > 0)
 					{
 						functionsToRender.AppendFormat(
-							"\tfunction nav{2}_{1}() {{ gotodest{2}('{0}'); }}\r\n", rowURL.Replace("'", "%27"), id, HG_InstanceName);
+							"\tfunction nav{2}_{1}() {{ gotodest{2}('{0}'); }}\r\n", JsEscape(rowURL.Replace("'", "%27")), id, HG_InstanceName);
 
 						for (int i = 0; i < e.Item.Cells.Count; i++)
 						{
