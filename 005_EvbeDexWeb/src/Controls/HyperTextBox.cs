@@ -69,9 +69,9 @@ namespace EvbeDex.Web.Controls
 					if (ctrl is T)
 					{
 						found = startingControl.Controls[i] as T;
-						// EndsWith with an empty id is always true, so an empty ButtonName returns
-						// the first control of type T.
-						if (found.ClientID.EndsWith(id))
+						// EndsWith with an empty id is always true, so an empty id is treated as
+						// matching no control.
+						if (id != "" && found.ClientID.EndsWith(id))
 							break;
 						else // If we found a control with the wrong ID, set back to null.
 							found = default(T);
