@@ -99,14 +99,13 @@ namespace EvbeDex.Web.Controls
 		/// </summary>
 		[Bindable(true),
 		Category("Appearance"),
-		DefaultValue(TabControlPanel.RenderStyle.Tabs)]
+		DefaultValue(TabControlPanel.RenderStyle.DropDownList)]
 		public RenderStyle RenderMethod
 		{
 			get
 			{
-				// The getter falls back to DropDownList, while the attribute above declares Tabs
-				// as the default. The designer and runtime therefore disagree about an unset
-				// value.
+				// The getter falls back to DropDownList, which matches the default declared in
+				// the attribute above.
 				return (this.ViewState["RenderMethod"] == null)? RenderStyle.DropDownList: (RenderStyle)this.ViewState["RenderMethod"];
 			}
 			set
