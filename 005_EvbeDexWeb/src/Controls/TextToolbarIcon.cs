@@ -65,7 +65,7 @@ namespace EvbeDex.Web.Controls
         [Bindable(true)]
         public bool HasHoverEffect
         {
-            get { return (bool)ViewState["HasHoverEffect"]; }
+            get { return ViewState["HasHoverEffect"] == null ? true : (bool)ViewState["HasHoverEffect"]; }
             set { ViewState["HasHoverEffect"] = value; }
         }
 
