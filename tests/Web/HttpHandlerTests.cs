@@ -60,7 +60,7 @@ namespace Tests.Web
 		}
 
 		[Theory]
-		[InlineData("css", "App_Themes/Horizon/CSS/StyleSheet.ashx", "fileMask=Main&rtl=false", 200, "text/css", "\r\n/* Main.css */\r\nbody { color: red;}\r\n")]
+		[InlineData("css", "App_Themes/Horizon/CSS/StyleSheet.ashx", "fileMask=Main&rtl=false", 200, "text/css", "\r\n/* Main.css */\r\nbody { color: red; }\r\n")]
 		[InlineData("js", "App_Themes/Horizon/Javascript/JavaScript.ashx", "fileMask=Common", 200, "text/javascript", "\r\n/* Common.js */\r\nvar a = 1;  function f() { return a; } ")]
 		[InlineData("css", "App_Themes/Missing/CSS/StyleSheet.ashx", "fileMask=Main", 404, null, "")]
 		[InlineData("js", "JavaScript.ashx", "fileMask=../../x", 404, null, "")]

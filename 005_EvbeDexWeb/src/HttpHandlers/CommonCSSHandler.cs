@@ -400,7 +400,7 @@ namespace EvbeDex.Web.HttpHandlers
                 bool wasSpace = true;
                 foreach (char c in contents)
                 {
-                    if (Char.IsControl(c))
+                    if (Char.IsControl(c) && !Char.IsWhiteSpace(c))
                         continue;
 
                     if(c == '{')
