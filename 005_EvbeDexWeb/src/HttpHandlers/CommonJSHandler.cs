@@ -107,10 +107,9 @@ namespace EvbeDex.Web.HttpHandlers
             if( url == null )
                 return;
 
-            // The link is added as a head element with rel "script" rather than as a script tag.
-            HtmlLink includeLink = new HtmlLink();
-            includeLink.Href = url;
-            includeLink.Attributes.Add( "rel", "script" );
+            // The link is added to the head as a script tag.
+            HtmlGenericControl includeLink = new HtmlGenericControl( "script" );
+            includeLink.Attributes.Add( "src", url );
             includeLink.Attributes.Add( "type", "text/javascript" );
 
             page.Header.Controls.Add( (Control)includeLink );
