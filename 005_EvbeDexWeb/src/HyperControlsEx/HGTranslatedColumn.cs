@@ -29,7 +29,7 @@ namespace EvbeDex.Web.HyperControlsEx
         {
             object obj = DataBinder.GetPropertyValue(dataItem, DataField);
 
-            string lookup = ResourcePrefixToAdd + obj.ToString();
+            string lookup = ResourcePrefixToAdd + (obj == null ? string.Empty : obj.ToString());
 
             if (!OnlyTranslateItemsWithIndicators || lookup.StartsWith("@") || lookup.StartsWith("#"))
             {
@@ -47,7 +47,7 @@ namespace EvbeDex.Web.HyperControlsEx
 
             if (DashOnEmpty)
             {
-                bool bEmpty = (obj.ToString().Length == 0);
+                bool bEmpty = (obj == null || obj.ToString().Length == 0);
                 if (bEmpty)
                     s = DashString;
             }
