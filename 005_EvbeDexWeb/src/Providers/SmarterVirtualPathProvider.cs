@@ -48,7 +48,7 @@ namespace EvbeDex.Web.Providers
 
     public override Stream Open()
     {
-      return File.Open(HttpContext.Current.Server.MapPath(VirtualPath), FileMode.Open);
+      return File.Open(HttpContext.Current.Server.MapPath(VirtualPath), FileMode.Open, FileAccess.Read, FileShare.Read);
     }
   }
 
