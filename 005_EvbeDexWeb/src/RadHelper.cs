@@ -707,7 +707,7 @@ namespace EvbeDex.Web
 
 		// Expression to catch any argument like CLASS="vlink" onclick=document.location.href="javascript:alert(document.cookie);"
 		// Removes onMouseover="JavaScript code here", onclick="code here", onload="code here", etc
-		static private Regex expEventHandler1 = new Regex("(<([^>])*)\\son([^ |^=)*([ |=])*=([ |=])*([^ |^>])*(([^>])*>)", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.Compiled);
+		static private Regex expEventHandler1 = new Regex("(<([^>])*)(?:\\s|(?<=[\"'/]))on([^ |^=)*([ |=])*=([ |=])*([^ |^>])*(([^>])*>)", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
 		// Protocol filtering (level no 4, because 'javascript:' is only dangerous when used in urls (HREF property))
 
