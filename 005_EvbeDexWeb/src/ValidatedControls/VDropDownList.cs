@@ -122,9 +122,10 @@ namespace EvbeDex.Web.ValidatedControls
 			}
 			else
 			{
-				// Label mode renders only the encoded text of the selected item. It needs a
-				// selected item.
-				writer.Write(System.Web.HttpUtility.HtmlEncode(this.SelectedItem.Text));
+				// Label mode renders only the encoded text of the selected item. With no
+				// selected item it writes no text.
+				if (this.SelectedItem != null)
+					writer.Write(System.Web.HttpUtility.HtmlEncode(this.SelectedItem.Text));
 			}
 			// The right-hand label is written in both modes, after the list or after the label
 			// text.
