@@ -89,14 +89,17 @@ namespace SSWeb.Admin.Defaults
 
             string[] arr;
             DataRow dr;
-            foreach (string err in errors)
+            foreach (string err in timedOut)
             {
                 arr = err.Split('|');
-                dr = data.NewRow();
+                lock (data.Rows.SyncRoot)
+                {
+                    dr = data.NewRow();
 
-                dr["ServerID"] = arr[0];
-                dr["ServerName"] = arr[1];
-                dr["status"] = page.GlobalString("@TimedOut");
+                    dr["ServerID"] = arr[0];
+                    dr["ServerName"] = arr[1];
+                    dr["status"] = page != null ? page.GlobalString("@TimedOut") : "TimedOut";
+                }
             }
 
             return data;
@@ -112,24 +115,30 @@ namespace SSWeb.Admin.Defaults
                 string[] arr = Thread.CurrentThread.Name.Split("|".ToCharArray(), 2);
                 int id = Convert.ToInt32(arr[0]);
                 string name = arr[1];
-                DataRow dr = data.NewRow();
+                DataRow dr;
+                lock (data.Rows.SyncRoot)
+                {
+                    dr = data.NewRow();
+                    dr["ServerID"] = id;
+                    dr["ServerName"] = name;
+                }
 
                 try
                 {
-                    dr["ServerID"] = id;
-                    dr["ServerName"] = name;
-
                     ConfigServer server = ConfigServer.GetOne(id);
                     DataTable dt = ServiceCommunication.ExecuteQuery(server.IP, "select * from config_server", new string[] { }, XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
-                    foreach(DataColumn col in data.Columns)
+                    lock (data.Rows.SyncRoot)
                     {
-                        if(col.ColumnName.ToLower() != "serverid" && col.ColumnName.ToLower() != "servername" && col.ColumnName.ToLower() != "status")
+                        foreach(DataColumn col in data.Columns)
                         {
-                            dr[col.ColumnName] = dt.Rows[0][col.ColumnName];
+                            if(col.ColumnName.ToLower() != "serverid" && col.ColumnName.ToLower() != "servername" && col.ColumnName.ToLower() != "status")
+                            {
+                                dr[col.ColumnName] = dt.Rows[0][col.ColumnName];
+                            }
                         }
-                    }
 
-                    dr["status"] = "OK";
+                        dr["status"] = "OK";
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -137,7 +146,10 @@ namespace SSWeb.Admin.Defaults
                     {
                         errors.Add(Thread.CurrentThread.Name + ex.ToString());
                     }
-                    dr["status"] = page.PageString("ErrorLoadingSettings");
+                    lock (data.Rows.SyncRoot)
+                    {
+                        dr["status"] = page != null ? page.PageString("ErrorLoadingSettings") : "ErrorLoadingSettings";
+                    }
                 }
                 finally
                 {
