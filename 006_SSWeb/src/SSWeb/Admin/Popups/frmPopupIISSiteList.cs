@@ -133,8 +133,8 @@ namespace SSWeb.Admin.Popups
 			}
 			catch (Exception ex)
 			{
-				// Only these three known failures produce a message; any other exception leaves
-				// the list empty with no error shown.
+				// These three known failures produce a page message; any other exception shows
+				// its own message.
 				if (ex.Message.Contains("Access is denied"))
 				{
 					ResultFailure = PageString("AccessDenied");
@@ -146,6 +146,10 @@ namespace SSWeb.Admin.Popups
 				else if (ex.Message.Contains("UnableToConnectRemoteServer"))
 				{
 					ResultFailure = PageString("UnableToConnectRemoteServer");
+				}
+				else
+				{
+					ResultFailure = ex.Message;
 				}
 			}
 		}
