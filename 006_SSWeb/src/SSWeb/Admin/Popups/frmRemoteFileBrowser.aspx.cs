@@ -66,9 +66,8 @@ namespace SSWeb.Admin.Popups
                     tn.Text = HttpUtility.HtmlEncode(r.Name);
                     tn.ImageUrl = folderImageUrl;
                     tn.ExpandMode = Telerik.WebControls.ExpandMode.ServerSideCallBack;
-                    // The node value is HTML-encoded. On expand, that encoded value is passed back
-                    // as the path, so a path containing characters like & reaches the server in
-                    // encoded form.
+                    // The node value is HTML-encoded. On expand, that value is decoded before it
+                    // is used as the path.
                     tn.Value = HttpUtility.HtmlEncode(r.FullPath);
                     tvRemoteFolderBrowser.Nodes.Add(tn);
                 }
@@ -77,7 +76,7 @@ namespace SSWeb.Admin.Popups
 
         private void tvRemoteFolderBrowser_NodeExpand(object o, Telerik.WebControls.RadTreeNodeEventArgs args)
         {
-            RemoteServerResource[] items = RemoteServerResource.GetDirectoryElements(ServerId, args.NodeClicked.Value);
+            RemoteServerResource[] items = RemoteServerResource.GetDirectoryElements(ServerId, HttpUtility.HtmlDecode(args.NodeClicked.Value));
             // If the browse returns null, Where throws here.
             IEnumerable<RemoteServerResource> folders = items.Where(r => r is RemoteServerDirectory);
             Telerik.WebControls.RadTreeNode tn;
