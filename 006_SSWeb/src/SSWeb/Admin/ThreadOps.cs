@@ -176,9 +176,8 @@ namespace SSWeb.Admin
 				// Worker threads add entries concurrently, so access goes through SyncRoot.
 				lock (results.SyncRoot)
 				{
-					// Hashtable.Add throws if this ID is already present, and that exception is
-					// swallowed below.
-					results.Add(Convert.ToInt32(serverID), h);
+					// Any earlier entry for this ID is replaced with the latest result.
+					results[Convert.ToInt32(serverID)] = h;
 				}
 			}
 			catch
