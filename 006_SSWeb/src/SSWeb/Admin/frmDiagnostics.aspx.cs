@@ -72,22 +72,28 @@ namespace SSWeb.Admin
         private void StartCheckButton_Click(object sender, EventArgs e)
         {
             Timer1.Enabled = true;
-            diagThread.DoXml = chkXML.Checked;
-            diagThread.DoHistory = chkSiteHistory.Checked;
-            diagThread.DoZip = chkZipFiles.Checked;
+            lock (diagThread) {
+                if (diagThread.thd == null || !diagThread.thd.IsAlive) {
+                    diagThread.DoXml = chkXML.Checked;
+                    diagThread.DoHistory = chkSiteHistory.Checked;
+                    diagThread.DoZip = chkZipFiles.Checked;
+                    diagThread.LimitToSite = 0;
+                    diagThread.LimitToServer = 0;
 
-            try {
-                if (Request.QueryString["SiteID"] != null && Request.QueryString["SiteID"].Length > 0) {
-                    diagThread.LimitToSite = Convert.ToInt32(Request.QueryString["SiteID"]);
-                }
-            } catch { }
-            try {
-                if (Request.QueryString["ServerID"] != null && Request.QueryString["ServerID"].Length > 0) {
-                    diagThread.LimitToServer = Convert.ToInt32(Request.QueryString["ServerID"]);
-                }
-            } catch { }
+                    try {
+                        if (Request.QueryString["SiteID"] != null && Request.QueryString["SiteID"].Length > 0) {
+                            diagThread.LimitToSite = Convert.ToInt32(Request.QueryString["SiteID"]);
+                        }
+                    } catch { }
+                    try {
+                        if (Request.QueryString["ServerID"] != null && Request.QueryString["ServerID"].Length > 0) {
+                            diagThread.LimitToServer = Convert.ToInt32(Request.QueryString["ServerID"]);
+                        }
+                    } catch { }
 
-            diagThread.EnsureStarted();
+                    diagThread.EnsureStarted();
+                }
+            }
 
             StringBuilder sb = new StringBuilder();
             if (diagThread.PercentComplete == 100) {
