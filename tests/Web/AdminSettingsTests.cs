@@ -103,6 +103,10 @@ namespace Tests.Web
 			});
 			Assert.Contains("The current password is not correct.", page);
 
+			// The current password alone, with no new one, changes no password.
+			Click(browser, path, browser.Get(path), "btnSave", new Dictionary<string, string> { { "txtAdminOldPassword", "admin" } });
+			Assert.EndsWith("/Default.aspx", LastUrl(app, "admin"));
+
 			page = Click(browser, path, browser.Get(path), "btnSave", new Dictionary<string, string>
 			{
 				{ "txtAdminOldPassword", "admin" }, { "txtAdminNewPassword", "n3w" }, { "txtAdminConfirmPassword", "n3w" }, { "lstRows", "100" }

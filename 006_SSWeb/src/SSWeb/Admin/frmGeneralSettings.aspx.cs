@@ -176,10 +176,11 @@ namespace SSWeb.Admin
 			}
 
 			// Validate the changes to the password fields
-			if (this.txtAdminOldPassword.Text != "")
+			if (this.txtAdminOldPassword.Text != "" && (this.txtAdminNewPassword.Text != "" || this.txtAdminConfirmPassword.Text != ""))
 			{
 				savePassword = this.ValidatePassword(out errorText);
-				return savePassword;
+				if (!savePassword)
+					return false;
 			}
 			// Ok - verify the email address
 			if (!Parser.VerifyEmail(this.txtProblemsEmailAddress.Text))
