@@ -17,6 +17,7 @@ namespace SSWeb.Admin
 		protected ButtonBarIcon btnCancel;
 		private ConfigServer _editServer;
 		private int _editServerId = -1;
+		private bool _settingsRejected;
 		protected RadTabStrip TabStrip;
 		protected Tab Tab1;
     protected Tab Tab2;
@@ -243,9 +244,12 @@ namespace SSWeb.Admin
 					Save();
 				}
 
-				// The redirect runs even if SetServerSettings recorded a processing error, so that
-				// message is not seen on this page.
-				Response.Redirect("frmServers.aspx");
+				// The redirect is skipped if SetServerSettings recorded a processing error, so that
+				// message is seen on this page.
+				if (!_settingsRejected)
+				{
+					Response.Redirect("frmServers.aspx");
+				}
 			}
 		}
 
@@ -257,12 +261,6 @@ namespace SSWeb.Admin
       server.ServiceKey = ConfigServer.CreateKey();
       SetServerSettings(server);
       server.Save();
-
-      // Save the processing server fields
-      ProcServerFields1.SaveToServer(server.IP);
-
-      // Save the importing server fields
-      ImportingServerFields1.SaveServer(server.IP);
 		}
 
 		private void Save()
@@ -301,6 +299,7 @@ namespace SSWeb.Admin
         else
         {
           ResultFailure = errorReturn;
+          _settingsRejected = true;
         }
       }
 			
