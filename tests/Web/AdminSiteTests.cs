@@ -88,6 +88,15 @@ namespace Tests.Web
 				Assert.Equal("The site name may not be blank.", Tip(page));
 				Assert.False(File.Exists(app.ConfigPath("Sites/Site1.xml")));
 
+				page = browser.Get("Admin/frmSite.aspx");
+				page = browser.PostBack("Admin/frmSite.aspx", page, new Dictionary<string, string>
+				{
+					{ "txtSiteId", "0" }, { "txtDomainName", "www.zero.example" }, { "txtAdminNewUserName", "owner" }, { "txtAdminNewPassword", "secret" },
+					{ "txtLogFileDirectory", Backslashed(logs) }, { "txtSmarterLogDirectory", Backslashed(app.StatsFolder) }
+				}, Target(page, "btnSave"));
+				Assert.Equal("The site ID is not valid.", Tip(page));
+				Assert.False(File.Exists(app.ConfigPath("Sites/Site0.xml")));
+
 				id = AddSite(browser, new Dictionary<string, string> { { "txtDomainName", "www.added.example" }, { "txtLogFileDirectory", Backslashed(logs) } });
 				Assert.EndsWith("/Admin/frmSites.aspx", browser.LastUrl);
 				Assert.Contains("<SiteName>www.added.example</SiteName>", File.ReadAllText(app.ConfigPath("AppConfig.xml")));

@@ -553,9 +553,9 @@ namespace SSWeb.Admin
                     }
                     lblServerName.Text = server.Name;
                     chkStripAfterSemi.Checked = EditSiteSettings.StripAfterSemicolon;
-                    // Throws if the site has no owner user, and the outer catch then reports a
-                    // loading error.
-                    SetListValue(lstSiteAdmin, siteOwner.UserName);
+                    // Skipped when the site has no owner user, so the rest of the fields still load.
+                    if (siteOwner != null)
+                        SetListValue(lstSiteAdmin, siteOwner.UserName);
 
                     ListItem liMatchFormat = lstLogFormat.Items.FindByValue(EditSiteSettings.LogFileFormat);
                     if (liMatchFormat == null)
@@ -848,14 +848,21 @@ namespace SSWeb.Admin
 			bool returnValue = AddSite(txtAdminNewUserName.Text, txtAdminNewPassword.Text, "", "", Convert.ToInt32(txtSiteId.Text), txtDomainName.Text, server.ID, out message);
 
 			if (!returnValue)
+			{
+				errorText = message;
 				return false;
+			}
 
 			try
 			{
 				returnValue = SetSiteSettings(out errorText);
 				if (!returnValue)
 				{
-					errorText = GlobalString("@ErrorSettingsNotSaved");
+					if (errorText == "")
+						errorText = GlobalString("@ErrorSettingsNotSaved");
+					// When only the service refused them, the settings are saved and the site stays.
+					if (errorText != GlobalString("@Error_SiteSettingsSavedButMRSNotAuthorized"))
+						RemoveAddedSite(siteID, txtAdminNewUserName.Text);
                     return false;
 				}
 			}
@@ -863,6 +870,7 @@ namespace SSWeb.Admin
 			{
 				Log.Trace(ex);
 				errorText = string.Format(GlobalString("@ErrorCreatingSite"), ex.Message);
+				RemoveAddedSite(siteID, txtAdminNewUserName.Text);
 				return false;
 			}
 
@@ -887,8 +895,7 @@ namespace SSWeb.Admin
 
 			try
 			{
-				// These checks only set message and don't return. The create below still runs, and
-				// message is then cleared on success.
+				// Any failed check sets message and stops before the create below.
 				if (siteID < 1)
 					message = PageString("Error_InvalidSiteID");
 				else if (siteName == "")
@@ -905,6 +912,9 @@ namespace SSWeb.Admin
 				else if (ConfigSite.GetOne(siteID) != null)
 					message = PageString("Error_SiteAlreadyExists");
 
+				if (message != "")
+					return false;
+
 				try
 				{
 					var cs = new ConfigSite();
@@ -913,9 +923,11 @@ namespace SSWeb.Admin
 					cs.ServerID = serverID;
 					cs.Save();
 
-					// AddAdminUser reports failure through its return string, not by throwing, so
-					// it doesn't cause the rollback below.
-					AddAdminUser(ownerFirstName, ownerLastName, ownerUserName, ownerPassword, siteID);
+					// AddAdminUser reports failure through its return string, which is turned into
+					// an exception so that the rollback below runs.
+					string userResult = AddAdminUser(ownerFirstName, ownerLastName, ownerUserName, ownerPassword, siteID);
+					if (userResult != "OK")
+						throw new InvalidOperationException(userResult);
 					message = "";
 					return true;
 				}
@@ -993,6 +1005,28 @@ namespace SSWeb.Admin
 			}
 
 			return true;
+		}
+
+		internal static void RemoveAddedSite(int siteID, string ownerUserName)
+		{
+			try
+			{
+				ConfigUser.Delete(siteID, ownerUserName);
+			}
+			catch (Exception ex)
+			{
+				Log.Trace(ex);
+			}
+			try
+			{
+				string query = string.Format("delete from config_sites_no_delete where siteID='{0}'", siteID);
+				ServiceCommunication.ExecuteQueryOnSite(siteID.ToString(), query);
+				ConfigSite.Delete(siteID);
+			}
+			catch (Exception ex)
+			{
+				Log.Trace(ex);
+			}
 		}
 
 		private void DoPauseSite()
