@@ -613,8 +613,8 @@ namespace SSWeb.Admin
                         }
                         
                         // FTP logs cannot be auto-detected, so a concrete format is required. The
-                        // check reads lstLogFormat, the list whose value SetSiteSettings stores.
-                        if (lstLogFormat.SelectedValue == "auto")
+                        // check reads lstLogFormatFTP, the list whose value SetSiteSettings stores for FTP.
+                        if (lstLogFormatFTP.SelectedValue == "auto")
                         {
                             ResultFailure = GlobalString("@WarningAutoDetect");
                             return false;
@@ -638,13 +638,18 @@ namespace SSWeb.Admin
                 return false;
 
             ConfigServer server = ConfigServer.GetOne(this.ServerID);
+            if (server == null)
+            {
+                errorText = GlobalString("@Error_ServerDoesNotExist");
+                return false;
+            }
             DataTable dt;
             string strSQL;
             try
             {
                 if (lstLogLocation.SelectedValue == "FTP")
                 {
-                    strSQL = string.Format("select * from testftpserver('{0}', '{1}', '{2}', '{3}', '{4}', '{5}');", txtFtpServer.Text.Replace("'", "''"), txtFtpPort.Text.Replace("'", "''"), txtFtpDirectory.Text.Replace("'", "''"), txtFtpUsername.Text.Replace("'", "''"), txtFtpPassword.Text.Replace("'", "''"), txtWildcard.Text.Replace("'", "''"));
+                    strSQL = string.Format("select * from testftpserver('{0}', '{1}', '{2}', '{3}', '{4}', '{5}');", txtFtpServer.Text.Replace("'", "''"), txtFtpPort.Text.Replace("'", "''"), txtFtpDirectory.Text.Replace("'", "''"), txtFtpUsername.Text.Replace("'", "''"), txtFtpPassword.Text.Replace("'", "''"), txtWildcardFTP.Text.Replace("'", "''"));
                     dt = ServiceCommunication.ExecuteQuery(server.IP, strSQL).TableData;
                     bool bRes = (bool)dt.Rows[0]["Success"];
                     string strMsg = (string)dt.Rows[0]["Message"];
@@ -715,12 +720,16 @@ namespace SSWeb.Admin
             // now lets set site settings
             try
             {
-                // SetSiteSettings fills errorText itself, but a false result replaces that text
-                // with the general settings-not-saved message.
+                // SetSiteSettings fills errorText itself; a false result without a text gives the
+                // general settings-not-saved message, and the site is removed unless only the
+                // service refused its saved settings.
                 bSuccess = SetSiteSettings(out errorText);
                 if (!bSuccess)
                 {
-                    errorText = GlobalString("@ErrorSettingsNotSaved");
+                    if (errorText == "")
+                        errorText = GlobalString("@ErrorSettingsNotSaved");
+                    if (errorText != GlobalString("@Error_SiteSettingsSavedButMRSNotAuthorized"))
+                        frmSite.RemoveAddedSite(Convert.ToInt32(txtSiteId.Text), txtAdminNewUserName.Text);
                     return false;
                 }
             }
@@ -745,9 +754,9 @@ namespace SSWeb.Admin
             settings.DomainName = txtSiteName.Text;
             settings.StripAfterSemicolon = false;
             settings.ServerID = this.ServerID;
-            settings.LogFileWildcard = txtWildcard.Text;
+            settings.LogFileWildcard = lstLogLocation.SelectedValue == "FTP" ? txtWildcardFTP.Text : txtWildcard.Text;
             settings.LogFilePath = txtLogFileDirectory.Text;
-            settings.LogFileFormat = lstLogFormat.SelectedItem.Value;
+            settings.LogFileFormat = lstLogLocation.SelectedValue == "FTP" ? lstLogFormatFTP.SelectedItem.Value : lstLogFormat.SelectedItem.Value;
             settings.SmarterLogPath = txtSmarterLogsPath.Text;
             settings.LogFileExportPath = "";
             settings.LogFileExportPathURL = "";
@@ -818,6 +827,9 @@ namespace SSWeb.Admin
                     message = GlobalString("@Error_SiteAlreadyExists");
                 #endregion
 
+                if (message != "")
+                    return false;
+
                 #region create site
 
                 try
@@ -829,7 +841,9 @@ namespace SSWeb.Admin
                     site.Save();
 
                     // now add an admin specified
-                    AddAdminUser(ownerFirstName, ownerLastName, ownerUserName, ownerPassword, siteID);
+                    string adminResult = AddAdminUser(ownerFirstName, ownerLastName, ownerUserName, ownerPassword, siteID);
+                    if (adminResult != "OK")
+                        throw new Exception(adminResult);
 
                     message = ""; // success
                     return true;
@@ -849,8 +863,8 @@ namespace SSWeb.Admin
 
                     try
                     {
-                        strSQL = string.Format("delete from config_sites_no_delete where siteID='{0}'", lblSiteId.Text.Replace("'", "''"));
-                        ServiceCommunication.ExecuteQueryOnSite(lblSiteId.Text, strSQL);
+                        strSQL = string.Format("delete from config_sites_no_delete where siteID='{0}'", siteID);
+                        ServiceCommunication.ExecuteQueryOnSite(siteID.ToString(), strSQL);
 
                         ConfigSite.Delete(siteID);
                     }
