@@ -128,7 +128,7 @@ namespace SSWeb.Client.Popups {
         {
             // The clicked node's value is the folder path that SetupSiteBrowserTree or an earlier
             // expand stored, slash included.
-            var resources = SiteResource.GetDirectoryElements(e.NodeClicked.Value, this.CurrentUser.SiteID, this.DateStart, this.DateEnd);
+            var resources = SiteResource.GetDirectoryElements(HttpUtility.HtmlDecode(e.NodeClicked.Value), this.CurrentUser.SiteID, this.DateStart, this.DateEnd);
 
             foreach (SiteResource resource in resources.Where(s => s is SiteDirectory))
             {
