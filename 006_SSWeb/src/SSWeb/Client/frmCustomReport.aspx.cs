@@ -128,6 +128,9 @@ namespace SSWeb.Client
                 chkLockFilterSet.Text = PageString("LockFilterSet");
                 if (IsEditMode)
                 {
+                    // A guid that matches none of the user's reports opens the page for a new report.
+                    if (WorkingCustomReport == null)
+                        Response.Redirect("frmCustomReport.aspx");
                     this.SetValues();
                     // In edit mode the page opens on the items tab, and the tab strip and
                     // multipage are kept on the same index.
