@@ -182,7 +182,7 @@ namespace SSWeb.Client
                 {
                     // For reports with the same name but different types, the select list uses the following arrangement:
                     // fav=FavoriteReportGuid, reportId
-                    reportId = "fav=" + reportId;
+                    reportId = "fav=" + WorkingReportRequest.favoriteReportGuid;
                 }
                 SetListValue(lstReports, reportId);
             }
