@@ -112,7 +112,11 @@ namespace SSWeb.Client
 
 				//Set edit fields
 				if(IsEditMode)
+				{
+					if(EditReport == null)
+						Response.Redirect("frmEmailReports.aspx");
 					SetFields();
+				}
 			}
 		}
 		#endregion
@@ -155,8 +159,8 @@ namespace SSWeb.Client
 		/// </summary>
 		private void SetFields()
 		{
-			// EditReport is null when the guid matched no report, so this line then throws a
-			// NullReferenceException.
+			// EditReport is null when the guid matched no report; Page_Load redirects before
+			// calling this in that case.
 			SetListValue(lstReports, EditReport.ReportType + "," + EditReport.ReportID);
 			SetListValue(lstFrequency, EditReport.Frequency.ToString());
 			txtTo.Text = EditReport.ToAddress;
