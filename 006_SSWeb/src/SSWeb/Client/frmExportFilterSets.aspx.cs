@@ -69,9 +69,6 @@ namespace SSWeb.Client
             ShowGridFooter = true;
             if (!IsPostBack)
             {
-                string guid = Request.QueryString["del"];
-                if (guid != null)
-                    DeleteFilterSet(guid);
                 HyperContextMenu1.CreateMenu(HyperGrid1, null, new object[] { btnAdd, btnEdit, btnDelete });
                 HyperPager1.CurrentPageIndex = SavedPageNum;
             }
