@@ -505,8 +505,10 @@ namespace SSWeb.Client
 
 		private void btnCancel_Click(object sender, EventArgs e)
 		{
-			// FavoriteReport is reloaded from the query string on this postback, so its guid is
-			// available here.
+			// FavoriteReport is reloaded from the query string on this postback; a report that
+			// is not found has no report view to return to.
+			if (FavoriteReport == null)
+				Response.Redirect("frmCustomerWelcome.aspx");
 			string url = string.Format("{0}Client/frmViewReports.aspx?ReportType=Favorite&favoriteReport={1}", VPath, FavoriteReport.guid);
 			Response.Redirect(url);
 		}
