@@ -78,18 +78,22 @@ namespace SSWeb.Client
           this.Back("?Saved=false");
         }
 
-        private void btnSave_Click(object sender, EventArgs e)
+        private void DeleteEditedItem()
         {
             if (Request.QueryString["type"] != null && Request.QueryString["value"] != null)
             {
                 this.DeleteReportItem(Request.QueryString["type"], Request.QueryString["value"]);
             }
+        }
 
+        private void btnSave_Click(object sender, EventArgs e)
+        {
             switch (lstType.SelectedValue)
             {
                 case"EX-IP":
                     if (this.VerifyExclusionIP())
                     {
+                        this.DeleteEditedItem();
                         this.CurrentData.IPExclusions.Add(txtIPAddress.Text.Trim());
                         this.Save();
                         this.Back("?Saved=true");
@@ -98,6 +102,7 @@ namespace SSWeb.Client
                 case"EX-IPR":
                     if (this.VerifyExclusionIPRange())
                     {
+                        this.DeleteEditedItem();
                         this.CurrentData.IPExclusions.Add(txtStartIPRange.Text.Trim() + "-" + txtEndIPRange.Text.Trim());
                         this.Save();
                         this.Back("?Saved=true");
@@ -106,6 +111,7 @@ namespace SSWeb.Client
                 case"EX-DIR":
                     if (this.VerifyExclusionDirectory(lstType.SelectedValue))
                     {
+                        this.DeleteEditedItem();
                         this.CurrentData.DirectoryExclusions.Add(txtDirectory.Text.Trim());
                         this.Save();
                         this.Back("?Saved=true");
@@ -114,6 +120,7 @@ namespace SSWeb.Client
                 case"IN-DIR":
                     if (this.VerifyExclusionDirectory(lstType.SelectedValue))
                     {
+                        this.DeleteEditedItem();
                         this.CurrentData.DirectoryExclusions.Add(">>" + txtDirectory.Text.Trim() + "<<");
                         this.Save();
                         this.Back("?Saved=true");
@@ -122,6 +129,7 @@ namespace SSWeb.Client
                 case"EX-HH":
                     if (this.VerifyExclusionHostHeader(lstType.SelectedValue))
                     {
+                        this.DeleteEditedItem();
                         this.CurrentData.HostHeaderExclusions.Add(txtHostHeader.Text.Trim());
                         this.Save();
                         this.Back("?Saved=true");
@@ -130,6 +138,7 @@ namespace SSWeb.Client
                 case"IN-HH":
                     if (this.VerifyExclusionHostHeader(lstType.SelectedValue))
                     {
+                        this.DeleteEditedItem();
                         this.CurrentData.HostHeaderExclusions.Add(">>" + txtHostHeader.Text.Trim() + "<<");
                         this.Save();
                         this.Back("?Saved=true");
@@ -138,6 +147,7 @@ namespace SSWeb.Client
                 case"EX-FILE":
                     if (this.VerifyExclusionFile(lstType.SelectedValue))
                     {
+                        this.DeleteEditedItem();
                         this.CurrentData.FileExclusions.Add(txtPathAndFileName.Text.Trim());
                         this.Save();
                         this.Back("?Saved=true");
@@ -298,14 +308,19 @@ namespace SSWeb.Client
           }
           catch
           {
+            this.saveFailed = true;
+            this.ResetCurrentData();
             this.ErrorText = this.GlobalString("@Error_SaveFailed");
           }
 
 
         }
 
+        private bool saveFailed;
+
         private void Back( string qs)
         {
+          if (this.saveFailed) return;
           Response.Redirect( "~/Client/frmImportSettings.aspx" + qs);
         }
 
