@@ -267,19 +267,21 @@ namespace Tests.Web
 		{
 			var admin = SiteAdmin();
 			string form = admin.Get("Client/frmUser.aspx");
-			admin.PostBack("Client/frmUser.aspx", form, Fields("txtUserName", "lee", "txtNewPassword", "pw", "txtNewPasswordConfirmed", "pw", "lstChartType", "1"), "ctl00$BPH$btnSave");
+			admin.PostBack("Client/frmUser.aspx", form, Fields("txtUserName", "lee", "txtNewPassword", "pw", "txtNewPasswordConfirmed", "pw", "lstChartType", "1", "lstDefaultRows", "100"), "ctl00$BPH$btnSave");
 			try
 			{
 				var lee = app.NewClient();
 				string step = lee.Login(WebAppFixture.SiteId.ToString(), "lee", "pw");
 				Assert.EndsWith("/Client/frmWelcome.aspx", lee.LastUrl);
-				step = lee.PostBack("Client/frmWelcome.aspx", step, Fields("lstDefaultDateRange", "Yesterday", "lstDefaultRows", "50", "ddlChartBodyType", "2", "chkShowCharts", "on"), "ctl00$BPH$btnNext");
+				// The rows list is left as the wizard shows it: on the user's own row count.
+				step = lee.PostBack("Client/frmWelcome.aspx", step, AdminSettingsTests.Form(step, Fields("lstDefaultDateRange", "Yesterday", "ddlChartBodyType", "2", "chkShowCharts", "on")), "ctl00$BPH$btnNext");
 				Assert.Contains("Finish saves your choices", step);
 				lee.PostBack("Client/frmWelcome.aspx", step, Fields(), "ctl00$BPH$btnSave");
 				Assert.EndsWith("/default.aspx", lee.LastUrl);
 				string user = Regex.Match(SiteFile(), "(?s)<UserName>lee</UserName>.*?</User>").Value;
 				Assert.Contains("<DefaultDateRange>Yesterday</DefaultDateRange>", user);
 				Assert.Contains("<ChartBodyType>2</ChartBodyType>", user);
+				Assert.Contains("<DefaultRowCount>100</DefaultRowCount>", user);
 				Assert.Contains("<WizardStep>2</WizardStep>", user);
 				lee.Get("Client/frmWelcome.aspx");
 				Assert.EndsWith("/default.aspx", lee.LastUrl);

@@ -118,6 +118,7 @@ namespace SSWeb.Client
             chkShowCharts.Checked = CurrentUser.ShowCharts;
             chkEnableAnimation.Checked = CurrentUser.EnableAnimation;
             SetListValue(lstDefaultDateRange, CurrentUser.DefaultDateRange.ToString());
+            SetListValue(lstDefaultRows, CurrentUser.DefaultRowCount.ToString());
             SetListValue(ddlChartBodyType, CurrentUser.ChartBodyType.ToString());
         }
 
