@@ -38,6 +38,7 @@ namespace SSWeb
                 // separate instances. They read the same XML file but resolve text through the
                 // global resource lookup, so labels follow the culture that was current on first
                 // load.
+                lock (reportMenuFileDict)
                 if (! reportMenuFileDict.TryGetValue(langName, out menuFile))
                 {
                     // Load that file
@@ -65,8 +66,9 @@ namespace SSWeb
                     {
                         if (_ReportConfig == null)
                         {
-                            _ReportConfig = new ReportConfigFile();
-                            _ReportConfig.Load(EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\ReportConfig.xml");
+                            ReportConfigFile loadedConfig = new ReportConfigFile();
+                            loadedConfig.Load(EvbeDex.Web.WebPath.PhysicalAppPath + "App_Data\\Config\\ReportConfig.xml");
+                            _ReportConfig = loadedConfig;
                         }
 
                         // The watcher is created only once. If creation fails it is reset to null,
