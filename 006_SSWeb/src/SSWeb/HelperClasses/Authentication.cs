@@ -200,7 +200,9 @@ namespace SSWeb.HelperClasses
                 // login.
                 if (domain != "")
                 {
-                    int siteID = Convert.ToInt32(domain);
+                    int siteID;
+                    if (!int.TryParse(domain, out siteID))
+                        return false;
                     ConfigSite site = ConfigSite.GetOne(siteID);
                     if (site == null)
                         return false;
