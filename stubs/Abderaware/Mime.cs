@@ -87,6 +87,7 @@ namespace Abderaware.Net.Mime
         public string Subject { get; set; }
         public string From { get; set; }
         public string CC { get; set; }
+        public string BCC { get; set; }
 
         public static string LicenseKey
         {
@@ -99,6 +100,7 @@ namespace Abderaware.Net.Mime
             mail.From = new MailAddress(From);
             AddAddresses(mail.To, To);
             AddAddresses(mail.CC, CC);
+            AddAddresses(mail.Bcc, BCC);
             mail.Subject = Subject;
             mail.SubjectEncoding = Encoding.UTF8;
             mail.BodyEncoding = Encoding.UTF8;

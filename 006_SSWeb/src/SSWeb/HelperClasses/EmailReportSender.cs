@@ -637,6 +637,10 @@ namespace SSWeb.HelperClasses
 			{
 				message.CC = CCAddress;
 			}
+			if (BCCAddress.Trim().Length > 0)
+			{
+				message.BCC = BCCAddress;
+			}
 
 			if (settings.EmailReportFromAddress == null || settings.EmailReportFromAddress.Length == 0)
 			{
