@@ -208,7 +208,7 @@ namespace SSWeb.HelperClasses
             if (rri.FilterSetName.HasValue())
             {
                 className = ResourceManager.GetGlobalResourceString("@FilterSetWithColon");
-                value = rri.FilterSetName;
+                value = HttpUtility.HtmlEncode(rri.FilterSetName);
                 item = new ListItem(className, value);
                 list.Add(item);
             }
@@ -216,7 +216,7 @@ namespace SSWeb.HelperClasses
             if (rri.SpiderFilter.HasValue())
             {
                 className = ResourceManager.GetGlobalResourceString("@SpiderWithColon");
-                value = rri.SpiderFilter;
+                value = HttpUtility.HtmlEncode(rri.SpiderFilter);
                 item = new ListItem(className, value);
                 list.Add(item);
             }
@@ -224,7 +224,7 @@ namespace SSWeb.HelperClasses
             if (rri.InteractiveFileName.HasValue())
             {
                 className = ResourceManager.GetGlobalResourceString("@FilePathWithColon");
-                value = rri.InteractiveFileName;
+                value = HttpUtility.HtmlEncode(rri.InteractiveFileName);
                 item = new ListItem(className, value);
                 list.Add(item);
             }
@@ -237,7 +237,7 @@ namespace SSWeb.HelperClasses
             sb.Append("<table cellpadding=\"0\" cellspacing=\"0\" id=\"Main\">");
 
             sb.Append("<tr><td class=\"ReportTitleCell\" colspan=\"100\"><table cellpadding=\"0\" cellspacing=\"0\" class=\"ReportTitleTable\">");
-            sb.AppendFormat("<tr><td class=\"ReportTitleTDLeft\"><span class=\"ReportTitle\">{0} [{1}]</span></td></tr></table></td></tr>", reportTitle, rri.site.Name);
+            sb.AppendFormat("<tr><td class=\"ReportTitleTDLeft\"><span class=\"ReportTitle\">{0} [{1}]</span></td></tr></table></td></tr>", HttpUtility.HtmlEncode(reportTitle), HttpUtility.HtmlEncode(rri.site.Name));
             List<ListItem> list = GetReportSummaryList(rri);
             StringBuilder sbSummary = new StringBuilder();
             if (list.Count > 0)
