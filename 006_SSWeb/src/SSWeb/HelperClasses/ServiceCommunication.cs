@@ -322,11 +322,15 @@ namespace SSWeb.HelperClasses
                 RemoteAsyncDelegateSiteUpdate RemoteDel = new RemoteAsyncDelegateSiteUpdate(RemoteSL.SiteUpdate);
 
                 IAsyncResult RemAr = RemoteDel.BeginInvoke(cserver.ServiceKey, sDefault, sAllSites, null, null);
-                // Unlike the other remote calls, this wait has no timeout and returns only when
-                // the call completes.
+                DateTime dtStart = DateTime.Now;
+                // Like the other site-list calls, this wait is abandoned after 5 minutes.
                 while (!RemAr.IsCompleted)
                 {
                     System.Threading.Thread.Sleep(5);
+                    if (DateTime.Now.Subtract(dtStart).Minutes >= 5)
+                    {
+                        throw new Exception("5 Minute timeout reached updating site on " + cserver.Name + " (" + cserver.IP + ")");
+                    }
                 }
                 RemoteDel.EndInvoke(RemAr);
             }
