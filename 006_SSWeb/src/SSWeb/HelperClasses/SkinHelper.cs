@@ -122,6 +122,11 @@ namespace SSWeb.HelperClasses
                     {
                         skin = SiteSettings.Skin;
                     }
+
+                    if (skin == "Use Site Default")
+                        skin = SiteSettings.Skin;
+                    if (skin == "Use Server Default")
+                        skin = "";
                 }
                 else
                 {
