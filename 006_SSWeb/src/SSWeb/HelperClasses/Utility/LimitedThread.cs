@@ -82,13 +82,19 @@ namespace SSWeb.HelperClasses.Utility
 
         private static void ControlLoop()
         {
-            while (RunningThreads > 0)
+            while (true)
             {
+                lock (TimedThreadList.SyncRoot)
+                {
+                    if (RunningThreads <= 0)
+                    {
+                        ControllerThread = null;
+                        return;
+                    }
+                }
                 Thread.Sleep(15);
                 CleanThreads();
             }
-
-            ControllerThread = null;
         }
 
 		/// <summary>
@@ -125,14 +131,6 @@ namespace SSWeb.HelperClasses.Utility
         /// </summary>
 		public void Start()
 		{
-			// start our controller thread if it is not running
-			if (ControllerThread == null)
-			{
-				ControllerThread = new Thread(new ThreadStart(ControlLoop));
-				ControllerThread.Name = "LimitedThread Controller";
-				ControllerThread.Start();
-			}
-
 			// If we have too many threads sleep until they are done.  We do this
 			// here instead of at the end of the thread to hopefully drop our
 			// connections when the thread is being created.
@@ -155,6 +153,17 @@ namespace SSWeb.HelperClasses.Utility
 					TimedThreadList.Add(this);
 				}
             }
+
+			// start our controller thread if it is not running
+			lock (TimedThreadList.SyncRoot)
+			{
+				if (ControllerThread == null)
+				{
+					ControllerThread = new Thread(new ThreadStart(ControlLoop));
+					ControllerThread.Name = "LimitedThread Controller";
+					ControllerThread.Start();
+				}
+			}
 		}
 
 		/// <summary>
