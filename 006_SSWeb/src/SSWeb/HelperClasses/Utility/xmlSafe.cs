@@ -14,14 +14,14 @@ namespace SSWeb.HelperClasses.Utility
 
         public static string toXML(string tmpString)
         {
-            return tmpString.Replace("'", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+            return tmpString.Replace("&", "&amp;").Replace("'", "&apos;").Replace("<", "&lt;").Replace(">", "&gt;");
 
         }
 
         public static string fromXML(string tmpString)
         {
             // Replacements run in the reverse mapping of toXML.
-            return tmpString.Replace("&amp;", "'").Replace("&lt;", "<").Replace("&gt;", ">");
+            return tmpString.Replace("&apos;", "'").Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
         }
 
         #endregion
