@@ -124,11 +124,13 @@ namespace Tests.Web
 			Assert.Contains("<ResultCode>1</ResultCode>", Call("SiteAdmin.asmx/UpdateSite", "SiteID=1&DomainName=www.changed.com&LogDirectory=" + logs
 				+ "&LogFormat=W3Cex&LogWildcard=*&LogDaysBeforeDelete=10&SmarterLogDirectory=" + logs + "&SmarterLogMonthsBeforeDelete=5&ExportPath=&ExportPathURL=&TimeZoneID=4"));
 			Assert.Contains("<ResultCode>0</ResultCode>", Soap("svcglobalupdate.asmx", "UpdateAllDomainSettings",
-				"<AuthUserName>admin</AuthUserName><AuthPassword>admin</AuthPassword><fields><DomainSettingFieldStruct><name>LogMaxDays</name><val>30</val></DomainSettingFieldStruct></fields>"));
+				"<AuthUserName>admin</AuthUserName><AuthPassword>admin</AuthPassword><fields><DomainSettingFieldStruct><name>LogMaxDays</name><val>30</val></DomainSettingFieldStruct>"
+				+ "<DomainSettingFieldStruct><name>DefaultReportRangeDays</name><val>30</val></DomainSettingFieldStruct></fields>"));
 			System.Threading.Thread.Sleep(2000);
 			string site = Call("SiteAdmin.asmx/GetSite", "SiteID=1");
 			Assert.Contains("<DomainName>www.changed.com</DomainName>", site);
 			Assert.Contains("<LogDaysBeforeDelete>30</LogDaysBeforeDelete>", site);
+			Assert.Contains("<DefaultDateRange>Last30Days</DefaultDateRange>", File.ReadAllText(app.ConfigPath("Sites/Site1.xml")));
 
 			Assert.Contains("<ResultCode>1</ResultCode>", Call("UserAdmin.asmx/AddUser", "SiteID=1&UserName=bob&Password=pw1&FirstName=Bob&LastName=B&IsAdmin=false"));
 			Assert.Contains("<ResultCode>1</ResultCode>", Call("UserAdmin.asmx/UpdateUser", "SiteID=1&UserName=bob&Password=pw2&FirstName=Rob&LastName=B&IsAdmin=true"));

@@ -244,6 +244,8 @@ namespace SSWeb.Services
                                     ConfigUser[] users = site.GetUsers();
                                     foreach (ConfigUser u in users)
                                     {
+                                        int days = Convert.ToInt32(f.val);
+                                        u.DefaultDateRange = days == 1 ? ReportRequestDateRangeOption.Today : (days == 30 ? ReportRequestDateRangeOption.Last30Days : ReportRequestDateRangeOption.Last7Days);
                                         u.Save();
                                     }
                                 }
@@ -338,10 +340,9 @@ namespace SSWeb.Services
             {
                 status.isRunning = false;
                 // The message names the site being processed when the exception happened. Result
-                // stays true and ResultCode 0, so callers must look at Message to tell a failure
-                // from success.
+                // is false so callers can tell a failure from success.
                 status.Message = "Exception during update: Site " + curSite + " - " + ex.ToString();
-                status.Result = true;
+                status.Result = false;
                 status.ResultCode = 0;
             }
         }
@@ -502,7 +503,7 @@ namespace SSWeb.Services
 
             h = new GlobalUpdateFieldInfoResult();
             h.name = "EnableAnimation";
-            h.type = "int";
+            h.type = "bool";
             h.description = "This is used to let the silverlight charts know if it usesing animation";
             h.defaultValue = "true";
             fs.Add(h);
