@@ -50,6 +50,8 @@ namespace SSWeb.Client
 			// first load.
 			if (!IsPostBack && EditMode)
 			{
+				if (WorkingFilterSet == null)
+					Response.Redirect("~/Client/frmFilterSets.aspx");
 				txtName.Text = WorkingFilterSet.name;
 				StringBuilder sb = new StringBuilder();
 				foreach (string f in WorkingFilterSet.filters)
