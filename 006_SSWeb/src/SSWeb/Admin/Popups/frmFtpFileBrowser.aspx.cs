@@ -168,7 +168,7 @@ namespace SSWeb.Admin.Popups
 			FtpResource[] ftpElements = new FtpResource[0];
 			try
 			{
-				var ftp = new FtpResourceRetriever(ServerAddress, Port, UserName, Password, e.NodeClicked.Value);
+				var ftp = new FtpResourceRetriever(ServerAddress, Port, UserName, Password, Server.HtmlDecode(e.NodeClicked.Value));
 				ftpElements = ftp.GetDirectoryElements();
 			}
 			catch
