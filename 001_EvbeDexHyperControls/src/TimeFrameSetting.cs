@@ -165,14 +165,14 @@ namespace EvbeDex.HyperControls
         /// Mode of time frame settings
         /// </summary>
         [Category("Appearance")]
-        [DefaultValue(TimeFrameTypes.SecondsThruHours)]
+        [DefaultValue(TimeFrameTypes.SecondsThruMinutes)]
         [Bindable(true)]
         public TimeFrameTypes TimeFrameType
         {
             get
             {
-                // The code returns SecondsThruMinutes when no value is stored, while the
-                // DefaultValue attribute names SecondsThruHours.
+                // The code returns SecondsThruMinutes when no value is stored, the default that
+                // the DefaultValue attribute names.
                 if (ViewState["tf"] == null)
                     return TimeFrameTypes.SecondsThruMinutes;
 
