@@ -38,7 +38,7 @@ namespace SSWeb.UserControls {
 		Category("Appearance")]
 		public int Width 
 		{
-			get {return (int)ViewState["Width"];}
+			get {return ViewState["Width"] == null ? 1 : (int)ViewState["Width"];}
 			set {ViewState["Width"] = value;}
 		}
 
@@ -50,7 +50,7 @@ namespace SSWeb.UserControls {
 		Category("Appearance")]
 		public int Height 
 		{
-			get {return (int)ViewState["Height"];}
+			get {return ViewState["Height"] == null ? 1 : (int)ViewState["Height"];}
 			set {ViewState["Height"] = value;}
 		}
 
