@@ -535,7 +535,7 @@ namespace SSWeb.Admin
 					zs.PutNextEntry(new ZipEntry(Path.GetFileName(path)));
 					//Read the file in buffer-sized chunks and add it to the zip file stream
 					byte[] buffer;
-					using (BinaryReader br = new BinaryReader(new FileStream(path, FileMode.Open)))
+					using (BinaryReader br = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)))
 					{
 						do
 						{
