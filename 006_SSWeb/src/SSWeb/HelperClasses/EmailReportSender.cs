@@ -274,7 +274,7 @@ namespace SSWeb.HelperClasses
 			StringBuilder header = new StringBuilder();
 			if (isHTML)
 			{
-				header.AppendFormat("<html><head><title>{0}</title>\r\n", Title);
+				header.AppendFormat("<html><head><title>{0}</title>\r\n", HttpUtility.HtmlEncode(Title));
 				header.Append("</head>\r\n");
 
 				header.Append("<body>");
