@@ -71,6 +71,7 @@ namespace SmarterStats.Config
 					// The size recorded when the entry was added is subtracted, keeping the
 					// running total in step with the table.
 					XmlFileCache.CurrentCacheSize	-= entry.CacheSize;
+					entry.Close();
 					XmlFileCache.CacheTable.Remove(XmlFilename);
 				}
 			}
