@@ -285,7 +285,7 @@ namespace SStatSvc.Utility{
 						// dest.
 						if (createBackup)
 							FileHelper.SaferCopy(filenameDest + ".new", filenameDest);
-						else
+						else if (File.Exists(filenameDest + ".new"))
 							FileHelper.SaferMove(filenameDest + ".new", filenameDest);
 						if (!IsValidFile(filenameDest, Verification))
 							throw new Exception(filenameDest + " could not be written correctly");
