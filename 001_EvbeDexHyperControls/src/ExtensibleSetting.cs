@@ -68,7 +68,8 @@ namespace EvbeDex.HyperControls
             // init runs.
             colLabel.ID = ID + "_Label";
             colLabel.CssClass = "Indent Fixed";
-            colLabel.Text = GlobalString(LabelResourceID);
+            if (LabelResourceID.HasValue())
+                colLabel.Text = GlobalString(LabelResourceID);
             Controls.AddAt(0, colLabel);
         }
 
