@@ -249,7 +249,8 @@ namespace SStatSvc.Utility{
 					{
 						iCnt++;
 						//Move the file to a proper name temporarily
-						FileHelper.SaferMove(filenameSource, filenameDest + ".new");
+						if (File.Exists(filenameSource))
+							FileHelper.SaferMove(filenameSource, filenameDest + ".new");
 						if (!IsValidFile(filenameDest + ".new", Verification))
 							throw new Exception(filenameDest + ".new could not be written correctly");
 						break;
@@ -284,7 +285,7 @@ namespace SStatSvc.Utility{
 						// dest.
 						if (createBackup)
 							FileHelper.SaferCopy(filenameDest + ".new", filenameDest);
-						else
+						else if (File.Exists(filenameDest + ".new"))
 							FileHelper.SaferMove(filenameDest + ".new", filenameDest);
 						if (!IsValidFile(filenameDest, Verification))
 							throw new Exception(filenameDest + " could not be written correctly");

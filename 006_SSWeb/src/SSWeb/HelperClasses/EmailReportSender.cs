@@ -274,7 +274,7 @@ namespace SSWeb.HelperClasses
 			StringBuilder header = new StringBuilder();
 			if (isHTML)
 			{
-				header.AppendFormat("<html><head><title>{0}</title>\r\n", Title);
+				header.AppendFormat("<html><head><title>{0}</title>\r\n", HttpUtility.HtmlEncode(Title));
 				header.Append("</head>\r\n");
 
 				header.Append("<body>");
@@ -636,6 +636,10 @@ namespace SSWeb.HelperClasses
 			if (CCAddress.Trim().Length > 0)
 			{
 				message.CC = CCAddress;
+			}
+			if (BCCAddress.Trim().Length > 0)
+			{
+				message.BCC = BCCAddress;
 			}
 
 			if (settings.EmailReportFromAddress == null || settings.EmailReportFromAddress.Length == 0)
