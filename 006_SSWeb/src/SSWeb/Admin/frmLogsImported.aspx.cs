@@ -146,18 +146,18 @@ namespace SSWeb.Admin {
 
                 System.Data.DataTable gridTable;
 
-                int DefaultIndex = 20;
+                int defaultRowsPerPage = 20;
 	 	 	 	 
-                int usersPerPage = 0;
+                int rowsPerPage = 0;
                 ConfigSettings cs = AppConfigFile.Settings;
                 // A RowsPerPage of 0 means unset, so 20 rows per page are used.
                 if (cs.RowsPerPage == 0) 
                 {
-	 	 	 	    usersPerPage = DefaultIndex;
+	 	 	 	    rowsPerPage = defaultRowsPerPage;
                 }
 	 	 	 	else 
                 {
-                    usersPerPage = cs.RowsPerPage;
+                    rowsPerPage = cs.RowsPerPage;
                 }
                                 
                 //==============================================
@@ -268,21 +268,21 @@ namespace SSWeb.Admin {
 	 	 	 	gridTable.Columns.Add("LastTimeStampFormatted");
                 
                 //--------------------------------------
-	 	 	 	int pageSize = 0;
+	 	 	 	int totalRows = 0;
 
 	 	 	 	// Counts every returned row, which is the total the pager uses to build its page
 	 	 	 	// list.
 	 	 	 	foreach (DataRow row in gridTable.Rows) 
                 {
-	 	 	 	    pageSize++;
+	 	 	 	    totalRows++;
 	 	 	 	}
 
 	 	 	 	HyperPager1.HyperGridControl = this.HyperGrid1.ClientID;
-	 	 	 	HyperPager1.SetupPageLimits(usersPerPage, pageSize);
+	 	 	 	HyperPager1.SetupPageLimits(rowsPerPage, totalRows);
 
                 // The row index starts at SavedPageNum times the page size; SavedPageNum is set to
                 // 0 on first load and not changed here.
-                int dog = (SavedPageNum * usersPerPage);
+                int rowIndex = (SavedPageNum * rowsPerPage);
 	 	 	 	DataTable pagedTable = new DataTable();
                 pagedTable.Columns.Add("Filename");
                 pagedTable.Columns.Add(PAGE_LastTimeStamp);
@@ -295,26 +295,25 @@ namespace SSWeb.Admin {
                 {
 	 	 	 		// Keeps rows whose running index falls in [page*size, (page+1)*size); with
 	 	 	 		// size 20 and page 1, indexes 20 to 39.
-	 	 	 		if ( (dog<((HyperPager1.CurrentPageIndex +1) * usersPerPage)) && (dog>((HyperPager1.CurrentPageIndex * usersPerPage)-1) ) ) 
+	 	 	 		if ( (rowIndex<((HyperPager1.CurrentPageIndex +1) * rowsPerPage)) && (rowIndex>((HyperPager1.CurrentPageIndex * rowsPerPage)-1) ) ) 
                     {
-                        long qq = Convert.ToInt64(row[PAGE_LastTimeStamp]);
+                        long lastTimeStamp = Convert.ToInt64(row[PAGE_LastTimeStamp]);
                         // A zero timestamp marks a file still being imported; the current time
                         // stands in so the row still sorts and shows a time.
-                        if (qq == 0)
+                        if (lastTimeStamp == 0)
                         {
                             row["LastTimeStampFormatted"] = "Importing...";
-                            long dto = System.DateTime.Now.ToFileTimeUtc();
-                            row[PAGE_LastTimeStamp] = dto;
+                            row[PAGE_LastTimeStamp] = System.DateTime.Now.ToFileTimeUtc();
                         }
                         else
                         {
                             // The stored value is a UTC FILETIME, shown in server local time.
-                            row["LastTimeStampFormatted"] = System.DateTime.FromFileTimeUtc(qq).ToLocalTime().ToShortDateAndTimeString();
+                            row["LastTimeStampFormatted"] = System.DateTime.FromFileTimeUtc(lastTimeStamp).ToLocalTime().ToShortDateAndTimeString();
                         }
 		    	 	 	 	pagedTable.ImportRow(row);
                     }
 
-                    dog++;
+                    rowIndex++;
 		 	 	}
 
                 HyperGrid1.SortString = SortString;
