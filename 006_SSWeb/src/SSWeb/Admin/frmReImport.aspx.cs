@@ -43,14 +43,14 @@ namespace SSWeb.Admin
                 ErrorText = "";
                 try
                 {
-                    string rawdataid = Request.QueryString["SiteID"];
+                    string siteId = Request.QueryString["SiteID"];
 
                     string serverid = Request.QueryString["ServerID"];
 
                     // With neither ID present the page redirects to the site list, so it never
                     // renders without a target.
-                    if(rawdataid != null && rawdataid != "")
-                        ShowSite(Convert.ToInt32(rawdataid));
+                    if(siteId != null && siteId != "")
+                        ShowSite(Convert.ToInt32(siteId));
                     else if (serverid != null && serverid != "")
                         ShowServer(Convert.ToInt32(serverid));
                     else
@@ -69,15 +69,15 @@ namespace SSWeb.Admin
         /// </summary>
         private void OKButton_Click(object sender, System.EventArgs e)
         {
-            string rawdataid = Request.QueryString["SiteID"];
+            string siteId = Request.QueryString["SiteID"];
 
             string serverid = Request.QueryString["ServerID"];
 
-            if (rawdataid != null && rawdataid != "")
+            if (siteId != null && siteId != "")
             {
                 SmarterStats.Config.ConfigSiteSettings one;
 
-                one = SmarterStats.Config.ConfigSiteSettings.GetOne(Convert.ToInt32(rawdataid));
+                one = SmarterStats.Config.ConfigSiteSettings.GetOne(Convert.ToInt32(siteId));
                 // Marking the settings as "reimporting" and saving comes first, so the single-site
                 // service calls below see the new state.
                 one.CurrentAction = "reimporting";
