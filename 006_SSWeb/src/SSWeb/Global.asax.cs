@@ -608,7 +608,7 @@ namespace SSWeb
         /// argument is null, else the first Accept-Language entry. An empty-string argument keeps
         /// the header language.
         /// </summary>
-        public static void SetLanguage(string cooklang)
+        public static void SetLanguage(string language)
         {
             string lang = "";
 
@@ -634,14 +634,14 @@ namespace SSWeb
 
                 try
                 {
-                    if (cooklang == null)
+                    if (language == null)
                     {
-                        HttpCookie acooklang = System.Web.HttpContext.Current.Request.Cookies["SelectedLanguage"];
-                        if (acooklang != null && acooklang.Value.Length > 0)
-                            lang = acooklang.Value;
+                        HttpCookie languageCookie = System.Web.HttpContext.Current.Request.Cookies["SelectedLanguage"];
+                        if (languageCookie != null && languageCookie.Value.Length > 0)
+                            lang = languageCookie.Value;
                     }
-                    else if (cooklang.Length > 0)
-                        lang = cooklang;
+                    else if (language.Length > 0)
+                        lang = language;
                 }
                 catch { }
 
