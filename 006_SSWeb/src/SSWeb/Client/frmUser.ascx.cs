@@ -104,15 +104,15 @@ namespace SSWeb.Client
 			_mode = _editUser == null ? 0 : 1;
 		}
 
-		private ConfigSite siteB;
-		private ConfigSite SiteB
+		private ConfigSite activeSite;
+		private ConfigSite ActiveSite
 		{
 			get
 			{
-				if (siteB == null)
-					siteB = ConfigSite.GetOneByName(ConfigSite.GetOne(Authentication.ActiveAccount.SiteID).Name);
+				if (activeSite == null)
+					activeSite = ConfigSite.GetOneByName(ConfigSite.GetOne(Authentication.ActiveAccount.SiteID).Name);
 
-				return siteB;
+				return activeSite;
 			}
 		}
 
@@ -516,7 +516,7 @@ namespace SSWeb.Client
 		}
 		private void LoadSkins()
 		{
-			ConfigSiteSettings siteSettings = this.SiteB.GetSiteSettings();
+			ConfigSiteSettings siteSettings = this.ActiveSite.GetSiteSettings();
 			if (!siteSettings.AllowSkinOverrideByUser || !AppConfigFile.Settings.AllowSkinOverrideBySite)
 			{
 				this.SkinRow.Visible = false;
