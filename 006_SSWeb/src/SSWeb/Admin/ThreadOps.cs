@@ -155,10 +155,10 @@ namespace SSWeb.Admin
 			Hashtable h = new Hashtable();
 			try
 			{
-				string cs = @"select * from version_info";
+				string query = @"select * from version_info";
 				// The 60-second query timeout is meant to finish within the caller's 65-second
 				// wait.
-				DataTable dt = ServiceCommunication.ExecuteQuery(IP, cs, 60 * 1000).TableData;
+				DataTable dt = ServiceCommunication.ExecuteQuery(IP, query, 60 * 1000).TableData;
 
 				// An empty result or a failed query throws here. The exception is swallowed and an
 				// empty hashtable is stored, which gives null columns.
