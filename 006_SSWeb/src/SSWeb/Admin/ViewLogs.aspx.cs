@@ -277,7 +277,7 @@ namespace SSWeb.Admin
 		{
 			try
 			{
-				ConfigServer confServer = ConfigServer.GetOne(Convert.ToInt32(serverID));
+				ConfigServer confServer = ConfigServer.GetOne(serverID);
 				string query = "select * from config_server";
 				DataTable dtTest = ServiceCommunication.ExecuteQuery(confServer.IP, query, new string[] { }, XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
 

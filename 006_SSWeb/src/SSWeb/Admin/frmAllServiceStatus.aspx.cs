@@ -336,7 +336,7 @@ namespace SSWeb.Admin
 
 				r["Name"] = server.Name;
 				r["ID"] = server.ID;
-				r["IDSort"] = Convert.ToInt32(server.ID).ToString("0000000000");
+				r["IDSort"] = server.ID.ToString("0000000000");
 				r["IP"] = server.IP;
 
 				if (status[server.ID] == null)

@@ -725,7 +725,7 @@ namespace SSWeb.Admin
 				// the query sent to the processing server.
 				string query = string.Format("select * from testftpserver('{0}', '{1}', '{2}', '{3}', '{4}', '{5}');", txtFtpServer.Text.Replace("'", "''"), txtFtpPort.Text.Replace("'", "''"), txtFtpDirectory.Text.Replace("'", "''"), txtFtpUsername.Text.Replace("'", "''"), txtFtpPassword.Text.Replace("'", "''"), txtWildcard.Text.Replace("'", "''"));
 
-				ConfigServer cs = ConfigServer.GetOne(Convert.ToInt32(ServerID));
+				ConfigServer cs = ConfigServer.GetOne(ServerID);
 				DataTable dt = ServiceCommunication.ExecuteQuery(cs.IP, query).TableData;
 
 				// The query is expected to return one row with Success and Message columns. A

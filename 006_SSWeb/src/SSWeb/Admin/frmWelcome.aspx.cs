@@ -159,7 +159,7 @@ namespace SSWeb.Admin
                 // Single quotes are doubled because the values go inside quoted SQL literals sent
                 // to the stats service.
                 string strSQL = string.Format("select * from testftpserver('{0}', '{1}', '{2}', '{3}', '{4}', '{5}');", txtFtpServer.Text.Replace("'", "''"), txtFtpPort.Text.Replace("'", "''"), txtFtpDirectory.Text.Replace("'", "''"), txtFtpUsername.Text.Replace("'", "''"), txtFtpPassword.Text.Replace("'", "''"), txtWildcardFTP.Text.Replace("'", "''"));
-                ConfigServer server = ConfigServer.GetOne(Convert.ToInt32(ServerID));
+                ConfigServer server = ConfigServer.GetOne(ServerID);
                 // The test always runs through the server named "localhost". With no such server,
                 // ServerID is 0 and the failure falls into the catch as a connection failure.
                 DataTable dt = ServiceCommunication.ExecuteQuery(server.IP, strSQL).TableData;

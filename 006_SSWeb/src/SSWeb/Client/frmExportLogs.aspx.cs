@@ -200,7 +200,7 @@ namespace SSWeb.Client {
             // An unknown log format or a missing site makes FindByValue return null or throw. The
             // empty catch lets the page load with the list's default selection.
             try {
-                ConfigSite config = ConfigSite.GetOne(Convert.ToInt32(Authentication.ActiveAccount.SiteID));
+                ConfigSite config = ConfigSite.GetOne(Authentication.ActiveAccount.SiteID);
                 ConfigSiteSettings settings = config.GetSiteSettings();
                 if (settings.LogFileExportPathURL == "" || settings.LogFileExportPath == "") {
                     this.ResultFailure = this.PageString("ErrorExportLocationNotSet");
@@ -236,7 +236,7 @@ namespace SSWeb.Client {
             }
 
             try {
-                ConfigSite config = ConfigSite.GetOne(Convert.ToInt32(Authentication.ActiveAccount.SiteID));
+                ConfigSite config = ConfigSite.GetOne(Authentication.ActiveAccount.SiteID);
                 ConfigSiteSettings settings = config.GetSiteSettings();
 
                 if (settings.LogFileExportPathURL == "" || settings.LogFileExportPath == "") {
@@ -271,7 +271,7 @@ namespace SSWeb.Client {
         }
 
         private void btnStopExport_Click(object sender, System.EventArgs e) {
-            ConfigSite config = ConfigSite.GetOne(Convert.ToInt32(Authentication.ActiveAccount.SiteID));
+            ConfigSite config = ConfigSite.GetOne(Authentication.ActiveAccount.SiteID);
             // A failed abort is ignored, and both tickets are cleared anyway, so the page always
             // returns to the idle state.
             string sql = string.Format("select * from export_log_abort('{0}')", Ticket);
@@ -291,7 +291,7 @@ namespace SSWeb.Client {
             if (_statusChecked) { return; }
             try {
                 _isCompleted = false;
-                ConfigSite config = ConfigSite.GetOne(Convert.ToInt32(Authentication.ActiveAccount.SiteID));
+                ConfigSite config = ConfigSite.GetOne(Authentication.ActiveAccount.SiteID);
                 string ticket = Ticket;
                 // The running ticket is preferred, then the last one. With neither, an empty
                 // ticket is still sent to the status query.
