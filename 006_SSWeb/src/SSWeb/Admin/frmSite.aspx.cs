@@ -624,8 +624,7 @@ namespace SSWeb.Admin
 		{
 			if (Session["ServerName"] != null)
 			{
-				string server = Session["ServerName"].ToString();
-				lblServerName.Text = server;
+				lblServerName.Text = Session["ServerName"].ToString();
 				// The value is removed after it is read, so the server change made in the popup is
 				// applied only once.
 				Session["ServerName"] = null;

@@ -183,7 +183,7 @@ namespace SSWeb.Client
             HyperGrid1.Columns.Add(editcol);
             HyperGrid1.DoubleClickUrlColumn = editcol;
             HyperGrid1.Columns.Add(new HGCheckBoxColumn("SiteId"));
-            HGImageColumn hic = (HGImageColumn)HyperGrid1.AddColumn(new HGImageColumn("imgLink", this.SkinImages + "16x16/{0}"));
+            HGImageColumn hic = HyperGrid1.AddColumn(new HGImageColumn("imgLink", this.SkinImages + "16x16/{0}"));
             hic.CssClass = "SmallImage";
 
             HGDataColumn hdc = HyperGrid1.AddColumn(new HGDataColumn("NameLink", GlobalString("@Name")));

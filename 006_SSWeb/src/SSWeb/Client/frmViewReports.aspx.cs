@@ -1257,7 +1257,7 @@ namespace SSWeb.Client
             {
                 string orderBy = "";
                 if (lstSort.SelectedValue != null)
-                    orderBy = lstSort.SelectedValue.ToString();
+                    orderBy = lstSort.SelectedValue;
 
                 string updatedSpiderFilter = "";
                 if (trSpiderFilter.Visible && lstSpiderFilter.SelectedIndex > 0)

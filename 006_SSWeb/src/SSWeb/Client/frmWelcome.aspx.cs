@@ -280,7 +280,7 @@ namespace SSWeb.Client
             //BarChart
             using (EvbeDex.Web.HelperClasses.ChartHelperSL ch = new EvbeDex.Web.HelperClasses.ChartHelperSL(this.Page, new Size(340, 270), EvbeDex.ChartSettings.ThemeManager.TwoDay, true))
             {
-                ch.AddBarSeries<CChartData>(cd, "Example Chart", p => (double)p.value1);
+                ch.AddBarSeries<CChartData>(cd, "Example Chart", p => p.value1);
 
                 // Concatenating ch relies on its string conversion producing the chart's opening
                 // markup; the "</div>" appended after the startup script closes it, so the two
