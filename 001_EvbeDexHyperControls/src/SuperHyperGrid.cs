@@ -73,13 +73,13 @@ namespace EvbeDex.HyperControls
 				shiftStart = ids[0];
 				shiftEnd = ids[1];
 				checkAll = bool.Parse(selectionParts[3]);
-			    List<string> actualUncheckedRows;
+			    List<string> rangeCheckedRows;
 				// With no range and no check-all, GetUidsFunc is never called, so it must be set
 				// only when ranges or check-all can be posted.
 				if (shiftStart == "" && shiftEnd == "" && checkAll == false)
-					actualUncheckedRows = new List<string>();
+					rangeCheckedRows = new List<string>();
 				else
-					actualUncheckedRows = GetUidsFunc(shiftStart, shiftEnd, checkAll);
+					rangeCheckedRows = GetUidsFunc(shiftStart, shiftEnd, checkAll);
 
 				// Snapshot of only the explicitly checked IDs, taken before range rows are added.
 				// This snapshot, not the full set, is sent to the client in data.checkedRows.
@@ -90,19 +90,19 @@ namespace EvbeDex.HyperControls
 				// IDs posted in the exclusion part are dropped from the range before it is merged
 				// into the checked rows.
 				foreach (string id in ids) {
-					if (actualUncheckedRows.Contains(id))
-						actualUncheckedRows.Remove(id);	
+					if (rangeCheckedRows.Contains(id))
+						rangeCheckedRows.Remove(id);	
 				}
 
-				_CheckedRows.AddRange(actualUncheckedRows);
+				_CheckedRows.AddRange(rangeCheckedRows);
 
 			}
 			
             // Format is "selectedIndex,scrollPos,visibleRow". A missing or non-numeric part leaves
             // the earlier value in place.
-            string selectedItem = Page.Request.Form[UniqueID + "ScrollPos"];
-            if (selectedItem.HasValue()) {
-                string[] posVals = selectedItem.Split(',');
+            string scrollPosField = Page.Request.Form[UniqueID + "ScrollPos"];
+            if (scrollPosField.HasValue()) {
+                string[] posVals = scrollPosField.Split(',');
                 try {
                     _selectedIndex = int.Parse(posVals[0]);
                 }
