@@ -79,10 +79,10 @@ namespace SmarterStats.Config
 		private static void GetQuarterStartAndEndDate(DateTime dateInQuarter, ref DateTime startDate, ref DateTime endDate) {
 			// Zero-based quarter index: months 1 to 3 give 0 and months 10 to 12 give 3. The end
 			// date is the last day of the quarter's third month.
-			int startMonth=((dateInQuarter.Month-1)/3);
+			int quarter=((dateInQuarter.Month-1)/3);
 			int year=dateInQuarter.Year;
-			startDate=new DateTime(year,(startMonth*3)+1,1);
-			endDate=new DateTime(year,(startMonth*3)+3,1);
+			startDate=new DateTime(year,(quarter*3)+1,1);
+			endDate=new DateTime(year,(quarter*3)+3,1);
 			endDate=endDate.AddMonths(1).AddDays(-1);
 		}
 

@@ -92,11 +92,11 @@ namespace SmarterStats.Config
 					System.IO.File.Exists(this.TextFilename))
 				{
 
-					DateTime noww = System.IO.File.GetLastWriteTimeUtc(this.TextFilename);
+					DateTime currentWriteTime = System.IO.File.GetLastWriteTimeUtc(this.TextFilename);
 
 					// The comparison uses the UTC write time, so the "newer" test does not shift
 					// when local time does.
-					if(noww > this.LastFileChange)
+					if(currentWriteTime > this.LastFileChange)
 					{
 						ChangedOnDisk = true;
 					}

@@ -28,9 +28,9 @@ namespace SStatSvc.Utility{
 			// query "C::".
 			ManagementObject disk
 				= new ManagementObject(string.Format("Win32_LogicalDisk.DeviceID=\"{0}:\"", drive)); 
-			ulong totalSpace = (ulong)disk["FreeSpace"]; 
+			ulong freeSpace = (ulong)disk["FreeSpace"]; 
 			disk.Dispose(); 
-			return totalSpace;
+			return freeSpace;
 		}
 
 		public static void GetHourlyHeaderDates(ref DateTime dateStart, ref DateTime dateEnd, DateTime day)
