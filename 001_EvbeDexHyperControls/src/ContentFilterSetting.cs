@@ -51,29 +51,29 @@ namespace EvbeDex.HyperControls
         protected override void CreateControls()
         {
             colSetting.ID = ID + "_Setting";
-            HtmlGenericControl document = new HtmlGenericControl();
-            document.Attributes["class"] = "ContentFilterContainer";
-            colSetting.Controls.Add(document);
+            HtmlGenericControl container = new HtmlGenericControl();
+            container.Attributes["class"] = "ContentFilterContainer";
+            colSetting.Controls.Add(container);
             colSetting.ColumnSpan = 2;
             DropDownList.CssClass = "ContentDropDown";
-            document.Controls.Add(DropDownList);
+            container.Controls.Add(DropDownList);
             // The span opened here is closed by the later "<br /></span>" literal; extra labels
             // must go between the two.
-            document.Controls.Add(new LiteralControl("<span class='Label'>" + GlobalString(LabelResourceID)));
+            container.Controls.Add(new LiteralControl("<span class='Label'>" + GlobalString(LabelResourceID)));
             if (RightLabelResourceID.HasValue())
             {
-                document.Controls.Add(new LiteralControl(" " + GlobalString(RightLabelResourceID)));
+                container.Controls.Add(new LiteralControl(" " + GlobalString(RightLabelResourceID)));
             }
             if (RightLabelResourceID2.HasValue())
             {
-                document.Controls.Add(new LiteralControl(" " + GlobalString(RightLabelResourceID2)));
+                container.Controls.Add(new LiteralControl(" " + GlobalString(RightLabelResourceID2)));
             }
-            document.Controls.Add(new LiteralControl("<br /></span>"));
+            container.Controls.Add(new LiteralControl("<br /></span>"));
             TextBox.ID = ID + "_SettingText";
             TextBox.CssClass = "text";
-            document.Controls.Add(TextBox);
+            container.Controls.Add(TextBox);
             LabelForReadOnlyMode.ID = ID + "_ReadOnlyLabel";
-            document.Controls.Add(LabelForReadOnlyMode);
+            container.Controls.Add(LabelForReadOnlyMode);
             Controls.Add(colSetting);
         }
 

@@ -98,7 +98,7 @@ namespace EvbeDex.HyperControls
             {
                 // Closes the current table and opens a new one, so each run of settings between
                 // headers gets its own table and its columns align independently of other runs.
-                string strMagicString = String.Format("</table><table border=\"0\" class=\"{0} SCSecondary\">", strStoredClass);
+                string tableBreak = String.Format("</table><table border=\"0\" class=\"{0} SCSecondary\">", strStoredClass);
                 bool bLastControlSetting = false;
 
                 RenderBeginTag(writer);
@@ -110,13 +110,13 @@ namespace EvbeDex.HyperControls
                         // another header or at the start needs no extra break, which avoids empty
                         // tables.
                         if (bLastControlSetting)
-                            writer.Write(strMagicString);
+                            writer.Write(tableBreak);
 
                         colCtrl.RenderControl(writer);
 
                         // Always splits after a header, so the header row sits in a table of its
                         // own.
-                        writer.Write(strMagicString);
+                        writer.Write(tableBreak);
                         bLastControlSetting = false;
                     }
                     else

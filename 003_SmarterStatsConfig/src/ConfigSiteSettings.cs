@@ -313,14 +313,13 @@ namespace SmarterStats.Config
 				this.SmtpAuthPassword = (encPassword.Length==0?"":EvbeDex.Common.CryptographyHelper.DecodeFromBase64(0, this.passwordKey, encPassword));
 				this.LogMaxDays = DataHelper.SafeInt(r["LogMaxDays"], -1);
 
-				// The encPassword variable is reused here to hold the raw time zone text.
-				encPassword = DataHelper.SafeString(r["TimeZoneIndex"], "").Trim();
+				string timeZoneText = DataHelper.SafeString(r["TimeZoneIndex"], "").Trim();
 				// A value like "T42" gives index 42. "T" alone, or no prefix, falls back to the
 				// older TimeZoneID column and converts it; a missing old ID gives the default
 				// zone. Non-numeric text after the T makes Int32.Parse throw.
-				if(encPassword.StartsWith("T") && encPassword.Length>1)
+				if(timeZoneText.StartsWith("T") && timeZoneText.Length>1)
 				{
-					this.TimeZoneIndex = Int32.Parse(encPassword.Substring(1));
+					this.TimeZoneIndex = Int32.Parse(timeZoneText.Substring(1));
 				}
 				else
 				{
@@ -407,7 +406,7 @@ namespace SmarterStats.Config
 		protected internal void SaveToDataSet(System.Data.DataSet ConfigDataSet)
 		{
 			System.Data.DataTable t;
-			System.Data.DataRow ppRow;
+			System.Data.DataRow childRow;
 			System.Data.DataRow r;
 			t = ConfigDataSet.Tables["Site"];
 
@@ -465,18 +464,18 @@ namespace SmarterStats.Config
 
 			if(t.Rows.Count > 0)
 			{
-				ppRow = t.Rows[0];
+				childRow = t.Rows[0];
 			}
 			else
 			{
-				ppRow = t.NewRow();
+				childRow = t.NewRow();
 				// The child row is linked to the Site row so that the dataset relation nests it
 				// under this site.
-				ppRow.SetParentRow(r);
-				t.Rows.Add(ppRow);
+				childRow.SetParentRow(r);
+				t.Rows.Add(childRow);
 			}
 
-			this.FtpSettings.SaveToRow(ppRow);			
+			this.FtpSettings.SaveToRow(childRow);			
 
 			t = ConfigDataSet.Tables["Competitor"];
 
@@ -493,11 +492,11 @@ namespace SmarterStats.Config
 				// pipes are dropped past the second part.
 				arr = this.SEOCompList[i].Split(System.Convert.ToChar("|"));
 			
-				ppRow = t.NewRow();
-				ppRow["CompetitorName"] = arr[0];
-				ppRow["CompetitorDomainName"] = arr[1];
-				ppRow.SetParentRow(r);
-				t.Rows.Add(ppRow);
+				childRow = t.NewRow();
+				childRow["CompetitorName"] = arr[0];
+				childRow["CompetitorDomainName"] = arr[1];
+				childRow.SetParentRow(r);
+				t.Rows.Add(childRow);
 			}
 			
 			t = ConfigDataSet.Tables["KeywordPhrases"];
@@ -509,10 +508,10 @@ namespace SmarterStats.Config
 
 			for(int i = 0; i < this.SEOPhraseList.Length; i++)
 			{
-				ppRow = t.NewRow();
-				ppRow["Phrase"] = this.SEOPhraseList[i];
-				ppRow.SetParentRow(r);
-				t.Rows.Add(ppRow);
+				childRow = t.NewRow();
+				childRow["Phrase"] = this.SEOPhraseList[i];
+				childRow.SetParentRow(r);
+				t.Rows.Add(childRow);
 			}
 		}
 

@@ -132,7 +132,7 @@ namespace SmarterStats.Config
 		/// RegExNextLink attribute gives null and throws in the setter.
 		/// </summary>
 		public static Hashtable GetSearchEngines(string filename) {
-			Hashtable sewtable=new Hashtable();
+			Hashtable engines=new Hashtable();
 			StreamReader sr=null;
 			XmlTextReader reader=null;
 			try {
@@ -154,14 +154,14 @@ namespace SmarterStats.Config
 						se.LinkCheckingEnabled = DataHelper.SafeBool(reader.GetAttribute("LinkCheckingEnabled"));
 						se.LinkCheckingURL = DataHelper.SafeString(reader.GetAttribute("LinkCheckingURL"));
 						se.LinkCheckingRegex = DataHelper.SafeString(reader.GetAttribute("LinkCheckingRegex"));
-						sewtable[se.Name]=se;
+						engines[se.Name]=se;
 					}
 				}
 			} finally {
 				if (reader!=null) { reader.Close(); }
 				if (sr!=null) { sr.Close(); }
 			}
-			return sewtable;
+			return engines;
 		}
 
 		/// <summary>

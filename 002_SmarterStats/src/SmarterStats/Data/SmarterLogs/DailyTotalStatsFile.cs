@@ -203,7 +203,7 @@ namespace SmarterStats.Data.SmarterLogs
 		private void SaveDays()
 		{
 			System.IO.BinaryWriter writer = null;
-			ZipOutputStream stream2 = null;
+			ZipOutputStream outStream = null;
 			ZipInputStream inStream = null;
 
 			if (this.Filename == null || this.Filename.Length == 0)
@@ -219,17 +219,17 @@ namespace SmarterStats.Data.SmarterLogs
 
 				string destFilename = this.GetTempFile();
 				//Open the compression.  Okay to use the base because the zip file handles it
-				stream2 = new ZipOutputStream(FileHelper.SafeOpenFile(destFilename, FileMode.Create, FileAccess.Write));
+				outStream = new ZipOutputStream(FileHelper.SafeOpenFile(destFilename, FileMode.Create, FileAccess.Write));
                 
-				stream2.SetLevel(this.CompressionLevel);
-				writer = new System.IO.BinaryWriter(stream2, Encoding.ASCII);
+				outStream.SetLevel(this.CompressionLevel);
+				writer = new System.IO.BinaryWriter(outStream, Encoding.ASCII);
 
 				// Each loaded day is written whole; days not loaded are copied from the old file.
 				for (int cnt = 0; cnt < 31; cnt++)
 				{
 					if (this.DayParts[cnt] == null)
 						continue;
-					stream2.PutNextEntry(new ZipEntry(cnt.ToString()));
+					outStream.PutNextEntry(new ZipEntry(cnt.ToString()));
 					this.DayParts[cnt].Header.Write(writer);
 					foreach (DailyTotalStatsFilePartItem item in this.DayParts[cnt].WrapperLookup.Values)
 						item.Save(writer);
@@ -245,14 +245,14 @@ namespace SmarterStats.Data.SmarterLogs
 						int day;
 						if (int.TryParse(entry.Name, out day) && day >= 0 && day < 31 && this.DayParts[day] != null)
 							continue;
-						stream2.PutNextEntry(new ZipEntry(entry.Name));
-						inStream.CopyTo(stream2);
+						outStream.PutNextEntry(new ZipEntry(entry.Name));
+						inStream.CopyTo(outStream);
 					}
 					inStream.Close();
 				}
 
-				stream2.Finish();
-				stream2.Close();
+				outStream.Finish();
+				outStream.Close();
 				FileHelper.CopyFileWithBackup(destFilename, this.Filename, FileHelper.CopyFileValidation.Zip, false);
 			}
 			finally
