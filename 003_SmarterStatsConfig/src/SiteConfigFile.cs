@@ -864,10 +864,10 @@ namespace SmarterStats.Config
         private void LoadSection_User(XmlTextReader reader)
         {
             string currElement = "";
-            ConfigUser btUser = new ConfigUser();
+            ConfigUser user = new ConfigUser();
             // SiteID is taken from SiteSettings as parsed so far. AssertLoaded later overwrites
             // every user's SiteID with the requested ID.
-            btUser.SiteID = SiteSettings.SiteID;
+            user.SiteID = SiteSettings.SiteID;
 
             while (reader.Read())
             {
@@ -881,25 +881,25 @@ namespace SmarterStats.Config
                         switch (currElement.ToLower(CultureInfo.InvariantCulture))
                         {
                             case "userreportitemfilter":
-                                LoadSection_User_UserReportItemFilter(reader, btUser);
+                                LoadSection_User_UserReportItemFilter(reader, user);
                                 break;
                             case "globalfilter":
-                                LoadSection_User_GlobalFilter(reader, btUser);
+                                LoadSection_User_GlobalFilter(reader, user);
                                 break;
                             case "userextension":
-                                LoadSection_User_UserExtension(reader, btUser);
+                                LoadSection_User_UserExtension(reader, user);
                                 break;
                             case "scheduledreport":
-                                LoadSection_User_ScheduledReport(reader, btUser);
+                                LoadSection_User_ScheduledReport(reader, user);
                                 break;
                             case "customreport":
-                                LoadSection_User_CustomReport(reader, btUser);
+                                LoadSection_User_CustomReport(reader, user);
                                 break;
                             case "favoritereport":
-                                LoadSection_User_FavoriteReport(reader, btUser);
+                                LoadSection_User_FavoriteReport(reader, user);
                                 break;
                             case "filterset":
-                                LoadSection_User_FilterSet(reader, btUser);
+                                LoadSection_User_FilterSet(reader, user);
                                 break;
                         }
                     }
@@ -909,92 +909,92 @@ namespace SmarterStats.Config
                     switch (currElement.ToLower(CultureInfo.InvariantCulture))
                     {
                         case "username":
-                            btUser.UserName = reader.Value;
+                            user.UserName = reader.Value;
                             break;
                         case "skin":
-                            btUser.Skin = reader.Value;
+                            user.Skin = reader.Value;
                             break;
                         case "issiteowner":
-                            btUser.IsSiteOwner = Convert.ToBoolean(reader.Value);
+                            user.IsSiteOwner = Convert.ToBoolean(reader.Value);
                             break;
                         case "firstname":
-                            btUser.FirstName = reader.Value;
+                            user.FirstName = reader.Value;
                             break;
                         case "lastname":
-                            btUser.LastName = reader.Value;
+                            user.LastName = reader.Value;
                             break;
                         case "password":
-                            btUser.PasswordHash = reader.Value;
+                            user.PasswordHash = reader.Value;
                             break;
                         case "defaultrowcount":
-                            btUser.DefaultRowCount = Convert.ToInt32(reader.Value);
+                            user.DefaultRowCount = Convert.ToInt32(reader.Value);
                             break;
                         case "defaultreportrangedays":
                             int oldReportRangeDays = Convert.ToInt32(reader.Value);
                             // The older day count maps only 1 to Today and 30 to Last30Days. Any
                             // other count keeps the ConfigUser default.
                             if (oldReportRangeDays == 1)
-                                btUser.DefaultDateRange = ReportRequestDateRangeOption.Today;
+                                user.DefaultDateRange = ReportRequestDateRangeOption.Today;
                             else if (oldReportRangeDays == 30)
-                                btUser.DefaultDateRange = ReportRequestDateRangeOption.Last30Days;
+                                user.DefaultDateRange = ReportRequestDateRangeOption.Last30Days;
                             break;
                         case "defaultdaterange":
                             // The name is matched case-insensitively. An unknown name throws and
                             // ends the whole load.
-                            btUser.DefaultDateRange = (ReportRequestDateRangeOption)Enum.Parse(typeof(ReportRequestDateRangeOption), reader.Value, true);
+                            user.DefaultDateRange = (ReportRequestDateRangeOption)Enum.Parse(typeof(ReportRequestDateRangeOption), reader.Value, true);
                             break;
                         case "defaultfiltersetguid":
-                            btUser.DefaultFilterSetGuid = reader.Value;
+                            user.DefaultFilterSetGuid = reader.Value;
                             break;
                         case "securitylevel":
-                            btUser.SecurityLevel = reader.Value;
+                            user.SecurityLevel = reader.Value;
                             break;
                         case "email1":
-                            btUser.Email1 = reader.Value;
+                            user.Email1 = reader.Value;
                             break;
                         case "email2":
-                            btUser.Email2 = reader.Value;
+                            user.Email2 = reader.Value;
                             break;
                         case "email3":
-                            btUser.Email3 = reader.Value;
+                            user.Email3 = reader.Value;
                             break;
                         case "showcharts":
-                            btUser.ShowCharts = Convert.ToBoolean(reader.Value);
+                            user.ShowCharts = Convert.ToBoolean(reader.Value);
                             break;
                         case "resolveips":
-                            btUser.ResolveIPs = Convert.ToBoolean(reader.Value);
+                            user.ResolveIPs = Convert.ToBoolean(reader.Value);
                             break;
                         case "autogenreports":
-                            btUser.AutoGenReports = Convert.ToBoolean(reader.Value);
+                            user.AutoGenReports = Convert.ToBoolean(reader.Value);
                             break;
                         case "chartrendermethod":
-                            btUser.ChartRenderMethod = reader.Value.ToUpper(CultureInfo.InvariantCulture);
+                            user.ChartRenderMethod = reader.Value.ToUpper(CultureInfo.InvariantCulture);
                             break;
                         case "chartperspective3d":
-                            btUser.ChartPerspective3D = reader.Value.ToUpper(CultureInfo.InvariantCulture);
+                            user.ChartPerspective3D = reader.Value.ToUpper(CultureInfo.InvariantCulture);
                             break;
                         case "chartrandomcolors":
-                            btUser.ChartRandomColors = Convert.ToBoolean(reader.Value);
+                            user.ChartRandomColors = Convert.ToBoolean(reader.Value);
                             break;
                         case "chartbodytype":
-                            btUser.ChartBodyType = Convert.ToInt32(reader.Value);
+                            user.ChartBodyType = Convert.ToInt32(reader.Value);
                             break;
                         case "wizardstep":
-                            btUser.WizardStep = Convert.ToInt32(reader.Value);
+                            user.WizardStep = Convert.ToInt32(reader.Value);
                             break;
                         case "enableanimation":
-                            btUser.EnableAnimation = Convert.ToBoolean(reader.Value);
+                            user.EnableAnimation = Convert.ToBoolean(reader.Value);
                             break;
                     }
                 }
             }
             // A missing, zero or negative row count becomes 10.
-            if (btUser.DefaultRowCount <= 0)
-                btUser.DefaultRowCount = 10;
+            if (user.DefaultRowCount <= 0)
+                user.DefaultRowCount = 10;
 
             // A user block without a UserName is read but discarded.
-            if (btUser.UserName != "")
-                UserList.Add(btUser);
+            if (user.UserName != "")
+                UserList.Add(user);
 
         }
 
@@ -1552,25 +1552,24 @@ namespace SmarterStats.Config
 
             foreach (DataRow drUser in dtu.Rows)
             {
-                // fill BTUser
-                ConfigUser newBTUser = new ConfigUser();
+                ConfigUser user = new ConfigUser();
                 // confFile is set before FillUser and GetPasswordOldMethod run.
-                newBTUser.confFile = this;
-                newBTUser.FillUser(SiteIDIn, drUser);
+                user.confFile = this;
+                user.FillUser(SiteIDIn, drUser);
 
                 try
                 {
                     // If the older password cannot be recovered, the user is kept with an empty
                     // password.
-                    newBTUser.Password = newBTUser.GetPasswordOldMethod(SiteIDIn);
+                    user.Password = user.GetPasswordOldMethod(SiteIDIn);
                 }
                 catch
                 {
-                    newBTUser.Password = "";
+                    user.Password = "";
                 }
 
                 //fill Report Item filters for user
-                DataRow[] reportItemFilters = this.ConfigDataSet.Tables["UserReportItemFilter"].Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(newBTUser.UserName)));
+                DataRow[] reportItemFilters = this.ConfigDataSet.Tables["UserReportItemFilter"].Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(user.UserName)));
                 ArrayList userReportItemFilters = new ArrayList(reportItemFilters.Length);
                 foreach (DataRow drReportItemFilter in reportItemFilters)
                 {
@@ -1581,34 +1580,34 @@ namespace SmarterStats.Config
                     userReportItemFilter.FriendlyName = DataHelper.SafeString(drReportItemFilter["FriendlyName"]);
                     userReportItemFilters.Add(userReportItemFilter);
                 }
-                newBTUser.ReportItemFilters = (ConfigReportItemFilter[])userReportItemFilters.ToArray(typeof(ConfigReportItemFilter));
+                user.ReportItemFilters = (ConfigReportItemFilter[])userReportItemFilters.ToArray(typeof(ConfigReportItemFilter));
 
                 //User Extensions
                 currTable = ConfigDataSet.Tables["UserExtension"];
-                newBTUser.UserExtensionAdditions.Clear();
-                newBTUser.UserExtensionDeletions.Clear();
-                foreach(DataRow userExt in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(newBTUser.UserName))))
+                user.UserExtensionAdditions.Clear();
+                user.UserExtensionDeletions.Clear();
+                foreach(DataRow userExt in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(user.UserName))))
                 {
                     if(String.Compare(DataHelper.SafeString(userExt["Operation"]), "Add", true) == 0)
                     {
-                        newBTUser.UserExtensionAdditions.Add(string.Format("{0}={1}", userExt["Group"], userExt["Value"]));
+                        user.UserExtensionAdditions.Add(string.Format("{0}={1}", userExt["Group"], userExt["Value"]));
                     }
                     else
                     {
-                        newBTUser.UserExtensionDeletions.Add(string.Format("{0}={1}", userExt["Group"], userExt["Value"]));
+                        user.UserExtensionDeletions.Add(string.Format("{0}={1}", userExt["Group"], userExt["Value"]));
                     }
                 }
 
                 //Custom Reports
-                newBTUser.CustomReports.Clear();
+                user.CustomReports.Clear();
                 currTable = ConfigDataSet.Tables["SubReport"];
                 ArrayList customReportItems = new ArrayList();
-                foreach (DataRow subReportRows in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(newBTUser.UserName))))
+                foreach (DataRow subReportRows in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(user.UserName))))
                 {
                     try
                     {
                         ConfigReport convertReport = new ConfigReport();
-                        convertReport = ConfigReport.GetReport(DataHelper.SafeString(subReportRows["SubReportName"]), true, newBTUser);
+                        convertReport = ConfigReport.GetReport(DataHelper.SafeString(subReportRows["SubReportName"]), true, user);
 
                         CustomReport customReport = new CustomReport();
                         customReport.name = convertReport.subReportName;
@@ -1631,7 +1630,7 @@ namespace SmarterStats.Config
                             customReportItem.order = reportOrder++;
                             customReportItem.reportId = ConfigFiles.CustomReportV2ConversionTable.GetReportId(reportItem.reportItemName);
                             customReportItem.reportType = reportItem.reportType.Trim().ToLower(CultureInfo.InvariantCulture);
-                            customReportItem.rowCount = newBTUser.DefaultRowCount;
+                            customReportItem.rowCount = user.DefaultRowCount;
                             // Items with no mapped report ID are dropped.
                             if (customReportItem.reportId.Length != 0)
                             {
@@ -1639,7 +1638,7 @@ namespace SmarterStats.Config
                             }
                         }
                         customReport.reportItems = (CustomReportRequest[])customReportItems.ToArray(typeof(CustomReportRequest));
-                        newBTUser.CustomReports.Add(customReport);
+                        user.CustomReports.Add(customReport);
                     }
                     catch (Exception ex)
                     {
@@ -1650,9 +1649,9 @@ namespace SmarterStats.Config
                 }
 
                 //Scheduled reports
-                newBTUser.ScheduledReports.Clear();
+                user.ScheduledReports.Clear();
                 currTable = ConfigDataSet.Tables["ScheduledReport"];
-                foreach (DataRow scheduledReportRow in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(newBTUser.UserName))))
+                foreach (DataRow scheduledReportRow in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(user.UserName))))
                 {
                     ConfigScheduledReport scheduledReport = new ConfigScheduledReport();
                     scheduledReport.CCAddress = "";
@@ -1675,7 +1674,7 @@ namespace SmarterStats.Config
                         scheduledReport.ReportType = "custom";
                         // Custom reports are matched by name without regard to case. If several
                         // names match, the last one wins.
-                        foreach (CustomReport customReport in newBTUser.CustomReports)
+                        foreach (CustomReport customReport in user.CustomReports)
                         {
                             // This relies on the custom reports converted above for the same user,
                             // so that step must come first.
@@ -1694,21 +1693,21 @@ namespace SmarterStats.Config
                     scheduledReport.SubjectOverride = "";
                     // The recipients are taken from the user's addresses, because the table format
                     // has no per-report address.
-                    scheduledReport.ToAddress = newBTUser.EmailString;
+                    scheduledReport.ToAddress = user.EmailString;
                     scheduledReport.EmailFormat = ConfigScheduledReport.EmailFormats.HtmlPlusPlainText;
 
                     // Reports with an empty ReportID are dropped. That happens for an unmatched
                     // custom name or a standard report with no mapping.
                     if (scheduledReport.ReportID != "")
                     {
-                        newBTUser.ScheduledReports.Add(scheduledReport);
+                        user.ScheduledReports.Add(scheduledReport);
                     }
                 }
 
                 // Global Filters
                 ArrayList globalFilters = new ArrayList();
                 currTable = ConfigDataSet.Tables["GlobalFilters"];
-                foreach (DataRow globalFilterRow in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(newBTUser.UserName))))
+                foreach (DataRow globalFilterRow in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(user.UserName))))
                 {
                     ConfigGlobalFilters globalFilter = new ConfigGlobalFilters();
                     globalFilter.FilterField = DataHelper.SafeString(globalFilterRow["Datafield"]);
@@ -1718,7 +1717,7 @@ namespace SmarterStats.Config
                 }
                 // Sort uses the element type's own comparison.
                 globalFilters.Sort();
-                newBTUser.GlobalFilters = (ConfigGlobalFilters[])globalFilters.ToArray(typeof(ConfigGlobalFilters));
+                user.GlobalFilters = (ConfigGlobalFilters[])globalFilters.ToArray(typeof(ConfigGlobalFilters));
 
                 // Favorite Reports
                 List<FavoriteReportRequest> favReports = new List<FavoriteReportRequest>();
@@ -1726,7 +1725,7 @@ namespace SmarterStats.Config
                 // Older files may not have a FavoriteReport table at all.
                 if(currTable != null)
                 {
-                    foreach (DataRow favReportRow in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(newBTUser.UserName))))
+                    foreach (DataRow favReportRow in currTable.Select(String.Format("parent.UserName='{0}'", EscapeFilterValue(user.UserName))))
                     {
                         FavoriteReportRequest favReport = new FavoriteReportRequest();
                         favReport.guid = DataHelper.SafeString(favReportRow["Guid"]);
@@ -1743,9 +1742,9 @@ namespace SmarterStats.Config
                     }
                 }
                 favReports.Sort();
-                newBTUser.FavoriteReports = favReports;
+                user.FavoriteReports = favReports;
 
-                UserList.Add(newBTUser);
+                UserList.Add(user);
             }
 
             // Users end up ordered by ConfigUser's own comparison, unlike the current-format
