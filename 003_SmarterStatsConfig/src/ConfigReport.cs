@@ -266,7 +266,7 @@ namespace SmarterStats.Config {
 
         // Uses the first parent relation of ReportItem, which is assumed to be the link to
         // SubReport.
-        System.Data.DataRow[] items = row.GetChildRows((System.Data.DataRelation)dSet.Tables["ReportItem"].ParentRelations[0]);
+        System.Data.DataRow[] items = row.GetChildRows(dSet.Tables["ReportItem"].ParentRelations[0]);
         ArrayList reportItems = new ArrayList();
 
         foreach (System.Data.DataRow item in items)

@@ -22,7 +22,7 @@ namespace SmarterStats.Config
 		/// <param name="user">User</param>
 		/// <returns>An array of filters for the user.</returns>
 		public static ConfigReportItemFilter[] getFilters(ConfigUser user) {
-			return (ConfigReportItemFilter[])user.ReportItemFilters;
+			return user.ReportItemFilters;
 		}
 
 		/// <summary>

@@ -48,8 +48,7 @@ namespace SmarterStats.Config
 				return DefaultValue;
 			try
 			{
-				int b = int.Parse(obj.ToString(), System.Globalization.NumberStyles.Number);
-				return b;
+				return int.Parse(obj.ToString(), System.Globalization.NumberStyles.Number);
 			}
 			catch
 			{
@@ -69,8 +68,7 @@ namespace SmarterStats.Config
 				return DefaultValue;
 			try
 			{
-				long b = Convert.ToInt64(obj.ToString());
-				return b;
+				return Convert.ToInt64(obj.ToString());
 			}
 			catch
 			{
@@ -94,8 +92,7 @@ namespace SmarterStats.Config
 				return DefaultValue;
 			try
 			{
-				bool b = bool.Parse(obj.ToString());
-				return b;
+				return bool.Parse(obj.ToString());
 			}
 			catch
 			{
@@ -139,16 +136,14 @@ namespace SmarterStats.Config
 				return DefaultValue;
 			try
 			{
-				DateTime b = (DateTime)obj;
-				return b;
+				return (DateTime)obj;
 
 			}
 			catch
 			{
 				try
 				{
-					DateTime b = DateTime.Parse(obj.ToString());
-					return b;
+					return DateTime.Parse(obj.ToString());
 				}
 				catch
 				{

@@ -484,7 +484,7 @@ namespace SmarterStats.Config
                                         SiteSettings.ServerID = Convert.ToInt32(reader.Value.Trim());
                                         break;
                                     case "skin":
-                                        SiteSettings.Skin = Convert.ToString(reader.Value.Trim());
+                                        SiteSettings.Skin = reader.Value.Trim();
                                         break;
                                     case "allowskinoverridebyuser":
                                         SiteSettings.AllowSkinOverrideByUser = Convert.ToBoolean(reader.Value.Trim());

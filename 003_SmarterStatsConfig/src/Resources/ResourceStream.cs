@@ -16,8 +16,7 @@ namespace SmarterStats.Config.Resources
         {
             Assembly asm = Assembly.GetExecutingAssembly();
                
-            Stream s = asm.GetManifestResourceStream(typeof(ResourceStream), resourceName);
-            return s;
+            return asm.GetManifestResourceStream(typeof(ResourceStream), resourceName);
         }
         
     }

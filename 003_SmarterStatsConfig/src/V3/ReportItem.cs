@@ -56,7 +56,7 @@ namespace SmarterStats.Config.V3
 
 			if (reader["reportID"] != null) this.ReportID = reader["reportID"];
 			if (reader["tableType"] != null) this.TableType = Convert.ToInt32(reader["tableType"]);
-			if (reader["title"] != null) this.TitleResourceName = (string)(reader["title"]);
+			if (reader["title"] != null) this.TitleResourceName = reader["title"];
 
 			while (reader.Read())
 			{
