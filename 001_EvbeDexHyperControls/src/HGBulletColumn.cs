@@ -29,11 +29,9 @@ namespace EvbeDex.HyperControls
         }
 
         public override string RenderedString(object dataItem, string gridname, int rowNum) {
-            string RenderedString = base.RenderedString(dataItem, gridname, rowNum);
-
             // Wraps the base column's output in a div. BulletClass goes into the class attribute
             // as given.
-            return String.Format("<div class='{1}'>{0}</div>", RenderedString, BulletClass);
+            return String.Format("<div class='{1}'>{0}</div>", base.RenderedString(dataItem, gridname, rowNum), BulletClass);
         }
 	}
 }

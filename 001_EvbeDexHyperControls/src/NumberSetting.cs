@@ -67,8 +67,7 @@ namespace EvbeDex.HyperControls
                 int intValue;
                 // Anything that does not parse as an integer, including blank text, gives null
                 // rather than an error.
-                bool gotValue = int.TryParse(Text, out intValue);
-                if (gotValue)
+                if (int.TryParse(Text, out intValue))
                     return intValue;
                 return null;
             }
@@ -85,8 +84,7 @@ namespace EvbeDex.HyperControls
                 double doubleValue;
                 // Parsing uses the current culture, so the accepted decimal separator depends on
                 // the request culture.
-                bool gotValue = double.TryParse(Text, out doubleValue);
-                if (gotValue)
+                if (double.TryParse(Text, out doubleValue))
                     return doubleValue;
                 return null;
             }

@@ -363,8 +363,7 @@ namespace SmarterStats.Config
 			Scraping=true;
 			ArrayList al=new ArrayList();
 			this.MatchesFound=0;
-            string keywords = this.Keywords;
-            foreach (string keyword in keywords.Split(';'))
+            foreach (string keyword in this.Keywords.Split(';'))
             {
             if (keyword.Trim().Length==0) { continue; }
             StreamReader sr=null;

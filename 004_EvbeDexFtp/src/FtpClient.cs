@@ -264,8 +264,7 @@ namespace EvbeDex.Ftp
 
         public void Send(string text)
         {
-            byte[] b = System.Text.Encoding.Default.GetBytes(text);
-            SendData(b);
+            SendData(System.Text.Encoding.Default.GetBytes(text));
         }
 
         public void SendData(byte[] bytes)
