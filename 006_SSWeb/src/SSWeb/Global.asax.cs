@@ -475,7 +475,7 @@ namespace SSWeb
         }
 
         /// <summary>
-        /// Lines are "display|webform|menu|icon". A line with fewer than four fields throws inside
+        /// Lines are "section|languageKey|pageUrl|panelBarTemplates". A line with fewer than four fields throws inside
         /// the try and is skipped. All spaces and tabs are removed, so names cannot contain them.
         /// Lines starting with "//" are comments.
         /// </summary>
@@ -495,16 +495,16 @@ namespace SSWeb
                         {
                             string[] parserItems = line.Split('|');
 
-                            string displayName = parserItems[0];
-                            string menuName = parserItems[2];
+                            string sectionName = parserItems[0];
+                            string pageUrl = parserItems[2];
                             string userType = "User";
 
-                            string webFormLocation = parserItems[1];
-                            string icon = parserItems[3];
+                            string languageKey = parserItems[1];
+                            string panelBarTemplates = parserItems[3];
 
                             try
                             {
-                                if (displayName.ToLowerInvariant() == "splitter")
+                                if (sectionName.ToLowerInvariant() == "splitter")
                                 {
                                     NavigationSection splitterOne = new NavigationSection(true, userType);
 
@@ -514,11 +514,11 @@ namespace SSWeb
                                 }
                                 else
                                 {
-                                    NavigationSection navigationOne = new NavigationSection(webFormLocation, displayName, userType, menuName, icon);
+                                    NavigationSection navigationOne = new NavigationSection(languageKey, sectionName, userType, pageUrl, panelBarTemplates);
 
-                                    // Keys are lower-cased display names, so a later line with the
+                                    // Keys are lower-cased section names, so a later line with the
                                     // same name replaces an earlier one.
-                                    NavigationSection.Navigation[displayName.ToLowerInvariant()] = navigationOne;
+                                    NavigationSection.Navigation[sectionName.ToLowerInvariant()] = navigationOne;
                                 }
                             }
                             catch { }
@@ -544,16 +544,16 @@ namespace SSWeb
                         {
                             string[] parserItems = line.Split('|');
 
-                            string displayName = parserItems[0];
-                            string menuName = parserItems[2];
+                            string sectionName = parserItems[0];
+                            string pageUrl = parserItems[2];
                             string userType = "Admin";
 
-                            string webFormLocation = parserItems[1];
-                            string icon = parserItems[3];
+                            string languageKey = parserItems[1];
+                            string panelBarTemplates = parserItems[3];
 
                             try
                             {
-                                if (displayName.ToLowerInvariant() == "splitter")
+                                if (sectionName.ToLowerInvariant() == "splitter")
                                 {
                                     NavigationSection splitterOne = new NavigationSection(true, userType);
 
@@ -561,9 +561,9 @@ namespace SSWeb
                                 }
                                 else
                                 {
-                                    NavigationSection navigationOne = new NavigationSection(webFormLocation, displayName, userType, menuName, icon);
+                                    NavigationSection navigationOne = new NavigationSection(languageKey, sectionName, userType, pageUrl, panelBarTemplates);
 
-                                    NavigationSection.Navigation[displayName.ToLowerInvariant()] = navigationOne;
+                                    NavigationSection.Navigation[sectionName.ToLowerInvariant()] = navigationOne;
                                 }
                             }
                             catch { }
