@@ -88,11 +88,11 @@ namespace EvbeDex.Web
         /// <param name="name">The name that is associated with this object for display purposes</param>
         /// <param name="type">The authentication type string that corresponds to a type of account (Admin, Max, User, etc)</param>
         /// <param name="url">The URL of this section</param>
-        /// <param name="pbt">A comma delimited list of files that correspond to PanelBar ASCX files</param>
-        public NavigationSection(string lang, string name, string type, string url, string pbt)
+        /// <param name="panelBarTemplates">A comma delimited list of files that correspond to PanelBar ASCX files</param>
+        public NavigationSection(string lang, string name, string type, string url, string panelBarTemplates)
         {
             // break down the PanelBarEntries, and place them in this list (send in only ONE id)
-            foreach (string st in pbt.Split(','))
+            foreach (string st in panelBarTemplates.Split(','))
             {
                 // Only non-empty entries ending in ".ascx" are kept; anything else is dropped
                 // without notice.
