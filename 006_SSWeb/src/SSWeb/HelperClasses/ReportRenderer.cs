@@ -267,7 +267,7 @@ namespace SSWeb.HelperClasses
             {
                 rri.SaveToEmailReportLog = SaveToEmailReportLog;
                 rri.Query();
-                // bug65: adding logging after these methods so we can see if one of them is taking too long
+                // Logged after each step, so a step that takes too long shows in the detailed log
                 if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- Done querying, rendering objects", "EmailReports_detailed.log", -100, "Debugging", 0);
                 rri.RenderObjects();
                 if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- Done rendering objects, drawing", "EmailReports_detailed.log", -100, "Debugging", 0);
