@@ -166,7 +166,7 @@ namespace SSWeb.HelperClasses
 			IsMultipleDateRanges = false;
 
 			// Switch to selected filter set
-			Utility.Log.Trace("    -- Loading filter sets", "EmailReports_detailed.log", -100, "Debugging", 0);
+			Utility.Log.Trace("    -- Loading filter sets", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 			ActiveFilterSet = ReportVals.FilterSetGuid;
 			LoadActiveFilterSet();
 
@@ -176,7 +176,7 @@ namespace SSWeb.HelperClasses
 			string htmlreport = "";
 			string textreport = "";
 
-			Utility.Log.Trace("    -- Rendering Report", "EmailReports_detailed.log", -10, "Debugging", 0);
+			Utility.Log.Trace("    -- Rendering Report", "EmailReports_detailed.log", Utility.Log.LogLevelDebugging, "Debugging", 0);
 			if (EmailFormat == ConfigScheduledReport.EmailFormats.HtmlPlusPlainText)
 			{
 				Renderer.DeliveryFormat = ReportDeliveryFormat.EmailHtml;
@@ -199,7 +199,7 @@ namespace SSWeb.HelperClasses
 				textreport = EvbeDex.Common.ResourceManager.GetGlobalResourceString("@NoReport");
 			}
 
-			Utility.Log.Trace("    -- Generating email HTML and TEXT parts", "EmailReports_detailed.log", -10, "Debugging", 0);
+			Utility.Log.Trace("    -- Generating email HTML and TEXT parts", "EmailReports_detailed.log", Utility.Log.LogLevelDebugging, "Debugging", 0);
 
 			// Setup the subject line
 			if (Subject == "")
@@ -220,7 +220,7 @@ namespace SSWeb.HelperClasses
 			emailText.Append(GetEmailFooter(false));
 
 			// Do the "send"
-			Utility.Log.Trace("    -- Spooling email", "EmailReports_detailed.log", -10, "Debugging", 0);
+			Utility.Log.Trace("    -- Spooling email", "EmailReports_detailed.log", Utility.Log.LogLevelDebugging, "Debugging", 0);
 			Send(emailHTML.ToString(), emailText.ToString(), ReportVals, Renderer);
 		}
 
@@ -580,7 +580,7 @@ namespace SSWeb.HelperClasses
 		{
 			if (renderer.SaveToEmailReportLog)
 			{
-				Utility.Log.Trace("      -- Function entry", "EmailReports_detailed.log", -100, "Debugging", 0);
+				Utility.Log.Trace("      -- Function entry", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 			}
 			Abderaware.Net.Mime.MessageBase.LicenseKey = "YOUR-LICENSE-KEY";
 			Abderaware.Net.Smtp.LicenseKey = "YOUR-LICENSE-KEY";
@@ -597,7 +597,7 @@ namespace SSWeb.HelperClasses
 			// Create the message and setup headers and the body part
 			if (renderer.SaveToEmailReportLog)
 			{
-				Utility.Log.Trace("      -- Setup Message Parts", "EmailReports_detailed.log", -100, "Debugging", 0);
+				Utility.Log.Trace("      -- Setup Message Parts", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 			}
 			if (EmailFormat == ConfigScheduledReport.EmailFormats.HtmlPlusPlainText)
 			{
@@ -622,7 +622,7 @@ namespace SSWeb.HelperClasses
 
 			if (renderer.SaveToEmailReportLog)
 			{
-				Utility.Log.Trace("      -- Setup Message Headers", "EmailReports_detailed.log", -100, "Debugging", 0);
+				Utility.Log.Trace("      -- Setup Message Headers", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 			}
 			if (Subject.Trim().Length > 0)
 			{
@@ -654,7 +654,7 @@ namespace SSWeb.HelperClasses
 
 			if (renderer.SaveToEmailReportLog)
 			{
-				Utility.Log.Trace("      -- Getting Image Parts", "EmailReports_detailed.log", -100, "Debugging", 0);
+				Utility.Log.Trace("      -- Getting Image Parts", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 			}
 			if (EmailFormat == ConfigScheduledReport.EmailFormats.HtmlPlusPlainText || ShowCharts)
 			{
@@ -674,7 +674,7 @@ namespace SSWeb.HelperClasses
 				{
 					if (renderer.SaveToEmailReportLog)
 					{
-						Utility.Log.Trace("        -- Logging into " + settings.SMTPServer, "EmailReports_detailed.log", -100, "Debugging", 0);
+						Utility.Log.Trace("        -- Logging into " + settings.SMTPServer, "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 					}
 					if (settings.EnableSmtpAuth && settings.SmtpAuthUsername.Length > 0 && settings.SmtpAuthPassword.Length > 0)
 					{
@@ -696,7 +696,7 @@ namespace SSWeb.HelperClasses
 				{
 					if (renderer.SaveToEmailReportLog)
 					{
-						Utility.Log.Trace("        -- Logging into " + csettings.DefaultSMTPServer, "EmailReports_detailed.log", -100, "Debugging", 0);
+						Utility.Log.Trace("        -- Logging into " + csettings.DefaultSMTPServer, "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 					}
 					if (csettings.EnableSmtpAuth && csettings.SmtpAuthUsername.Length > 0 && csettings.SmtpAuthPassword.Length > 0)
 					{
@@ -716,13 +716,13 @@ namespace SSWeb.HelperClasses
 				}
 				if (renderer.SaveToEmailReportLog)
 				{
-					Utility.Log.Trace("        -- transmitting", "EmailReports_detailed.log", -100, "Debugging", 0);
+					Utility.Log.Trace("        -- transmitting", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 				}
 				smtp.SendMessage(message, 10);
 			}
 			catch (Exception ee)
 			{
-				Utility.Log.Trace(ee.ToString(), "EmailReports_detailed.log", -10, "Debugging", 0);
+				Utility.Log.Trace(ee.ToString(), "EmailReports_detailed.log", Utility.Log.LogLevelDebugging, "Debugging", 0);
 				Utility.Log.Trace("Email report error to " + message.To + ": " + ee.ToString());
 			}
 			finally
@@ -730,7 +730,7 @@ namespace SSWeb.HelperClasses
 				smtp.Disconnect();
 				if (renderer.SaveToEmailReportLog)
 				{
-					Utility.Log.Trace("        -- exiting doSend function", "EmailReports_detailed.log", -100, "Debugging", 0);
+					Utility.Log.Trace("        -- exiting doSend function", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 				}
 			}
 

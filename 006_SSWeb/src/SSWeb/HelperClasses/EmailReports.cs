@@ -146,7 +146,7 @@ namespace SSWeb.HelperClasses
 
                 Log.Trace("-- Starting Reports", "EmailReports.log");
 
-                Log.Trace("----------------------- EMAIL REPORTS THREAD STARTED ----------------------", "EmailReports_detailed.log", -10, "Debugging", 0);
+                Log.Trace("----------------------- EMAIL REPORTS THREAD STARTED ----------------------", "EmailReports_detailed.log", Log.LogLevelDebugging, "Debugging", 0);
                  
                 foreach (DataRow drow in dtServers.Rows)
                 {
@@ -179,7 +179,7 @@ namespace SSWeb.HelperClasses
                             }
                             catch (Exception ex)
                             {
-                                Log.Trace(ex.ToString(), "EmailReports_detailed.log", -10, "Debugging", 0);
+                                Log.Trace(ex.ToString(), "EmailReports_detailed.log", Log.LogLevelDebugging, "Debugging", 0);
                                 Log.Trace("  ~~ Server ID: " + drow["ServerID"] + " EXCEPTION: " + ex.ToString(), "EmailReports.log");
                             }
                             finally
@@ -197,7 +197,7 @@ namespace SSWeb.HelperClasses
                         }
                         else
                         {
-                            Log.Trace("Exception: SERVER ID " + drow["ServerID"] + " IS UNRESPONSIVE", "EmailReports_detailed.log", -10, "Debugging", 0);
+                            Log.Trace("Exception: SERVER ID " + drow["ServerID"] + " IS UNRESPONSIVE", "EmailReports_detailed.log", Log.LogLevelDebugging, "Debugging", 0);
                             Log.Trace("  ~~ Server ID: " + drow["ServerID"] + " UNRESPONSIVE", "EmailReports.log");
                             if (cs.EmailReportsSendErrorEmails)
                             {
@@ -215,7 +215,7 @@ namespace SSWeb.HelperClasses
                     }
                 }
 
-                Log.Trace("----------------------- EMAIL REPORTS THREAD ENDED ----------------------\r\n ", "EmailReports_detailed.log", -10, "Debugging", 0);
+                Log.Trace("----------------------- EMAIL REPORTS THREAD ENDED ----------------------\r\n ", "EmailReports_detailed.log", Log.LogLevelDebugging, "Debugging", 0);
 
                 bool AllServerThreadsComplete = false;
                 try

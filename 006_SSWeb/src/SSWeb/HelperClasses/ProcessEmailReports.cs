@@ -41,8 +41,8 @@ namespace SSWeb.HelperClasses
             ConfigSite[] _sites;
             try
             {
-                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("** SERVER: {0} **", serverID), "EmailReports_bigpicture.log", -10, "Debugging", 0);
-                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("** SERVER: {0} **", serverID), "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("** SERVER: {0} **", serverID), "EmailReports_bigpicture.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("** SERVER: {0} **", serverID), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
 
                 _sites = ConfigSite.GetAllForServer(serverID);
                 Array.Sort(_sites, 0, _sites.Length, new SiteIDComparer());
@@ -57,12 +57,12 @@ namespace SSWeb.HelperClasses
             catch (System.Threading.ThreadAbortException)
             {
                 // ignore
-                SSWeb.HelperClasses.Utility.Log.Trace("Exception: ThreadAbortException", "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace("Exception: ThreadAbortException", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
             }
             catch (Exception ex)
             {
-                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_bigpicture.log", -10, "Debugging", 0);
-                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_bigpicture.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                 SSWeb.HelperClasses.Utility.Log.Trace("   ~~ ERROR: " + ex.ToString(), "EmailReports.log");
                 // Error mail goes out only when it is enabled and a problem address is set.
                 if (_set.EmailReportsSendErrorEmails &&
@@ -73,7 +73,7 @@ namespace SSWeb.HelperClasses
 
                 return false;
             }
-            SSWeb.HelperClasses.Utility.Log.Trace(string.Format("   DONE WITH SERVER: {0} ", serverID), "EmailReports_bigpicture.log", -10, "Debugging", 0);
+            SSWeb.HelperClasses.Utility.Log.Trace(string.Format("   DONE WITH SERVER: {0} ", serverID), "EmailReports_bigpicture.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
 
             return true;
         }
@@ -96,7 +96,7 @@ namespace SSWeb.HelperClasses
 
                 _users = ConfigUser.GetAllForSite(site.ID);
 
-                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("SITE: {0}", site.ID), "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("SITE: {0}", site.ID), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
 
                 foreach (ConfigUser user in _users)
                 {
@@ -109,11 +109,11 @@ namespace SSWeb.HelperClasses
             catch (System.Threading.ThreadAbortException)
             {
                 // ignore
-                SSWeb.HelperClasses.Utility.Log.Trace("Exception: ThreadAbortException", "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace("Exception: ThreadAbortException", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
             }
             catch (Exception ex)
             {
-                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                 errMsg = ex.ToString();
                 if (ex.InnerException != null)
                 {
@@ -142,12 +142,12 @@ namespace SSWeb.HelperClasses
             bool modified = false;
 
             ReportsToRemove.Clear();
-            SSWeb.HelperClasses.Utility.Log.Trace(string.Format("-- USER: {0} (Current Date: {1})", user.UserName, tz.ConvertFromUtc(DateTime.UtcNow)), "EmailReports_detailed.log", -10, "Debugging", 0);
+            SSWeb.HelperClasses.Utility.Log.Trace(string.Format("-- USER: {0} (Current Date: {1})", user.UserName, tz.ConvertFromUtc(DateTime.UtcNow)), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
             foreach (ConfigScheduledReport schReport in user.ScheduledReports)
             {
                 if (checkScheduledReport(settings, serverID, site, user, tz, schReport))
                 {
-                    SSWeb.HelperClasses.Utility.Log.Trace("  -- User updated", "EmailReports_detailed.log", -10, "Debugging", 0);
+                    SSWeb.HelperClasses.Utility.Log.Trace("  -- User updated", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                     user.Save();
                 }
             }
@@ -161,7 +161,7 @@ namespace SSWeb.HelperClasses
             // removed.
             if (modified || ReportsToRemove.Count > 0)
             {
-                SSWeb.HelperClasses.Utility.Log.Trace("  -- User updated", "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace("  -- User updated", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                 user.Save();
                 System.Threading.Thread.Sleep(settings.EmailReportsSleepTime);
             }
@@ -174,7 +174,7 @@ namespace SSWeb.HelperClasses
             bool ret = ServiceCommunication.PingServer(serverID);
             if (!ret)
             {
-                SSWeb.HelperClasses.Utility.Log.Trace("PING FAILED for Server " + serverID, "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace("PING FAILED for Server " + serverID, "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                 if (settings.EmailReportsSendErrorEmails)
                 {
                     SSWeb.HelperClasses.Utility.GEN_Functions.SendErrorEmail("Server Unresponsive", "Server ID: " + serverID + " is unresponsive to pings.", "");
@@ -205,14 +205,14 @@ namespace SSWeb.HelperClasses
                 {
                     dtLastSent = tz.ConvertFromUtc(dtLastSent);
                 }
-                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("  -- REPORT: {0} [{1}] (last sent: {2})", schReport.Frequency == 1 ? "DAILY" : (schReport.Frequency == 7 ? "WEEKLY" : "MONTHLY"), schReport.ReportID, dtLastSent.Date.ToShortDateString()), "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(string.Format("  -- REPORT: {0} [{1}] (last sent: {2})", schReport.Frequency == 1 ? "DAILY" : (schReport.Frequency == 7 ? "WEEKLY" : "MONTHLY"), schReport.ReportID, dtLastSent.Date.ToShortDateString()), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                 // Frequency 1 is daily, 7 is weekly and 30 is monthly. Other values never send.
                 if (schReport.Frequency == 1 && (dtLastSent.Date != dtNowSite.Date && dtNowSite.Hour >= 2))
                 {
                     SSWeb.HelperClasses.Utility.Log.Trace(string.Format("     - Site:{0} User:{1} ReportID:{2} Freq:Daily SendingTo:{3}", user.SiteID, user.UserName, schReport.ReportID, schReport.ToAddress), "EmailReports.log");
-                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sending to " + schReport.ToAddress, "EmailReports_detailed.log", -10, "Debugging", 0);
+                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sending to " + schReport.ToAddress, "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                     SendDaily(schReport, user, site, dtNowSite);
-                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sent", "EmailReports_detailed.log", -10, "Debugging", 0);
+                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sent", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                     SSWeb.HelperClasses.Utility.Log.Trace("       - Sent", "EmailReports.log");
                     // The time is stamped after a successful send. If sending throws, the report
                     // stays due and is tried again on the next pass.
@@ -222,9 +222,9 @@ namespace SSWeb.HelperClasses
                 else if (schReport.Frequency == 7 && (DifferentWeek(dtNowSite, dtLastSent) && dtNowSite.Hour >= 2))
                 {
                     SSWeb.HelperClasses.Utility.Log.Trace(string.Format("     - Site:{0} User:{1} ReportID:{2} Freq:Weekly SendingTo:{3}", user.SiteID, user.UserName, schReport.ReportID, schReport.ToAddress), "EmailReports.log");
-                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sending to " + schReport.ToAddress, "EmailReports_detailed.log", -10, "Debugging", 0);
+                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sending to " + schReport.ToAddress, "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                     SendWeekly(schReport, user, site, dtNowSite);
-                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sent", "EmailReports_detailed.log", -10, "Debugging", 0);
+                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sent", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                     SSWeb.HelperClasses.Utility.Log.Trace("       - Sent", "EmailReports.log");
                     schReport.DateLastSentUTC = DateTime.UtcNow;
                     modified = true;
@@ -232,9 +232,9 @@ namespace SSWeb.HelperClasses
                 else if (schReport.Frequency == 30 && (DifferentMonth(dtNowSite, dtLastSent) && dtNowSite.Hour >= 2))
                 {
                     SSWeb.HelperClasses.Utility.Log.Trace(string.Format("     - Site:{0} User:{1} ReportID:{2} Freq:Monthly SendingTo:{3}", user.SiteID, user.UserName, schReport.ReportID, schReport.ToAddress), "EmailReports.log");
-                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sending to " + schReport.ToAddress, "EmailReports_detailed.log", -10, "Debugging", 0);
+                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sending to " + schReport.ToAddress, "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                     SendMonthly(schReport, user, site, dtNowSite);
-                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sent", "EmailReports_detailed.log", -10, "Debugging", 0);
+                    SSWeb.HelperClasses.Utility.Log.Trace("    -- Sent", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                     SSWeb.HelperClasses.Utility.Log.Trace("       - Sent", "EmailReports.log");
                     schReport.DateLastSentUTC = DateTime.UtcNow;
                     modified = true;
@@ -243,12 +243,12 @@ namespace SSWeb.HelperClasses
             catch (System.Threading.ThreadAbortException abex)
             {
                 //ignore
-                SSWeb.HelperClasses.Utility.Log.Trace(abex.ToString(), "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(abex.ToString(), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                 SSWeb.HelperClasses.Utility.Log.Trace(abex.ToString(), "EmailReports.log");
             }
             catch (Exception ex)
             {
-                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_detailed.log", -10, "Debugging", 0);
+                SSWeb.HelperClasses.Utility.Log.Trace(ex.ToString(), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging", 0);
                 // Reporting the error can fail as well. The nested catch keeps that from escaping,
                 // so the remaining reports still run.
                 try
@@ -388,7 +388,7 @@ namespace SSWeb.HelperClasses
             // Row count is capped at 1000 for emailed reports.
             if (emailer.ReportVals.Rows > 1000)
             {
-                Log.Trace("Reducing max rows from " + emailer.ReportVals.Rows + " to 1000", "EmailReports_detailed.log", -10, "Debugging", 0);
+                Log.Trace("Reducing max rows from " + emailer.ReportVals.Rows + " to 1000", "EmailReports_detailed.log", Log.LogLevelDebugging, "Debugging", 0);
                 emailer.ReportVals.Rows = 1000;
             }
             emailer.ReportVals.Sort = "";

@@ -268,9 +268,9 @@ namespace SSWeb.HelperClasses
                 rri.SaveToEmailReportLog = SaveToEmailReportLog;
                 rri.Query();
                 // Logged after each step, so a step that takes too long shows in the detailed log
-                if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- Done querying, rendering objects", "EmailReports_detailed.log", -100, "Debugging", 0);
+                if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- Done querying, rendering objects", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
                 rri.RenderObjects();
-                if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- Done rendering objects, drawing", "EmailReports_detailed.log", -100, "Debugging", 0);
+                if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- Done rendering objects, drawing", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
 
                 string title = (rri.NameOverride != null && rri.NameOverride.Length != 0) ? rri.NameOverride : ResourceManager.GetGlobalResourceString(rri.ri.TitleResourceName);
                 string reportHeader = GetReportItemHeaderHtml(rri, title);
@@ -367,11 +367,11 @@ namespace SSWeb.HelperClasses
             }
             catch (Exception e)
             {
-                if (rri.SaveToEmailReportLog) Utility.Log.Trace(e.ToString(), "EmailReports_detailed.log", -100, "Debugging", 0);
+                if (rri.SaveToEmailReportLog) Utility.Log.Trace(e.ToString(), "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
                 throw new Exception("There was a problem retrieving the information from the remote web server. Please contact support." +
                     "<br><br>" + e.ToString().Replace("\r\n", "<br>"));  // Convert error to string and make the line breaks for HTML
             }
-            if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- returning data from ReportRenderer.GenerateReportItem()", "EmailReports_detailed.log", -100, "Debugging", 0);
+            if (rri.SaveToEmailReportLog) Utility.Log.Trace("      -- returning data from ReportRenderer.GenerateReportItem()", "EmailReports_detailed.log", Utility.Log.LogLevelDebuggingFull, "Debugging", 0);
             return rv.ToString() + " \r\n";
         }
 

@@ -753,9 +753,9 @@ namespace SSWeb.HelperClasses
             {
                 // These trace lines are written only for e-mail report queries, to their detailed
                 // log.
-                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- Beginning Query at " + DateTime.Now.ToShortTimeString(), "EmailReports_detailed.log", -100, "Debugging");
+                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- Beginning Query at " + DateTime.Now.ToShortTimeString(), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
 
-                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- Should timeout at " + DateTime.Now.AddMilliseconds(timeoutMS).ToShortTimeString(), "EmailReports_detailed.log", -100, "Debugging");
+                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- Should timeout at " + DateTime.Now.AddMilliseconds(timeoutMS).ToShortTimeString(), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
 
                 RemoteAsyncDelegate RemoteDel = new RemoteAsyncDelegate(RemoteSL.ExecuteReturnDataReturn);
                 IAsyncResult RemAr = RemoteDel.BeginInvoke(Query, otherVariables, null, null);
@@ -766,11 +766,11 @@ namespace SSWeb.HelperClasses
                 }
                 if (DateTime.Now.Subtract(dtStart).TotalMilliseconds > timeoutMS)
                 {
-                    if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- timed out", "EmailReports_detailed.log", -100, "Debugging");
+                    if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- timed out", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
                     throw new Exception("Query timed out");
                 }
 
-                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- query finished", "EmailReports_detailed.log", -100, "Debugging");
+                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("      -- query finished", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
 
                 returnVal = RemoteDel.EndInvoke(RemAr);
             }
@@ -778,7 +778,7 @@ namespace SSWeb.HelperClasses
             {
                 if (ex.ToString().Contains("CustomError")) throw ex;
 
-                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("" + ex.ToString(), "EmailReports_detailed.log", -10, "Debugging");
+                if (LogToEmailReportLog) SSWeb.HelperClasses.Utility.Log.Trace("" + ex.ToString(), "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebugging, "Debugging");
                 tHelper = string.Format("{0}|Failed|{1}", ServerIPOrName, Query);
                 SSWeb.HelperClasses.Utility.Log.Trace(ex.Message + " - " + tHelper);
                 throw new Exception("There was a problem retrieving the information from the remote web server. Please contact support.");
@@ -829,11 +829,11 @@ namespace SSWeb.HelperClasses
             }
             if (cached == null)
             {
-                SSWeb.HelperClasses.Utility.Log.Trace("      -- Executing query: " + key, "EmailReports_detailed.log", -100, "Debugging");
+                SSWeb.HelperClasses.Utility.Log.Trace("      -- Executing query: " + key, "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
 
                 returnVal = ExecuteQuery(ServerIPOrName, Query, otherVariables, XmlAppSettings.QueryTimeoutSeconds * 1000, true);
 
-                SSWeb.HelperClasses.Utility.Log.Trace("      -- Result returned", "EmailReports_detailed.log", -100, "Debugging");
+                SSWeb.HelperClasses.Utility.Log.Trace("      -- Result returned", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
 
                 // If the cache is null, we must be in a service -- don't do caching, just execute it every time.
                 if (System.Web.HttpContext.Current != null && System.Web.HttpContext.Current.Cache != null)
@@ -842,7 +842,7 @@ namespace SSWeb.HelperClasses
                     // Low priority lets ASP.NET evict the entry early under memory pressure.
                     System.Web.HttpContext.Current.Cache.Insert(key, returnVal, null, System.DateTime.Now.AddMinutes(5.0), TimeSpan.Zero, System.Web.Caching.CacheItemPriority.Low, null);
 
-                    SSWeb.HelperClasses.Utility.Log.Trace("      -- Added to Cache", "EmailReports_detailed.log", -100, "Debugging");
+                    SSWeb.HelperClasses.Utility.Log.Trace("      -- Added to Cache", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
                 }
             }
             else
@@ -851,7 +851,7 @@ namespace SSWeb.HelperClasses
                 // shares the same instance.
                 returnVal = (SmarterStats.Interface.QueryDataReturn)cached;
 
-                SSWeb.HelperClasses.Utility.Log.Trace("      -- Results in Cache", "EmailReports_detailed.log", -100, "Debugging");
+                SSWeb.HelperClasses.Utility.Log.Trace("      -- Results in Cache", "EmailReports_detailed.log", SSWeb.HelperClasses.Utility.Log.LogLevelDebuggingFull, "Debugging");
             }
             return returnVal;
         }
