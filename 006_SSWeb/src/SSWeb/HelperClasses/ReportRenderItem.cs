@@ -1249,19 +1249,18 @@ namespace SSWeb.HelperClasses
 
         protected string GenerateMap(string MapID, string YVal) {
             DataSet ds = null;
-            DataTable regalResults = null;
+            DataTable configTable = null;
             System.Drawing.Color neutralColor = System.Drawing.Color.Transparent;
             System.Drawing.Color oceanColor = System.Drawing.Color.Transparent;
             System.Drawing.Color[] ColorSet = GetMapColorArray();
             int[] ColorValues = new int[ColorSet.Length];
             Dictionary<string, System.Drawing.Color> Colors = new Dictionary<string, System.Drawing.Color>();
-            System.Collections.Hashtable RegalData = new System.Collections.Hashtable();
+            System.Collections.Hashtable bucketTotals = new System.Collections.Hashtable();
             System.Collections.Hashtable ColorResults = new System.Collections.Hashtable();
 
             string imgFileLocation = WebSiteConstants.PhysicalConfigPath + @"Maps\" + MapID + "Config.xml";
             string imgFile = "";
             bool usingRegions = false;
-            string resultYVal = YVal;
             System.Drawing.Color mapNeutralColor = _colorMapNeutral;
             System.Drawing.Color mapOceanColor = _colorMapOcean;
 
@@ -1276,31 +1275,31 @@ namespace SSWeb.HelperClasses
 
                     ds.ReadXml(imgFileLocation);
 
-                    regalResults = ds.Tables["NeutralColor"];
-                    if(regalResults != null && regalResults.Rows.Count > 0) {
+                    configTable = ds.Tables["NeutralColor"];
+                    if(configTable != null && configTable.Rows.Count > 0) {
                         neutralColor = System.Drawing.Color.FromArgb(
-                            Convert.ToInt32(regalResults.Rows[0]["Red"]),
-                            Convert.ToInt32(regalResults.Rows[0]["Green"]), 
-                            Convert.ToInt32(regalResults.Rows[0]["Blue"]));
+                            Convert.ToInt32(configTable.Rows[0]["Red"]),
+                            Convert.ToInt32(configTable.Rows[0]["Green"]), 
+                            Convert.ToInt32(configTable.Rows[0]["Blue"]));
                     }
 
-                    regalResults = ds.Tables["OceanColor"];
-                    if(regalResults != null && regalResults.Rows.Count > 0) {
+                    configTable = ds.Tables["OceanColor"];
+                    if(configTable != null && configTable.Rows.Count > 0) {
                         oceanColor = System.Drawing.Color.FromArgb(
-                            Convert.ToInt32(regalResults.Rows[0]["Red"]), 
-                            Convert.ToInt32(regalResults.Rows[0]["Green"]), 
-                            Convert.ToInt32(regalResults.Rows[0]["Blue"]));
+                            Convert.ToInt32(configTable.Rows[0]["Red"]), 
+                            Convert.ToInt32(configTable.Rows[0]["Green"]), 
+                            Convert.ToInt32(configTable.Rows[0]["Blue"]));
                     }
 
-                    regalResults = ds.Tables["Image"];
-                    if(regalResults != null && regalResults.Rows.Count > 0) {
-                        imgFile = WebSiteConstants.PhysicalConfigPath + @"Maps\" + regalResults.Rows[0]["File"];
+                    configTable = ds.Tables["Image"];
+                    if(configTable != null && configTable.Rows.Count > 0) {
+                        imgFile = WebSiteConstants.PhysicalConfigPath + @"Maps\" + configTable.Rows[0]["File"];
                     }
 
-                    regalResults = ds.Tables["ColorMap"];
-                    if(regalResults != null) {
-                        foreach(DataRow dr in regalResults.Rows) {
-                            RegalData[dr["BucketID"].ToString()] = (long)0;
+                    configTable = ds.Tables["ColorMap"];
+                    if(configTable != null) {
+                        foreach(DataRow dr in configTable.Rows) {
+                            bucketTotals[dr["BucketID"].ToString()] = (long)0;
 
 
                             Colors[dr["BucketID"].ToString()] = System.Drawing.Color.FromArgb(
@@ -1311,9 +1310,9 @@ namespace SSWeb.HelperClasses
                     }
                 }
             } finally  {
-                if(regalResults != null) regalResults.Dispose();
+                if(configTable != null) configTable.Dispose();
                 if(ds != null) ds.Dispose();
-                regalResults = null;
+                configTable = null;
                 ds = null;
             }
             string startval = "--";
@@ -1326,32 +1325,32 @@ namespace SSWeb.HelperClasses
                     search = rss["RegionCode"].ToString();
                     startval = rss["CountryCode"].ToString();
 
-                    if(RegalData.ContainsKey(search.ToUpper())) {
-                        object o = RegalData[search.ToUpper()];
+                    if(bucketTotals.ContainsKey(search.ToUpper())) {
+                        object o = bucketTotals[search.ToUpper()];
                         long val;
                         if(o == null) val = 0;
                         else val = Convert.ToInt64(o);
-                        val += Convert.ToInt64(rss[resultYVal]);
-                        RegalData[search.ToUpper()] = val;
+                        val += Convert.ToInt64(rss[YVal]);
+                        bucketTotals[search.ToUpper()] = val;
                     }
-                    if(RegalData.ContainsKey(startval.ToUpper())) {
-                        object o = RegalData[startval.ToUpper()];
+                    if(bucketTotals.ContainsKey(startval.ToUpper())) {
+                        object o = bucketTotals[startval.ToUpper()];
                         long val;
                         if(o == null) val = 0;
                         else val = Convert.ToInt64(o);
-                        val += Convert.ToInt64(rss[resultYVal]);
-                        RegalData[startval.ToUpper()] = val;
+                        val += Convert.ToInt64(rss[YVal]);
+                        bucketTotals[startval.ToUpper()] = val;
                     }
                 } else {
                     startval = rss["CountryCode"].ToString();
 
-                    if(RegalData.ContainsKey(startval.ToUpper())) {
-                        object o = RegalData[startval.ToUpper()];
+                    if(bucketTotals.ContainsKey(startval.ToUpper())) {
+                        object o = bucketTotals[startval.ToUpper()];
                         long val;
                         if(o == null) val = 0;
                         else val = Convert.ToInt64(o);
-                        val += Convert.ToInt64(rss[resultYVal]);
-                        RegalData[startval.ToUpper()] = val;
+                        val += Convert.ToInt64(rss[YVal]);
+                        bucketTotals[startval.ToUpper()] = val;
                     }
                 }
             }
@@ -1360,48 +1359,48 @@ namespace SSWeb.HelperClasses
             // the colors that we will be using per id
             // take a LOOK at that data set so that we figure out the upper/lower bounds
 
-            ArrayList values = new ArrayList(RegalData.Count);
-            foreach(DictionaryEntry de in RegalData) {
+            ArrayList values = new ArrayList(bucketTotals.Count);
+            foreach(DictionaryEntry de in bucketTotals) {
                 values.Add(long.Parse(de.Value.ToString()));
             }
             values.Sort();
 
-            long low = 1;
-            long high = 0;
+            long maxValue = 1;
+            long minValue = 0;
             if(values.Count > 0) {
                 if (values.Count > MaxRows && MaxRows > 0)
                 {
-                    high = (long)values[values.Count - MaxRows];
+                    minValue = (long)values[values.Count - MaxRows];
                     for (int k = values.Count - MaxRows; k < values.Count; k++)
                     {
-                        if (high == 0)
+                        if (minValue == 0)
                         {
-                            high = (long)values[k];
+                            minValue = (long)values[k];
                         }
                     }
                 }
                 else
                 {
-                    high = 0;
+                    minValue = 0;
                 }
-                low = (long)values[values.Count - 1];
+                maxValue = (long)values[values.Count - 1];
             }
             for(int i = 0; i < ColorValues.Length; i++) {
                 if(i == 0) {
                     ColorValues[i] = 0;
                 } else {
-                    ColorValues[i] = (int)(high + ((low - high) * (i - 1) / (ColorSet.Length - 1)));
+                    ColorValues[i] = (int)(minValue + ((maxValue - minValue) * (i - 1) / (ColorSet.Length - 1)));
                 }
             }
 
             // now take the results and fix them down
-            foreach(DictionaryEntry de in RegalData) {
+            foreach(DictionaryEntry de in bucketTotals) {
                 if(System.Convert.ToInt32(de.Value) == 0) {
                     ColorResults[de.Key] = 0;
                     continue;
                 }
 
-                int index = (int)System.Math.Floor((double)((System.Convert.ToInt32(de.Value) - high) * (ColorSet.Length - 1) / (low - high + 1)));
+                int index = (int)System.Math.Floor((double)((System.Convert.ToInt32(de.Value) - minValue) * (ColorSet.Length - 1) / (maxValue - minValue + 1)));
                 if(index + 1 < 1)
                     ColorResults[de.Key] = 1;
                 else if(index + 1 >= ColorSet.Length)
@@ -1413,8 +1412,8 @@ namespace SSWeb.HelperClasses
 
             // now that we have some kind of indexing in place(?) :) remaps should be dirt simple
             Bitmap bmp = null;
-            Bitmap xrayfinal = null;
-            Graphics xrayEditor = null;
+            Bitmap mapImage = null;
+            Graphics graphics = null;
             System.Drawing.Imaging.ImageAttributes attr = new System.Drawing.Imaging.ImageAttributes();
             try {
 
@@ -1453,83 +1452,83 @@ namespace SSWeb.HelperClasses
 
                 double FS_W = 417;
                 double FS_H = 350;
-                double FS_Radio;
-                double Radio_W = FS_W / bmp.Width;
-                double Radio_H = FS_H / bmp.Height;
-                if(Radio_W < Radio_H)
-                    FS_Radio = Radio_W;
+                double scale;
+                double scaleX = FS_W / bmp.Width;
+                double scaleY = FS_H / bmp.Height;
+                if(scaleX < scaleY)
+                    scale = scaleX;
                 else
-                    FS_Radio = Radio_H;
+                    scale = scaleY;
 
                 
 
-                int undo_xw;
-                int undo_xh;
+                int scaledWidth;
+                int scaledHeight;
                 
-                undo_xw = (int)(((double)bmp.Width) * FS_Radio);
-                undo_xh = (int)(((double)bmp.Height) * FS_Radio);
+                scaledWidth = (int)(bmp.Width * scale);
+                scaledHeight = (int)(bmp.Height * scale);
 
-                xrayfinal = new Bitmap(undo_xw, undo_xh + 20);
-                xrayEditor = Graphics.FromImage(xrayfinal);
+                mapImage = new Bitmap(scaledWidth, scaledHeight + 20);
+                graphics = Graphics.FromImage(mapImage);
 
-                xrayEditor.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
-                xrayEditor.DrawImage(bmp, new Rectangle(0, 0, undo_xw, undo_xh),
+                graphics.DrawImage(bmp, new Rectangle(0, 0, scaledWidth, scaledHeight),
                     0, 0, bmp.Width, bmp.Height, 
                     GraphicsUnit.Pixel, attr);
 
-                xrayEditor.FillRectangle(new SolidBrush(Color.White), 0, undo_xh, undo_xw, 20);
+                graphics.FillRectangle(new SolidBrush(Color.White), 0, scaledHeight, scaledWidth, 20);
 
                 int column = 0;
                 foreach(System.Drawing.Color bucketColor in ColorSet) {
-                    xrayEditor.FillRectangle(new SolidBrush(bucketColor), 10 + ((undo_xw - 20) * column / ColorSet.Length), undo_xh + 5, 15, 10);
-                    xrayEditor.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black), 10 + ((undo_xw - 20) * column / ColorSet.Length), undo_xh + 5, 15, 10);
-                    string idk = "";
-                    int lowish;
-                    int highish;
+                    graphics.FillRectangle(new SolidBrush(bucketColor), 10 + ((scaledWidth - 20) * column / ColorSet.Length), scaledHeight + 5, 15, 10);
+                    graphics.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black), 10 + ((scaledWidth - 20) * column / ColorSet.Length), scaledHeight + 5, 15, 10);
+                    string unitSuffix = "";
+                    int rangeStart;
+                    int rangeEnd;
                     if(column == 0) {
-                        if(resultYVal.ToLower() == "bandwidth") {
-                            if(low >= 100000000) {
-                                idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_Gigabyte");
-                            } else if(low >= 100000) {
-                                idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_MegaByte");
+                        if(YVal.ToLower() == "bandwidth") {
+                            if(maxValue >= 100000000) {
+                                unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_Gigabyte");
+                            } else if(maxValue >= 100000) {
+                                unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_MegaByte");
                             } else {
-                                idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_KiloByte");
+                                unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_KiloByte");
                             }
                         }
 
-                        lowish = (int)(((low - high) + 1) * column / ColorSet.Length);
-                        highish = (int)(((low - high) + 1) * (column + 1) / ColorSet.Length - 1);
-                        xrayEditor.DrawString("0" + idk, new Font("arial", 10, GraphicsUnit.Pixel), new SolidBrush(Color.Black), 10 + ((undo_xw - 20) * column / ColorSet.Length) + 20, undo_xh + 5);
+                        rangeStart = (int)(((maxValue - minValue) + 1) * column / ColorSet.Length);
+                        rangeEnd = (int)(((maxValue - minValue) + 1) * (column + 1) / ColorSet.Length - 1);
+                        graphics.DrawString("0" + unitSuffix, new Font("arial", 10, GraphicsUnit.Pixel), new SolidBrush(Color.Black), 10 + ((scaledWidth - 20) * column / ColorSet.Length) + 20, scaledHeight + 5);
                     } else {
                         if(column == 1) {
-                            lowish = ColorValues[column];
+                            rangeStart = ColorValues[column];
                         } else {
-                            lowish = ColorValues[column] + 1;
+                            rangeStart = ColorValues[column] + 1;
                         }
                         if(column == ColorSet.Length - 1)
-                            highish = (int)low;
+                            rangeEnd = (int)maxValue;
                         else
-                            highish = ColorValues[column + 1];
+                            rangeEnd = ColorValues[column + 1];
 
-                        if(low >= 100000000) {
-                            if(resultYVal.ToLower() == "bandwidth")
-                                idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_GigaByte");
+                        if(maxValue >= 100000000) {
+                            if(YVal.ToLower() == "bandwidth")
+                                unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_GigaByte");
                             else
-                                idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_Millions");
-                            lowish = lowish / 1000000;
-                            highish = highish / 1000000;
-                        } else if(low >= 100000) {
-                            if(resultYVal.ToLower() == "bandwidth")
-                                idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_MegaByte");
+                                unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_Millions");
+                            rangeStart = rangeStart / 1000000;
+                            rangeEnd = rangeEnd / 1000000;
+                        } else if(maxValue >= 100000) {
+                            if(YVal.ToLower() == "bandwidth")
+                                unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_MegaByte");
                             else
-                                idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_Thousands");
-                            lowish = lowish / 1000;
-                            highish = highish / 1000;
+                                unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_Thousands");
+                            rangeStart = rangeStart / 1000;
+                            rangeEnd = rangeEnd / 1000;
                         } else {
-                            if(resultYVal.ToLower() == "bandwidth") idk = " " + ResourceManager.GetGlobalResourceString("@Abrev_KiloByte");
+                            if(YVal.ToLower() == "bandwidth") unitSuffix = " " + ResourceManager.GetGlobalResourceString("@Abrev_KiloByte");
                         }
-                        xrayEditor.DrawString(string.Format("{0:N0} - {1:N0}{2}", lowish, highish, idk), new Font("arial", 10, GraphicsUnit.Pixel), new SolidBrush(Color.Black), 10 + ((undo_xw - 20) * column / ColorSet.Length) + 20, undo_xh + 5);
+                        graphics.DrawString(string.Format("{0:N0} - {1:N0}{2}", rangeStart, rangeEnd, unitSuffix), new Font("arial", 10, GraphicsUnit.Pixel), new SolidBrush(Color.Black), 10 + ((scaledWidth - 20) * column / ColorSet.Length) + 20, scaledHeight + 5);
                     }
                     column++;
                 }
@@ -1539,16 +1538,16 @@ namespace SSWeb.HelperClasses
 
                 string fileName = Guid.NewGuid().ToString() + ".jpg";
 
-                OutputJpegWithQualitySetting(xrayfinal, WebSiteConstants.PhysicalChartImagesPath + fileName, 80);
+                OutputJpegWithQualitySetting(mapImage, WebSiteConstants.PhysicalChartImagesPath + fileName, 80);
 
                 return fileName;
             } finally {
-                if(xrayEditor != null)
-                    xrayEditor.Dispose();
+                if(graphics != null)
+                    graphics.Dispose();
                 if(bmp != null)
                     bmp.Dispose();
-                if(xrayfinal != null)
-                    xrayfinal.Dispose();
+                if(mapImage != null)
+                    mapImage.Dispose();
                 attr.Dispose();
             }
         }
