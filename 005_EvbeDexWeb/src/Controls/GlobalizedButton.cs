@@ -105,16 +105,16 @@ namespace EvbeDex.Web.Controls
             {
                 if (pageLevel)  // page level
                 {
-                    string p1 = BaseNamespace;
+                    string ns = BaseNamespace;
                     // BaseType is used because at runtime the page is a generated subclass of the
                     // code-behind class.
-                    string p2 = Page.GetType().BaseType.ToString();
+                    string page = Page.GetType().BaseType.ToString();
                     // The prefix is removed so the key starts at the page name. For example,
                     // "SMWeb05.Admin.Users" becomes "Admin.Users", and the resource key becomes
                     // "Admin.Users_" followed by the ID.
-                    if (p2.StartsWith(p1))
-                        p2 = p2.Substring(p1.Length);
-                    Text = ResourceManager.GetGlobalResourceString(p2 + "_" + resourceID, p2 + "_");
+                    if (page.StartsWith(ns))
+                        page = page.Substring(ns.Length);
+                    Text = ResourceManager.GetGlobalResourceString(page + "_" + resourceID, page + "_");
                     base.Render(output);
                 }
                 else // global only
@@ -125,14 +125,14 @@ namespace EvbeDex.Web.Controls
             }
             else if (auto)
             {
-                string p1 = BaseNamespace;
-                string p2 = Page.GetType().BaseType.ToString();
-                if (p2.StartsWith(p1))
-                    p2 = p2.Substring(p1.Length);
+                string ns = BaseNamespace;
+                string page = Page.GetType().BaseType.ToString();
+                if (page.StartsWith(ns))
+                    page = page.Substring(ns.Length);
                 // Auto keys are the control ID with "+" appended, which matches the "$ID+" shown
                 // in design mode.
                 string id = this.ID + "+";
-                Text = ResourceManager.GetGlobalResourceString(p2 + "_" + id, p2 + "_");
+                Text = ResourceManager.GetGlobalResourceString(page + "_" + id, page + "_");
                 base.Render(output);
             }
             else

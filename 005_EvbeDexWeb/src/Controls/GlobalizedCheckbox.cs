@@ -114,12 +114,12 @@ namespace EvbeDex.Web.Controls
                 {
                     // Page-level keys are prefixed with the page's code-behind type name minus
                     // BaseNamespace, e.g. "SMWeb05.Admin.Users" gives "Admin.Users_" + key.
-                    string z = BaseNamespace;
+                    string ns = BaseNamespace;
                     // BaseType is used because the runtime page type is the generated subclass of
                     // the code-behind class.
                     string page = Page.GetType().BaseType.ToString();
-                    if (page.StartsWith(z))
-                        page = page.Substring(z.Length);
+                    if (page.StartsWith(ns))
+                        page = page.Substring(ns.Length);
 
                     Text = EvbeDex.Common.ResourceManager.GetGlobalResourceString(page + "_" + resourceID, page + "_");
                     base.Render(output);
@@ -134,10 +134,10 @@ namespace EvbeDex.Web.Controls
             {
                 if (auto)
                 {   
-                    string z = BaseNamespace;
+                    string ns = BaseNamespace;
                     string page = Page.GetType().BaseType.ToString();
-                    if (page.StartsWith(z))
-                        page = page.Substring(z.Length);
+                    if (page.StartsWith(ns))
+                        page = page.Substring(ns.Length);
 
                     // Auto mode looks up the key "<page>_<ID>+", so no resource ID needs to be
                     // set.

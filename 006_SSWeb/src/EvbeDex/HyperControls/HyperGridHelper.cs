@@ -17,9 +17,9 @@ namespace EvbeDex.HyperControls
         {
             int count = source.Count();
             hp.SetupPageLimits(itemsPerPage, count);
-            var qx = source.Skip(hp.StartIndex).Take(hp.ItemsPerPage);
+            var pageItems = source.Skip(hp.StartIndex).Take(hp.ItemsPerPage);
 
-            g.QuickBind(qx.ToList());
+            g.QuickBind(pageItems.ToList());
             if (hp != null)
                 hp.Visible = count > 0;
             return count;
@@ -30,9 +30,9 @@ namespace EvbeDex.HyperControls
             // twice.
             int count = source.Count();
             hp.SetupPageLimits(itemsPerPage, count);
-            var qx = source.Skip(hp.StartIndex).Take(hp.ItemsPerPage);
+            var pageItems = source.Skip(hp.StartIndex).Take(hp.ItemsPerPage);
 
-            g.QuickBind(qx.ToList());
+            g.QuickBind(pageItems.ToList());
             if (hp != null)
                 hp.Visible = count > 0;
             return count;

@@ -152,7 +152,7 @@ namespace SSWeb.HelperClasses
                 {
                     try
                     {
-                        bool ProcessedSuccssfully = false;
+                        bool ProcessedSuccessfully = false;
 
                         if (ServiceCommunication.PingServer(Convert.ToInt32(drow["ServerID"].ToString())))
                         {
@@ -173,7 +173,7 @@ namespace SSWeb.HelperClasses
                                 // Set Start Time for the server ID
                                 drow["StartTime"] = DateTime.UtcNow;
                                 ProcessEmailReports per = new ProcessEmailReports();
-                                ProcessedSuccssfully = per.Start(Convert.ToInt32(drow["ServerID"].ToString()));
+                                ProcessedSuccessfully = per.Start(Convert.ToInt32(drow["ServerID"].ToString()));
 
                                 Log.Trace("  ~~ Server ID: " + drow["ServerID"] + " done", "EmailReports.log");
                             }
@@ -190,7 +190,7 @@ namespace SSWeb.HelperClasses
                             }
                             // A blank EndTime marks a server whose run did not succeed, even
                             // though finally recorded a time.
-                            if (ProcessedSuccssfully == false)
+                            if (ProcessedSuccessfully == false)
                             {
                                 drow["EndTime"] = "";
                             }

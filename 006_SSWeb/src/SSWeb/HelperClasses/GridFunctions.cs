@@ -44,10 +44,10 @@ namespace SSWeb.HelperClasses
             int EndPage = PageNumber;
             // Integer division snaps to the start of the block of ten: page 23 gives 20, so pages
             // 20 to 29 are listed (labels 21 to 30).
-            startpage = (int)(startpage / 10) * 10;
+            startpage = startpage / 10 * 10;
             // Clamps the block to the last page. With Pages = 25 and page 23 the list ends at
             // index 24.
-            EndPage = Convert.ToInt32(Math.Min(startpage + 9, Pages - 1));
+            EndPage = Math.Min(startpage + 9, Pages - 1);
             for (int page2 = startpage; page2 <= EndPage; page2++)
             {
                 if (PageNumber == page2)
@@ -65,7 +65,7 @@ namespace SSWeb.HelperClasses
             // exist beyond this block.
             if (EndPage < Pages - 1)
             {
-                outputStr.AppendFormat(" <a class=\"datagridheader\" href=\"{0}\">&gt;&gt;</a>", string.Format(thisURL, Convert.ToInt32(Math.Min(PageNumber + 10, Pages - 1))));
+                outputStr.AppendFormat(" <a class=\"datagridheader\" href=\"{0}\">&gt;&gt;</a>", string.Format(thisURL, Math.Min(PageNumber + 10, Pages - 1)));
             }
             else
             {

@@ -284,8 +284,7 @@ namespace SSWeb.HelperClasses
 
         private string IntToDay(int day)
         {
-            int i = day;
-            switch (i)
+            switch (day)
             {
                 case 0:
                     return ResourceManager.GetGlobalResourceString("@Sunday");

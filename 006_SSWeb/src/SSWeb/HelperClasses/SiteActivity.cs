@@ -127,7 +127,7 @@ namespace SSWeb.HelperClasses
         private static string getCurrently(int siteId, out string status)
         {            
             DataTable data;
-            string currentlyt = "";
+            string currentActivity = "";
             status = "";
             string serverIP = "";
             try
@@ -147,28 +147,28 @@ namespace SSWeb.HelperClasses
                     mystatus = data.Rows[0]["currentAction"].ToString();
                     if (mystatus == "")
                     {
-                        currentlyt = "";
+                        currentActivity = "";
                     }
                     else
                     {
                         // Each currentAction value maps to a resource key "@SiteStatus_" plus that
                         // value, and the key's format string receives currentActionData as {0}.
-                        currentlyt = string.Format(GlobalString("@SiteStatus_" + mystatus), data.Rows[0]["currentActionData"].ToString());
+                        currentActivity = string.Format(GlobalString("@SiteStatus_" + mystatus), data.Rows[0]["currentActionData"].ToString());
                     }
                     status = data.Rows[0]["errors"].ToString().Replace("\r\n", "<br><br>");
                 }
                 else
                 {
-                    currentlyt = "";
+                    currentActivity = "";
                     status = "";
                 }
             }
-            catch { currentlyt = "";
+            catch { currentActivity = "";
             status = "";
             }
-            if (currentlyt.Length == 0) { currentlyt = GlobalString("@Idle"); }
+            if (currentActivity.Length == 0) { currentActivity = GlobalString("@Idle"); }
             if (status.Length == 0) { status = GlobalString("@OK"); }
-            return currentlyt;
+            return currentActivity;
         } 
         #endregion
 

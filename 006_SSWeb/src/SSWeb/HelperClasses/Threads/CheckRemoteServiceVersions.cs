@@ -38,8 +38,7 @@ namespace SSWeb.HelperClasses.Threads
             {
                 if (mainobject == null)
                 {
-                    CheckRemoteServiceVersions bgspp = new CheckRemoteServiceVersions();
-                    mainobject = bgspp;
+                    mainobject = new CheckRemoteServiceVersions();
                 }
                 return mainobject;
             }

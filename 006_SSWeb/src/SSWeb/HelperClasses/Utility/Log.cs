@@ -32,12 +32,12 @@ namespace SSWeb.HelperClasses.Utility
 				lock (TraceSyncer)
 				{
 					// Lets only check every 1000 lines written
-					object lnesWritten = lines[logFileName];
-					if (lnesWritten == null) lnesWritten = (int)-1;
-					lnesWritten = (int)lnesWritten + 1;
-					lines[logFileName] = lnesWritten;
+					object linesWritten = lines[logFileName];
+					if (linesWritten == null) linesWritten = (int)-1;
+					linesWritten = (int)linesWritten + 1;
+					lines[logFileName] = linesWritten;
 					
-					if ((int)lnesWritten % 1000 == 0)
+					if ((int)linesWritten % 1000 == 0)
 					{
 						// ---- Delete if over MaxLogSize and exists ---- //
 						try {
