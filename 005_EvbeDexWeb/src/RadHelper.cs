@@ -306,34 +306,34 @@ namespace EvbeDex.Web
 		/// <param name="thePage">Page the tree collection is located on</param>
 		public static void TranslateTree(RadTreeNodeCollection RTNC, Page thePage)
 		{
-			foreach (RadTreeNode RMI in RTNC)
+			foreach (RadTreeNode node in RTNC)
 			{
 				//if the text has something for translation
-				if (RMI.Text != null && RMI.Text.Length > 1)
+				if (node.Text != null && node.Text.Length > 1)
 				{
 					//Global Resource Language lookup
-					if (RMI.Text[0] == '@')
-						RMI.Text = ResourceManager.GetGlobalResourceString(RMI.Text);
+					if (node.Text[0] == '@')
+						node.Text = ResourceManager.GetGlobalResourceString(node.Text);
 
 					//Page Language Lookup
-					else if (RMI.Text[0] == '$' && thePage != null)
-						RMI.Text = PageString(thePage, RMI.Text.Substring(1));
+					else if (node.Text[0] == '$' && thePage != null)
+						node.Text = PageString(thePage, node.Text.Substring(1));
 
 					//Code Lookup
-					else if (RMI.Text[0] == '#')
-						RMI.Text = ResourceManager.GetGlobalResourceString(RMI.Text.Substring(1));
+					else if (node.Text[0] == '#')
+						node.Text = ResourceManager.GetGlobalResourceString(node.Text.Substring(1));
 				}
 
-				string clientside = RMI.Attributes["ClientSideCommand"];
+				string clientside = node.Attributes["ClientSideCommand"];
 				if (clientside != null)
 				{
-					RMI.NavigateUrl = "javascript:" + clientside.Replace("%VPath%" , WebPath.VirtualAppPathNS);
-					RMI.Attributes["ClientSideCommand"] = clientside.Replace("%VPath%" , WebPath.VirtualAppPathNS);
+					node.NavigateUrl = "javascript:" + clientside.Replace("%VPath%" , WebPath.VirtualAppPathNS);
+					node.Attributes["ClientSideCommand"] = clientside.Replace("%VPath%" , WebPath.VirtualAppPathNS);
 				}
 
 				//Check for sub menu items and recursivley add them for translating
-				if (RMI.Nodes.Count > 0)
-					TranslateTree(RMI.Nodes, thePage);
+				if (node.Nodes.Count > 0)
+					TranslateTree(node.Nodes, thePage);
 			}
 		}
 
@@ -389,19 +389,19 @@ namespace EvbeDex.Web
 		private static void RecursiveTreeToggle(RadTreeNodeCollection col, Dictionary<string, bool> TreeToggleHash, string UID)
 		{
 			string msg;
-			string twc;
+			string toggleKey;
 			foreach (RadTreeNode child in col)
 			{
 				msg = child.Value;
 				if (string.IsNullOrEmpty(msg))
 					msg = child.Text;
 
-				twc = UID + TreeToggleSafeify(msg);
+				toggleKey = UID + TreeToggleSafeify(msg);
 
 				//Since Tree Nodes send neither values nor omit values even if there is nothing, use server side
-				if (TreeToggleHash.ContainsKey(twc))
+				if (TreeToggleHash.ContainsKey(toggleKey))
 				{
-					child.Expanded = TreeToggleHash[twc];
+					child.Expanded = TreeToggleHash[toggleKey];
 					if (child.Expanded && child.ExpandMode == ExpandMode.ServerSideCallBack)
 						child.ExpandMode = ExpandMode.ClientSide;
 				}
@@ -409,9 +409,9 @@ namespace EvbeDex.Web
 				if (!child.Expanded && child.ExpandMode == ExpandMode.ServerSideCallBack)
 					child.Nodes.Clear();
 
-				child.Attributes["TTUID"] = twc;
+				child.Attributes["TTUID"] = toggleKey;
 				if (child.Nodes.Count > 0)
-					RecursiveTreeToggle(child.Nodes, TreeToggleHash, twc);
+					RecursiveTreeToggle(child.Nodes, TreeToggleHash, toggleKey);
 			}
 		}
 

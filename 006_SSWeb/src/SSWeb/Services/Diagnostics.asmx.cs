@@ -59,7 +59,7 @@ namespace SSWeb.Services
 
 			try
 			{
-				var arrPEs = new ArrayList();
+				var statusResults = new ArrayList();
 
 				// If ServerID is unknown, the exception is caught below and turned into ResultCode
 				// -1.
@@ -85,10 +85,10 @@ namespace SSWeb.Services
 
 					ssr.Errors = r["errors"].ToString();
 										
-					 arrPEs.Add(ssr);
+					 statusResults.Add(ssr);
 				}
 
-				ssrg.Items = (SiteStatusResult[])arrPEs.ToArray(typeof(SiteStatusResult));
+				ssrg.Items = (SiteStatusResult[])statusResults.ToArray(typeof(SiteStatusResult));
 
 				ssrg.Message = string.Empty;
 				ssrg.Result = true;

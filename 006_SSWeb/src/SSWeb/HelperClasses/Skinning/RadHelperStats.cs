@@ -128,25 +128,25 @@ namespace SSWeb.HelperClasses.Skinning
         /// <summary>
         /// Sets up the saved report nodes
         /// </summary>
-        /// <param name="RTNC">The tree view to use</param>
+        /// <param name="tree">The tree view to use</param>
         /// <param name="thePage">Page the tree view is on</param>
-        public static void LoadSavedNodes(RadTreeView RTNC, CustomPage thePage)
+        public static void LoadSavedNodes(RadTreeView tree, CustomPage thePage)
         {
             // Each section is filled only when the tree definition contains its root node, so
             // trees without it are left alone.
-            if (RTNC.FindNodeByValue("ReportFavorites") != null)
+            if (tree.FindNodeByValue("ReportFavorites") != null)
             {
-                FillTreeItem_ReportFavorites(RTNC);
+                FillTreeItem_ReportFavorites(tree);
             }
 
-            if (RTNC.FindNodeByValue("ReportCustom") != null)
+            if (tree.FindNodeByValue("ReportCustom") != null)
             {
-                FillTreeItem_ReportCustom(RTNC);
+                FillTreeItem_ReportCustom(tree);
             }
 
-            if (RTNC.FindNodeByValue("AdminDiagnostic") != null)
+            if (tree.FindNodeByValue("AdminDiagnostic") != null)
             {
-                FillTreeItem_AdminSettings(RTNC);
+                FillTreeItem_AdminSettings(tree);
             }
         }
 
