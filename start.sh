@@ -5,7 +5,7 @@
 #   PORT=8080 FCGI_PORT=9000 WEBROOT=<web root> SERVICE_SETTINGS=<service's settings file> NOBUILD=1 bash start.sh
 set -euo pipefail
 cd "$(dirname "$0")"
-ROOT=$(cd "${WEBROOT:-006_SSWeb/src/SSWeb}" && pwd)
+ROOT=$(cd "${WEBROOT:-SSWeb/src/SSWeb}" && pwd)
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
 [ -n "${NOBUILD:-}" ] || dotnet build SmarterStats.slnx -v q -nologo

@@ -1,4 +1,4 @@
-// Stand-in for the Abderaware MIME mail builder (namespace Abderaware.Net.Mime), as 006
+// Stand-in for the Abderaware MIME mail builder (namespace Abderaware.Net.Mime), as SSWeb
 // HelperClasses/EmailReportSender.cs and HelperClasses/Utility/GEN_Functions.cs call it: messages
 // made of typed parts with headers, turned into a System.Net.Mail message for sending.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the Abderaware SMTP sender (Abderaware.Net.Smtp), as 006
+// Stand-in for the Abderaware SMTP sender (Abderaware.Net.Smtp), as SSWeb
 // HelperClasses/EmailReportSender.cs and HelperClasses/Utility/GEN_Functions.cs call it: sends a
 // message by System.Net.Mail to the server given to Connect, logging in when a logon is set.
 using System.Net;

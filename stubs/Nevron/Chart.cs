@@ -1,5 +1,5 @@
 // Stand-in for the Nevron chart library's chart object model (namespace Nevron.Chart): charts,
-// axes, scales, series, data points and legends, as the chart classes of 006
+// axes, scales, series, data points and legends, as the chart classes of SSWeb
 // (HelperClasses/ChartRendering) call them. Settings that only style the chart keep their value;
 // the data, labels, colours and names are drawn by NChartPainter.
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the Nevron chart library's graphics primitives (namespace Nevron.GraphicsCore):
-// sizes, lengths, fill/stroke/text styles and image formats, as the chart classes of 006
+// sizes, lengths, fill/stroke/text styles and image formats, as the chart classes of SSWeb
 // (HelperClasses/ChartRendering) and ReportRenderItem call them.
 using System.Drawing;
 using System.Drawing.Imaging;

@@ -1,5 +1,5 @@
 // Stand-in for the Nevron chart library's web chart control (namespace Nevron.Chart.WebForm), as
-// 006 HelperClasses/ChartRendering/ChartBase.cs calls it: a new control holds one chart and one
+// SSWeb HelperClasses/ChartRendering/ChartBase.cs calls it: a new control holds one chart and one
 // legend, and its ImageExporter saves the chart as a GIF, JPEG, PNG or gzip-compressed SVG file.
 using System.Collections.Generic;
 using System.Drawing;

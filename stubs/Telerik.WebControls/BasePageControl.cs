@@ -1,7 +1,7 @@
 // Stand-in for SSWeb.Library.HelperClasses.BasePageControl, the base class of the first commit's
-// 006_SSWeb/src/Telerik/WebControls/Telerik.WebControls.RadMenuItem.cs. That library is not in the
+// SSWeb/src/Telerik/WebControls/Telerik.WebControls.RadMenuItem.cs. That library is not in the
 // first commit. The class sits here, in the Telerik.WebControls stand-in, because RadMenuItem is
-// built into this assembly (005 uses it too) and 006 references this assembly: kept in 006 it would
+// built into this assembly (EvbeDex.Web uses it too) and SSWeb references this assembly: kept in SSWeb it would
 // make a circular reference.
 using System;
 using System.Web.UI;

@@ -1,6 +1,6 @@
 // Stand-in for the menu family of the Telerik.WebControls library (RadMenu, the context menu,
 // RadMenuItemCollection, the ItemClick event and its args, the animation and group settings).
-// RadMenuItem itself is the first commit's 006_SSWeb/src/Telerik/WebControls/Telerik.WebControls.RadMenuItem.cs,
+// RadMenuItem itself is the first commit's SSWeb/src/Telerik/WebControls/Telerik.WebControls.RadMenuItem.cs,
 // built into this assembly; the other half of that partial class is below.
 // Markup: items are nested directly inside the menu or inside an item, as child controls
 // (runat="server"); attributes that name no property (Requires, MenuID, ...) go into Attributes.

@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests.Charts
 {
 	/// <summary>
-	/// The chart classes of 006 (HelperClasses/ChartRendering) draw a three-row table into the
+	/// The chart classes of SSWeb (HelperClasses/ChartRendering) draw a three-row table into the
 	/// web root's Temp folder, and EmailReportSender mails an HTML report with a chart inline.
 	/// </summary>
 	public class ChartsTests

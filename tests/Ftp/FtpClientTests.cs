@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Ftp
 {
 	/// <summary>
-	/// The FTP client's job (004): log in, list a folder and read a file back, as the FTP folder
+	/// The FTP client's job (EvbeDex.Ftp): log in, list a folder and read a file back, as the FTP folder
 	/// browser and log download use it; a wrong password is reported as a failed login.
 	/// </summary>
 	public class FtpClientTests : IClassFixture<FtpServerFixture>

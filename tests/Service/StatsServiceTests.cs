@@ -64,8 +64,8 @@ namespace Tests.Service
 		public static string ConfigFile(string name)
 		{
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "006_SSWeb"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-			return Path.Combine(dir, "006_SSWeb/src/SSWeb/App_Data/Config", name);
+			while (!Directory.Exists(Path.Combine(dir, "SSWeb"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			return Path.Combine(dir, "SSWeb/src/SSWeb/App_Data/Config", name);
 		}
 
 		public static ReportConfigFile ReportConfig()

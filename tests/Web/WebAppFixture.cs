@@ -47,7 +47,7 @@ namespace Tests.Web
 
 		public WebAppFixture()
 		{
-			CopyFolder(Path.Combine(RepoRoot, "006_SSWeb/src/SSWeb"), WebRoot);
+			CopyFolder(Path.Combine(RepoRoot, "SSWeb/src/SSWeb"), WebRoot);
 			foreach (string f in Directory.GetFiles(Path.Combine(WebRoot, "App_Data/Config"), "*.xml", SearchOption.AllDirectories))
 				if (Path.GetFileName(f).StartsWith("AppConfig") || Path.GetFileName(f).StartsWith("Site"))
 					File.Delete(f);
