@@ -98,13 +98,15 @@ namespace SSWeb.HelperClasses
 
 
             string mp = "";
-            if (masterPageHash.TryGetValue(absPathLower, out mp))
-            {
-                return mp;
-            }
-
+            // The lookup is locked too, so it never reads the dictionary while another request
+            // adds a path to it.
             lock ((cacheLocker))
             {
+                if (masterPageHash.TryGetValue(absPathLower, out mp))
+                {
+                    return mp;
+                }
+
                 // find deepest mapping
                 string longestMatch = "";
                 foreach (string key in masterPageHash.Keys)
@@ -118,8 +120,7 @@ namespace SSWeb.HelperClasses
                 // add full path mapping for caching
                 masterPageHash.TryGetValue(longestMatch, out mp);
                 // The result is stored under the full path so later requests hit the quick lookup;
-                // with no match this stores null. The lock only serializes writers, so the
-                // unlocked TryGetValue above can run during a write.
+                // with no match this stores null.
                 masterPageHash[absPathLower] = mp;
 
                 return mp;

@@ -16,7 +16,7 @@ namespace SSWeb.HelperClasses.Security
         static string cacheKey = "{6CDFC525-2325-40a3-90D6-99572182D814}";
         /// <summary>
         /// Guards building the cached table so only one request reads the file, and also guards
-        /// writes of computed matches into that shared dictionary.
+        /// lookups in and writes of computed matches into that shared dictionary.
         /// </summary>
         static object cacheLocker = new object();
 
@@ -103,13 +103,15 @@ namespace SSWeb.HelperClasses.Security
             // First, try to find an exact match
             string[] roles;
 
-            if (permissions.TryGetValue(url, out roles))
-            {
-                return roles;
-            }
-
+            // The lookup is locked too, so it never reads the dictionary while another request
+            // adds a URL to it.
             lock (cacheLocker)
             {
+                if (permissions.TryGetValue(url, out roles))
+                {
+                    return roles;
+                }
+
                 // No match. Find the most specific match possible. Ex: If there is no configurationview.aspx entry
                 // but there is a configuration.aspx entry, use that
                 string bestMatchingString = "";
