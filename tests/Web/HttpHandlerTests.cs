@@ -19,7 +19,7 @@ namespace Tests.Web
 		{
 			Write(@"App_Themes/Horizon/CSS/Main.css", "/* comment */\nbody  {\n  color: red;\n}\n");
 			Write(@"App_Themes/Horizon/CSS/Other.css", "p { margin: 0 }");
-			Write(@"App_Data/Javascript/Common.js", "// header\nvar a = 1; // one\nfunction f() { return a; }\n");
+			Write(@"App_Data/Javascript/Common.js", "// header\nvar a = 'http://x'; // one\nfunction f() { return a; }\n");
 			AppDomain.CurrentDomain.SetData(".appPath", Root + Path.DirectorySeparatorChar);
 			AppDomain.CurrentDomain.SetData(".appVPath", "/");
 		}
@@ -61,7 +61,7 @@ namespace Tests.Web
 
 		[Theory]
 		[InlineData("css", "App_Themes/Horizon/CSS/StyleSheet.ashx", "fileMask=Main&rtl=false", 200, "text/css", "\r\n/* Main.css */\r\nbody { color: red; }\r\n")]
-		[InlineData("js", "App_Themes/Horizon/Javascript/JavaScript.ashx", "fileMask=Common", 200, "text/javascript", "\r\n/* Common.js */\r\nvar a = 1;  function f() { return a; } ")]
+		[InlineData("js", "App_Themes/Horizon/Javascript/JavaScript.ashx", "fileMask=Common", 200, "text/javascript", "\r\n/* Common.js */\r\nvar a = 'http://x'; \nfunction f() { return a; }\n")]
 		[InlineData("css", "App_Themes/Missing/CSS/StyleSheet.ashx", "fileMask=Main", 404, null, "")]
 		[InlineData("js", "JavaScript.ashx", "fileMask=../../x", 404, null, "")]
 		[InlineData("temp", "TempResource.ashx", "file=run.exe", 403, null, "")]

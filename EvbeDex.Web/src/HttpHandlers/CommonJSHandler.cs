@@ -335,9 +335,9 @@ namespace EvbeDex.Web.HttpHandlers
 		}
 
         /// <summary>
-        /// Minifies line by line: trims, drops whole-line // comments, cuts each line at its first
-        /// "//" and joins lines with spaces. A "//" inside a string or URL truncates that line, and
-        /// code that depends on line breaks will break.
+        /// Minifies line by line: trims, drops whole-line // comments and cuts each line at its first
+        /// "//" outside a quoted string, so a URL in a string stays whole. Lines are joined with
+        /// line breaks, which code without semicolons needs.
         /// </summary>
         private string FormatJsToCache( string filename, HttpContext context )
         {
@@ -353,9 +353,23 @@ namespace EvbeDex.Web.HttpHandlers
                     {
                         if( s.Contains( "//" ) )
                         {
-                            s = s.Substring( 0, s.IndexOf( "//" ) );
+                            char quote = '\0';
+                            for( int i = 0; i < s.Length - 1; i++ )
+                            {
+                                if( quote != '\0' )
+                                {
+                                    if( s[ i ] == '\\' ) i++;
+                                    else if( s[ i ] == quote ) quote = '\0';
+                                }
+                                else if( s[ i ] == '"' || s[ i ] == '\'' ) quote = s[ i ];
+                                else if( s[ i ] == '/' && s[ i + 1 ] == '/' )
+                                {
+                                    s = s.Substring( 0, i );
+                                    break;
+                                }
+                            }
                         }
-                        sb.Append( s + " " );
+                        sb.Append( s + "\n" );
                     }
                 }
             }
