@@ -193,10 +193,10 @@ namespace Tests.Web
 				page = browser.PostBack("Admin/frmSite.aspx", page, new Dictionary<string, string>(fields) { { "btnFtpTestButton", "Test" } });
 				Assert.Equal("Could not connect to the FTP server.", Tip(page));
 
-				// The folder browser (as frmSite opens it) lists the folders of the FTP server.
-				string browse = string.Format("Admin/Popups/frmFtpFileBrowser.aspx?server=127.0.0.1&port={0}&username={1}&Password={2}&WildCard=*.log",
-					ftp.Port, Tests.Ftp.FtpServerFixture.User, Tests.Ftp.FtpServerFixture.Password);
-				string tree = browser.Get(browse);
+				// The folder browser (as frmSite opens it, the password posted) lists the folders of the FTP server.
+				string browse = string.Format("Admin/Popups/frmFtpFileBrowser.aspx?server=127.0.0.1&port={0}&username={1}&WildCard=*.log",
+					ftp.Port, Tests.Ftp.FtpServerFixture.User);
+				string tree = browser.PostBack(browse, "", new Dictionary<string, string> { { "Password", Tests.Ftp.FtpServerFixture.Password } });
 				tree = browser.PostBack(browse, tree, new Dictionary<string, string> { { "__EVENTARGUMENT", "0" } }, Target(tree, "tvFtpFileBrowser"));
 				Assert.Contains("data-value=\"/W3SVC1\"", tree);
 

@@ -203,12 +203,22 @@
 			ShowGenericRadWindow('Popups/frmRemoteFileBrowser.aspx?serverId=' + (list ? list.value : '<%= EditServerId %>'), 450, 400);
 		}
 
+		// The FTP password is posted into the popup, not put in its URL.
 		function BrowseFtp()
 		{
 			BrowseField = '<%= txtFtpDirectory.ClientID %>';
 			var v = function (id) { return encodeURIComponent(document.getElementById(id).value); };
-			ShowGenericRadWindow('Popups/frmFtpFileBrowser.aspx?server=' + v('<%= txtFtpServer.ClientID %>') + '&port=' + v('<%= txtFtpPort.ClientID %>')
-				+ '&username=' + v('<%= txtFtpUsername.ClientID %>') + '&Password=' + v('<%= txtFtpPassword.ClientID %>') + '&WildCard=' + v('<%= txtWildcard.ClientID %>'), 450, 400);
+			ShowGenericRadWindow('about:blank', 450, 400);
+			var form = document.createElement('form');
+			form.method = 'post';
+			form.target = 'GenericRadWindowFrame';
+			form.action = 'Popups/frmFtpFileBrowser.aspx?server=' + v('<%= txtFtpServer.ClientID %>') + '&port=' + v('<%= txtFtpPort.ClientID %>')
+				+ '&username=' + v('<%= txtFtpUsername.ClientID %>') + '&WildCard=' + v('<%= txtWildcard.ClientID %>');
+			form.innerHTML = '<input type="hidden" name="Password" />';
+			form.firstChild.value = document.getElementById('<%= txtFtpPassword.ClientID %>').value;
+			document.body.appendChild(form);
+			form.submit();
+			document.body.removeChild(form);
 		}
 
 		function IISSettingsImportPopup(serverId)

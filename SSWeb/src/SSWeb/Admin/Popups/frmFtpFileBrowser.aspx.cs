@@ -69,7 +69,8 @@ namespace SSWeb.Admin.Popups
 		}
 
 		/// <summary>
-		/// Gets the FTP login Password.
+		/// Gets the FTP login Password. frmSite posts it, so that it is not in the URL; the view
+		/// state keeps it for the tree's postbacks.
 		/// </summary>
 		private string Password
 		{
@@ -77,7 +78,8 @@ namespace SSWeb.Admin.Popups
 			{
 				if (_password == null)
 				{
-					_password = Request.QueryString["Password"] ?? "";
+					_password = Request.Form["Password"] ?? ViewState["Password"] as string ?? "";
+					ViewState["Password"] = _password;
 				}
 
 				return _password;

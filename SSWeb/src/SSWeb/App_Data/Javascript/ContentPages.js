@@ -9,7 +9,7 @@ function ShowGenericRadWindow(url, height, width)
 	{
 		box = document.createElement('div');
 		box.id = 'GenericRadWindow';
-		box.innerHTML = '<iframe frameborder="0" style="width:100%;height:100%;border:0"></iframe>';
+		box.innerHTML = '<iframe name="GenericRadWindowFrame" frameborder="0" style="width:100%;height:100%;border:0"></iframe>';
 		document.body.appendChild(box);
 	}
 	var frame = box.getElementsByTagName('iframe')[0];
