@@ -215,7 +215,7 @@ namespace StatsService
 			{ "move_destination_check", MoveDestinationCheck },
 			{ "move_begin_moving", c =>
 				{
-					Program.Log("Site " + c.Args[0] + " will be moved here (" + c.Args[1] + ")");
+					Program.Log("Site " + c.Args[0] + " will be moved here from " + c.Args[1]);
 					return Rows(Table(c, "Status", typeof(string)), new object[] { "OK" });
 				} },
 			{ "export_log", ExportLog },

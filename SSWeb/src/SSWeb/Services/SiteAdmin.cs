@@ -27,7 +27,7 @@ namespace SSWeb.Services
         public string internalMoveSite(int siteID, int MoveServerID, string MoveSmarterLogPath, string MoveLogFilePath, string newLogFileExportPath, string newLogFileExportPathURL)
         {
             ConfigSite thisSite;
-            ConfigSiteSettings thisSiteSettings;
+            ConfigSiteSettings thisSiteSettings = null;
             ConfigServer sourceServer, destServer;
             DataTable dt;
             long size = 0;
@@ -92,12 +92,14 @@ namespace SSWeb.Services
 
                 Log.Trace(string.Format("Moving {0} - Step 6", siteID), "MoveLog.log");
 
-                // MoveDestIP was set from destServer.IP just above, so this passes the
-                // destination's own address. It is quoted the same way as the path in the
-                // destination check.
-                dt = ServiceCommunication.ExecuteQuery(destServer.IP, string.Format("select * from move_begin_moving({0}, '{1}')", siteID, (thisSiteSettings.MoveDestIP ?? string.Empty).Replace("'", "''")), XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
+                // The destination is told the source server's address, where it fetches the site
+                // from. It is quoted the same way as the path in the destination check.
+                dt = ServiceCommunication.ExecuteQuery(destServer.IP, string.Format("select * from move_begin_moving({0}, '{1}')", siteID, (sourceServer.IP ?? string.Empty).Replace("'", "''")), XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
                 if (dt.Rows[0]["Status"].ToString() != "OK")
                 {
+                    // The move did not start, so the site is idle again.
+                    thisSiteSettings.CurrentAction = "";
+                    thisSiteSettings.Save();
                     return (string)dt.Rows[0]["Status"];
                 }
 
@@ -114,6 +116,13 @@ namespace SSWeb.Services
                 // The full exception with its stack goes to the trace log; the caller only gets
                 // the message text.
                 Log.Trace(string.Format("Moving {0} - Exception: {1}", siteID, ex.ToString()), "MoveLog.log");
+                // A failure after the "Moving" flag was saved leaves the site idle again, so a
+                // later move is not refused.
+                if (thisSiteSettings != null && thisSiteSettings.CurrentAction == "Moving")
+                {
+                    thisSiteSettings.CurrentAction = "";
+                    thisSiteSettings.Save();
+                }
                 return "ERROR: " + ex.Message;
             }
         }
