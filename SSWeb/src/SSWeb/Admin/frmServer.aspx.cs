@@ -244,7 +244,7 @@ namespace SSWeb.Admin
 					Save();
 				}
 
-				// The redirect is skipped if SetServerSettings recorded a processing error, so that
+				// The redirect is skipped if SetServerSettings recorded a processing or importing error, so that
 				// message is seen on this page.
 				if (!_settingsRejected)
 				{
@@ -294,9 +294,9 @@ namespace SSWeb.Admin
         if (errorReturn == "")
         {
           // Save the importing server fields
-          ImportingServerFields1.SaveServer(server.IP);
+          errorReturn = ImportingServerFields1.SaveServer(server.IP);
         }
-        else
+        if (errorReturn != "")
         {
           ResultFailure = errorReturn;
           _settingsRejected = true;

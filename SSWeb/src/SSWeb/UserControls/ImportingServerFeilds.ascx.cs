@@ -138,15 +138,16 @@ namespace SSWeb.UserControls
 
         /// <summary>
         /// Writes only when the list is enabled; LoadServer disables it when the server cannot be
-        /// read, so a failed load never overwrites server values with form defaults.
+        /// read, so a failed load never overwrites server values with form defaults. Returns the
+        /// error, or "" when saved.
         /// </summary>
-        public void SaveServer(string serverIP)
+        public string SaveServer(string serverIP)
         {
 
             if (this.lstCompressionLevel.Enabled)
             {
-                // Any failure, including a lost connection or bad input, is swallowed, so the
-                // caller gets no sign that the save did not happen.
+                // Any failure, including a lost connection or bad input, is returned to the
+                // caller.
                 try
                 {
                     StringBuilder qry = new StringBuilder();
@@ -165,9 +166,10 @@ namespace SSWeb.UserControls
                 }
                 catch
                 {
+                    return "Server Connection failed";
                 }
             }
-
+            return "";
         }
 
         /// <summary>

@@ -120,9 +120,10 @@ namespace SSWeb.UserControls
         }
 
         /// <summary>
-        /// Updates this server record with the given fields.
+        /// Updates this server record with the given fields, and returns the error, or "" when
+        /// saved.
         /// </summary>
-        public void SaveServer(string serverIP)
+        public string SaveServer(string serverIP)
         {
             // A disabled list means LoadServer could not read the server, so nothing is written.
             if (lstCompressionLevel.Enabled)
@@ -138,15 +139,16 @@ namespace SSWeb.UserControls
                     sbQuery.AppendFormat("ProcessingTimeMax={0}, ", EndDatePicker.SelectedDate.Value.ToString());
                     sbQuery.Append("where 1=1");
 
-                    // Any failure while building or sending the query is swallowed, so the caller
-                    // gets no error.
+                    // Any failure while building or sending the query is returned, as ProcServerFields
+                    // does.
                     ServiceCommunication.ExecuteQuery(serverIP, sbQuery.ToString(), new string[0]);
                 }
                 catch
                 {
-
+                    return "Server Connection failed";
                 }
             }
+            return "";
         }
 
         public void LoadServer(bool IsAddMode, string serverID)
