@@ -293,6 +293,8 @@ namespace SmarterStats.Config
 
 				this.SmarterLogPath = DataHelper.SafeString(r["SmarterLogPath"]);
 				this.LogFilePath = DataHelper.SafeString(r["LogFilePath"]);
+				this.Skin = DataHelper.SafeString(r["Skin"]);
+				this.AllowSkinOverrideByUser = DataHelper.SafeBool(r["AllowSkinOverrideByUser"]);
 				this.LogFileWildcard = DataHelper.SafeString(r["LogFileWildcard"], "*");
 				this.LogFileExportPath = DataHelper.SafeString(r["LogFileExportPath"]);
 				this.LogFileExportPathURL = DataHelper.SafeString(r["LogFileExportPathURL"]);

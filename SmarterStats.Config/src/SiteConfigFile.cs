@@ -515,9 +515,12 @@ namespace SmarterStats.Config
                 }
                 catch (Exception ex)
                 {
-                    // Any parse or conversion error ends reading. Fields read so far stay set, and
-                    // the method still returns OK.
+                    // A missing file, as for a new site, loads the defaults. Any parse or
+                    // conversion error in an existing file is thrown on, so that no later save
+                    // rewrites the file without the part that was not read.
                     ex.ToString();
+                    if (System.IO.File.Exists(filename))
+                        throw;
                 }
                 finally
                 {
@@ -562,7 +565,7 @@ namespace SmarterStats.Config
                             break;
                         case "serverid":
                             // Convert.ToInt32 throws on non-numeric text. That exception ends the
-                            // whole load in LoadFromXmlFile's catch.
+                            // whole load, and LoadFromXmlFile throws it on.
                             SiteSettings.MoveServerID = Convert.ToInt32(reader.Value);
                             break;
                         case "smarterlogpath":

@@ -105,7 +105,7 @@ namespace Tests.Config
 		public void SiteFileOfTheOldTableFormatIsConvertedOnLoad()
 		{
 			File.WriteAllText(string.Format(SiteConfigFile.SiteConfigFileFormatString, 9),
-				"<NewDataSet><Site><SiteID>9</SiteID><DomainName>old.example.com</DomainName><KeywordPhrases><Phrase>web stats</Phrase></KeywordPhrases></Site>" +
+				"<NewDataSet><Site><SiteID>9</SiteID><DomainName>old.example.com</DomainName><Skin>Blue</Skin><KeywordPhrases><Phrase>web stats</Phrase></KeywordPhrases></Site>" +
 				"<User><UserName>old</UserName><SecurityLevel>Admin</SecurityLevel><DefaultRowCount>25</DefaultRowCount>" +
 				"<SubReport><SubReportName>Mine</SubReportName><ReportItem><ReportItemName>Top Pages</ReportItemName></ReportItem></SubReport>" +
 				"<FavoriteReport><Guid>f1</Guid><ReportID>Top_Pages</ReportID><DateRangeType>Last7Days</DateRangeType></FavoriteReport></User></NewDataSet>");
@@ -115,7 +115,19 @@ namespace Tests.Config
 			Assert.Equal("Top_Pages", Assert.Single(Assert.Single(user.CustomReports).reportItems).reportId);
 			Assert.Equal("f1", Assert.Single(user.FavoriteReports).guid);
 			Assert.Equal("web stats", ConfigSiteSettings.GetOne(9).SEOPhraseList.Single());
+			Assert.Equal("Blue", ConfigSiteSettings.GetOne(9).Skin);
 			Assert.StartsWith("<Site>", File.ReadAllText(string.Format(SiteConfigFile.SiteConfigFileFormatString, 9)).Split('\n')[1]);
+		}
+
+		[Fact]
+		public void SiteFileWithABadValueIsNeitherLoadedNorRewritten()
+		{
+			string file = string.Format(SiteConfigFile.SiteConfigFileFormatString, 9);
+			string text = "<Site><SiteMove><ServerID>x</ServerID></SiteMove><User><UserName>kept</UserName></User></Site>";
+			File.WriteAllText(file, text);
+
+			Assert.ThrowsAny<Exception>(() => ConfigUser.GetAllForSite(9));
+			Assert.Equal(text, File.ReadAllText(file));
 		}
 
 		[Fact]
