@@ -71,9 +71,9 @@ namespace SSWeb.HelperClasses.TableRendering
 			else
 			{
 				ConfigSettings settings = AppConfigFile.Settings;
-				// Format argument {1} is the row counter formatted as "N0", so RadDataMine
-				// receives a number with group separators, e.g. 1234 becomes "1,234". Argument {3}
-				// is never used by the format string.
+				// Format argument {1} is the row's value in this column, the page, which
+				// RadDataMine opens in the data mining popup. Argument {3} is never used by the
+				// format string.
 				sb.AppendFormat("<td align=center {0}><img alt=\"Data Mining\" src=\"{2}\" onclick=\"RadDataMine('{1}');\" onmouseover=\"HoverDataMine();\" onmouseout=\"UnhoverDataMine();\" border=0 align=absmiddle></td>\r\n", CellClassString, val(row), EvbeDex.Web.WebPath.VirtualAppPath + "App_Themes/" + Theme + "/Images/16x16/DataMining.gif", EvbeDex.Web.WebPath.VirtualAppPath, EvbeDex.Web.WebPath.VirtualAppPath + "App_Themes/" + Theme + "/Images/16x16/DataMining.gif");
 			}
 		}

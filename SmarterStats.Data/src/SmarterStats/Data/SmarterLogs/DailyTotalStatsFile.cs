@@ -15,7 +15,7 @@ namespace SmarterStats.Data.SmarterLogs
 		public string Filename;
 		protected int CompressionLevel = 1;
 		/// <summary>
-		/// Indexed directly by dayOfMonth, so valid indexes are 0 to 30; day 31 is out of range.
+		/// Indexed by the day of the month less one, so the 31 days are 0 to 30.
 		/// </summary>
 		protected DailyTotalStatsFilePart[]  DayParts = new DailyTotalStatsFilePart[31];
 
