@@ -17,8 +17,13 @@
 		{
 			var node = window['<%= tvFtpFileBrowser.ClientID %>'].SelectedNode;
 			var wnd = GetRadWindow();
+			// The node's value is HTML-encoded on the server; the page gets the plain path.
+			var path = document.createElement('textarea');
 			if (node)
-				wnd.BrowserWindow.FolderPicked(node.Value);
+			{
+				path.innerHTML = node.Value;
+				wnd.BrowserWindow.FolderPicked(path.value);
+			}
 			wnd.Close();
 		}
 	</script>

@@ -195,7 +195,8 @@ namespace SSWeb.Admin.Popups
 					RadTreeNode newChildNode = new RadTreeNode();
 					newChildNode.Text = file.name;
 					newChildNode.ImageUrl = file.GetImageFile();
-					newChildNode.Value = Server.HtmlEncode(e.NodeClicked.Value);
+					// The folder's value, encoded once already.
+					newChildNode.Value = e.NodeClicked.Value;
 					e.NodeClicked.Nodes.Add(newChildNode);
 				}
 
