@@ -131,25 +131,25 @@ namespace SmarterStats.Config
 			//ftpinterval
 			sb.AppendFormat("{0},", FtpSettings.Interval);
 			//ftphost
-			sb.AppendFormat("{0},", FtpSettings.Server);
+			sb.AppendFormat("{0},", DataHelper.EnPipe(FtpSettings.Server));
 			//ftpport
 			sb.AppendFormat("{0},", FtpSettings.Port);
 			//ftpdir
-			sb.AppendFormat("{0},", FtpSettings.Directory);
+			sb.AppendFormat("{0},", DataHelper.EnPipe(FtpSettings.Directory));
 			//ftpusername
-			sb.AppendFormat("{0},", FtpSettings.Username);
+			sb.AppendFormat("{0},", DataHelper.EnPipe(FtpSettings.Username));
 			//ftppassword
-			sb.AppendFormat("{0},", FtpSettings.Password);
+			sb.AppendFormat("{0},", DataHelper.EnPipe(FtpSettings.Password));
 			//ftpprotocol
 			sb.AppendFormat("{0},", FtpSettings.ProxyType);
 			//ftpproxy
-			sb.AppendFormat("{0},", FtpSettings.ProxyAddress);
+			sb.AppendFormat("{0},", DataHelper.EnPipe(FtpSettings.ProxyAddress));
 			//ftpproxyport
 			sb.AppendFormat("{0},", FtpSettings.ProxyPort);
 			//ftpproxyusername
-			sb.AppendFormat("{0},", FtpSettings.ProxyUsername);
+			sb.AppendFormat("{0},", DataHelper.EnPipe(FtpSettings.ProxyUsername));
 			//ftpproxypassword
-			sb.AppendFormat("{0},", FtpSettings.ProxyPassword);
+			sb.AppendFormat("{0},", DataHelper.EnPipe(FtpSettings.ProxyPassword));
 
 			//new exclude sections
 			sb.AppendFormat("{0},", DataHelper.EnPipe(this.DirectoryExcludeList));

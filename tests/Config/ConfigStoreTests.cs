@@ -131,6 +131,17 @@ namespace Tests.Config
 		}
 
 		[Fact]
+		public void FtpPasswordWithACommaKeepsItsPlaceInTheServiceRecord()
+		{
+			ConfigSiteSettings site = new ConfigSiteSettings();
+			site.FtpSettings.Password = "pa,ss";
+			string[] fields = site.ToString().Split(',');
+
+			Assert.Equal(new ConfigSiteSettings().ToString().Split(',').Length, fields.Length);
+			Assert.Equal("pa,ss", DataHelper.DePipe(fields[34]));
+		}
+
+		[Fact]
 		public void AppConfigIsReadAgainAfterItChangesOnDisk()
 		{
 			new ConfigServer { ID = 1, Name = "stats", IP = "127.0.0.1" }.Save();
