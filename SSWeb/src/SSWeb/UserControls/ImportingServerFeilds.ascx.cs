@@ -191,7 +191,7 @@ namespace SSWeb.UserControls
             {
                 // Reads only row 0; an empty table throws and falls into the catch, which locks
                 // the fields.
-                DataTable srvData = SSWeb.HelperClasses.ServiceCommunication.ExecuteQuery(serverID, "select * from config_server", new string[0], SSWeb.HelperClasses.XmlAppSettings.QueryTimeoutSeconds).TableData;
+                DataTable srvData = SSWeb.HelperClasses.ServiceCommunication.ExecuteQuery(serverID, "select * from config_server", new string[0], SSWeb.HelperClasses.XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
                 // Columns are matched case-insensitively, and unknown columns are ignored, so
                 // added columns in the table do not break loading.
                 foreach (DataColumn col in srvData.Columns)

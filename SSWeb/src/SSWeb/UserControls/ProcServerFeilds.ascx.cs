@@ -128,8 +128,6 @@ namespace SSWeb.UserControls
             try
             {
                 ConfigServer srv = ConfigServer.GetOne(Convert.ToInt32(serverID));
-                // The timeout here is multiplied by 1000, while ImportingServerFeilds.LoadServer
-                // passes QueryTimeoutSeconds unscaled to the same call.
                 DataTable srvData = ServiceCommunication.ExecuteQuery(srv.IP, "select * from config_server", new string[0], XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
                 foreach (DataColumn col in dtdef.Columns)
                 {

@@ -167,7 +167,7 @@ namespace SSWeb.UserControls
                 try
                 {
                     // Load server
-                    DataTable server = ServiceCommunication.ExecuteQuery(serverID, "select * from config_server", new string[0], XmlAppSettings.QueryTimeoutSeconds).TableData;
+                    DataTable server = ServiceCommunication.ExecuteQuery(serverID, "select * from config_server", new string[0], XmlAppSettings.QueryTimeoutSeconds * 1000).TableData;
 
                     // Get parameter
                     foreach (DataColumn dc in server.Columns)
