@@ -97,9 +97,10 @@ namespace SSWeb.Admin
 
 			ret = admin.internalMoveSite(Convert.ToInt32(Request.QueryString["SiteID"]), Convert.ToInt32(lstDestinationServer.SelectedItem.Value), SmarterLogPath.Text, LogPath.Text, LogExportPath.Text, LogExportURL.Text);
 			
-			// The move service reports failure as a string beginning with "ERROR"; that text is
-			// shown and traced, and the user stays on the page.
-			if (ret.StartsWith("ERROR"))
+			// The move service reports success as a string beginning with "OK"; anything else, its
+			// own "ERROR" text or a remote check's status, is shown and traced, and the user stays
+			// on the page.
+			if (!ret.StartsWith("OK"))
 			{
 				ErrorText = ret;
 				SSWeb.HelperClasses.Utility.Log.Trace(ErrorText, "99");
