@@ -72,9 +72,10 @@ namespace SSWeb.HelperClasses.TableRendering
 			{
 				ConfigSettings settings = AppConfigFile.Settings;
 				// Format argument {1} is the row's value in this column, the page, which
-				// RadDataMine opens in the data mining popup. Argument {3} is never used by the
-				// format string.
-				sb.AppendFormat("<td align=center {0}><img alt=\"Data Mining\" src=\"{2}\" onclick=\"RadDataMine('{1}');\" onmouseover=\"HoverDataMine();\" onmouseout=\"UnhoverDataMine();\" border=0 align=absmiddle></td>\r\n", CellClassString, val(row), EvbeDex.Web.WebPath.VirtualAppPath + "App_Themes/" + Theme + "/Images/16x16/DataMining.gif", EvbeDex.Web.WebPath.VirtualAppPath, EvbeDex.Web.WebPath.VirtualAppPath + "App_Themes/" + Theme + "/Images/16x16/DataMining.gif");
+				// RadDataMine opens in the data mining popup; it is escaped for the script string
+				// and the attribute, so a page such as /what's-new.html still opens. Argument {3}
+				// is never used by the format string.
+				sb.AppendFormat("<td align=center {0}><img alt=\"Data Mining\" src=\"{2}\" onclick=\"RadDataMine('{1}');\" onmouseover=\"HoverDataMine();\" onmouseout=\"UnhoverDataMine();\" border=0 align=absmiddle></td>\r\n", CellClassString, System.Web.HttpUtility.HtmlAttributeEncode(System.Web.HttpUtility.JavaScriptStringEncode(val(row).ToString())), EvbeDex.Web.WebPath.VirtualAppPath + "App_Themes/" + Theme + "/Images/16x16/DataMining.gif", EvbeDex.Web.WebPath.VirtualAppPath, EvbeDex.Web.WebPath.VirtualAppPath + "App_Themes/" + Theme + "/Images/16x16/DataMining.gif");
 			}
 		}
 
